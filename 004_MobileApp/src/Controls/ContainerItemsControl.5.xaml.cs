@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileApp.Controls
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ContainerItemsControl : ContentView
+    {
+        /// <summary>
+        /// Bindable backing store for Items. Only replacing the whole collection raises the change
+        /// callback; adding or removing views inside the same collection does not.
+        /// </summary>
+        public static readonly BindableProperty ItemsProperty = BindableProperty.Create(
+            nameof(Items),
+            typeof(ObservableCollection<ContentView>),
+            typeof(ContainerItemsControl),
+            default(ObservableCollection<ContentView>),
+            BindingMode.OneWay,
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                var control = (ContainerItemsControl)bindable;
+                control.OnPropertiesChanged();
+            });
+
+        /// <summary>
+        /// Declared as object so any value can be bound. The default is a List&lt;object&gt;,
+        /// though the declared type is object.
+        /// </summary>
+        public static readonly BindableProperty ParentValuesProperty = BindableProperty.Create(
+            nameof(ParentValues),
+            typeof(object),
+            typeof(ContainerItemsControl),
+            default(List<object>),
+            BindingMode.OneWay,
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                // Either property changing leads to the same refresh call, so content is rebuilt
+                // whichever input changes.
+                var control = (ContainerItemsControl)bindable;
+                control.OnPropertiesChanged();
+            });
+
+
+        public ObservableCollection<ContentView> Items
+        {
+            get { return (ObservableCollection<ContentView>)GetValue(ItemsProperty); }
+            set { SetValue(ItemsProperty, value); }
+        }
+
+        /// <summary>
+        /// Stored as object; readers must cast to whatever type the surrounding screen binds.
+        /// </summary>
+        public object ParentValues
+        {
+            get
+            {
+                return (object)GetValue(ParentValuesProperty);
+            }
+            set
+            {
+                SetValue(ParentValuesProperty, value);
+            }
+        }
+    }
+}

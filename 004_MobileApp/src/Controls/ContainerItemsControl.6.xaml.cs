@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileApp.Controls
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ContainerItemsControl : ContentView
+    {
+    }
+}

@@ -1,0 +1,170 @@
+using MobileApp.View;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
+using System;
+using MobileApp.Session;
+using MobileApp.Utils.Exception;
+
+namespace MobileApp.Utils.Extensions
+{
+    public static class JalrotorContainerItemExtension
+    {
+        /// <summary>
+        /// Gibt den Wert des ContainerItems als String zurück
+        /// </summary>
+        /// <param name="containerItem">Container, dessen Wert zurückgegeben werden soll. Das ggf. verschlüsselte Item wird entschlüsselt.</param>
+        /// <returns>Wert des Containers. Im Fehlerfall null</returns>
+        public static string GetValueAsString(this JalrotorContainerItem containerItem , string reason = "" )
+        {
+            // Title items carry no value; their text lives in Name.
+            if (containerItem == null || containerItem.ContainerItemType == JalrotorContainerItemType.Title)
+                return null;
+
+            switch (containerItem.ContainerItemType)
+            {
+                case JalrotorContainerItemType.String:
+                case JalrotorContainerItemType.Html:
+                case JalrotorContainerItemType.Uri:
+                case JalrotorContainerItemType.Password:
+                case JalrotorContainerItemType.PasswordWithComments:
+                case JalrotorContainerItemType.SupportContact:
+                case JalrotorContainerItemType.Otp:
+                case JalrotorContainerItemType.OTPSecret:
+                case JalrotorContainerItemType.OtpSecretWithPassword:
+                    //wird untersetzt
+                    return containerItem.Value;
+
+
+                case JalrotorContainerItemType.Date:
+                    // The format follows the current culture.
+                    return containerItem.ValueDate?.ToShortDateString();
+                case JalrotorContainerItemType.Bool:
+                    return TranslateExtension.Instant(containerItem.ValueBool.GetValueOrDefault() ? "Global.Yes" : "Global.No");
+                case JalrotorContainerItemType.EncryptedString:
+                case JalrotorContainerItemType.EncryptedComment:
+                case JalrotorContainerItemType.Shortid:
+                    // Decryption uses the current session and passes reason along. Failures are
+                    // shown to the user and come back as null.
+                    try
+                    {
+                        var decValue = AppSession.GetCurrentSession().DataAccess.Operations.ContainerOperations.DecryptContainerItem(containerItem, reason, true);
+                        return decValue;
+                    }
+                    catch (System.Exception ex)
+                    {
+                        ExceptionNotificationHelper.ShowMessage(ex);
+                        return null;
+                    }
+
+                case JalrotorContainerItemType.Int:
+                    return containerItem.ValueInt?.ToString();
+                case JalrotorContainerItemType.Decimal:
+                    return containerItem.ValueDecimal?.ToString();
+
+                default:
+                    // New item types must be added here, or reads will throw.
+                    throw new ArgumentOutOfRangeException();
+            }
+        }
+		
+		/// <summary>
+		/// Setzt den Wert des Containers, die eingegebenen Daten werden in die entsprechende Eigenschaft korrekt eingefügt. 
+		/// </summary>
+		/// <remarks>Der Typ des ContainerItems muss im Vorfeld richtig gesetzt sein.</remarks>
+		public static void SetValueAsString(this JalrotorContainerItem containerItem, string value)
+        {
+            // A null value leaves the item untouched; to clear it, pass an empty string.
+            if (containerItem == null || value == null)
+                return;
+
+            switch (containerItem.ContainerItemType)
+            {
+                case JalrotorContainerItemType.Bool:
+
+                    // Anything other than "1", "wahr" or "true" (any case) becomes false,
+                    // including an empty string.
+                    containerItem.ValueBool = value == "1" || value.ToLower() == "wahr" || value.ToLower() == "true";
+                    break;
+
+                case JalrotorContainerItemType.Date:
+                    if (string.IsNullOrWhiteSpace(value))
+                    {
+                        containerItem.ValueDate = null;
+                        containerItem.Value = null;
+                    }
+                    else
+                    {
+                        // Parsing uses the current culture.
+                        if (DateTime.TryParse(value, out var date))
+                        {
+                            containerItem.ValueDate = date;
+                            containerItem.Value = null;
+                        }
+                        else
+                        {
+                            // Text that will not parse changes the item to String so nothing the
+                            // user typed is lost. Value is cleared whenever a typed field is set.
+                            containerItem.ContainerItemType = JalrotorContainerItemType.String;
+                            containerItem.Value = value;
+                        }
+                    }
+                    break;
+
+                case JalrotorContainerItemType.Int:
+                    if (string.IsNullOrWhiteSpace(value))
+                    {
+                        containerItem.ValueInt = null;
+                        containerItem.Value = null;
+                    }
+                    else
+                    {
+                        // Out-of-range numbers fail to parse and also fall back to String.
+                        if (Int32.TryParse(value, out var i))
+                        {
+                            containerItem.ValueInt = i;
+                            containerItem.Value = null;
+                        }
+                        else
+                        {
+                            containerItem.Value = value;
+                            containerItem.ContainerItemType = JalrotorContainerItemType.String;
+                        }
+                    }
+                    break;
+
+                case JalrotorContainerItemType.Decimal:
+                    if (string.IsNullOrWhiteSpace(value))
+                    {
+                        containerItem.ValueDecimal = null;
+                        containerItem.Value = null;
+                    }
+                    else
+                    {
+                        if (decimal.TryParse(value, out var i))
+                        {
+                            containerItem.ValueDecimal = i;
+                            containerItem.Value = null;
+                        }
+                        else
+                        {
+                            containerItem.ContainerItemType = JalrotorContainerItemType.String;
+                            containerItem.Value = value;
+                        }
+                    }
+                    break;
+
+                case JalrotorContainerItemType.Title:
+                    // Titles store their text in Name, matching GetValueAsString, which returns
+                    // null for titles.
+                    containerItem.Name= value;
+                    break;
+
+                default:
+                    // Encrypted types are stored here as given.
+                    containerItem.Value = value;
+
+                    break;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,14 @@
+using MtoEncryptionLib;
+using VelrivikApi;
+
+namespace MobileClientLayer.Data
+{
+    /// <summary>
+    /// Holds only the restrictive-user flag.
+    /// </summary>
+    public class UserInformation
+    {
+
+        public bool IsRestrictiveUser { get; set; }
+    }
+}

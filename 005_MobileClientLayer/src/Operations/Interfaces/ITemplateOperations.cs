@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
+
+namespace MobileClientLayer.Operations.Interfaces
+{
+    /// <summary>
+    /// Null unit id is allowed by the signature.
+    /// </summary>
+    public interface ITemplateOperations
+    {
+        Task<List<JalrotorTemplateGroup>> GetTemplateGroupList(Guid? organisationUnitId, bool ignoreOrganisationUnitPath = false);
+    }
+}

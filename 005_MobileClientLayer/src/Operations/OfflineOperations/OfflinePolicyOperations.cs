@@ -1,0 +1,48 @@
+using MobileClientLayer.Operations.Interfaces;
+using System;
+using System.Collections.Generic;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
+using System.Threading.Tasks;
+
+namespace MobileClientLayer.Operations.OfflineOperations
+{
+	/// <summary>
+	/// Policy reads, each running on the thread pool with its own UserDataAccess.
+	/// </summary>
+	public class OfflinePolicyOperations : OfflineBaseOperations, IPolicyOperations
+	{
+		public OfflinePolicyOperations(OfflineOperations operations) : base(operations)
+		{
+		}
+
+        public Task<JalrotorPolicy> GetPolicy(Guid id)
+        {
+            Task<JalrotorPolicy> result = Task.Run(() =>
+            {
+                using (Session.UserDataAccess userDataAccess = UserDataAccess)
+                {
+                    return userDataAccess.PolicyManager.GetPolicy(id);
+                }
+            });
+
+            return result;
+        }
+
+        /// <summary>
+        /// Returns a List, so the results are already materialised when the access object is
+        /// disposed.
+        /// </summary>
+        public Task<List<JalrotorPolicy>> GetAllPolicies()
+        {
+            Task<List<JalrotorPolicy>> result = Task.Run(() =>
+            {
+                using (Session.UserDataAccess userDataAccess = UserDataAccess)
+                {
+                    return userDataAccess.PolicyManager.GetAllPolicies();
+                }
+            });
+
+            return result;
+        }
+    }
+}
