@@ -87,6 +87,9 @@ namespace AppUtils.Exceptions
         ValueOutOfExpectedRange,
         NoTextItems,
         RegexNotComplete,
-        InvalidValue
+        InvalidValue,
+        Duplicate,
+        Max_Value,
+        No_Value_No_Default_Value
     }
 }

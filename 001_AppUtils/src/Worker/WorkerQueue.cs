@@ -30,7 +30,7 @@ namespace AppUtils.Worker
         /// <summary>
         ///     nur lazy-Objekte werden lazy ausgeführt! WorkerObjekte werden sowieso lazy ausgeführt
         /// </summary>
-        public Task Enqueue(Func<Task> task, int actionType)
+        public Task Enqueue(Func<Task> task, int actionType = 0)
         {
             var tcs = new TaskCompletionSource<object>();
             var job = new ConsumerJob()
