@@ -1725,6 +1725,11 @@ namespace AlleRo {
         /// Volume is the last value, 10257. New directory classes go after it so that values from
         /// 10000 to 10257 keep their meaning.
         /// </summary>
-        Volume
+        Volume,
+
+        /// <summary>Directory, cloud and web sources of discovered containers (named by their data names).</summary>
+        ActiveDirectory,
+        Azure,
+        Website
     }
 }

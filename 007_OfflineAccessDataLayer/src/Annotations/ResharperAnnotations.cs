@@ -59,4 +59,12 @@ namespace OfflineAccessDataLayer.Annotations
 	public sealed class ItemCanBeNullAttribute : Attribute
 	{
 	}
+
+	/// <summary>
+	///     Indicates that the method raises PropertyChanged for the property whose name it gets.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+	{
+	}
 }

@@ -75,7 +75,7 @@ namespace OfflineAccessDataLayer.Behaviours
 			var resultExpressions = new List<Expression<Func<T, object>>>();
 			// When credential checks are requested, that navigation is put first ahead of the
 			// caller's expressions; otherwise the original array is returned as is.
-			if (includeBehaviour._includedData.Select(x => (IncludeData)x).ToArray().Contains(IncludeData.CredentialCheck))
+			if (includeBehaviour._includedData.Select(x => (IncludeData)x).ToArray().Contains(IncludeData.IncludeData_Container_CredentialCheck))
 			{
 				resultExpressions.Add(x => x.CredentialCheck);
 			}

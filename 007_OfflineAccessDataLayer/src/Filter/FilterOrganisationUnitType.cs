@@ -8,5 +8,6 @@ namespace OfflineAccessDataLayer.Filter
         FilterOrganisationUnitTypeUser = 0,
         FilterOrganisationUnitTypeGroup,
         FilterOrganisationUnitTypeLightUser,
+        FilterOrganisationUnitTypeAll,
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 
 namespace OfflineAccessDataLayer.Filter

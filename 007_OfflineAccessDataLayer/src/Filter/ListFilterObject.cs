@@ -1,3 +1,4 @@
+using OfflineAccessDataLayer.Database.MtoEntity;
 namespace OfflineAccessDataLayer.Filter
 {
     using System;
@@ -62,19 +63,19 @@ namespace OfflineAccessDataLayer.Filter
     }
 
     /// <summary>
-    /// Filter Klasse für JalrotorEntityObjectType
+    /// Filter Klasse für MtoEntityObjectType
     /// </summary>
     [DebuggerDisplay("ByObjectType '{DataObject}' (Active:{FilterActive==true})")]
     public class ListFilterObjectDataObject : ListFilterObject
     {
-        private JalrotorEntityObjectType _dataObject;
+        private MtoEntityObjectType _dataObject;
 
         public ListFilterObjectDataObject() { }
 
         /// <summary>
         /// Data Object
         /// </summary>
-        public JalrotorEntityObjectType DataObject
+        public MtoEntityObjectType DataObject
         {
             get => _dataObject;
             set
@@ -135,12 +136,12 @@ namespace OfflineAccessDataLayer.Filter
     {
         public ListFilterObjectForm() { }
 
-        private JalrotorContainer _form;
+        private MtoContainer _form;
 
         /// <summary>
         /// Form
         /// </summary>
-        public JalrotorContainer Form
+        public MtoContainer Form
         {
             get => _form;
             set
@@ -276,14 +277,14 @@ namespace OfflineAccessDataLayer.Filter
     [DebuggerDisplay("ByTag '{Tag}' (Active:{FilterActive==true})")]
     public class ListFilterObjectTag : ListFilterObject
     {
-        private JalrotorTag _tag;
+        private MtoTag _tag;
 
         public ListFilterObjectTag() { }
 
         /// <summary>
         /// Tag
         /// </summary>
-        public JalrotorTag Tag
+        public MtoTag Tag
         {
             get => _tag;
             set
@@ -319,7 +320,7 @@ namespace OfflineAccessDataLayer.Filter
     /// </summary>  
     public class ListFilterObjectLogbook : ListFilterObject
     {
-        private JalrotorLogbookEvent _logbookEvent;
+        private MtoLogbookEvent _logbookEvent;
 
         public ListFilterObjectLogbook() { }
 
@@ -338,9 +339,9 @@ namespace OfflineAccessDataLayer.Filter
         private void SetIdent() { Ident = _timeStampUtcFrom.ToString() + _timeStampUtcTo + _datePeriod + _logbookEvent + _lastLogbookEntry + _onlyWithInfo + _organisationUnitId; }
 
         /// <summary>
-        /// JalrotorLogbookEvent
+        /// MtoLogbookEvent
         /// </summary>
-        public JalrotorLogbookEvent LogbookEvent
+        public MtoLogbookEvent LogbookEvent
         {
             get => _logbookEvent;
             set
@@ -444,14 +445,14 @@ namespace OfflineAccessDataLayer.Filter
     /// </summary>
     public class ListFilterObjectTriggerType : ListFilterObject
     {
-        private JalrotorNotifyTriggerType _triggerType;
+        private MtoNotifyTriggerType _triggerType;
 
         public ListFilterObjectTriggerType() { }
 
         /// <summary>
         /// TriggerType
         /// </summary>
-        public JalrotorNotifyTriggerType TriggerType
+        public MtoNotifyTriggerType TriggerType
         {
             get => _triggerType;
             set
@@ -464,11 +465,11 @@ namespace OfflineAccessDataLayer.Filter
 
     public class ListFilterObjectLogbookEvent : ListFilterObject
     {
-        private JalrotorLogbookEvent _logbookEvent;
+        private MtoLogbookEvent _logbookEvent;
 
         public ListFilterObjectLogbookEvent() { }
 
-        public JalrotorLogbookEvent LogbookEvent
+        public MtoLogbookEvent LogbookEvent
         {
             get => _logbookEvent;
             set
@@ -498,19 +499,19 @@ namespace OfflineAccessDataLayer.Filter
     }
 
     /// <summary>
-    /// Filter Klasse für JalrotorApplicationType
+    /// Filter Klasse für MtoApplicationType
     /// </summary>
     [DebuggerDisplay("ByApptype '{ApplicationType}' (Active:{FilterActive==true})")]
     public class ListFilterObjectApplicationType : ListFilterObject
     {
-        private JalrotorApplicationType _applicationType;
+        private MtoApplicationType _applicationType;
 
         public ListFilterObjectApplicationType() { }
 
         /// <summary>
         /// ApplicationType
         /// </summary>
-        public JalrotorApplicationType ApplicationType
+        public MtoApplicationType ApplicationType
         {
             get => _applicationType;
             set
@@ -529,7 +530,7 @@ namespace OfflineAccessDataLayer.Filter
     {
         public ListFilterObjectDataBinding() { }
 
-        private JalrotorEntityObjectType? _objektType;
+        private MtoEntityObjectType? _objektType;
         private Guid? _objectId;
         private ListFilterObjectBindingType _bindingsType;
 
@@ -539,7 +540,7 @@ namespace OfflineAccessDataLayer.Filter
         /// </summary>
         private void SetIdent() { Ident = _objektType.ToString() + _objectId + _bindingsType; }
 
-        public JalrotorEntityObjectType? ObjektType
+        public MtoEntityObjectType? ObjektType
         {
             get => _objektType;
             set

@@ -1,12 +1,12 @@
 using LinqKit;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Database.MtoEntity;
-using OfflineAccessDataLayer.Extension;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -82,17 +82,17 @@ namespace OfflineAccessDataLayer.Handler
                 return;
             }
 
-            // The reminder cut-off is computed once, on first use, and reused for later groups, so
-            // all groups compare against the same instant.
-            DateTime? expireSoonDate = null;
+            // The reminder cut-off is computed once, before the groups, so all groups compare
+            // against the same instant.
+            DateTime? expireSoonDate = DateTime.UtcNow.AddHours(repository.Sync.ExpireReminder);
             //Filtere den Expression und alle Gruppen
             foreach (ListFilterGroupValidState group in listFilterGroupValidState)
             {
                 //Füllt den Prädikat für diese Gruppe
                 Expression<Func<T, bool>> predicateGroup = FillPredicateGroupFromList<T, ListFilterGroupValidState, ListFilterObjectValidState>(group, group.ValidStateFilters.Where(x => x.FilterActive == true).ToList(), group.ValidStateFilters.Where(x => x.FilterActive == null).ToList(),
                     validState => (x =>
-                        x.ValidityPeriod == ValidityPeriodEnum.Valid && (x.ExpireDateValidToCalc == null || x.ExpireDateValidToCalc > DateTime.UtcNow) ||
-                        validState.UseReminderTime && x.ValidityPeriod == ValidityPeriodEnum.Valid && (x.ExpireDateValidToCalc == null || x.ExpireDateValidToCalc < (expireSoonDate ?? (expireSoonDate = DateTime.UtcNow.AddHours(repository.Sync.ExpireReminder)))) ||
+                        x.ValidityPeriod == ValidityPeriodEnum.Valid && (x.ValidTimeStampUtc == null || x.ValidTimeStampUtc > DateTime.UtcNow) ||
+                        validState.UseReminderTime && x.ValidityPeriod == ValidityPeriodEnum.Valid && (x.ValidTimeStampUtc == null || x.ValidTimeStampUtc < expireSoonDate) ||
                         x.ValidityPeriod == ValidityPeriodEnum.Archive
                     )
                 );
@@ -156,15 +156,15 @@ namespace OfflineAccessDataLayer.Handler
         }
 
         #region GetDataFilter For Group
-        public static Expression<Func<MtoOrganisationUnitGroup, bool>> GetAdditionalExpressionForGroup(ListFilter filter, Guid legitimateId)
+        public static Expression<Func<JalrotorOrganisationUnitGroup, bool>> GetAdditionalExpressionForGroup(ListFilter filter, Guid legitimateId)
         {
-            Expression<Func<MtoOrganisationUnitGroup, bool>> expression = x => true;
+            Expression<Func<JalrotorOrganisationUnitGroup, bool>> expression = x => true;
 
             FillAdditionalExpressionForGroup(filter, ref expression, legitimateId);
             return expression;
         }
 
-        public static void FillAdditionalExpressionForGroup(ListFilter filter, ref Expression<Func<MtoOrganisationUnitGroup, bool>> expression, Guid legitimateId)
+        public static void FillAdditionalExpressionForGroup(ListFilter filter, ref Expression<Func<JalrotorOrganisationUnitGroup, bool>> expression, Guid legitimateId)
         {
             FillGroupContentExpressionForGroup(filter, ref expression, legitimateId);
         }
@@ -174,12 +174,12 @@ namespace OfflineAccessDataLayer.Handler
         /// <param name="filter">Filter welche die Gruppen enthält</param>
         /// <param name="expression">Prädikat welcher befüllt wird</param>
         /// <param name="legitimateId">Legitimate Id des zu suchenden Container.</param>
-        public static void FillGroupContentExpressionForGroup(ListFilter filter, ref Expression<Func<MtoOrganisationUnitGroup, bool>> expression, Guid legitimateId)
+        public static void FillGroupContentExpressionForGroup(ListFilter filter, ref Expression<Func<JalrotorOrganisationUnitGroup, bool>> expression, Guid legitimateId)
         {
-            FillGroupContentExpression<MtoOrganisationUnitGroup>(filter, ref expression, legitimateId, (i => ContentSearchExpressionForGroup(i.Search, i.ExactSearch)));
+            FillGroupContentExpression<JalrotorOrganisationUnitGroup>(filter, ref expression, legitimateId, (i => ContentSearchExpressionForGroup(i.Search, i.ExactSearch)));
         }
 
-        public static Expression<Func<MtoOrganisationUnitGroup, bool>> ContentSearchExpressionForGroup(string search, bool exactSearch)
+        public static Expression<Func<JalrotorOrganisationUnitGroup, bool>> ContentSearchExpressionForGroup(string search, bool exactSearch)
         {
             string lowerSearch = search?.ToLower();
 
@@ -341,20 +341,20 @@ namespace OfflineAccessDataLayer.Handler
                 // false, so combining active forms starts from the neutral value.
                 Expression<Func<T, bool>> predicateForm = PredicateBuilder.New<T>(group.AndLinkedGroup).DefaultExpression;
 
-                List<Guid> active = group.FormFilters.Where(x => x.FilterActive == true).Select(x => x.FormId).ToList();
-                List<Guid> inactive = group.FormFilters.Where(x => x.FilterActive == null).Select(x => x.FormId).ToList();
+                List<Guid> active = group.FormFilters.Where(x => x.FilterActive == true).Select(x => x.Form.Id).ToList();
+                List<Guid> inactive = group.FormFilters.Where(x => x.FilterActive == null).Select(x => x.Form.Id).ToList();
 
                 if (group.AndLinkedGroup)
                 {
-                    active.ForEach(value => predicateForm = predicateForm.And(x => x.FormId == value));
-                    inactive.ForEach(value => predicateForm = predicateForm.And(x => x.FormId != value));
+                    active.ForEach(value => predicateForm = predicateForm.And(x => x.BaseContainerId == value));
+                    inactive.ForEach(value => predicateForm = predicateForm.And(x => x.BaseContainerId != value));
                 }
                 else
                 {
                     // In an Or-linked group any active form may match, but inactive forms are
                     // still excluded with And regardless of the link type.
-                    active.ForEach(value => predicateForm = predicateForm.Or(x => x.FormId == value));
-                    inactive.ForEach(value => predicateForm = predicateForm.And(x => x.FormId != value));
+                    active.ForEach(value => predicateForm = predicateForm.Or(x => x.BaseContainerId == value));
+                    inactive.ForEach(value => predicateForm = predicateForm.And(x => x.BaseContainerId != value));
                 }
 
                 expression = expression.And(predicateForm.Expand());
@@ -381,7 +381,7 @@ namespace OfflineAccessDataLayer.Handler
             foreach (ListFilterGroupCredentialCheckResult group in filter.FilterGroups.OfType<ListFilterGroupCredentialCheckResult>())
             {
                 Expression<Func<T, bool>> predicateGroup = FillPredicateGroupFromList<T, ListFilterGroupCredentialCheckResult, ListFilterObjectCredentialCheckResult>(group, group.CredentialCheckResults.Where(x => x.FilterActive == true).ToList(), group.CredentialCheckResults.Where(x => x.FilterActive == null).ToList(), filterObj =>
-                    (x => ((MtoContainerCredential)x).MtoCredentialCheckResult.HasFlag(filterObj.CredentialCheckResult))
+                    (x => ((MtoContainerCredential)(object)x).MtoCredentialCheckResult.HasFlag(filterObj.CredentialCheckResult))
                 );
                 expression = expression.And(predicateGroup.Expand());
             }

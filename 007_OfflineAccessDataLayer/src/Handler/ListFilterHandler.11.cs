@@ -5,6 +5,7 @@ using OfflineAccessDataLayer.Database;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 using LinqKit;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -17,7 +18,7 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static Expression<Func<T, bool>> FilterContainer<T>(ListFilterObjectDiscoveredAccountSourceResetImportance filterObj) where T : MtoData
         {
-            return x => (int)(x as MtoDiscoveredAccountSource).ResetImportance == (int)filterObj.ResetImportance;
+            return x => (int)(x as JalrotorDiscoveredAccountSource).ResetImportance == (int)filterObj.ResetImportance;
         }
 
 
@@ -25,17 +26,17 @@ namespace OfflineAccessDataLayer.Handler
         {
             // Compares "has a container" with the flag, so false selects accounts not yet moved
             // into a container.
-            return x => (x as MtoDiscoveredAccountSource).ConnectedContainerId != null == filterObj.TransferedToContainer;
+            return x => (x as JalrotorDiscoveredAccountSource).ConnectedContainerId != null == filterObj.TransferedToContainer;
         }
 
         private static Expression<Func<T, bool>> FilterContainer<T>(ListFilterObjectDiscoveredAccountSourceTransferedToPasswordReset filterObj) where T : MtoData
         {
-            return x => (x as MtoDiscoveredAccountSource).ConnectedPasswordResetScriptId != null == filterObj.TransferedToPasswordReset;
+            return x => (x as JalrotorDiscoveredAccountSource).ConnectedPasswordResetScriptId != null == filterObj.TransferedToPasswordReset;
         }
 
         private static Expression<Func<T, bool>> FilterContainer<T>(ListFilterObjectDiscoveredAccountSourceResetable filterObj) where T : MtoData
         {
-            return x => (x as MtoDiscoveredAccountSource).IsResetable == filterObj.Resetable;
+            return x => (x as JalrotorDiscoveredAccountSource).IsResetable == filterObj.Resetable;
         }
 
         private static Expression<Func<T, bool>> FilterContainer<T>(ListFilterObjectDiscoveredAccountSourceTask filterObj) where T : MtoData
@@ -43,7 +44,12 @@ namespace OfflineAccessDataLayer.Handler
             // A null TaskId accepts any account with at least one parent binding, so accounts
             // without bindings are still excluded. Otherwise a binding with parent type 12 must
             // point at the task.
-            return x => (x as MtoDiscoveredAccountSource).ParentDataBindings.Any(y => filterObj.TaskId == null || (((int)y.ParentDataType == 12) && (y.ParentDataId == filterObj.TaskId)));
+            return x => (x as JalrotorDiscoveredAccountSource).ParentDataBindings.Any(y => filterObj.TaskId == null || (((int)y.ParentDataType == 12) && (y.ParentDataId == filterObj.TaskId)));
+        }
+
+        private static Expression<Func<T, bool>> FilterContainer<T>(ListFilterObjectDiscoveredAccountSourceTypes filterObj) where T : MtoData
+        {
+            return x => (int)(x as JalrotorDiscoveredAccountSource).DiscoveredType == (int)filterObj.DiscoveredType;
         }
 
         private static Expression<Func<T, bool>> FilterContainer<T>(ListFilterObjectIds filterObj) where T : MtoData

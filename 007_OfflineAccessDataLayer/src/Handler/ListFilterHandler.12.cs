@@ -7,10 +7,11 @@ using System.Linq.Expressions;
 using LinqKit;
 using ObjectLibrary;
 using ObjectLibrary.Controller;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
-    public static class ListFilterHandler
+    public static partial class ListFilterHandler
     {
         #region "Expression Builders"
         #region "Object Type 2 Standard Access"
@@ -20,7 +21,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <summary>
         /// Filter all containerRecords with Access
         /// </summary>
-        public static Expression<Func<T, bool>> IsContainerAccess<T>(ListFilterObjectCredentialCheckResult filterObj) where T : JalrotorContainer
+        public static Expression<Func<T, bool>> IsContainerAccess<T>(ListFilterObjectCredentialCheckResult filterObj) where T : MtoContainer
         {
             // A record with no credential check counts as a match only when the requested result
             // has the numeric value 2. Otherwise the record's own result value must equal the
@@ -39,7 +40,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <summary>
         /// Logbook filter
         /// </summary>
-        public static Expression<Func<T, bool>> FilterDataWithGroupLogbook<T>(JalrotorGroup filterGroup) where T : JalrotorData
+        public static Expression<Func<T, bool>> FilterDataWithGroupLogbook<T>(JalrotorGroup filterGroup) where T : MtoData
         {
             Expression<Func<T, bool>> finalExpression = null;
 
@@ -96,7 +97,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <summary>
         /// OU Filter
         /// </summary>
-        public static Expression<Func<T, bool>> FilterDataWithGroupOrganisationUnit<T>(JalrotorGroup filterGroup) where T : JalrotorData
+        public static Expression<Func<T, bool>> FilterDataWithGroupOrganisationUnit<T>(JalrotorGroup filterGroup) where T : MtoData
         {
             Expression<Func<T, bool>> finalExpression = null;
 
@@ -147,9 +148,9 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         /// <param name="filterGroup"></param>
         /// <param name="legitimateId"></param>
-        public static Expression<Func<T, bool>> FilterDataWithGroupRight<T>(JalrotorGroup filterGroup, Guid? legitimateId) where T : JalrotorData
+        public static Expression<Func<T, bool>> FilterDataWithGroupRight<T>(JalrotorGroup filterGroup, Guid? legitimateId) where T : MtoData
         {
-            Expression<Func<JalrotorDataRight, bool>> rightExpression = null;
+            Expression<Func<MtoDataRight, bool>> rightExpression = null;
 
             // Without a legitimate id no right row can match, so an active right filter then
             // excludes every record.
@@ -190,7 +191,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <summary>
         /// Tag Filter with AND - OR structure
         /// </summary>
-        public static Expression<Func<T, bool>> FilterDataWithGroupTag<T>(JalrotorGroup filterGroup) where T : JalrotorData
+        public static Expression<Func<T, bool>> FilterDataWithGroupTag<T>(JalrotorGroup filterGroup) where T : MtoData
         {
             // The predicate starts as true, so an And keeps the neutral start. Any Or added to it
             // makes the whole predicate true, whatever came before.
@@ -241,7 +242,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <summary>
         /// 'HasTag' filter
         /// </summary>
-        public static Expression<Func<T, bool>> FilterHasTag<T>(JalrotorGroup filterGroup) where T : JalrotorData
+        public static Expression<Func<T, bool>> FilterHasTag<T>(JalrotorGroup filterGroup) where T : MtoData
         {
             Expression<Func<T, bool>> predicateHasTag = t => true;
 

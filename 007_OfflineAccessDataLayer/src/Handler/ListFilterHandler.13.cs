@@ -15,7 +15,7 @@ namespace OfflineAccessDataLayer.Handler
     /// Extension methods that narrow record queries. Each one adds Where clauses and returns the
     /// result wrapped with AsExpandable, so calls can be chained.
     /// </summary>
-    public static class ListFilterHandler
+    public static partial class ListFilterHandler
     {
 
         #region Logbooks

@@ -4,6 +4,7 @@ using OfflineAccessDataLayer.Filter;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -16,18 +17,18 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void ObjectHasLockAdd<T>(ref Expression<Func<T, bool>> predicateHasLock,
             ListFilterObjectHasLock filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.ObjectHasLockGlobal && !filterObj.ObjectHasLockPersonal)
             {
-                // The cast to JalrotorContainer means this clause is only meaningful when T holds
+                // The cast to MtoContainer means this clause is only meaningful when T holds
                 // containers. For other entity types the cast fails when the query is evaluated.
-                predicateHasLock = predicateHasLock.Or(d => ((JalrotorContainer)d).Items.Any(
+                predicateHasLock = predicateHasLock.Or(d => ((MtoContainer)d).Items.Any(
                     item => item.DataRights.Any(r => r.SecuredData)));
             }
             if (!filterObj.ObjectHasLockGlobal && filterObj.ObjectHasLockPersonal)
             {
-                predicateHasLock = predicateHasLock.Or(d => ((JalrotorContainer)d).Items.All(
+                predicateHasLock = predicateHasLock.Or(d => ((MtoContainer)d).Items.All(
                     item => item.DataRights.All(r => !r.SecuredData)));
             }
             if (filterObj.ObjectHasLockPersonal)

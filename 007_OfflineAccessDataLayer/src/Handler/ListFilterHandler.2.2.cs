@@ -4,6 +4,7 @@ using OfflineAccessDataLayer.Database.JalrotorEntity.DiscoveredAccounts;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Linq.Expressions;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -16,7 +17,7 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void DiscoveredAccountSourcesAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectDiscoveredAccountSourceTypes filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.SourceTypeActiveDirectory)
                 predicateType = predicateType.Or(c => c is JalrotorOeActiveDirectoryUser);
@@ -36,7 +37,7 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void DiscoveredAccountSourcesResetImportanceAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectDiscoveredAccountSourceResetImportance filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.Critical)
                 predicateType = predicateType.Or(c => ((JalrotorOeUser)c).ResetImportance == ResetImportance.Critical);
@@ -51,7 +52,7 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void DiscoveredAccountSourcesTransferedToContainerAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectDiscoveredAccountSourceTransferedToContainer filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.TransferedToContainerFalse)
                 predicateType = predicateType.Or(c => ((JalrotorOeUser)c).TransferedToContainer == false);
@@ -62,7 +63,7 @@ namespace OfflineAccessDataLayer.Handler
 
         private static void DiscoveredAccountSourcesTransferedToPasswordResetAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectDiscoveredAccountSourceTransferedToPasswordReset filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.TransferedToPasswordResetFalse)
                 predicateType = predicateType.Or(c => ((JalrotorOeUser)c).TransferedToPasswordReset == false);
@@ -76,7 +77,7 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void DiscoveredAccountSourcesResetableTypesAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectDiscoveredAccountSourceResetable filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.ResetableFalse)
                 predicateType = predicateType.Or(c => ((JalrotorOeUser)c).CanUnlock == false);
@@ -90,7 +91,7 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void DiscoveredAccountSourcesTaskTypesAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectDiscoveredAccountSourceTask filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.CreateAccountFalse)
                 predicateType = predicateType.Or(c => ((JalrotorOeUser)c).IsInRelevantTaskList == false);

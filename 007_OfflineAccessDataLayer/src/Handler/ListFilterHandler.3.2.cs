@@ -3,6 +3,7 @@ using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Linq.Expressions;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -16,28 +17,28 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void ApplicationTypesAddFilter<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectIds filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             foreach (var i in filterObj.IdTrueList)
             {
                 // The loop variable is captured per iteration, which C# 5 and later guarantee for
                 // foreach. Each clause therefore keeps its own id.
-                predicateType = predicateType.And(c => ((Database.JalrotorEntity.JalrotorApplicationType)((JalrotorApplication)c).ApplicationType) == i);
+                predicateType = predicateType.And(c => ((Database.JalrotorEntity.MtoApplicationType)((MtoApplication)c).ApplicationType) == i);
             }
 
             foreach (var i in filterObj.IdFalseList)
             {
-                predicateType = predicateType.And(c => ((Database.JalrotorEntity.JalrotorApplicationType)((JalrotorApplication)c).ApplicationType) != i);
+                predicateType = predicateType.And(c => ((Database.JalrotorEntity.MtoApplicationType)((MtoApplication)c).ApplicationType) != i);
             }
 
             foreach (var i in filterObj.IdOrTrueList)
             {
-                predicateType = predicateType.Or(c => ((Database.JalrotorEntity.JalrotorApplicationType)((JalrotorApplication)c).ApplicationType) == i);
+                predicateType = predicateType.Or(c => ((Database.JalrotorEntity.MtoApplicationType)((MtoApplication)c).ApplicationType) == i);
             }
 
             foreach (var i in filterObj.IdOrFalseList)
             {
-                predicateType = predicateType.Or(c => ((Database.JalrotorEntity.JalrotorApplicationType)((JalrotorApplication)c).ApplicationType) != i);
+                predicateType = predicateType.Or(c => ((Database.JalrotorEntity.MtoApplicationType)((MtoApplication)c).ApplicationType) != i);
             }
         }
 

@@ -10,7 +10,7 @@ namespace OfflineAccessDataLayer.Handler
     /// <summary>
     /// Extends a where clause
     /// </summary>
-    public static class ListFilterHandler
+    public static partial class ListFilterHandler
     {
         #region FillApplicationTypeExpression --->
         /// <summary>
@@ -58,18 +58,18 @@ namespace OfflineAccessDataLayer.Handler
                     // The cast through object compiles for any T and is valid at runtime because T
                     // is MtoApplication here.
                     appTypes.ForEach(t => typeExpression = typeExpression.And(g =>
-                        ((MtoApplication) (object) g).MtoApplicationType == t));
+                        ((MtoApplication) (object) g).ApplicationType == t));
                     
                     invertedAppTypes.ForEach(t => typeExpression = typeExpression.And(g =>
-                        ((MtoApplication) (object) g).MtoApplicationType != t));
+                        ((MtoApplication) (object) g).ApplicationType != t));
                 }
                 else
                 {
                     appTypes.ForEach(t => typeExpression = typeExpression.Or(g =>
-                        ((MtoApplication) (object) g).MtoApplicationType == t));
+                        ((MtoApplication) (object) g).ApplicationType == t));
                     
                     invertedAppTypes.ForEach(t => typeExpression = typeExpression.Or(g =>
-                        ((MtoApplication) (object) g).MtoApplicationType != t));
+                        ((MtoApplication) (object) g).ApplicationType != t));
                 }
                 
                 // Expand inlines the combined lambdas so Entity Framework can translate them.

@@ -3,6 +3,7 @@ using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Linq.Expressions;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -14,7 +15,7 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         private static void OrganisationUnitTypesAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectOrganisationUnitType filterObj)
-            where T : JalrotorData
+            where T : MtoData
         {
             if (filterObj.LogicalOrganisationUnits)
                 predicateType = predicateType.Or(c => c is JalrotorOuLogical);

@@ -94,22 +94,22 @@ namespace OfflineAccessDataLayer.Handler
                 {
                     activeFavouriteList.ForEach(t =>
                     {
-                        predicateTag = predicateTag.And(x => x.HtmlData.Any(h => h.UserId==userId && h.Tags.Any(ti => ti.TagId == sysTagFavorite.Id)));
+                        predicateTag = predicateTag.And(x => x.DataTags.Any(h => h.OrganisationUnitId == userId && h.TagId == sysTagFavorite.Id));
                     });
                     unrelevantFavouriteList.ForEach(t =>
                     {
-                        predicateTag = predicateTag.And(x => x.HtmlData.Any(h => h.UserId == userId && h.Tags.Any(ti => ti.TagId == sysTagFavorite.Id)));
+                        predicateTag = predicateTag.And(x => x.DataTags.Any(h => h.OrganisationUnitId == userId && h.TagId == sysTagFavorite.Id));
                     });
                 }
                 else
                 {
                     activeFavouriteList.ForEach(t =>
                     {
-                        predicateTag = predicateTag.Or(x => x.HtmlData.Any(h => h.UserId == userId && h.Tags.Any(ti => ti.TagId == sysTagFavorite.Id)));
+                        predicateTag = predicateTag.Or(x => x.DataTags.Any(h => h.OrganisationUnitId == userId && h.TagId == sysTagFavorite.Id));
                     });
                     unrelevantFavouriteList.ForEach(t =>
                     {
-                        predicateTag = predicateTag.Or(x => x.HtmlData.Any(h => h.UserId == userId && h.Tags.Any(ti => ti.TagId == sysTagFavorite.Id)));
+                        predicateTag = predicateTag.Or(x => x.DataTags.Any(h => h.OrganisationUnitId == userId && h.TagId == sysTagFavorite.Id));
                     });
                 }
                 // Expand inlines the combined sub-expressions so Entity Framework Core can

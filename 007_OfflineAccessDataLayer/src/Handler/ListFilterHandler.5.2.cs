@@ -3,6 +3,7 @@ using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Linq.Expressions;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -15,7 +16,7 @@ namespace OfflineAccessDataLayer.Handler
         private static void ValidStatesAdd<T>(ref Expression<Func<T, bool>> predicateType,
             ListFilterObjectValidState filterObj,
             DateTime? expireSoonDate)
-            where T : JalrotorData
+            where T : MtoData
         {
             // A null ValidTo counts as never expiring. An entry expiring exactly now satisfies
             // both Relevant and Expire.

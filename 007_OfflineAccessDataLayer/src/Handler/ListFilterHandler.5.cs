@@ -7,7 +7,7 @@ using OfflineAccessDataLayer.Filter;
 
 namespace OfflineAccessDataLayer.Handler
 {
-    public static class ListFilterHandler
+    public static partial class ListFilterHandler
     {
         public static void FillGroupLogbookExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : MtoData
         {

@@ -1,11 +1,7 @@
 using OfflineAccessDataLayer.Database.MtoEntity;
-using OfflineAccessDataLayer.Database.MtoEntity.MtoEntities;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Filter;
 using OfflineAccessDataLayer.Manager;
-using OfflineAccessDataLayer.Statement;
-using OfflineAccessDataLayer.Utilities;
-using Z.EntityFramework.Extensions;
 using LinqKit;
 using System;
 using System.Collections.Generic;
@@ -33,7 +29,7 @@ namespace OfflineAccessDataLayer.Handler
             IEnumerable<ListFilterGroupOrganisationUnit> filterGroupOus = filter.FilterGroups.OfType<ListFilterGroupOrganisationUnit>();
             OrganisationManager orgManager = new OrganisationManager(repository, userContext);
 
-            foreach (ListFilterGroupOrganisationUnit ousFilter in filterGroupOus.Where(f => f.DataType == ClientFilterGroups.CostCentre.ToString() || f.DataType == ClientFilterGroups.EntityRole.ToString()))
+            foreach (ListFilterGroupOrganisationUnit ousFilter in filterGroupOus)
             {
                 List<Guid> parents = new List<Guid> {ousFilter.OrganisationUnitFilter.SelectedOrganisationUnitId.GetValueOrDefault()};
 

@@ -5,9 +5,9 @@ using LinqKit;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Filter;
-using OfflineAccessDataLayer.Helper;
 using OfflineAccessDataLayer.Manager;
 using OfflineAccessDataLayer.UserContext;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -22,7 +22,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         /// <param name="filter">The filter.</param>
         /// <param name="expression">The expression.</param>
-        public static void FillGroupSealExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : JalrotorData
+        public static void FillGroupSealExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : MtoData
         {
             // FilterActive is tri-state for every option in this class: true means include, null
             // means exclude, and false means the option is ignored.
@@ -87,7 +87,7 @@ namespace OfflineAccessDataLayer.Handler
         /// Builds one predicate per tag group that has at least one active option and ANDs each
         /// onto expression. It returns without changes when there are no groups.
         /// </summary>
-        public static void FillGroupTagExpression<T>(ListFilter filter, UserContext.UserContext userContext, Repository repository, ref Expression<Func<T, bool>> expression ) where T : JalrotorData
+        public static void FillGroupTagExpression<T>(ListFilter filter, UserContext.UserContext userContext, Repository repository, ref Expression<Func<T, bool>> expression ) where T : MtoData
         {
             if (filter?.FilterGroups == null || filter.FilterGroups.Count == 0) return;
 
@@ -118,12 +118,12 @@ namespace OfflineAccessDataLayer.Handler
                             {
                                 // Each lambda captures its own i, so every term keeps its own tag
                                 // value when the query runs later.
-                                Expression<Func<T, bool>> predicateIncludeTag = t => t.Tags.Contains(i.Tag);
+                                Expression<Func<T, bool>> predicateIncludeTag = t => t.DataTags.Any(d => d.TagId == i.Tag.Id);
                                 predicateTag = predicateTag.And(predicateIncludeTag);
                             });
                             excludeFilters.ForEach(i =>
                             {
-                                Expression<Func<T, bool>> predicateExcludeTag = t => !t.Tags.Contains(i.Tag);
+                                Expression<Func<T, bool>> predicateExcludeTag = t => !t.DataTags.Any(d => d.TagId == i.Tag.Id);
                                 predicateTag = predicateTag.And(predicateExcludeTag);
                             });
                         }
@@ -131,12 +131,12 @@ namespace OfflineAccessDataLayer.Handler
                         {
                             includeFilters.ForEach(i =>
                             {
-                                Expression<Func<T, bool>> predicateIncludeTag = t => t.Tags.Contains(i.Tag);
+                                Expression<Func<T, bool>> predicateIncludeTag = t => t.DataTags.Any(d => d.TagId == i.Tag.Id);
                                 predicateTag = predicateTag.Or(predicateIncludeTag);
                             });
                             excludeFilters.ForEach(i =>
                             {
-                                Expression<Func<T, bool>> predicateExcludeTag = t => !t.Tags.Contains(i.Tag);
+                                Expression<Func<T, bool>> predicateExcludeTag = t => !t.DataTags.Any(d => d.TagId == i.Tag.Id);
                                 predicateTag = predicateTag.Or(predicateExcludeTag);
                             });
                         }
@@ -152,7 +152,7 @@ namespace OfflineAccessDataLayer.Handler
         /// Builds one predicate per has-tag group that has at least one active option and ANDs each
         /// onto expression. Options with FilterActive set to false are ignored.
         /// </summary>
-        public static void FillGroupHasTagExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : JalrotorData
+        public static void FillGroupHasTagExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : MtoData
         {
             if (filter?.FilterGroups == null || filter.FilterGroups.Count == 0) return;
 
@@ -164,20 +164,19 @@ namespace OfflineAccessDataLayer.Handler
                 // excludes, such as "not X" or "not Y", reduces to "lacks X or lacks Y".
                 Expression<Func<T, bool>> predicateHasTag =
                     PredicateBuilder.New<T>((bool) filterGroup.AndLinkedGroup).DefaultExpression;
-                // Unlike the tag filter, a null HasTag is not skipped and becomes a Contains(null)
-                // term.
+                // Each item compares "has any tag" with its HasTag value.
                 var includeFilters = filterGroup.HasTagItems.Where(c => c.FilterActive != null && (bool)c.FilterActive).ToList();
                 var excludeFilters = filterGroup.HasTagItems.Where(c => c.FilterActive == null).ToList();
                 if (filterGroup.AndLinkedGroup)
                 {
                     includeFilters.ForEach(i =>
                     {
-                        Expression<Func<T, bool>> predicateIncludeHasTag = t => t.HasTags.Contains(i.HasTag);
+                        Expression<Func<T, bool>> predicateIncludeHasTag = t => t.DataTags.Any() == i.HasTag;
                         predicateHasTag = predicateHasTag.And(predicateIncludeHasTag);
                     });
                     excludeFilters.ForEach(i =>
                     {
-                        Expression<Func<T, bool>> predicateExcludeHasTag = t => !t.HasTags.Contains(i.HasTag);
+                        Expression<Func<T, bool>> predicateExcludeHasTag = t => t.DataTags.Any() != i.HasTag;
                         predicateHasTag = predicateHasTag.And(predicateExcludeHasTag);
                     });
                 }
@@ -185,12 +184,12 @@ namespace OfflineAccessDataLayer.Handler
                 {
                     includeFilters.ForEach(i =>
                     {
-                        Expression<Func<T, bool>> predicateIncludeHasTag = t => t.HasTags.Contains(i.HasTag);
+                        Expression<Func<T, bool>> predicateIncludeHasTag = t => t.DataTags.Any() == i.HasTag;
                         predicateHasTag = predicateHasTag.Or(predicateIncludeHasTag);
                     });
                     excludeFilters.ForEach(i =>
                     {
-                        Expression<Func<T, bool>> predicateExcludeHasTag = t => !t.HasTags.Contains(i.HasTag);
+                        Expression<Func<T, bool>> predicateExcludeHasTag = t => t.DataTags.Any() != i.HasTag;
                         predicateHasTag = predicateHasTag.Or(predicateExcludeHasTag);
                     });
                 }
@@ -207,7 +206,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         /// <param name="filter">The filter.</param>
         /// <param name="expression">The expression.</param>
-        public static void FillLogbookDataTypeExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : JalrotorLogbook
+        public static void FillLogbookDataTypeExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : MtoLogbook
         {
             // Expression is left untouched when the filter, its group list or every active option
             // is missing.
@@ -266,7 +265,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         /// <param name="filter">The filter.</param>
         /// <param name="expression">The expression.</param>
-        public static void FillLogbookEventExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : JalrotorLogbook
+        public static void FillLogbookEventExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : MtoLogbook
         {
             // The same tri-state rules apply to logbook events: true includes, null excludes, and
             // false is ignored.
@@ -321,7 +320,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         /// <param name="filter">The filter.</param>
         /// <param name="expression">The expression.</param>
-        public static void FillTriggerDataTypeExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : JalrotorNotifyTriggerAlert
+        public static void FillTriggerDataTypeExpression<T>(ListFilter filter, ref Expression<Func<T, bool>> expression) where T : MtoNotifyTriggerAlert
         {
             // This reads the same ListFilterGroupDataObject groups as
             // FillLogbookDataTypeExpression, but applies them to trigger alerts instead of logbook

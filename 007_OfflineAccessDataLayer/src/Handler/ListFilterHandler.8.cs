@@ -13,7 +13,7 @@ namespace OfflineAccessDataLayer.Handler
     /// expression. Groups are therefore always joined with AND, and AndLinkedGroup only chooses how
     /// entries inside a single group are joined.
     /// </summary>
-    public static class ListFilterHandler
+    public static partial class ListFilterHandler
     {
         /// <summary>
         /// FillTriggerExpression
@@ -129,15 +129,15 @@ namespace OfflineAccessDataLayer.Handler
 
                     if (filterGroup.AndLinkedGroup)
                     {
-                        includes.ForEach(i => predicateDeactivated = predicateDeactivated.And(t => t.Deactivated == true));
-                        // "!= true" matches items whose Deactivated is false, and also null if the
-                        // column allows null.
-                        excludes.ForEach(i => predicateDeactivated = predicateDeactivated.And(t => t.Deactivated != true));
+                        includes.ForEach(i => predicateDeactivated = predicateDeactivated.And(t => t.ValidTimeStampUtc < DateTime.UtcNow));
+                        // A record is deactivated once its validity has ended; no end of validity
+                        // counts as active.
+                        excludes.ForEach(i => predicateDeactivated = predicateDeactivated.And(t => !(t.ValidTimeStampUtc < DateTime.UtcNow)));
                     }
                     else
                     {
-                        includes.ForEach(i => predicateDeactivated = predicateDeactivated.Or(t => t.Deactivated == true));
-                        excludes.ForEach(i => predicateDeactivated = predicateDeactivated.Or(t => t.Deactivated != true));
+                        includes.ForEach(i => predicateDeactivated = predicateDeactivated.Or(t => t.ValidTimeStampUtc < DateTime.UtcNow));
+                        excludes.ForEach(i => predicateDeactivated = predicateDeactivated.Or(t => !(t.ValidTimeStampUtc < DateTime.UtcNow)));
                     }
                 }
 

@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using LinqKit;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Filter;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Handler
 {
@@ -97,7 +98,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         public static void FillGroupAccountSourceTransferedToContainer<T>(ListFilter filter,
             ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -130,7 +131,7 @@ namespace OfflineAccessDataLayer.Handler
                         .Where(x => x.FilterActive.GetValueOrDefault()).ToList(),
                     filterGroup.TransferedToContainerFilters
                         .Where(x => x.FilterActive == null).ToList(),
-                    filterObject => { return LogbookFieldExpByListFilterObject(filterObject); });
+                    filterObject => { return FilterContainer<T>(filterObject); });
 
 
                 // Expand inlines the LinqKit invocations in the group predicate so Entity
@@ -148,7 +149,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         public static void FillGroupAccountSourceTransferedToPasswordReset<T>(ListFilter filter,
             ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -175,7 +176,7 @@ namespace OfflineAccessDataLayer.Handler
                         .Where(x => x.FilterActive.GetValueOrDefault()).ToList(),
                     filterGroup.TransferedToPasswordResetFilters
                         .Where(x => x.FilterActive == null).ToList(),
-                    filterObject => { return LogbookFieldExpByListFilterObject(filterObject); });
+                    filterObject => { return FilterContainer<T>(filterObject); });
 
 
                 // Expanded before combining so the query provider gets a plain expression tree;
@@ -192,7 +193,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         public static void FillGroupAccountSourceResetable<T>(ListFilter filter,
             ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -217,7 +218,7 @@ namespace OfflineAccessDataLayer.Handler
                         filterGroup, filterGroup.ResetableFilters.Where(x => x.FilterActive.GetValueOrDefault())
                             .ToList(),
                         filterGroup.ResetableFilters.Where(x => x.FilterActive == null).ToList(),
-                        filterObject => { return LogbookFieldExpByListFilterObject(filterObject); });
+                        filterObject => { return FilterContainer<T>(filterObject); });
 
 
                 // Expanded so Entity Framework Core can translate the tree, then ANDed with the
@@ -234,7 +235,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         public static void FillGroupAccountSourceTask<T>(ListFilter filter,
             ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -256,7 +257,7 @@ namespace OfflineAccessDataLayer.Handler
                         ListFilterObjectDiscoveredAccountSourceTask>(
                         filterGroup, filterGroup.TaskFilter.Where(x => x.FilterActive.GetValueOrDefault()).ToList(),
                         filterGroup.TaskFilter.Where(x => x.TaskId == null).ToList(),
-                        filterObject => { return LogbookFieldExpByListFilterObject(filterObject); });
+                        filterObject => { return FilterContainer<T>(filterObject); });
 
 
                 // Each task group is ANDed in, so several task groups must all match.
@@ -271,7 +272,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <param name="expression"></param>
         /// <typeparam name="T"></typeparam>
         public static void FillOrganisationUnitType<T>(ListFilter filter, ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -280,9 +281,9 @@ namespace OfflineAccessDataLayer.Handler
             }
 
             // abort when no organisation unit query
-            if (typeof(JalrotorOrganisationUnitUser).IsAssignableFrom(typeof(T)) == false)
+            if (typeof(MtoOrganisationUnitUser).IsAssignableFrom(typeof(T)) == false)
             {
-                // Only types assignable to JalrotorOrganisationUnitUser get this predicate; other
+                // Only types assignable to MtoOrganisationUnitUser get this predicate; other
                 // list types pass through untouched.
                 return;
             }
@@ -298,7 +299,7 @@ namespace OfflineAccessDataLayer.Handler
                         filterGroup.TypeFilters.Where(x => x.FilterActive == null).ToList(),
                         filterObject =>
                         {
-                            return LogbookFieldExpByListFilterObject(filterObject);
+                            return FilterContainer<T>(filterObject);
                         });
 
 
@@ -315,7 +316,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         public static void FillGroupAccountSourceResetImportance<T>(ListFilter filter,
             ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -340,7 +341,7 @@ namespace OfflineAccessDataLayer.Handler
                         filterGroup,
                         filterGroup.ResetImportanceFilters.Where(x => x.FilterActive.GetValueOrDefault()).ToList(),
                         filterGroup.ResetImportanceFilters.Where(x => x.FilterActive == null).ToList(),
-                        filterObject => { return LogbookFieldExpByListFilterObject(filterObject); });
+                        filterObject => { return FilterContainer<T>(filterObject); });
 
 
                 // Each reset importance group narrows the container query further.
@@ -356,7 +357,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <typeparam name="T"></typeparam>
         public static void FillGroupAccountSourceTypeExpression<T>(ListFilter filter,
             ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -381,7 +382,7 @@ namespace OfflineAccessDataLayer.Handler
                         filterGroup, filterGroup.DiscoveredTypeFilters
                             .Where(x => x.FilterActive.GetValueOrDefault()).ToList(),
                         filterGroup.DiscoveredTypeFilters.Where(x => x.FilterActive == null).ToList(),
-                        filterObject => { return LogbookFieldExpByListFilterObject(filterObject); });
+                        filterObject => { return FilterContainer<T>(filterObject); });
 
 
                 // Expanded and ANDed; several type groups must all be satisfied.
@@ -396,7 +397,7 @@ namespace OfflineAccessDataLayer.Handler
         /// <param name="expression"></param>
         /// <typeparam name="T"></typeparam>
         public static void FillGroupIds<T>(ListFilter filter, ref Expression<System.Func<T, bool>> expression)
-            where T : JalrotorData
+            where T : MtoData
         {
             // nothing to check for?
             if (filter.FilterGroups == null || filter.FilterGroups.Count == 0)
@@ -405,7 +406,7 @@ namespace OfflineAccessDataLayer.Handler
             }
 
             // abort when no id query
-            if (typeof(JalrotorData).IsAssignableFrom(typeof(T)) == false)
+            if (typeof(MtoData).IsAssignableFrom(typeof(T)) == false)
             {
                 return;
             }
@@ -421,13 +422,13 @@ namespace OfflineAccessDataLayer.Handler
             // cycle through groups to search for
             foreach (var filterGroup in idGroups)
             {
-                // Id groups build their predicate from ObjectIdExpByListFilterObject, while the
-                // other groups here use LogbookFieldExpByListFilterObject.
+                // Id groups build their predicate from the Ids overload of FilterContainer, while
+                // the other groups here use the overload of their own filter object.
                 var filterExpression = FillPredicateGroupFromList<T, ListFilterGroupIds, ListFilterObjectIds>(
                     filterGroup,
                     filterGroup.IdFilters.Where(x => x.FilterActive.GetValueOrDefault() == true).ToList(),
                     filterGroup.IdFilters.Where(x => x.FilterActive == null).ToList(),
-                    ObjectIdExpByListFilterObject);
+                    FilterContainer<T>);
 
                 // Several id groups are ANDed, so a record must satisfy every group to remain in
                 // the list.

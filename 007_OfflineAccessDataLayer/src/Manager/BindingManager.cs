@@ -9,6 +9,7 @@ using System;
 
 using System.Collections.Generic;
 using System.Linq;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using JalrotorContext = OfflineAccessDataLayer.UserContext.UserContext;
 
 namespace OfflineAccessDataLayer.Manager
@@ -29,7 +30,7 @@ namespace OfflineAccessDataLayer.Manager
         /// <param name="dataId">Id of the data to which the organisation unit should be bind. </param>
         /// <param name="dataType">Typename of the data to which the organisation unit should be bind.</param>
         /// <param name="organisationUnitId">Id of the organisation unit to be added.</param>
-        public void AddOrganisationUnitDataBinding(Guid dataId, JalrotorEntityObjectType dataType, Guid organisationUnitId)
+        public void AddOrganisationUnitDataBinding(Guid dataId, MtoEntityObjectType dataType, Guid organisationUnitId)
         {
 
             // Groups are searched before users, so an id present in both tables binds as the
@@ -38,7 +39,7 @@ namespace OfflineAccessDataLayer.Manager
 
             if (organisationUnit == null)
             {
-                organisationUnit = DataRepository.GetSingleOrDefault<JalrotorOrganisationUnitUser>(u => u.Id == organisationUnitId);
+                organisationUnit = DataRepository.GetSingleOrDefault<MtoOrganisationUnitUser>(u => u.Id == organisationUnitId);
             }
 
             // An unknown id returns silently: no binding is created and no exception is thrown, so
@@ -55,23 +56,36 @@ namespace OfflineAccessDataLayer.Manager
         }
 
         /// <summary>
+        /// Binds the data to the parent like AddDataBindingNoRightCheck, after checking that the current user may move
+        /// the data (InsufficientRightsException otherwise).
+        /// </summary>
+        public void AddDataBinding(Guid dataId, MtoEntityObjectType dataType, Guid parentId, MtoEntityObjectType parentType)
+        {
+            using (var rightManager = RightManager)
+            {
+                rightManager.VerifyObjectRight(dataId, Rights.RightMove);
+            }
+            AddDataBindingNoRightCheck(dataId, dataType, parentId, parentType);
+        }
+
+        /// <summary>
         /// Creates data binding between a specified data entity with specified id and specified data entity with specified id.
         /// </summary>
         /// <param name="dataId">Id of the data to which the data with the given id should be bound.</param>
         /// <param name="dataType">Type of the data entity with Id dataId.</param>
         /// <param name="parentId">Id of the data entity to which the entity with Id dataId should be bind.</param>
         /// <param name="parentType">Type of the data entity with id parentId.</param>
-        public void AddDataBindingNoRightCheck(System.Guid dataId, JalrotorEntityObjectType dataType, System.Guid parentId, JalrotorEntityObjectType parentType)
+        public void AddDataBindingNoRightCheck(System.Guid dataId, MtoEntityObjectType dataType, System.Guid parentId, MtoEntityObjectType parentType)
         {
             // Nothing here looks for an existing binding, so calling twice with the same pair adds
             // a second one.
-            var binding = new JalrotorDataBinding()
+            var binding = new MtoDataBinding()
             {
                 DataId = dataId,
                 DataType = dataType,
                 ParentDataId = parentId,
                 ParentDataType = parentType,
-                EntityState = JalrotorEntityState.Added
+                EntityState = MtoEntityState.Added
             };
             this.DataRepository.Add(binding);
         }
@@ -81,11 +95,11 @@ namespace OfflineAccessDataLayer.Manager
         /// </summary>
         /// <param name="dataId">Id to which the method searches for bindings. (Any binding is returned where <paramref name="dataId"/> matches the Data property)</param>
         /// <returns></returns>
-        public List<JalrotorDataBinding> GetParentBindingsByDataId(Guid dataId)
+        public List<MtoDataBinding> GetParentBindingsByDataId(Guid dataId)
         {
             // Only this getter loads ParentData. Results from the others have that navigation
             // unloaded.
-            List<JalrotorDataBinding> bindings = this.DataRepository.Get<JalrotorDataBinding>(b => b.DataId == dataId, NavigationProperties<JalrotorDataBinding>.With(b => b.ParentData));
+            List<MtoDataBinding> bindings = this.DataRepository.Get<MtoDataBinding>(b => b.DataId == dataId, NavigationProperties<MtoDataBinding>.With(b => b.ParentData));
 
             return bindings;
         }
@@ -96,10 +110,10 @@ namespace OfflineAccessDataLayer.Manager
         /// <param name="dataId">Id of the data.</param>
         /// <param name="parentType">Parent type of the data.</param>
         /// <returns></returns>
-        public IEnumerable<JalrotorDataBinding> GetDataBindingByData(Guid dataId, JalrotorEntityObjectType? parentType = null)
+        public IEnumerable<MtoDataBinding> GetDataBindingByData(Guid dataId, MtoEntityObjectType? parentType = null)
         {
             // A null parentType disables the type filter and returns every binding of the data.
-            return this.DataRepository.GetList<JalrotorDataBinding>(b => b.DataId == dataId && (parentType == null || b.ParentDataType == parentType));
+            return this.DataRepository.GetList<MtoDataBinding>(b => b.DataId == dataId && (parentType == null || b.ParentDataType == parentType));
         }
 
         /// <summary>
@@ -108,10 +122,10 @@ namespace OfflineAccessDataLayer.Manager
         /// <param name="parentId">PArent of the data.</param>
         /// <param name="childType">Type of the data.</param>
         /// <returns></returns>
-        public IEnumerable<JalrotorDataBinding> GetDataBindingByParent(Guid parentId, JalrotorEntityObjectType? childType = null)
+        public IEnumerable<MtoDataBinding> GetDataBindingByParent(Guid parentId, MtoEntityObjectType? childType = null)
         {
             // A null childType returns all children of the parent, whatever their type.
-            return this.DataRepository.GetList<JalrotorDataBinding>(b => b.ParentDataId == parentId && (childType == null || b.DataType == childType));
+            return this.DataRepository.GetList<MtoDataBinding>(b => b.ParentDataId == parentId && (childType == null || b.DataType == childType));
         }
 
         /// <summary>
@@ -120,11 +134,11 @@ namespace OfflineAccessDataLayer.Manager
         /// </summary>
         /// <param name="dataId">Id of a entity that was bound to another entity.</param>
         /// <param name="parentObjectTypes">Type of the bound entity.</param>
-        public void RemoveDataBinding(Guid dataId, params JalrotorEntityObjectType[] parentObjectTypes)
+        public void RemoveDataBinding(Guid dataId, params MtoEntityObjectType[] parentObjectTypes)
         {
             // With no parentObjectTypes, Contains never matches, so nothing is removed. An empty
             // params array does not mean "all types".
-            var bindingsToDelete = this.DataRepository.Get<JalrotorDataBinding>(b => b.DataId == dataId && parentObjectTypes.Contains(b.ParentDataType)).ToList();
+            var bindingsToDelete = this.DataRepository.Get<MtoDataBinding>(b => b.DataId == dataId && parentObjectTypes.Contains(b.ParentDataType)).ToList();
             // Delete is skipped when nothing matches.
             if (bindingsToDelete.Any())
             {
@@ -136,11 +150,11 @@ namespace OfflineAccessDataLayer.Manager
         /// </summary>
         /// <param name="id">Either the id of the child or the parent.</param>
         /// <returns></returns>
-        internal List<JalrotorDataBinding> GetAllBindingsWithDataId(Guid id)
+        internal List<MtoDataBinding> GetAllBindingsWithDataId(Guid id)
         {
             // Matches the id on either side, so a binding is returned once even if the id is both
             // parent and child.
-            return this.DataRepository.Get<JalrotorDataBinding>(b => b.ParentDataId == id || b.DataId == id);
+            return this.DataRepository.Get<MtoDataBinding>(b => b.ParentDataId == id || b.DataId == id);
         }
     }
 }

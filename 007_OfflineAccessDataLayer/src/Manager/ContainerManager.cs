@@ -11,17 +11,15 @@ using AppUtils.Exceptions;
 using AppUtils.Extensions;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
-using MtoObjectLib;
-using MtoObjectLib.Handler;
 using VelrivikApi;
 using OfflineAccessDataLayer.Database.MtoEntity;
-using OfflineAccessDataLayer.Extensions;
 using OfflineAccessDataLayer.Filter;
 using OfflineAccessDataLayer.Handler;
 using OfflineAccessDataLayer.Sync;
 using OfflineAccessDataLayer.UserContext;
 using OfflineAccessDataLayer.Utils;
 using OfflineAccessDataLayer.Database.DataAccess;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
@@ -32,6 +30,10 @@ namespace OfflineAccessDataLayer.Manager
                                                                     MtoContainerItemType.ContainerItemMemo,
                                                                     MtoContainerItemType.ContainerItemUrl
                                                                 };
+
+        /// <summary>The date range a SQL Server datetime column holds (messages below name it).</summary>
+        public static readonly DateTime SqlMinDate = new DateTime(1753, 1, 2);
+        public static readonly DateTime SqlMaxDate = new DateTime(9999, 12, 31);
 
         public ContainerManager(Repository repository, UserContext.UserContext userContext)
             : base(repository, userContext)
@@ -333,7 +335,7 @@ namespace OfflineAccessDataLayer.Manager
             }
 
             // Save tags in a list to synchronize them to the server AFTER adding the container
-            List<MtoDataTag> tags = newContainer.DataTags;
+            List<JalrotorDataTag> tags = newContainer.DataTags;
             // Navigation properties are nulled so that DataRepository.Add inserts only the
             // container and its items, not related rows that are handled separately.
             newContainer.DataTags = null;
@@ -493,7 +495,7 @@ namespace OfflineAccessDataLayer.Manager
                     if (filterObj.SearchTags)
                     {
                         result = result.Union(DataRepository.Query<MtoContainer>()
-                                                  .Join(DataRepository.Query<MtoDataTag>(),
+                                                  .Join(DataRepository.Query<JalrotorDataTag>(),
                                                         container => container.Id,
                                                         dataTag => dataTag.DataId,
                                                         (container, dataTag) => new{ container, dataTag })
@@ -524,7 +526,7 @@ namespace OfflineAccessDataLayer.Manager
                     if (filterObj.SearchTags)
                     {
                         result = result.Union(DataRepository.Query<MtoContainer>()
-                                                  .Join(DataRepository.Query<MtoDataTag>(),
+                                                  .Join(DataRepository.Query<JalrotorDataTag>(),
                                                         container => container.Id,
                                                         dataTag => dataTag.DataId,
                                                         (container, dataTag) => new{ container, dataTag })
@@ -1055,7 +1057,7 @@ namespace OfflineAccessDataLayer.Manager
             }
 
             // Update RequireResync on tags
-            var tagIds = DataRepository.Get<MtoDataTag>(dt => dt.DataId == containerId)
+            var tagIds = DataRepository.Get<JalrotorDataTag>(dt => dt.DataId == containerId)
                                        .Select(t => t.TagId)
                                        .ToList();
             if (tagIds.Any())
@@ -1253,7 +1255,7 @@ namespace OfflineAccessDataLayer.Manager
                     {
                         bool isFavorite = false;
 
-                        foreach (MtoDataTag dataTag in container.DataTags.Where(dt => dt.TagId == sysTagFavorite.Id)
+                        foreach (JalrotorDataTag dataTag in container.DataTags.Where(dt => dt.TagId == sysTagFavorite.Id)
                                                                 .ToList())
                         {
                             isFavorite = isFavorite || dataTag.OrganisationUnitId == UserContext.UserId;

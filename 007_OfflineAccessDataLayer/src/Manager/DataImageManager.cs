@@ -9,6 +9,7 @@ using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.UserContext;
 using LinqKit;
 using OfflineAccessDataLayer.Filter;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
@@ -32,21 +33,21 @@ namespace OfflineAccessDataLayer.Manager
 
         }
 
-        public IList<JalrotorDataImage> GetDataImageList(ListFilter filter)
+        public IList<MtoDataImage> GetDataImageList(ListFilter filter)
         {
             using (var dataManager = DataManager)
             {
-                IList<JalrotorDataImage> result;
+                IList<MtoDataImage> result;
                 if (filter.PageSize > 0 && !String.IsNullOrEmpty(filter.PageOrder))
                 {
                     // Page is zero-based: Page 2 with PageSize 20 skips 40 records and takes 20.
                     // Paging applies only when both a size and an order column are given.
-                    result = DataRepository.GetPagedList<JalrotorDataImage>(dataManager.GetListExpressionWithoutRights<JalrotorDataImage>(filter).Expand(), filter.Page * filter.PageSize, filter.PageSize, filter.PageOrder, filter.PageOrderAsc).ToList();
+                    result = DataRepository.GetPagedList<MtoDataImage>(dataManager.GetListExpressionWithoutRights<MtoDataImage>(filter).Expand(), filter.Page * filter.PageSize, filter.PageSize, filter.PageOrder, filter.PageOrderAsc).ToList();
                 }
                 else
                 {
                     // Without a page size or order column, every matching record is loaded.
-                    result = DataRepository.GetList<JalrotorDataImage>(dataManager.GetListExpressionWithoutRights<JalrotorDataImage>(filter).Expand()).ToList();
+                    result = DataRepository.GetList<MtoDataImage>(dataManager.GetListExpressionWithoutRights<MtoDataImage>(filter).Expand()).ToList();
 
                 }
 
@@ -61,7 +62,7 @@ namespace OfflineAccessDataLayer.Manager
                 //Content-Filter-Suche
                 if (filter.FilterGroups != null && filter.FilterGroups.Any(g => g is ListFilterGroupContent))
                 {
-                    List<JalrotorDataImage> searchResults = new List<JalrotorDataImage>();
+                    List<MtoDataImage> searchResults = new List<MtoDataImage>();
                     foreach (ListFilterGroupContent filterGroupContent in filter.FilterGroups.Where(g => g is ListFilterGroupContent).Select(g => (ListFilterGroupContent)g))
                     {
                         if (filterGroupContent?.SearchList != null)

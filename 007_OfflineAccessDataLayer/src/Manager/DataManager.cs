@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using AppUtils.Exceptions;
-using AppUtils.ExpressionBuilder;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
@@ -11,7 +10,7 @@ using OfflineAccessDataLayer.Handler;
 using OfflineAccessDataLayer.UserContext;
 using AppUtils.Extensions;
 using LinqKit;
-using OfflineAccessDataLayer.Database.EntityDomain;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
@@ -160,7 +159,7 @@ namespace OfflineAccessDataLayer.Manager
 
             using (var tagManager = TagManager)
             {
-                var dataTags = DataRepository.Get<MtoDataTag>(dataTag => dataTag.Id == data.Id);
+                var dataTags = DataRepository.Get<JalrotorDataTag>(dataTag => dataTag.Id == data.Id);
                 foreach(var dataTag in dataTags)
                 {
                     tagManager.RemoveDataTag(dataTag.TagId, data.Id, dataTag.OrganisationUnitId);

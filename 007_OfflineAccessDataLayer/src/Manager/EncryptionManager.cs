@@ -1,33 +1,32 @@
 using System;
 using Microsoft.EntityFrameworkCore;
-using OfflineAccessDataLayer.Database.DataContext;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Enums;
 using OfflineAccessDataLayer.UserContext;
-using JalrotorEncryptionLibV2.Hashing;
-using JalrotorEncryptionLibV2.JalrotorEncryption;
-using JalrotorEncryptionLibV2.KeyDetection;
-using JalrotorEncryptionLibV2.AsymmetricEncryption;
-using JalrotorEncryptionLibV2.Keys;
+using MtoEncryptionLibV2.Hashing;
+using MtoEncryptionLibV2.MtoEncryption;
+using MtoEncryptionLibV2.KeyDetection;
+using MtoEncryptionLibV2.AsymmetricEncryption;
+using MtoEncryptionLibV2.Keys;
 using AppUtils.Exceptions;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
 	public class EncryptionManager : BaseManager
 	{
-		private IJalrotorEncryptionCollection _encryptionCollection;
+		private IMtoEncryptionCollection _encryptionCollection;
 
 		public EncryptionManager(Repository repository, UserContext.UserContext userContext) : base(repository, userContext) 
 		{
 			// The collection is built from the repository's encryption version at construction;
 			// calling SetEncryptionVersion later replaces it for every operation on this instance.
-			SetEncryptionVersion(EncryptionVersion.ToJalrotorEncryptionVersion());
+			SetEncryptionVersion(EncryptionVersion.ToMtoEncryptionVersion());
 		}
 
 		#region Keys gen
 
-		public void SetEncryptionVersion(JalrotorEncryptionVersion encryptionVersion)
+		public void SetEncryptionVersion(MtoEncryptionVersion encryptionVersion)
 		{
 			_encryptionCollection = encryptionVersion.CreateEncryptionCollection();
 		}
@@ -37,7 +36,7 @@ namespace OfflineAccessDataLayer.Manager
 			return _encryptionCollection.GenerateKeyPair();
 		}
 
-		public IJalrotorKey GenerateDataKey()
+		public IMtoKey GenerateDataKey()
 		{
 			return _encryptionCollection.GenerateDataKey();
 		}
@@ -60,7 +59,7 @@ namespace OfflineAccessDataLayer.Manager
 		/// Writes the returned public key and the Base64 ciphertext back into the item, so the item
 		/// is changed in place. The returned key is the new decryption key from the collection.
 		/// </summary>
-		public byte[] EncryptContainerItem(JalrotorContainerItem item, byte[] plainValue, Func<byte[]> getCurrentSymmetricKey = null)
+		public byte[] EncryptContainerItem(MtoContainerItem item, byte[] plainValue, Func<byte[]> getCurrentSymmetricKey = null)
 		{
 			var result = _encryptionCollection.EncryptData(plainValue, item.PublicKey, getCurrentSymmetricKey);
 			
@@ -114,7 +113,7 @@ namespace OfflineAccessDataLayer.Manager
 			// A null salt means a new 16-byte random salt is generated; a given salt reproduces an
 			// earlier hash. Both paths use 100000 iterations and a 32-byte output, so a stored
 			// hash only matches if these stay unchanged.
-			var hashManager = salt != null ? new JalrotorHashPbkdf2Sha1(salt, UserPasswordEncryptionIterations, 32) : new JalrotorHashPbkdf2Sha1(16, UserPasswordEncryptionIterations, 32);
+			var hashManager = salt != null ? new MtoHashPbkdf2Sha1(salt, UserPasswordEncryptionIterations, 32) : new MtoHashPbkdf2Sha1(16, UserPasswordEncryptionIterations, 32);
 			var passwordHash = hashManager.CalculateHash(password);
 			// The salt goes back through ref so the caller can store it with the hash; on a null
 			// salt this is the only way to learn the new one.
@@ -133,14 +132,14 @@ namespace OfflineAccessDataLayer.Manager
                 return;
             }
 
-            var container = data as JalrotorContainer;
-            if (container != null && container.ContainerType != JalrotorContainerType.ContainerDocument)
+            var container = data as MtoContainer;
+            if (container != null && container.ContainerType != MtoContainerType.ContainerDocument)
             {
                 data.EncryptionKeyType = null;
                 return;
             }
 
-            var item = data as JalrotorContainerItem;
+            var item = data as MtoContainerItem;
             if (item != null && !item.IsEncrypted())
             {
                 item.EncryptionKeyType = null;
@@ -150,26 +149,26 @@ namespace OfflineAccessDataLayer.Manager
             // No public key means the record is protected by a symmetric key.
             if (data.PublicKey == null)
             {
-                data.EncryptionKeyType = JalrotorKeyType.SymmetricKey;
+                data.EncryptionKeyType = MtoKeyType.SymmetricKey;
                 return;
             }
 
-            var publicKeyType = JalrotorKeyDetection.GetPublicKeyType(data.PublicKey);
+            var publicKeyType = MtoKeyDetection.GetPublicKeyType(data.PublicKey);
 
             switch (publicKeyType)
             {
-                case JalrotorAsymmetricEncryptionAlgorithm.RSA2048:
-                    data.EncryptionKeyType = JalrotorKeyType.AsymmetricKeyRsa2048;
+                case MtoAsymmetricEncryptionAlgorithm.RSA2048:
+                    data.EncryptionKeyType = MtoKeyType.AsymmetricKeyRsa2048;
                     break;
 
-                case JalrotorAsymmetricEncryptionAlgorithm.RSA4096:
-                    data.EncryptionKeyType = JalrotorKeyType.AsymmetricKeyRsa4096;
+                case MtoAsymmetricEncryptionAlgorithm.RSA4096:
+                    data.EncryptionKeyType = MtoKeyType.AsymmetricKeyRsa4096;
                     break;
 
                 // Only RSA 2048 and RSA 4096 are mapped; any other detected algorithm throws
                 // rather than leaving a stale key type.
                 default:
-                    throw new JalrotorException($"KeyType is not supported. {publicKeyType}");
+                    throw new MtoException($"KeyType is not supported. {publicKeyType}");
             }
         }
 

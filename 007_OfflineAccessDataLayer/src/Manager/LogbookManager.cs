@@ -3,6 +3,7 @@ using AlleRo;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.UserContext;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
@@ -13,7 +14,7 @@ namespace OfflineAccessDataLayer.Manager
         {
         }
 
-        public void AddLogbookEntry(JalrotorLogbookEvent logbookEvent, INamedJalrotorDataObject dataObject, string info = "")
+        public void AddLogbookEntry(MtoLogbookEvent logbookEvent, INamedMtoDataObject dataObject, string info = "")
         {
             var cache = AlleRo.InMemoryCache<string>.Instance;
             // Different info text counts as a different entry. A null dataObject throws here.
@@ -28,7 +29,7 @@ namespace OfflineAccessDataLayer.Manager
             // Prefers the loaded user's Id, falls back to UserId, and stays null without a user
             // context.
             var organisationUnitId = (UserContext?.User?.Id) ?? UserContext?.UserId;
-            var entry = new JalrotorLogbook
+            var entry = new MtoLogbook
             {
                 Id = Guid.NewGuid(),
                 DataId = dataObject.Id,
@@ -43,7 +44,7 @@ namespace OfflineAccessDataLayer.Manager
                 ClientUser = null,
                 ClientComputerName = null,
                 ClientType = null,
-                EntityState = JalrotorEntityState.Added,
+                EntityState = MtoEntityState.Added,
             };
             Repository.Add(entry);
         }

@@ -1,5 +1,6 @@
+using OfflineAccessDataLayer.Database.MtoEntity;
 using AppUtils.Extensions;
-using JalrotorEncryptionLibV2.KeyDetection;
+using MtoEncryptionLibV2.KeyDetection;
 using AlleRo;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
@@ -11,7 +12,6 @@ using System.Linq;
 
 namespace OfflineAccessDataLayer.Manager
 {
-    using DataObjects;
     using RemoteConsoleClient;
     using UserContext;
 
@@ -20,13 +20,13 @@ namespace OfflineAccessDataLayer.Manager
         public OrganisationManager(Repository repository, UserContext userContext) : base(repository, userContext)
         { }
 
-        public JalrotorOrganisationUnitUser GetCurrentUser()
+        public MtoOrganisationUnitUser GetCurrentUser()
         {
             try
             {
                 // Returns the first user in the local store; any failure is logged and null is
                 // returned.
-                return DataRepository.GetFirstOrDefault<JalrotorOrganisationUnitUser>();
+                return DataRepository.GetFirstOrDefault<MtoOrganisationUnitUser>();
             }
             catch (Exception ex)
             {
@@ -63,14 +63,14 @@ namespace OfflineAccessDataLayer.Manager
                     // that do not form a pair with the stored public key. Both paths return null.
                     var privKey = this.EncryptionManager.Decrypt(password.GetBytes(), userRight.RightKey);
 
-                    if (!JalrotorKeyDetection.IsUseableAsymmetricKeyPair(privKey, pubKey))
+                    if (!MtoKeyDetection.IsUseableAsymmetricKeyPair(privKey, pubKey))
                     {
                         return null;
                     }
 
                     return privKey;
                 }
-                catch (JalrotorEncryptionLibV2.Exceptions.DecryptionInvalidKeyException)
+                catch (MtoEncryptionLibV2.Exceptions.DecryptionInvalidKeyException)
                 {
                     return null;
                 }
@@ -139,14 +139,14 @@ namespace OfflineAccessDataLayer.Manager
                 List<FilterOrganisationUnitType>? filterTypes = ListFilterHandler.GetFilterOrganistionTypes(listFilter);
 
                 var listResult = new List<TOrganisationUnit>();
-                if (typeof(TOrganisationUnit).IsAssignableFrom(typeof(JalrotorOrganisationUnitUser)))
+                if (typeof(TOrganisationUnit).IsAssignableFrom(typeof(MtoOrganisationUnitUser)))
                 {
                     // Users are read when no type filter is given, or when it holds All or
                     // LightUser.
                     if (filterTypes == null || !filterTypes.Any() || filterTypes.Any( t => t == FilterOrganisationUnitType.FilterOrganisationUnitTypeAll ||
                     t == FilterOrganisationUnitType.FilterOrganisationUnitTypeLightUser))
                     {
-                        var users = dataManager.GetDataList<JalrotorOrganisationUnitUser>(listFilter, FilterOptionName.OrganisationUnitFilter,
+                        var users = dataManager.GetDataList<MtoOrganisationUnitUser>(listFilter, FilterOptionName.OrganisationUnitFilter,
                         ListFilterHandler.GetAdditionalExpressionForUser(listFilter, this.UserContext.UserId),
                         u => u.ParentDataBindings).Cast<TOrganisationUnit>();
                         listResult.AddRange(users);
@@ -174,7 +174,7 @@ namespace OfflineAccessDataLayer.Manager
         /// </summary>
         public List<Guid> FilterLegitimateOrganisationUnits(List<Guid> ids, List<Guid> roles)
         {
-            var usersWithLegitimateRights = DataRepository.Get<JalrotorOrganisationUnitUser>(
+            var usersWithLegitimateRights = DataRepository.Get<MtoOrganisationUnitUser>(
                 u => u.DataRights.Any(r =>  (r.Rights & Rights.RightRead) == Rights.RightRead &&
                 (r.ValidFromUtc == null || r.ValidFromUtc <= DateTime.UtcNow) &&
                 (r.ValidToUtc == null || r.ValidToUtc >= DateTime.UtcNow) &&
@@ -217,7 +217,7 @@ namespace OfflineAccessDataLayer.Manager
 
             // ParentDataBindings are loaded with the units because the structure builders read
             // them to link children.
-            var ous = DataRepository.Get<JalrotorOrganisationUnitUser>(null, NavigationProperties<JalrotorOrganisationUnitUser>.With(ouu => ouu.ParentDataBindings)).Cast<TOrganisationUnit>();
+            var ous = DataRepository.Get<MtoOrganisationUnitUser>(null, NavigationProperties<MtoOrganisationUnitUser>.With(ouu => ouu.ParentDataBindings)).Cast<TOrganisationUnit>();
             tempList.AddRange(ous);
 
             var oug = DataRepository.Get<JalrotorOrganisationUnitGroup>(null, NavigationProperties<JalrotorOrganisationUnitGroup>.With(oug => oug.ParentDataBindings)).Cast<TOrganisationUnit>();
@@ -242,7 +242,7 @@ namespace OfflineAccessDataLayer.Manager
                     var data = new List<JalrotorOrganisationUnit>();
 
                     var groups = dataManager.GetRootData<JalrotorOrganisationUnitGroup>(filter, ListFilterHandler.GetAdditionalExpressionForGroup(filter, this.UserContext.UserId));
-                    var users = dataManager.GetRootData<JalrotorOrganisationUnitUser>(filter, ListFilterHandler.GetAdditionalExpressionForUser(filter, this.UserContext.UserId));
+                    var users = dataManager.GetRootData<MtoOrganisationUnitUser>(filter, ListFilterHandler.GetAdditionalExpressionForUser(filter, this.UserContext.UserId));
 
                     data.AddRange(users);
                     data.AddRange(groups);
@@ -251,9 +251,9 @@ namespace OfflineAccessDataLayer.Manager
                     // so nothing is enumerated after dataManager is disposed.
                     return data.Cast<T>().ToList();
                 }
-                else if (type == typeof(JalrotorOrganisationUnitUser))
+                else if (type == typeof(MtoOrganisationUnitUser))
                 {
-                    return dataManager.GetRootData<JalrotorOrganisationUnitUser>(filter, ListFilterHandler.GetAdditionalExpressionForUser(filter, this.UserContext.UserId)).Cast<T>().ToList();
+                    return dataManager.GetRootData<MtoOrganisationUnitUser>(filter, ListFilterHandler.GetAdditionalExpressionForUser(filter, this.UserContext.UserId)).Cast<T>().ToList();
                 }
                 else if (type == typeof(JalrotorOrganisationUnitGroup))
                 {
@@ -318,7 +318,7 @@ namespace OfflineAccessDataLayer.Manager
 
             while (true)
             {
-                JalrotorOrganisationUnit? ou = DataRepository.GetFirstOrDefault<JalrotorOrganisationUnitUser>(o => o.Id == id && o.DataStates == DataStates.StateActive, NavigationProperties<JalrotorOrganisationUnitUser>.With(x => x.ParentDataBindings));
+                JalrotorOrganisationUnit? ou = DataRepository.GetFirstOrDefault<MtoOrganisationUnitUser>(o => o.Id == id && o.DataStates == DataStates.StateActive, NavigationProperties<MtoOrganisationUnitUser>.With(x => x.ParentDataBindings));
                 if (ou == null)
                 {
                     ou = DataRepository.GetFirstOrDefault<JalrotorOrganisationUnitGroup>(o => o.Id == id && o.DataStates == DataStates.StateActive, NavigationProperties<JalrotorOrganisationUnitGroup>.With(x => x.ParentDataBindings));

@@ -7,6 +7,7 @@ using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.KeyStore;
 using OfflineAccessDataLayer.UserContext;
 using Z.EntityFramework.Plus;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
@@ -25,7 +26,7 @@ namespace OfflineAccessDataLayer.Manager
         /// </summary>
         /// <param name="data"></param>
         /// <param name="privateKey">the private key of the data (will be encrypted with the public key of the user)</param>
-        internal void AddInternalCurrentConnectionDataRight(JalrotorData data, byte[] privateKey = null)
+        internal void AddInternalCurrentConnectionDataRight(MtoData data, byte[] privateKey = null)
         {
             // This grant must come first, because UpdateInternalLegitimateDataRightKey silently
             // does nothing when no right row exists, and the key would then be dropped.
@@ -65,13 +66,13 @@ namespace OfflineAccessDataLayer.Manager
             {
                 // One row per data and legitimate pair. Read is always included because of the OR
                 // above.
-                r = new JalrotorDataRight
+                r = new MtoDataRight
                 {
                     DataId = dataId,
                     LegitimateId = legitimateId,
                     Rights = rights,
                     OwnerRight = ownerRight,
-                    EntityState = JalrotorEntityState.Added
+                    EntityState = MtoEntityState.Added
                 };
                 r.HashCode = r.GetHashCode();
                 DataRepository.Add(r);
@@ -81,7 +82,7 @@ namespace OfflineAccessDataLayer.Manager
             // The OR only adds bits and never removes any. On an existing row the ownerRight
             // argument is ignored and OwnerRight keeps its stored value.
             r.Rights = r.Rights | rights; // combines rights
-            r.EntityState = JalrotorEntityState.Modified;
+            r.EntityState = MtoEntityState.Modified;
             r.HashCode = r.GetHashCode();
             DataRepository.Update(r);
         }
@@ -117,7 +118,7 @@ namespace OfflineAccessDataLayer.Manager
             // A missing right row is a silent no-op, not an error.
             if (r == null)
                 return;
-            r.EntityState = JalrotorEntityState.Modified;
+            r.EntityState = MtoEntityState.Modified;
             r.RightKey = rightKey;
             r.HashCode = r.GetHashCode();
             DataRepository.Update(r);
@@ -129,9 +130,9 @@ namespace OfflineAccessDataLayer.Manager
         /// <param name="dataId"></param>
         /// <param name="legitimateId"></param>
         /// <returns>null if no right exists</returns>
-        internal JalrotorDataRight GetLegitimateDataRightWithoutValidityDateCheck(Guid dataId, Guid legitimateId)
+        internal MtoDataRight GetLegitimateDataRightWithoutValidityDateCheck(Guid dataId, Guid legitimateId)
         {
-            return DataRepository.GetSingleOrDefault<JalrotorDataRight>(r => r.DataId == dataId && r.LegitimateId == legitimateId);
+            return DataRepository.GetSingleOrDefault<MtoDataRight>(r => r.DataId == dataId && r.LegitimateId == legitimateId);
         }
 
         /// <summary>
@@ -142,7 +143,7 @@ namespace OfflineAccessDataLayer.Manager
         /// <param name="addLegitimateKeys"> specifies whether the legitimate keys should also be added (only needed when right is to be sent to server)</param>
         /// <param name="removeRightKeyWhenNoRightToLegitimate">when the legitimate has no read right the key will be removed - can be suppressed</param>
         /// <exception cref="ManipulatedRightException">Right Manipulation</exception>
-        private void CheckDataRight(JalrotorDataRight right, bool addLegitimateKeys = true, bool removeRightKeyWhenNoRightToLegitimate = true)
+        private void CheckDataRight(MtoDataRight right, bool addLegitimateKeys = true, bool removeRightKeyWhenNoRightToLegitimate = true)
         {
             if (right == null)
                 return;
@@ -171,7 +172,7 @@ namespace OfflineAccessDataLayer.Manager
         /// unit user, an active role, and an active server key. The first non-null public key wins.
         /// If none is found, LegitimatePublicKey is left unchanged.
         /// </summary>
-        private void AddLegitimatePublicKey(JalrotorDataRight right)
+        private void AddLegitimatePublicKey(MtoDataRight right)
         {
             if (right.Legitimate?.PublicKey != null)
             {
@@ -179,21 +180,21 @@ namespace OfflineAccessDataLayer.Manager
                 return;
             }
             var lId = right.LegitimateId;
-            var unit = DataRepository.GetSingleOrDefault<JalrotorOrganisationUnitUser>(u => u.Id == lId && u.DataStates == DataStates.StateActive);
+            var unit = DataRepository.GetSingleOrDefault<MtoOrganisationUnitUser>(u => u.Id == lId && u.DataStates == DataStates.StateActive);
             if (unit?.PublicKey != null)
             {
                 right.LegitimatePublicKey = unit.PublicKey;
                 return;
             }
 
-            var role = DataRepository.GetSingleOrDefault<JalrotorRole>(r => r.Id == lId && r.DataStates == DataStates.StateActive);
+            var role = DataRepository.GetSingleOrDefault<MtoRole>(r => r.Id == lId && r.DataStates == DataStates.StateActive);
             if (role?.PublicKey != null)
             {
                 right.LegitimatePublicKey = role.PublicKey;
                 return;
             }
 
-            var sk = DataRepository.GetSingleOrDefault<JalrotorServerKey>(s => s.Id == lId && s.DataStates == DataStates.StateActive);
+            var sk = DataRepository.GetSingleOrDefault<MtoServerKey>(s => s.Id == lId && s.DataStates == DataStates.StateActive);
             if (sk?.PublicKey != null)
             {
                 right.LegitimatePublicKey = sk.PublicKey;
@@ -206,11 +207,11 @@ namespace OfflineAccessDataLayer.Manager
         /// </summary>
         /// <param name="id">the checked id</param>
         /// <returns>all data sets with the id as either LegitimateId or DataId</returns>
-        internal List<JalrotorDataRight> GetAllRightsWithDataId(Guid id)
+        internal List<MtoDataRight> GetAllRightsWithDataId(Guid id)
         {
             // Matches either column, so this returns both the rights on the object and the rights
             // the object itself holds as a legitimate.
-            return DataRepository.Get<JalrotorDataRight>(r => r.DataId == id || r.LegitimateId == id);
+            return DataRepository.Get<MtoDataRight>(r => r.DataId == id || r.LegitimateId == id);
         }
 
         /// <summary>
@@ -239,16 +240,16 @@ namespace OfflineAccessDataLayer.Manager
             if (_ != null)
                 return true;
             // then check rights for roles the user might have
-            var userRoleRights = DataRepository.QueryWhere<JalrotorDataRight>(dr => (dr.LegitimateId == UserContext.UserId)
+            var userRoleRights = DataRepository.QueryWhere<MtoDataRight>(dr => (dr.LegitimateId == UserContext.UserId)
                 && (dr.RightKey != null)
                 && (((int)dr.Rights & 1) == 1)
                 && ((dr.ValidFromUtc == null) || (dr.ValidFromUtc <= DateTime.UtcNow))
                 && ((dr.ValidToUtc == null) || (dr.ValidToUtc >= DateTime.UtcNow)));
             // Only memberships whose role is active count.
-            var activeRoles = DataRepository.GetQueryableForJoin<JalrotorRole, JalrotorDataRight>(userRoleRights, dr => dr.DataId, r => r.Id)
+            var activeRoles = DataRepository.GetQueryableForJoin<MtoRole, MtoDataRight>(userRoleRights, dr => dr.DataId, r => r.Id)
                     .Where(r => (r.DataStates == DataStates.StateActive));
             // Every requested bit must be present on the role's right for objectId.
-            var _roles = DataRepository.GetQueryableForJoin<JalrotorDataRight, JalrotorRole>(activeRoles, r => r.Id, dr => dr.LegitimateId)
+            var _roles = DataRepository.GetQueryableForJoin<MtoDataRight, MtoRole>(activeRoles, r => r.Id, dr => dr.LegitimateId)
                     .Where(dr => dr.DataId == objectId && (dr.Rights & rights) == rights); // it has the proper right
             if (ignoreSeal) // just take the first one found
                 _ = _roles.FirstOrDefault();
@@ -263,11 +264,11 @@ namespace OfflineAccessDataLayer.Manager
             return _ != null;
         }
 
-        internal JalrotorDataRight GetInternalLegitimateDataRightNoCheckDataRight(Guid dataId, Guid legitimateId, Rights rights, bool ignoreSeal = false)
+        internal MtoDataRight GetInternalLegitimateDataRightNoCheckDataRight(Guid dataId, Guid legitimateId, Rights rights, bool ignoreSeal = false)
         {
             // All requested bits must be set on the row. For RightRead|RightRight, a row holding
             // only RightRead does not match.
-            var right = DataRepository.GetFirstOrDefault<JalrotorDataRight>(r =>
+            var right = DataRepository.GetFirstOrDefault<MtoDataRight>(r =>
                 r.DataId == dataId &&
                 (
                     (r.LegitimateId == legitimateId)
@@ -298,10 +299,10 @@ namespace OfflineAccessDataLayer.Manager
         /// <param name="legitimateId">specifies the id of the legitimate with the right</param>
         /// <param name="rights">specifies the rights to check</param>
         /// <returns> null if no rights are found</returns>
-        public JalrotorDataRight GetLegitimateDataRight(Guid dataId, Guid legitimateId, Rights rights)
+        public MtoDataRight GetLegitimateDataRight(Guid dataId, Guid legitimateId, Rights rights)
         {
 
-            var right = DataRepository.GetFirstOrDefault<JalrotorDataRight>(r =>
+            var right = DataRepository.GetFirstOrDefault<MtoDataRight>(r =>
 
                     r.DataId == dataId &&
                     r.LegitimateId == legitimateId &&
@@ -317,7 +318,7 @@ namespace OfflineAccessDataLayer.Manager
             // The public fallback (Guid.Empty) applies only when exactly RightRead is requested.
             // Any other combination ignores public rows.
             if ((right == null) && (rights == Rights.RightRead))
-                right = DataRepository.GetFirstOrDefault<JalrotorDataRight>(r =>
+                right = DataRepository.GetFirstOrDefault<MtoDataRight>(r =>
                     r.DataId == dataId &&
                     r.LegitimateId == Guid.Empty &&
                     (r.Rights & rights) == rights &&
@@ -333,13 +334,13 @@ namespace OfflineAccessDataLayer.Manager
         }
 
         /// <summary>
-        /// Gets all JalrotorDataRight objects for the object with id = dataId
+        /// Gets all MtoDataRight objects for the object with id = dataId
         /// and lets filter out expired or inactive links and the associated data right
         /// </summary>
         /// <param name="dataId"></param>
         /// <param name="checkRights">specifies if the returned links and rights should be the prefiltered links and rights</param>
         /// <returns></returns>
-        public IEnumerable<JalrotorDataRight> GetLegitimateDataRights(
+        public IEnumerable<MtoDataRight> GetLegitimateDataRights(
             Guid dataId, bool checkRights = false, bool showDeletedNames = false)
         {
             // Both bounds are the current time, so only rights valid now are returned.
@@ -347,27 +348,27 @@ namespace OfflineAccessDataLayer.Manager
         }
 
         /// <summary>
-        /// Gets all JalrotorDataRight objects for the object with id = dataId
+        /// Gets all MtoDataRight objects for the object with id = dataId
         /// </summary>
         /// <param name="dataId">id of the data object the rights should be retrieved for</param>
         /// <param name="validFrom">specifies the rights should be valid at which time, MinValue specifies all datarights</param>
         /// <param name="checkRights">specifies if the returned links and rights should be the prefiltered links and rights</param>
         /// <param name="showDeletedNames">specifies whether to show the user names of deleted links</param>
         /// <returns></returns>
-        public IEnumerable<JalrotorDataRight> GetLegitimateDataRights(
+        public IEnumerable<MtoDataRight> GetLegitimateDataRights(
             Guid dataId, DateTime validFrom, DateTime validTo, bool checkRights = false, bool showDeletedNames = false)
         {
             return GetLegitimateDataRights(
                 new List<Guid> { dataId }, validFrom, validTo, checkRights, showDeletedNames);
         }
 
-        public IEnumerable<JalrotorDataRight> GetLegitimateDataRights(
+        public IEnumerable<MtoDataRight> GetLegitimateDataRights(
             List<Guid> dataIds, DateTime validFrom, DateTime validTo, bool checkRights = false, bool showDeletedNames = false)
         {
             // A row is kept when its validity interval overlaps validFrom to validTo, and a null
             // bound is open-ended. Example: a row valid until 10:00 is kept for a query from 09:00
             // to 11:00.
-            var list = DataRepository.Get<JalrotorDataRight>(r =>
+            var list = DataRepository.Get<MtoDataRight>(r =>
                 dataIds.Contains(r.DataId) &&
                 (
                     r.ValidFromUtc == null ||
@@ -382,7 +383,7 @@ namespace OfflineAccessDataLayer.Manager
             foreach (var dataRight in list)
             {
                 // check if legitimate is a organizational unit user
-                var user = DataRepository.GetSingleOrDefault<JalrotorOrganisationUnitUser>(u => u.Id == dataRight.LegitimateId);
+                var user = DataRepository.GetSingleOrDefault<MtoOrganisationUnitUser>(u => u.Id == dataRight.LegitimateId);
                 // No DataStates filter is applied here, so inactive users and roles are attached
                 // as well. Rights held by neither, such as public ones, keep Legitimate unset.
                 if (user != null)
@@ -394,7 +395,7 @@ namespace OfflineAccessDataLayer.Manager
                     continue;
                 }
                 // else check if it is a role
-                var role = DataRepository.GetSingleOrDefault<JalrotorRole>(u => u.Id == dataRight.LegitimateId);
+                var role = DataRepository.GetSingleOrDefault<MtoRole>(u => u.Id == dataRight.LegitimateId);
                 if (role != null)
                 {
                     dataRight.Legitimate = role;

@@ -5,6 +5,7 @@ using AppUtils.Exceptions;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.UserContext;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
@@ -15,22 +16,22 @@ namespace OfflineAccessDataLayer.Manager
         {
         }
 
-        public IList<JalrotorRole> GetCurrentUserRoles()
+        public IList<MtoRole> GetCurrentUserRoles()
         {
             // With no user id, return an empty list without querying.
             if (UserContext.UserId == Guid.Empty)
-                return new List<JalrotorRole>();
+                return new List<MtoRole>();
             return GetUserRoles(UserContext.UserId);
         }
 
-        public List<JalrotorDataRight> GetRoleDataRightsForUserWithId(Guid userId)
+        public List<MtoDataRight> GetRoleDataRightsForUserWithId(Guid userId)
         {
             try
             {
                 // Same filter as GetUserRoles, but returns the matching rights.
-                return (from r in DataRepository.Query<JalrotorRole>()
-                        join dr in DataRepository.Query<JalrotorDataRight>() on r.Id equals dr.DataId
-                        where (from x in r.DataStates where x.StateKey == 1 select x).Any()
+                return (from r in DataRepository.Query<MtoRole>()
+                        join dr in DataRepository.Query<MtoDataRight>() on r.Id equals dr.DataId
+                        where r.DataStates == DataStates.StateActive
                             && dr.LegitimateId == userId
                             && dr.RightKey != null
                             && ((Rights)dr.Rights & Rights.RightGet) == Rights.RightGet
@@ -40,22 +41,22 @@ namespace OfflineAccessDataLayer.Manager
             }
             catch (Exception ex)
             {
-                throw new JalrotorException("GetRoleDataRightsForUserWithId: Exception", ex);
+                throw new MtoException("GetRoleDataRightsForUserWithId: Exception", ex);
             }
         }
 
-        public IList<JalrotorRole> GetUserRoles(Guid userId)
+        public IList<MtoRole> GetUserRoles(Guid userId)
         {
             try
             {
                 // The join gives one row per matching right, so a role appears once for each
-                // qualifying right the user holds. A role counts only if it has a data state with
-                // key 1. The right needs a RightKey and the RightGet bit, and the current UTC time
+                // qualifying right the user holds. A role counts only if its data state is active.
+                // The right needs a RightKey and the RightGet bit, and the current UTC time
                 // must fall inside its validity window. Bounds are inclusive, and a null bound
                 // leaves that side open.
-                return (from r in DataRepository.Query<JalrotorRole>()
-                        join dr in DataRepository.Query<JalrotorDataRight>() on r.Id equals dr.DataId
-                        where (from x in r.DataStates where x.StateKey == 1 select x).Any()
+                return (from r in DataRepository.Query<MtoRole>()
+                        join dr in DataRepository.Query<MtoDataRight>() on r.Id equals dr.DataId
+                        where r.DataStates == DataStates.StateActive
                             && dr.LegitimateId == userId
                             && dr.RightKey != null
                             && ((Rights)dr.Rights & Rights.RightGet) == Rights.RightGet
@@ -65,11 +66,11 @@ namespace OfflineAccessDataLayer.Manager
             }
             catch (Exception ex)
             {
-                throw new JalrotorException("GetUserRoles: Exception", ex);
+                throw new MtoException("GetUserRoles: Exception", ex);
             }
         }
 
-        public IList<JalrotorOrganisationUnitUser> GetUsersInRole(Guid roleId)
+        public IList<MtoOrganisationUnitUser> GetUsersInRole(Guid roleId)
         {
             using (var rightManager = RightManager)
             {
@@ -81,13 +82,13 @@ namespace OfflineAccessDataLayer.Manager
                 {
                     // Any exception from the check, not only a missing right, yields an empty list
                     // instead of propagating.
-                    return new List<JalrotorOrganisationUnitUser>();
+                    return new List<MtoOrganisationUnitUser>();
                 }
                 // Keep only rights with the read bit and a RightKey whose legitimate is an
                 // organisation unit user.
                 return rightManager.GetLegitimateDataRights(roleId, false, false)
-                    .Where(r => (r.Rights & Rights.RightRead) == Rights.RightRead && r.RightKey != null && r.Legitimate is JalrotorOrganisationUnitUser)
-                    .Select(r => r.Legitimate).Cast<JalrotorOrganisationUnitUser>().ToList();
+                    .Where(r => (r.Rights & Rights.RightRead) == Rights.RightRead && r.RightKey != null && r.Legitimate is MtoOrganisationUnitUser)
+                    .Select(r => r.Legitimate).Cast<MtoOrganisationUnitUser>().ToList();
             }
         }
     }

@@ -10,6 +10,7 @@ using VelrivikApi;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Manager
 {
@@ -58,7 +59,7 @@ namespace OfflineAccessDataLayer.Manager
         /// <summary>
         /// The refreshed list that SetDataTags returns is discarded here.
         /// </summary>
-        internal void SynchronizeDataTags(List<MtoDataTag> dataTags, MtoData data)
+        internal void SynchronizeDataTags(List<JalrotorDataTag> dataTags, MtoData data)
         {
             SetDataTags(dataTags, data.Id);
         }
@@ -223,7 +224,7 @@ namespace OfflineAccessDataLayer.Manager
 
             //Check if dataTag exists
             var existing =
-                DataRepository.GetSingleOrDefault<MtoDataTag>(
+                DataRepository.GetSingleOrDefault<JalrotorDataTag>(
                     d =>
                         d.TagId == tagId && d.DataId == dataId &&
                         d.OrganisationUnitId == organisationUnitId);
@@ -233,7 +234,7 @@ namespace OfflineAccessDataLayer.Manager
                 return;
             }
 
-            existing = new MtoDataTag
+            existing = new JalrotorDataTag
             {
                 Id = Guid.NewGuid(),
                 TagId = tagId,
@@ -245,7 +246,7 @@ namespace OfflineAccessDataLayer.Manager
             DataRepository.Add(existing);
         }
 
-        public List<MtoDataTag> SetDataTags(List<MtoDataTag> dataTags, Guid dataId)
+        public List<JalrotorDataTag> SetDataTags(List<JalrotorDataTag> dataTags, Guid dataId)
         {
             // Returns null, not an empty list, when there is no list, no data id or no user.
             if (dataTags == null || dataId == Guid.Empty || UserContext.User == null)
@@ -258,7 +259,7 @@ namespace OfflineAccessDataLayer.Manager
 
             // The favourite tag is left out of the current set, so the sync never adds or removes
             // it.
-            var currentDataTags = DataRepository.Get<MtoDataTag>(d =>
+            var currentDataTags = DataRepository.Get<JalrotorDataTag>(d =>
                 d.DataId == dataId && d.TagId != sysTagFavorite.Id);
 
             // Links are matched by TagId only; the organisation unit is ignored. For example, with
@@ -315,7 +316,7 @@ namespace OfflineAccessDataLayer.Manager
             }
 
             // The links are read again after the changes, so the result reflects what was stored.
-            return DataRepository.Get<MtoDataTag>(d =>
+            return DataRepository.Get<JalrotorDataTag>(d =>
                 d.DataId == dataId && d.TagId != sysTagFavorite.Id
             ).ToList();
         }
@@ -336,7 +337,7 @@ namespace OfflineAccessDataLayer.Manager
 
             //Check if dataTag exists
             var existing =
-                DataRepository.GetSingleOrDefault<MtoDataTag>(d =>
+                DataRepository.GetSingleOrDefault<JalrotorDataTag>(d =>
                     d.TagId == tagId && d.DataId == dataId && d.OrganisationUnitId == organisationUnitId);
             // Removing a link that does not exist does nothing.
             if (existing == null)
@@ -344,7 +345,7 @@ namespace OfflineAccessDataLayer.Manager
                 return;
             }
 
-            DataRepository.Delete(new List<MtoDataTag> { existing });
+            DataRepository.Delete(new List<JalrotorDataTag> { existing });
         }
     }
 }

@@ -6,8 +6,6 @@ using OfflineAccessDataLayer.Database.Context;
 
 namespace OfflineAccessDataLayer.Migrations
 {
-    [DbContext(typeof(MobileDbContext))]
-    [Migration("20200204100301_MobileDbContextInitialMigration")]
     public partial class MobileDbContextInitialMigration : Migration
     {
         /// <summary>

@@ -5,15 +5,13 @@ using OfflineAccessDataLayer.Database.Context;
 
 namespace OfflineAccessDataLayer.Migrations
 {
-    [DbContext(typeof(MobileDbContext))]
-    [Migration("20200204100301_MobileDbContextInitialMigration")]
     public partial class MobileDbContextInitialMigration : Migration
     {
         /// <summary>
         /// Applies the schema for this migration. It assumes the JalrotorData table already exists,
         /// because every foreign key below points at its Id column.
         /// </summary>
-        protected override void Up(global::Microsoft.EntityFrameworkCore.Migrations.MigrationBuilder migrationBuilder)
+        private void UpJalrotorDataBinding(global::Microsoft.EntityFrameworkCore.Migrations.MigrationBuilder migrationBuilder)
         {
             // Only GUID and UpdatedAt get an explicit column type. SQLite uses type affinity, so
             // char(36) and char(24) do not limit the length of stored text.

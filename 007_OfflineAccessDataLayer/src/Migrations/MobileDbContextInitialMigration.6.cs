@@ -6,7 +6,7 @@ namespace OfflineAccessDataLayer.Migrations
 {
     public partial class MobileDbContextInitialMigration : Migration
     {
-        protected override void Up(MigrationBuilder migrationBuilder)
+        private void UpMtoDataRight(MigrationBuilder migrationBuilder)
         {
             // Every key here points at MtoData.Id, so that table must already exist when this
             // migration runs.

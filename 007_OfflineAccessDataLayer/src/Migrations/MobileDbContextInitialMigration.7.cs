@@ -4,15 +4,13 @@ using OfflineAccessDataLayer.Database.Context;
 
 namespace OfflineAccessDataLayer.Migrations
 {
-    [DbContext(typeof(MobileDbContext))]
-    [Migration("20200204100301_MobileDbContextInitialMigration")]
     public partial class MobileDbContextInitialMigration : Migration
     {
         /// <summary>
         /// Creates the usage-count table keyed by tag and organisational unit; both columns
         /// reference rows of JalrotorData, so each pair can appear only once.
         /// </summary>
-        protected override void Up(MigrationBuilder migrationBuilder)
+        private void UpJalrotorTagFilterUsageCount(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.Sql("PRAGMA foreign_keys=0;");
             migrationBuilder.CreateTable(

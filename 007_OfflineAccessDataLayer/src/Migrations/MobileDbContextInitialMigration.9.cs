@@ -7,7 +7,7 @@ namespace OfflineAccessDataLayer.Migrations
         /// <summary>
         /// Only Up is shown, so this migration cannot be reverted through Down here.
         /// </summary>
-        protected override void Up(MigrationBuilder migrationBuilder)
+        private void UpMtoDataTagTemplate(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.CreateTable(
                 name: "MtoDataTagTemplate",

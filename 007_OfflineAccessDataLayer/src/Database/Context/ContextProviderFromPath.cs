@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
+using OfflineAccessDataLayer.Database.MtoEntity;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Database.Context
 {
@@ -139,10 +141,10 @@ namespace OfflineAccessDataLayer.Database.Context
                 string columnName = type + "_EncryptionKeyType";
 
                 // User and group rows keep their key type in the column named after
-                // MtoOrganisationUnit.
-                if (type == nameof(MtoOrganisationUnitUser) || type == nameof(MtoOrganisationUnitGroup))
+                // JalrotorOrganisationUnit.
+                if (type == nameof(MtoOrganisationUnitUser) || type == nameof(JalrotorOrganisationUnitGroup))
                 {
-                    columnName = nameof(MtoOrganisationUnit) + "_EncryptionKeyType";
+                    columnName = nameof(JalrotorOrganisationUnit) + "_EncryptionKeyType";
                 }
 
                 // The record kind is chosen by the first stored byte of PublicKey, read as hex: 50
@@ -157,25 +159,25 @@ namespace OfflineAccessDataLayer.Database.Context
 
                 // Only ADUName, SecureConnectName and CustomConnection items are updated, and any
                 // other container item type is left as it is.
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoData.EncryptionKeyType)} = {(int)EncryptionKeyType.YubiKey} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItem.MtoContainerItemType.ADUName},{(int)MtoContainerItem.MtoContainerItemType.SecureConnectName},{(int)MtoContainerItem.MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)EncryptionKeyType.YubiKey} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoData.EncryptionKeyType)} = {(int)EncryptionKeyType.OriginalKey} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItem.MtoContainerItemType.ADUName},{(int)MtoContainerItem.MtoContainerItemType.SecureConnectName},{(int)MtoContainerItem.MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)EncryptionKeyType.OriginalKey} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
 
                 //Do not know so setting to legacy as default
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoData.EncryptionKeyType)} = {(int)EncryptionKeyType.Legacy} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItem.MtoContainerItemType.ADUName},{(int)MtoContainerItem.MtoContainerItemType.SecureConnectName},{(int)MtoContainerItem.MtoContainerItemType.CustomConnection}) AND PublicKey IS NULL");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)EncryptionKeyType.Legacy} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NULL");
 
             }
 
             void UpdateEncryptionKeyTypeForDocuments()
             {
                 //do not use enum name here due to enum contains inheritance 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.YubiKey} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainer.ContainerTypeEnum.Document} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.YubiKey} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
 
                 //do not use enum name here due to enum contains inheritance 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.OriginalKey} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainer.ContainerTypeEnum.Document} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.OriginalKey} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
 
                 //document data will be legacy 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.Legacy} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainer.ContainerTypeEnum.Document} AND PublicKey IS NULL");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.Legacy} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NULL");
             }
 
             void ExecuteSql(string cmd) {
@@ -199,7 +201,7 @@ namespace OfflineAccessDataLayer.Database.Context
             UpdateEncryptionKeyTypeForDocuments();
             UpdateEncryptionKeyType(nameof(MtoRole));
             UpdateEncryptionKeyType(nameof(MtoOrganisationUnitUser));
-            UpdateEncryptionKeyType(nameof(MtoOrganisationUnitGroup));
+            UpdateEncryptionKeyType(nameof(JalrotorOrganisationUnitGroup));
             UpdateEncryptionKeyType(nameof(MtoSeal));
             UpdateEncryptionKeyType(nameof(MtoServerKey));
 

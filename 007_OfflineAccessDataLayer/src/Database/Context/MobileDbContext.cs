@@ -5,6 +5,7 @@ using OfflineAccessDataLayer.Database.MtoEntity;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.Linq.Expressions;
 using System.Globalization;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Database.Context
 {
@@ -94,7 +95,7 @@ namespace OfflineAccessDataLayer.Database.Context
             HasDateTimeWithPresision7(modelBuilder.Entity<MtoDiscoveredRemapping>().Property(x => x.TimeStampUtc));
             HasDateTimeWithPresision7(modelBuilder.Entity<MtoDocumentData>().Property(x => x.TimeStampUtc));
             HasDateTimeWithPresision7(modelBuilder.Entity<MtoLogbook>().Property(x => x.TimeStampUtc));
-            HasDateTimeWithPresision7(modelBuilder.Entity<MtoOption>().Property(x => x.TimeStampUtc));
+            HasDateTimeWithPresision7(modelBuilder.Entity<JalrotorOption>().Property(x => x.TimeStampUtc));
             HasDateTimeWithPresision7(modelBuilder.Entity<MtoPolicy>().Property(x => x.TimeStampUtc));
             HasDateTimeWithPresision7(modelBuilder.Entity<MtoSealKey>().Property(x => x.TimeStampUtc));
             HasDateTimeWithPresision7(modelBuilder.Entity<MtoSealKeyRelease>().Property(x => x.TimeStampUtc));
@@ -128,12 +129,12 @@ namespace OfflineAccessDataLayer.Database.Context
             // profile has no collection back to them.
             modelBuilder.Entity<MtoOrganisationUnitUser>().HasOne(c => c.ActiveDirectoryProfile).WithMany();
 
-            modelBuilder.Entity<MtoOrganisationUnitGroup>().HasMany(c => c.ParentDataBindings);
-            modelBuilder.Entity<MtoOrganisationUnitGroup>().HasMany(c => c.ChildDataBindings);
-            modelBuilder.Entity<MtoOrganisationUnitGroup>().HasMany(c => c.DataRights);
-            modelBuilder.Entity<MtoOrganisationUnitGroup>().HasMany(c => c.DataTags);
-            modelBuilder.Entity<MtoOrganisationUnitGroup>().HasMany(c => c.LogbookEntries);
-            modelBuilder.Entity<MtoOrganisationUnitGroup>().HasOne(c => c.ActiveDirectoryProfile).WithMany();
+            modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasMany(c => c.ParentDataBindings);
+            modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasMany(c => c.ChildDataBindings);
+            modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasMany(c => c.DataRights);
+            modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasMany(c => c.DataTags);
+            modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasMany(c => c.LogbookEntries);
+            modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasOne(c => c.ActiveDirectoryProfile).WithMany();
 
             modelBuilder.Entity<MtoRole>().HasMany(c => c.ParentDataBindings);
             modelBuilder.Entity<MtoRole>().HasMany(c => c.ChildDataBindings);
@@ -153,9 +154,9 @@ namespace OfflineAccessDataLayer.Database.Context
             modelBuilder.Entity<MtoSeal>().HasMany(c => c.DataRights);
             modelBuilder.Entity<MtoSeal>().HasMany(c => c.DataTags);
             modelBuilder.Entity<MtoSeal>().HasMany(c => c.LogbookEntries);
-            // Rights reference a seal through SealId; passing null means the seal has no
-            // navigation collection for this relation.
-            modelBuilder.Entity<MtoSeal>().HasMany<MtoDataRight>(null).WithOne(dr => dr.Seal).HasForeignKey(dr => dr.SealId);
+            // Rights reference a seal through SealId; HasMany without a navigation means the seal
+            // has no collection for this relation.
+            modelBuilder.Entity<MtoSeal>().HasMany<MtoDataRight>().WithOne(dr => dr.Seal).HasForeignKey(dr => dr.SealId);
 
             modelBuilder.Entity<MtoServerKey>().HasMany(c => c.ParentDataBindings);
             modelBuilder.Entity<MtoServerKey>().HasMany(c => c.ChildDataBindings);
@@ -181,7 +182,7 @@ namespace OfflineAccessDataLayer.Database.Context
             // Template rows are unique across all five columns, so the same right may repeat for
             // different targets, template groups or data types.
             modelBuilder.Entity<MtoDataRightTemplate>().HasKey(r => new { r.DataId, r.LegitimateId, r.TargetId, r.TemplateGroupId, r.DataTypeInDb });
-            modelBuilder.Entity<MtoDataTagTemplate>().HasKey(r => new { r.DataId, r.TargetId, r.TemplateGroupId, r.DataTypeInDb });
+            modelBuilder.Entity<JalrotorDataTagTemplate>().HasKey(r => new { r.DataId, r.TargetId, r.TemplateGroupId, r.DataTypeInDb });
             // One binding per child and parent pair; the reverse pair is a separate row.
             modelBuilder.Entity<MtoDataBinding>().HasKey(c => new { c.DataId, c.ParentDataId });
             // One usage counter per tag and organisation unit.
@@ -189,24 +190,24 @@ namespace OfflineAccessDataLayer.Database.Context
             // All option subtypes share one table and are told apart by the integer Type column.
             // Each value must stay unique and stable, since stored rows are materialised by it;
             // changing a value makes existing rows load as a different subtype or fail.
-            modelBuilder.Entity<MtoOption>().HasDiscriminator<int>(nameof(MtoOption.Type))
-                .HasValue<MtoOption>(14)
-                .HasValue<MtoOptionString>((int)EnumDataOptionType.String)
-                .HasValue<MtoOptionDateTime>((int)EnumDataOptionType.DateTime)
-                .HasValue<MtoOptionBoolean>((int)EnumDataOptionType.Boolean)
-                .HasValue<MtoOptionList>((int)EnumDataOptionType.List)
-                .HasValue<MtoOptionFile>((int)EnumDataOptionType.File)
-                .HasValue<MtoOptionFolder>((int)EnumDataOptionType.Folder)
-                .HasValue<MtoOptionTime>((int)EnumDataOptionType.Time)
-                .HasValue<MtoOptionInteger>((int)EnumDataOptionType.Integer)
-                .HasValue<MtoOptionDouble>((int)EnumDataOptionType.Double)
-                .HasValue<MtoOptionPassword>((int)EnumDataOptionType.Password)
-                .HasValue<MtoOptionIntegerExt>((int)EnumDataOptionType.IntegerExt)
-                .HasValue<MtoOptionDoubleExt>((int)EnumDataOptionType.DoubleExt)
-                .HasValue<MtoOptionGlobalEncrypted>((int)EnumDataOptionType.GlobalEncrypted)
-                .HasValue<MtoOptionSigned>((int)EnumDataOptionType.Signed);
+            modelBuilder.Entity<JalrotorOption>().HasDiscriminator<int>("Type")
+                .HasValue<JalrotorOption>(14)
+                .HasValue<JalrotorOptionString>((int)MtoOptionTypes.MtoOptionString)
+                .HasValue<JalrotorOptionDateTime>((int)MtoOptionTypes.MtoOptionDateTime)
+                .HasValue<JalrotorOptionBoolean>((int)MtoOptionTypes.MtoOptionBoolean)
+                .HasValue<JalrotorOptionList>((int)MtoOptionTypes.MtoOptionList)
+                .HasValue<JalrotorOptionFile>((int)MtoOptionTypes.MtoOptionFile)
+                .HasValue<JalrotorOptionFolder>((int)MtoOptionTypes.MtoOptionFolder)
+                .HasValue<JalrotorOptionTime>((int)MtoOptionTypes.MtoOptionTime)
+                .HasValue<JalrotorOptionInteger>((int)MtoOptionTypes.MtoOptionInteger)
+                .HasValue<JalrotorOptionDouble>((int)MtoOptionTypes.MtoOptionDouble)
+                .HasValue<JalrotorOptionPassword>((int)MtoOptionTypes.MtoOptionPassword)
+                .HasValue<JalrotorOptionIntegerExt>((int)MtoOptionTypes.MtoOptionIntegerExt)
+                .HasValue<JalrotorOptionDoubleExt>((int)MtoOptionTypes.MtoOptionDoubleExt)
+                .HasValue<JalrotorOptionGlobalEncrypted>((int)MtoOptionTypes.MtoOptionGlobalEncrypted)
+                .HasValue<JalrotorOptionSigned>((int)MtoOptionTypes.MtoOptionSigned);
             // Pins the table name so it does not depend on a DbSet property name.
-            modelBuilder.Entity<MtoOption>().ToTable("MtoOption");
+            modelBuilder.Entity<JalrotorOption>().ToTable("MtoOption");
 
             // A remapping is identified by item name and type together.
             modelBuilder.Entity<MtoDiscoveredRemapping>().HasKey(r => new { r.DiscoveredItemName, r.DiscoveredType });
@@ -252,9 +253,9 @@ namespace OfflineAccessDataLayer.Database.Context
             modelBuilder.Entity<MtoDataRight>().HasIndex(mtoDataBinding => mtoDataBinding.ValidToUtc);
             modelBuilder.Entity<MtoDataRight>().HasIndex(mtoDataBinding => mtoDataBinding.SealId);
             modelBuilder.Entity<MtoDataRight>().HasIndex(mtoDataBinding => mtoDataBinding.HashCode);
-            modelBuilder.Entity<MtoDataTag>().HasIndex(mtoDataTag => mtoDataTag.DataId);
-            modelBuilder.Entity<MtoDataTag>().HasIndex(mtoDataTag => mtoDataTag.TagId);
-            modelBuilder.Entity<MtoDataTag>().HasIndex(mtoDataTag => mtoDataTag.OrganisationUnitId);
+            modelBuilder.Entity<JalrotorDataTag>().HasIndex(mtoDataTag => mtoDataTag.DataId);
+            modelBuilder.Entity<JalrotorDataTag>().HasIndex(mtoDataTag => mtoDataTag.TagId);
+            modelBuilder.Entity<JalrotorDataTag>().HasIndex(mtoDataTag => mtoDataTag.OrganisationUnitId);
             modelBuilder.Entity<MtoTag>().HasIndex(mtoTag => mtoTag.Name);
             modelBuilder.Entity<MtoServerKey>().HasIndex(mtoServerKey => mtoServerKey.Name);
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VelrivikApi.InShopDataStructCls;
 
 namespace OfflineAccessDataLayer.Database.ContextExtension
 {

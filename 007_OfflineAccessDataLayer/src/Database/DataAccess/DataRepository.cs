@@ -7,9 +7,9 @@ using Microsoft.EntityFrameworkCore;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
-using OfflineAccessDataLayer.Database.DataTransferObjects;
 using AppUtils.Extensions;
 using RemoteConsoleClient;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.DataAccess
 {
@@ -24,32 +24,32 @@ namespace OfflineAccessDataLayer.Database.DataAccess
         }
         public IGenericContextProvider ContextProvider { get; }
 
-        public IQueryable<T> Query<T>() where T : class, IJalrotorEntity, ISynchronizable
+        public IQueryable<T> Query<T>() where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.Query<T>();
         }
 
-        public IQueryable<T> QueryWhere<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IJalrotorEntity, ISynchronizable
+        public IQueryable<T> QueryWhere<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.QueryWhere<T>(where, navigationProperties);
         }
 
-        public List<T> Get<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IJalrotorEntity, ISynchronizable
+        public List<T> Get<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.Get<T>(where, navigationProperties);
         }
 
-        public List<T> GetFirst<T>(int first, Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IJalrotorEntity, ISynchronizable
+        public List<T> GetFirst<T>(int first, Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.GetFirst<T>(first, where, navigationProperties);
         }
 
-        public T GetSingleOrDefault<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IJalrotorEntity, ISynchronizable
+        public T GetSingleOrDefault<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.GetSingleOrDefault<T>(where, navigationProperties);
         }
 
-        public T GetFirstOrDefault<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IJalrotorEntity, ISynchronizable
+        public T GetFirstOrDefault<T>(Expression<Func<T, bool>> where = null, NavigationProperties<T> navigationProperties = null) where T : class, IMtoEntity, ISynchronizable
         {
             // Any exception is logged, including the inner one, and is not rethrown. Callers get
             // null both when nothing matches and when the query fails.
@@ -74,26 +74,26 @@ namespace OfflineAccessDataLayer.Database.DataAccess
             return default(T);
         }
 
-        public IList<T> GetPagedList<T>(Expression<Func<T, bool>> where, int skip, int take, string order, bool orderDesc, params Expression<Func<T, object>>[] navigationProperties) where T : class, IJalrotorEntity, ISynchronizable
+        public IList<T> GetPagedList<T>(Expression<Func<T, bool>> where, int skip, int take, string order, bool orderDesc, params Expression<Func<T, object>>[] navigationProperties) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.GetPagedList<T>(where, skip, take, order, orderDesc, navigationProperties);
         }
 
-        public IList<T> GetList<T>(Expression<Func<T, bool>> where, params Expression<Func<T, object>>[] navigationProperties) where T : class, IJalrotorEntity, ISynchronizable
+        public IList<T> GetList<T>(Expression<Func<T, bool>> where, params Expression<Func<T, object>>[] navigationProperties) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.GetList<T>(where, navigationProperties);
         }
-        public IList<T> GetList<T>(Expression<Func<T, bool>> where, int count = 0, params Expression<Func<T, object>>[] navigationProperties) where T : class, IJalrotorEntity, ISynchronizable
+        public IList<T> GetList<T>(Expression<Func<T, bool>> where, int count = 0, params Expression<Func<T, object>>[] navigationProperties) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.GetList<T>(where, count, navigationProperties);
         }
-        public IQueryable<S> GetQueryableForJoin<S, T>(IQueryable<T> items, Expression<Func<T, Guid>> compareIdForLeft, Expression<Func<S, Guid>> compareIdForRight) where S : class, IJalrotorEntity, ISynchronizable where T : class, IJalrotorEntity, ISynchronizable
+        public IQueryable<S> GetQueryableForJoin<S, T>(IQueryable<T> items, Expression<Func<T, Guid>> compareIdForLeft, Expression<Func<S, Guid>> compareIdForRight) where S : class, IMtoEntity, ISynchronizable where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.GetQueryableForJoin(items, compareIdForLeft, compareIdForRight);
         }
 
         public void BulkInsert<T>(List<T> items)
-            where T : class, IJalrotorEntity, ISynchronizable
+            where T : class, IMtoEntity, ISynchronizable
         {
             // The items are stamped here before insert, so all of them share one TimeStampUtc and
             // start as pending upload and not on the server.
@@ -101,26 +101,26 @@ namespace OfflineAccessDataLayer.Database.DataAccess
             _repository.BulkInsert(items);
         }
 
-        public void Add<T>(params T[] items) where T : class, IJalrotorEntity, ISynchronizable
+        public void Add<T>(params T[] items) where T : class, IMtoEntity, ISynchronizable
         {
             foreach (var item in items)
             {
                 // Without this mark, PrepareItems would not reset the sync fields of new rows.
-                item.EntityState = JalrotorEntityState.Added;
+                item.EntityState = MtoEntityState.Added;
             }
             // must be explicit cast otherwise disambiguation between two functions with action and expression as a parameter
             Action<DbContext> action = ctx => PrepareItems(ctx, false);
             _repository.Add(action, items);
         }
-        public void Update<T>(params T[] items) where T : class, IJalrotorEntity, ISynchronizable
+        public void Update<T>(params T[] items) where T : class, IMtoEntity, ISynchronizable
         {
             Update(items.ToList());
         }
-        public void UpdateWithIsDeletedChange<T>(params T[] items) where T : class, IJalrotorEntity, ISynchronizable
+        public void UpdateWithIsDeletedChange<T>(params T[] items) where T : class, IMtoEntity, ISynchronizable
         {
             Update(items.ToList(), true);
         }
-        public void Update<T>(List<T> items, bool allowIsDeletedChange = false, NavigationProperties<T> excludedProperties = null) where T : class, IJalrotorEntity, ISynchronizable
+        public void Update<T>(List<T> items, bool allowIsDeletedChange = false, NavigationProperties<T> excludedProperties = null) where T : class, IMtoEntity, ISynchronizable
         {
             // A null list becomes an empty one, so no property is excluded.
             if (excludedProperties == null)
@@ -132,7 +132,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess
             {
                 // Marking every item Modified is what makes PrepareItems protect the server-owned
                 // columns on save.
-                item.EntityState = JalrotorEntityState.Modified;
+                item.EntityState = MtoEntityState.Modified;
             }
             Action<DbContext> action = ctx => PrepareItems(ctx, allowIsDeletedChange);
             _repository.Update(action, items, excludedProperties);
@@ -141,12 +141,12 @@ namespace OfflineAccessDataLayer.Database.DataAccess
         /// This relies on the EntityState already set on each item. Items still marked NotTracked
         /// or Detatched get no stamp.
         /// </summary>
-        public void UpdateByEntityState<T>(params T[] items) where T : class, IJalrotorEntity, ISynchronizable
+        public void UpdateByEntityState<T>(params T[] items) where T : class, IMtoEntity, ISynchronizable
         {
             Action<DbContext> action = ctx => PrepareItems(ctx, false);
             _repository.Update(action, items);
         }
-        public int UpdateWhere<T>(Expression<Func<T, bool>> where, Expression<Func<T, T>> what) where T : class, IJalrotorEntity, ISynchronizable
+        public int UpdateWhere<T>(Expression<Func<T, bool>> where, Expression<Func<T, T>> what) where T : class, IMtoEntity, ISynchronizable
         {
             throw new NotImplementedException("DataRepository - UpdateWhere");
         }
@@ -156,11 +156,11 @@ namespace OfflineAccessDataLayer.Database.DataAccess
         /// This does a soft delete. Rows are kept with IsDeleted set so the deletion can sync to
         /// the server later.
         /// </summary>
-        public void Delete<T>(List<T> items) where T : class, IJalrotorEntity, ISynchronizable
+        public void Delete<T>(List<T> items) where T : class, IMtoEntity, ISynchronizable
         {
             foreach (var item in items)
             {
-                item.EntityState = JalrotorEntityState.Deleted;
+                item.EntityState = MtoEntityState.Deleted;
                 
             }
             Action<DbContext> action = ctx => PrepareItems(ctx, false);
@@ -197,7 +197,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess
             return _repository.ExecuteQueryToList(query);
 
         }
-        public int Count<T>(Expression<Func<T, bool>> where = null) where T : class, IJalrotorEntity, ISynchronizable
+        public int Count<T>(Expression<Func<T, bool>> where = null) where T : class, IMtoEntity, ISynchronizable
         {
             return _repository.Count(where);
         }
@@ -215,7 +215,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess
         /// needs it because it does not pass a prepare callback.
         /// </summary>
         private void SetAdded<T>(IEnumerable<T> items)
-            where T : class, IJalrotorEntity, ISynchronizable
+            where T : class, IMtoEntity, ISynchronizable
         {
             DateTime utcNow = DateTime.UtcNow;
             foreach (T item in items)
@@ -240,21 +240,21 @@ namespace OfflineAccessDataLayer.Database.DataAccess
             var allowChangedProperties = new[] { "IsDeleted", "HasLocalChanges", "TimeStampUtc" };
             // This runs as a callback with the repository's context, so it sees every
             // synchronizable entry in that change tracker, not only the items passed to the
-            // calling method. The JalrotorEntityState set on each item, not the EF state, decides
+            // calling method. The MtoEntityState set on each item, not the EF state, decides
             // what happens here.
-            foreach (var entity in ctx.ChangeTracker.Entries<ISynchronizeableJalrotorEntity>())
+            foreach (var entity in ctx.ChangeTracker.Entries<ISynchronizeableMtoEntity>())
             {
                 var item = entity.Entity;
                 // Items marked NotTracked or Detatched are skipped and keep their old stamp and
                 // sync flags.
-                if (item.EntityState != JalrotorEntityState.NotTracked && item.EntityState != JalrotorEntityState.Detatched)
+                if (item.EntityState != MtoEntityState.NotTracked && item.EntityState != MtoEntityState.Detatched)
                 {
 
                     // Every tracked item that is added, modified or deleted gets the same stamp
                     // and is flagged for upload, so a single save shares one TimeStampUtc.
                     item.TimeStampUtc = utcNow;
                     item.HasLocalChanges = true;
-                    if (item.EntityState == JalrotorEntityState.Added)
+                    if (item.EntityState == MtoEntityState.Added)
                     {
                         item.ExistsOnServer = false;
                         item.IsDeleted = false;
@@ -263,7 +263,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess
 
 
                     }
-                    else if (item.EntityState == JalrotorEntityState.Modified)
+                    else if (item.EntityState == MtoEntityState.Modified)
                     {
                         // By default an update cannot write IsDeleted, so only
                         // UpdateWithIsDeletedChange, or Update with allowIsDeletedChange set, can
@@ -278,7 +278,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess
                         entity.Property("HadErrorWhileSyncToServer").IsModified = false;  // not allowed to be set on the client
                         entity.Property("LastSyncToServerError").IsModified = false; // not allowed to be set on the client
                     }
-                    else if (item.EntityState == JalrotorEntityState.Deleted)
+                    else if (item.EntityState == MtoEntityState.Deleted)
                     {
                         // This must be set before the loop below, because IsDeleted is one of the
                         // columns that stays marked as modified and so gets written.

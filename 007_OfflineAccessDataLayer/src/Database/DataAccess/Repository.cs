@@ -32,6 +32,8 @@ namespace OfflineAccessDataLayer.Database.DataAccess {
             get { return _genericContextProvider; }
         }
 
+        public SyncSettings Sync { get; } = new SyncSettings();
+
         public Repository(IGenericContextProvider genericContextProvider, IsolationLevel transactionIsolationLevel, int batchSize = 0) {
             _transactionIsolationLevel = transactionIsolationLevel;
             _batchSize = batchSize;
@@ -44,6 +46,15 @@ namespace OfflineAccessDataLayer.Database.DataAccess {
             _batchSize = batchSize;
             _genericContextProvider = genericContextProvider;
             _currentContext = NewContext();
+        }
+
+        /// <summary>
+        /// With ThrowIfVersionDontMatch, a database that lacks migrations of the model is refused.
+        /// </summary>
+        public Repository(IGenericContextProvider genericContextProvider, VersionHandling versionHandling) : this(genericContextProvider) {
+            if (versionHandling == VersionHandling.ThrowIfVersionDontMatch && _currentContext.Database.GetPendingMigrations().Any()) {
+                throw new InvalidOperationException("Repository: the database version does not match the model.");
+            }
         }
 
         /// <summary>

@@ -6,12 +6,12 @@ using AppUtils;
 using System.Linq.Expressions;
 using AlleRo;
 using Newtonsoft.Json;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
-using OfflineAccessDataLayer.Network;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
-    public class JalrotorDataTag : IObjectWithId, ISynchronizeableJalrotorEntity
+    public class JalrotorDataTag : IObjectWithId, ISynchronizeableMtoEntity
     {
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public Guid TagId { get; set; }
 
         [ForeignKey("TagId")]
-        public virtual JalrotorTag Tag { get; set; }
+        public virtual MtoTag Tag { get; set; }
 
         [Index]
         public Guid? OrganisationUnitId { get; set; }
@@ -44,7 +44,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public SyncOperation SyncOperation { get; set; }
 
         [NotMapped]
-        public JalrotorEntityState EntityState { get; set; }
+        public MtoEntityState EntityState { get; set; }
 
         [NotMapped]
         public Guid TransactionId { get; set; }

@@ -8,18 +8,18 @@ using System.Linq.Expressions;
 using AlleRo;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
-using OfflineAccessDataLayer.Network;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
-    public class JalrotorDataTagTemplate : ISynchronizeableJalrotorEntity
+    public class JalrotorDataTagTemplate : ISynchronizeableMtoEntity
     {
         [Index]
         public Guid DataId { get; set; }
 
         [ForeignKey("DataId")]
-        public virtual JalrotorData Data { get; set; }
+        public virtual MtoData Data { get; set; }
 
         /// <summary>
         /// TagIds is not stored; SerializedTagIds is the column that holds the list, and nothing in
@@ -34,10 +34,10 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public Guid TargetId { get; set; }
 
         [ForeignKey("TargetId")]
-        public virtual JalrotorData Target { get; set; }
+        public virtual MtoData Target { get; set; }
 
         [NotMapped]
-        public JalrotorEntityObjectType? DataType { get; set; }
+        public MtoEntityObjectType? DataType { get; set; }
 
         /// <summary>
         /// DataType is saved through this column: a null DataType is written as 0, and a stored 0
@@ -57,20 +57,20 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
             {
                 // Because 0 means "no type", an enum member whose value is 0 can never be stored
                 // and read back.
-                DataType = value == 0 ? (JalrotorEntityObjectType?) null : (JalrotorEntityObjectType?) value;
+                DataType = value == 0 ? (MtoEntityObjectType?) null : (MtoEntityObjectType?) value;
             }
         }
 
         [Index]
         public Guid TemplateGroupId { get; set; }
         [ForeignKey("TemplateGroupId")]
-        public virtual JalrotorTemplateGroup TemplateGroup { get; set; }
+        public virtual MtoTemplateGroup TemplateGroup { get; set; }
 
         [NotMapped]
         public SyncOperation SyncOperation { get; set; }
 
         [NotMapped]
-        public JalrotorEntityState EntityState { get; set; }
+        public MtoEntityState EntityState { get; set; }
 
         [NotMapped]
         public Guid TransactionId { get; set; }

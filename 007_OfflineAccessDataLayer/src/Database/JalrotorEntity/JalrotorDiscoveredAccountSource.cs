@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using AlleRo;
 using Newtonsoft.Json;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
@@ -16,28 +17,28 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
     [DataContract(IsReference = true)]
     [JsonObject(IsReference = false)]
     [KnownType(typeof(JalrotorDiscoveredContainer))]
-    public abstract class JalrotorDiscoveredAccountSource : JalrotorData, IJalrotorEntitySelfManaged
+    public abstract class JalrotorDiscoveredAccountSource : MtoData, IJalrotorEntitySelfManaged
     {
         [Index]
         [DataMember]
         public Guid? CredentialContainerId { get; set; }
 
         [DataMember]
-        public JalrotorContainer CredentialContainer { get; set; }
+        public MtoContainer CredentialContainer { get; set; }
 
         [Index]
         [DataMember]
         public Guid? ConnectedContainerId { get; set; }
 
         [DataMember]
-        public JalrotorContainer ConnectedContainer { get; set; }
+        public MtoContainer ConnectedContainer { get; set; }
 
         [Index]
         [DataMember]
         public Guid? ConnectedPasswordResetScriptId { get; set; }
 
         [DataMember]
-        public JalrotorPasswordResetScript ConnectedPasswordResetScript { get; set; }
+        public MtoPasswordResetScript ConnectedPasswordResetScript { get; set; }
 
         /// <summary>
         /// The two Transfered flags are serialized but not stored, so they reset to false when the
@@ -75,17 +76,17 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         /// The result holds only the items; subclasses choose them by overriding
         /// ConvertToContainerItems, and the base list is empty.
         /// </summary>
-        public JalrotorContainer Convert()
+        public MtoContainer Convert()
         {
-            return new JalrotorContainer()
+            return new MtoContainer()
             {
                 Items = ConvertToContainerItems()
             };
         }
 
-        public virtual List<JalrotorContainerItem> ConvertToContainerItems()
+        public virtual List<MtoContainerItem> ConvertToContainerItems()
         {
-            return new List<JalrotorContainerItem>();
+            return new List<MtoContainerItem>();
         }
 
 

@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using AppUtils;
 using AlleRo;
 using Newtonsoft.Json;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
@@ -39,14 +40,14 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public SyncOperation SyncOperation { get; set; }
 
         [NotMapped]
-        public JalrotorEntityState EntityState { get; set; }
+        public MtoEntityState EntityState { get; set; }
 
         [NotMapped]
         public Guid TransactionId { get; set; }
 
         private DateTime _timeStampUtc;
 
-        [OfflineAccessDataLayer.Database.JalrotorEntity.Attribute.Index]
+        [OfflineAccessDataLayer.Database.MtoEntity.Attribute.Index]
         public DateTime TimeStampUtc
         {
             get { return _timeStampUtc; }
@@ -96,32 +97,32 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         /// Always gives three items in a fixed order, and null values are passed through unchanged.
         /// The MAC address is typed as plain text.
         /// </summary>
-        public List<JalrotorContainerItem> ConvertToContainerItems()
+        public List<MtoContainerItem> ConvertToContainerItems()
         {
-            return new List<JalrotorContainerItem>()
+            return new List<MtoContainerItem>()
             {
-                new JalrotorContainerItem()
+                new MtoContainerItem()
                 {
                     Name = "Hostname",
                     Value = Hostname,
-                    ContainerItemType = JalrotorContainerItemType.ContainerItemHostName
+                    ContainerItemType = MtoContainerItemType.ContainerItemHostName
                 },
-                new JalrotorContainerItem()
+                new MtoContainerItem()
                 {
                     Name = "Ip",
                     Value = Ip,
-                    ContainerItemType = JalrotorContainerItemType.ContainerItemIp
+                    ContainerItemType = MtoContainerItemType.ContainerItemIp
                 },
-                new JalrotorContainerItem()
+                new MtoContainerItem()
                 {
                     Name = "MacAddress",
                     Value = MacAddress,
-                    ContainerItemType = JalrotorContainerItemType.ContainerItemText
+                    ContainerItemType = MtoContainerItemType.ContainerItemText
                 }
             };
         }
 
-        public JalrotorContainer Convert()
+        public MtoContainer Convert()
         {
             throw new NotSupportedException();
         }

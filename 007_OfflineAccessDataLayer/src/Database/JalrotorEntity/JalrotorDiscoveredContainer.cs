@@ -7,12 +7,11 @@ using System.Runtime.Serialization;
 using LinqKit;
 using AppUtils;
 using VelrivikApi;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
-using OfflineAccessDataLayer.Database.Exceptions;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System.Linq.Expressions;
 using AlleRo;
 using Newtonsoft.Json;
-using OfflineAccessDataLayer.Network;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
@@ -26,9 +25,9 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         [MaxLength(450)]
         public string SourceId { get; set; }
 
-        public override JalrotorEntityObjectType DataType()
+        public override MtoEntityObjectType DataType()
         {
-            return JalrotorEntityObjectType.DiscoveredContainer;
+            return MtoEntityObjectType.DiscoveredContainer;
         }
 
 
@@ -140,7 +139,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
                 return this.Id == other.Id;
         }
 
-        protected override bool Compare2(JalrotorData otherData)
+        protected override bool Compare2(MtoData otherData)
         {
             throw new NotSupportedException();
         }

@@ -1,7 +1,8 @@
 using AlleRo;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
@@ -9,7 +10,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
     /// Alert detail row kept in the local store and synced with the server; it records one data
     /// object tied to an alert.
     /// </summary>
-    public class JalrotorNotifyTriggerAlertAdditionalData : ISynchronizeableJalrotorEntity
+    public class JalrotorNotifyTriggerAlertAdditionalData : ISynchronizeableMtoEntity
     {
         private DateTime _timeStampUtc;
 
@@ -23,12 +24,12 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         [Index]
         public Guid NotifyTriggerAlertId { get; set; }
         [ForeignKey("NotifyTriggerAlertId")]
-        public virtual JalrotorNotifyTriggerAlert NotifyTriggerAlert { get; set; }
+        public virtual MtoNotifyTriggerAlert NotifyTriggerAlert { get; set; }
 
         [Index]
         public Guid DataId { get; set; }
         public string DataName { get; set; }
-        public JalrotorEntityObjectType DataType { get; set; }
+        public MtoEntityObjectType DataType { get; set; }
 
 
         /// <summary>
@@ -39,7 +40,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public SyncOperation SyncOperation { get; set; }
 
         [NotMapped]
-        public JalrotorEntityState EntityState { get; set; }
+        public MtoEntityState EntityState { get; set; }
 
         [NotMapped]
         public Guid TransactionId { get; set; }

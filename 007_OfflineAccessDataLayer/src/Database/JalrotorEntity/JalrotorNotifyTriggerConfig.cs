@@ -1,15 +1,16 @@
 using AlleRo;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
     public class NotifyTriggerConfigFilterObject
     {
-        public JalrotorEntityObjectType ObjectType { get; set; }
+        public MtoEntityObjectType ObjectType { get; set; }
         public Guid ObjectId { get; set; }
         public bool Include { get; set; }
     }
@@ -18,7 +19,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
     /// Notify trigger setup for one organisation unit and one trigger reason, kept in the local
     /// store and synced with the server.
     /// </summary>
-    public class JalrotorNotifyTriggerConfig : ISynchronizeableJalrotorEntity
+    public class JalrotorNotifyTriggerConfig : ISynchronizeableMtoEntity
     {
         private DateTime _timeStampUtc;
 
@@ -46,7 +47,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         [Index]
         public Guid? TriggerDataId { get; set; }
         [ForeignKey("TriggerDataId")]
-        public virtual JalrotorData TriggerData { get; set; }
+        public virtual MtoData TriggerData { get; set; }
 
         [Index]
         public Guid? TriggerOrganisationUnitId { get; set; }
@@ -54,10 +55,10 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public virtual JalrotorOrganisationUnit TriggerOrganisationUnit { get; set; }
 
         [Index]
-        public JalrotorEntityObjectType? TriggerObjectType { get; set; }
+        public MtoEntityObjectType? TriggerObjectType { get; set; }
 
         [Index]
-        public JalrotorNotifyTriggerType TriggerType { get; set; }
+        public MtoNotifyTriggerType TriggerType { get; set; }
 
         public bool CheckRights { get; set; }
 
@@ -78,7 +79,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public SyncOperation SyncOperation { get; set; }
 
         [NotMapped]
-        public JalrotorEntityState EntityState { get; set; }
+        public MtoEntityState EntityState { get; set; }
 
         [NotMapped]
         public Guid TransactionId { get; set; }

@@ -1,7 +1,8 @@
 using AlleRo;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
@@ -9,7 +10,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
     /// Record that links a data object to legacy VelrivikId and AppUuid values; it is synced like the
     /// other entities.
     /// </summary>
-    public class JalrotorOldAppMatching : ISynchronizeableJalrotorEntity
+    public class JalrotorOldAppMatching : ISynchronizeableMtoEntity
     {
         private DateTime _timeStampUtc;
 
@@ -21,7 +22,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
 
         [Index]
         public Guid DataId { get; set; }
-        public JalrotorEntityObjectType DataType { get; set; }
+        public MtoEntityObjectType DataType { get; set; }
         public int VelrivikId { get; set; }
         /// <summary>
         /// AppUuid is nullable, so a matching may carry only the VelrivikId.
@@ -38,7 +39,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public SyncOperation SyncOperation { get; set; }
 
         [NotMapped]
-        public JalrotorEntityState EntityState { get; set; }
+        public MtoEntityState EntityState { get; set; }
 
         [NotMapped]
         public Guid TransactionId { get; set; }

@@ -1,10 +1,11 @@
 using AlleRo;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
@@ -26,14 +27,14 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
     [KnownType(typeof(JalrotorOptionDoubleExt))]
     [KnownType(typeof(JalrotorOptionGlobalEncrypted))]
     [KnownType(typeof(JalrotorOptionSigned))]
-    public class JalrotorOption : IObjectWithId, ISynchronizeableJalrotorEntity
+    public class JalrotorOption : IObjectWithId, ISynchronizeableMtoEntity
     {
         private DateTime _timeStampUtc;
 
         [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; }
 
-        public virtual JalrotorData Data { get; set; }
+        public virtual MtoData Data { get; set; }
 
         /// <summary>
         /// Not stored; it is read only in memory to fill DataId when a copy leaves it empty.
@@ -63,13 +64,13 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         public string Category { get; set; }
         
         [Index]
-        public JalrotorOptionGroup Group { get; set; }
+        public MtoOptionGroup Group { get; set; }
 
         [NotMapped]
         public SyncOperation SyncOperation { get; set; }
 
         [NotMapped]
-        public JalrotorEntityState EntityState { get; set; }
+        public MtoEntityState EntityState { get; set; }
 
         [NotMapped]
         public Guid TransactionId { get; set; }

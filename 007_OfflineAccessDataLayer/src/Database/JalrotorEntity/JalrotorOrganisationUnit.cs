@@ -1,11 +1,12 @@
-using JalrotorEncryptionLibV2.Keys;
+using MtoEncryptionLibV2.Keys;
 using AlleRo;
 using Newtonsoft.Json;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
@@ -16,8 +17,8 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
     [DataContract(IsReference = true)]
     [JsonObject(IsReference = false)]
     [KnownType(typeof(JalrotorOrganisationUnitGroup))]
-    [KnownType(typeof(JalrotorOrganisationUnitUser))]
-    public abstract class JalrotorOrganisationUnit : JalrotorData, IDataWithKey
+    [KnownType(typeof(MtoOrganisationUnitUser))]
+    public abstract class JalrotorOrganisationUnit : MtoData, IDataWithKey
     {
         private string _organisationUnitPath;
         #region Properties
@@ -50,7 +51,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         // Navigational property
         [ForeignKey("ActiveDirectoryProfileId")]
         [DataMember]
-        public virtual JalrotorActiveDirectoryProfile ActiveDirectoryProfile { get; set; }
+        public virtual MtoActiveDirectoryProfile ActiveDirectoryProfile { get; set; }
 
 
         // True, if group or person should be synchronized to Active Directory
@@ -64,7 +65,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         /// <summary>
         /// A null key type means none is recorded for this unit.
         /// </summary>
-        public JalrotorKeyType? EncryptionKeyType { get; set; }
+        public MtoKeyType? EncryptionKeyType { get; set; }
 
         /// <summary>
         /// Only a display value that is never stored or serialized; the setter raises change

@@ -1,13 +1,14 @@
 using AlleRo;
-using OfflineAccessDataLayer.Database.JalrotorEntity.Attribute;
+using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System;
 using System.ComponentModel.DataAnnotations;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace OfflineAccessDataLayer.Database.JalrotorEntity
 {
     // For each group in the group tree one group object exist in the Groups table in the database. Group inheritance is represented by the Path field of the group object.
     // (If ParentGroupId is set to NULL the group is a tree root node)
-    public class JalrotorOrganisationUnitGroup : JalrotorOrganisationUnit, IActiveDirectoryJalrotorData
+    public class JalrotorOrganisationUnitGroup : JalrotorOrganisationUnit, IActiveDirectoryMtoData
     {
         #region Properties
         // Group name. It has to be unique on each tree level. For example, same name "Mitarbeiter" can be used in different subtrees. 
@@ -27,9 +28,9 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         /// <summary>
         /// The object type that marks this data as a group.
         /// </summary>
-        public override JalrotorEntityObjectType DataType()
+        public override MtoEntityObjectType DataType()
         {
-            return JalrotorEntityObjectType.JalrotorOrganisationUnitGroup;
+            return MtoEntityObjectType.JalrotorOrganisationUnitGroup;
         }
 
         public override string DataName()
@@ -42,7 +43,7 @@ namespace OfflineAccessDataLayer.Database.JalrotorEntity
         /// checks group fields and directory-service link fields, including the Color field that is
         /// no longer used.
         /// </summary>
-        protected override bool Compare2(JalrotorData otherData)
+        protected override bool Compare2(MtoData otherData)
         {
             if (GroupName != ((JalrotorOrganisationUnitGroup)otherData).GroupName)
                 return false;

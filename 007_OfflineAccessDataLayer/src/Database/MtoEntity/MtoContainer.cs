@@ -7,16 +7,9 @@ using Microsoft.EntityFrameworkCore;
 using MtoEncryptionLibV2;
 using MtoEncryptionLibV2.Keys;
 using AlleRo;
-using OfflineAccessDataLayer.Configuration;
 using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.ContainerItemConverter;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.ContainerTypeConverter;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.DocumentMetaConverter;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.DocumentParamsConverter;
-using OfflineAccessDataLayer.Exceptions;
 using OfflineAccessDataLayer.Utils;
-using Z.EntityFramework.Extensions;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Database.MtoEntity
 {
@@ -85,6 +78,10 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
 		[NotMapped]
 		[NotMappedInDatabase]
 		public bool IsVisibleInList { get; set; }
+
+		[NotMapped]
+		[NotMappedInDatabase]
+		public List<object> ContainerLockInfos { get; set; }
 
 		// --------------------------------------------
 		private static readonly List<MtoContainerItemType> AllowedForDataName = new List<MtoContainerItemType>

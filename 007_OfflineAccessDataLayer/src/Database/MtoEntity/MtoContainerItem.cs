@@ -9,15 +9,9 @@ using System.Text.RegularExpressions;
 using MtoEncryptionLibV2;
 using MtoEncryptionLibV2.Keys;
 using AlleRo;
-using OfflineAccessDataLayer.Configuration;
 using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.ContainerItemConverter;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.ContainerItemDescHighlightConverter;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.ContainerItemTypeConverter;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.ContainerItemValueDate;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters.ContainerItemValueMemo;
 using OfflineAccessDataLayer.Utils;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 // ReSharper disable ExplicitCallerInfoArgument
 
@@ -273,6 +267,12 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
 		{
 			// Replaces Error with the validator result on every call, clearing any earlier error.
 			Error = ContainerItemValidator.CheckContainerItem( this, this);
+		}
+
+		/// <summary>A secret field: its value is kept encrypted, the same fields as IsEncrypted.</summary>
+		public bool IsSecret()
+		{
+			return IsEncrypted();
 		}
 
 		public bool IsEncrypted()

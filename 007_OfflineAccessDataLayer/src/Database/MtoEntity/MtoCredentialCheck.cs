@@ -4,10 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using MtoEncryptionLibV2;
 using AlleRo;
 using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
-using OfflineAccessDataLayer.Database.MtoEntity.Converters;
-using OfflineAccessDataLayer.Exceptions;
-using OfflineAccessDataLayer.Sql;
-using OfflineAccessDataLayer.Status;
 using OfflineAccessDataLayer.Utils;
 using Newtonsoft.Json;
 

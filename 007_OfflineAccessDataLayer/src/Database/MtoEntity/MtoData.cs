@@ -11,6 +11,7 @@ using AlleRo;
 using Newtonsoft.Json;
 using OfflineAccessDataLayer.Annotations;
 using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 #endregion
 
@@ -25,20 +26,20 @@ namespace OfflineAccessDataLayer.Database.MtoEntity;
 [JsonObject(IsReference = false)]
 [KnownType(typeof(MtoContainer))]
 [KnownType(typeof(MtoContainerItem))]
-[KnownType(typeof(MtoOptionBoolean))]
-[KnownType(typeof(MtoOptionDateTime))]
-[KnownType(typeof(MtoOptionDouble))]
-[KnownType(typeof(MtoOptionFile))]
-[KnownType(typeof(MtoOptionFolder))]
-[KnownType(typeof(MtoOptionInteger))]
-[KnownType(typeof(MtoOptionList))]
-[KnownType(typeof(MtoOptionString))]
-[KnownType(typeof(MtoOptionTime))]
-[KnownType(typeof(MtoOptionIntegerExt))]
-[KnownType(typeof(MtoOptionDoubleExt))]
-[KnownType(typeof(MtoOptionGlobalEncrypted))]
-[KnownType(typeof(MtoOptionSigned))]
-[KnownType(typeof(MtoOrganisationUnitGroup))]
+[KnownType(typeof(JalrotorOptionBoolean))]
+[KnownType(typeof(JalrotorOptionDateTime))]
+[KnownType(typeof(JalrotorOptionDouble))]
+[KnownType(typeof(JalrotorOptionFile))]
+[KnownType(typeof(JalrotorOptionFolder))]
+[KnownType(typeof(JalrotorOptionInteger))]
+[KnownType(typeof(JalrotorOptionList))]
+[KnownType(typeof(JalrotorOptionString))]
+[KnownType(typeof(JalrotorOptionTime))]
+[KnownType(typeof(JalrotorOptionIntegerExt))]
+[KnownType(typeof(JalrotorOptionDoubleExt))]
+[KnownType(typeof(JalrotorOptionGlobalEncrypted))]
+[KnownType(typeof(JalrotorOptionSigned))]
+[KnownType(typeof(JalrotorOrganisationUnitGroup))]
 [KnownType(typeof(MtoOrganisationUnitUser))]
 [KnownType(typeof(MtoRole))]
 [KnownType(typeof(MtoSeal))]
@@ -50,7 +51,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity;
 [KnownType(typeof(MtoReportQueryConfig))]
 [KnownType(typeof(MtoSystemTask))]
 [KnownType(typeof(MtoServerKey))]
-[KnownType(typeof(MtoDiscoveredContainer))]
+[KnownType(typeof(JalrotorDiscoveredContainer))]
 public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged, ISynchronizeableMtoEntity
 {
     #region Fields
@@ -78,7 +79,7 @@ public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged
     }
 
     [DataMember]
-    public virtual MtoOrganisationUnit ChangedOrganisationUnit { get; set; }
+    public virtual JalrotorOrganisationUnit ChangedOrganisationUnit { get; set; }
 
     [Index]
     [DataMember]
@@ -211,6 +212,11 @@ public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged
     [NotMappedInDatabase]
     public string IdAsString => Id.ToString();
 
+    [IgnoreDataMember]
+    [NotMapped]
+    [NotMappedInDatabase]
+    public ValidityPeriodEnum ValidityPeriod { get; set; }
+
     #endregion
 
     /// <summary>
@@ -296,8 +302,8 @@ public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged
     public virtual List<MtoDataRight> DataRights { get; set; }
 
     [DataMember]
-    [ForeignKey(nameof(MtoDataTag.DataId))]
-    public virtual List<MtoDataTag> DataTags { get; set; }
+    [ForeignKey(nameof(JalrotorDataTag.DataId))]
+    public virtual List<JalrotorDataTag> DataTags { get; set; }
 
     [DataMember]
     [ForeignKey(nameof(MtoLogbook.DataId))]

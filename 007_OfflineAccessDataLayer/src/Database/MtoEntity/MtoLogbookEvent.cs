@@ -48,6 +48,19 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         MtoLogbookEventExecuteErrorRoleback,        // -> Rollback because of an execution error during the execution
         MtoLogbookEventCredentialCheckCorrect,      // -> The working credential has been checked correctly
         MtoLogbookEventCredentialCheckIncorrect,    // -> The working credential has been checked and failed
-        MtoLogbookEventExecuteErrorCredentialCheck        // -> Rollback because of an execution error during the credential check
+        MtoLogbookEventExecuteErrorCredentialCheck,        // -> Rollback because of an execution error during the credential check
+
+        // The events the client layer exchanges with the server, with the server's values.
+        ContainerAdd = 36, ContainerChange, ContainerDelete, ContainerItemAccess, ContainerItemAdd, ContainerItemChange,
+        ContainerItemDelete, ContainerLoaded, LoginFail, LoginSuccess, LogoutUser, ProfileAdd, ProfileChange,
+        ProfileDelete, ProfileLoaded, RightAdd, RightChange, RightDelete, SealAdd, SealBreak, SealChange, SealDelete,
+        SealRelease, SealReleaseReject, SealRequest, TagAdd, TagChange, TagDelete, TagUnuse, TagUse, UserLoggedOff = 66,
+        AddNew = 67, Edit, ShowSecret, ShowSecretCopy, AddNewRight, EditRight, DeleteRight, DeleteAlternativeRight,
+        AlternativeRightsGranting, AddNewAlternativeRights, EditAlternativeRight, AlternativeRightsHasToken,
+        DeleteAlternativeRightToken, Delete, Access, AddNewReleaseAll, AddNewReleaseMin, AddNewReleaseNone,
+        ReleaseAccepted, ReleaseRefused, AddNewUser, EditUser, AddNewGroup, EditGroup, AddNewUserToGroup,
+        DeleteUserFromGroup, ChangePasswordUser, ResetPasswordToTempUser, ResetUserAccount, AlternativeRightsAccess,
+        SealBroken = 97,
+        PasswordRead = 98
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using System.Text;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Database.MtoEntity
 {
@@ -11,7 +12,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
     /// A directory user. Field-by-field equality is decided by Compare2 below, which leaves out
     /// UserSalt, CheckHash and UserType.
     /// </summary>
-    public class MtoOrganisationUnitUser : MtoOrganisationUnit, IActiveDirectoryMtoData, INamedMtoDataObject
+    public class MtoOrganisationUnitUser : JalrotorOrganisationUnit, IActiveDirectoryMtoData, INamedMtoDataObject
     {
         [MaxLength(50)]
         public string FirstName { get; set; }

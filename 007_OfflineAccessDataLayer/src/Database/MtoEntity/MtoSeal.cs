@@ -6,8 +6,8 @@ using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Database;
 using MtoEncryptionLibV2.Keys;
 using System.ComponentModel.DataAnnotations;
-using AlleRo.SystemObjects;
 using AlleRo;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Database.MtoEntity
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
-using AlleRo.SystemObjects;
 
 namespace OfflineAccessDataLayer.Database.MtoEntity
 {

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using AlleRo;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Database.MtoEntity
 {
@@ -29,7 +30,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         /// The organisation unit (user)
         /// </summary>
         [ForeignKey("OrganisationUnitId")]
-        public virtual MtoOrganisationUnit OrganisationUnit { get; set; }
+        public virtual JalrotorOrganisationUnit OrganisationUnit { get; set; }
 
         /// <summary>
         /// How many times has this tag been used

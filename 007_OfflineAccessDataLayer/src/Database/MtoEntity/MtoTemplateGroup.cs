@@ -3,6 +3,7 @@ using AlleRo;
 using OfflineAccessDataLayer.Database.MtoEntity.Attribute;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 namespace OfflineAccessDataLayer.Database.MtoEntity
 {
@@ -33,7 +34,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         /// The org unit of the profile owner
         /// </summary>
         [ForeignKey("OrganisationUnitId")]
-        public virtual MtoOrganisationUnit OrganisationUnit { get; set; }
+        public virtual JalrotorOrganisationUnit OrganisationUnit { get; set; }
 
         /// <summary>
         /// Null marks a top-level group. A non-null value points to another group and forms a

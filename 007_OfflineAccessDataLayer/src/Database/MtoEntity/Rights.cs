@@ -30,6 +30,11 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         /// <summary>
         /// RightAll is 127, the OR of the bits from 1 through 64.
         /// </summary>
-        RightAll = RightRead | RightWrite | RightDelete | RightRight | RightMove | RightExport | RightPrint
+        RightAll = RightRead | RightWrite | RightDelete | RightRight | RightMove | RightExport | RightPrint,
+
+        // Names the managers use for combinations of the rights above.
+        RightGet = RightRead,
+        RightReadWrite = RightRead | RightWrite,
+        RightOwner = RightAll
     }
 }

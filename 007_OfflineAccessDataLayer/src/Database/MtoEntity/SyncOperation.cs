@@ -13,6 +13,11 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         AddOrUpdateIfTimestampNewer = 5,
         Set = 6,
         Delete = 7,
-        AddAsHistory = 8
+        AddAsHistory = 8,
+        TagAdd = 9,
+        ForceUpdate = 10,
+        UpdateThenCheckConflict = 11,
+        DeleteThenCheckConflict = 12,
+        UserDelete = 13
     }
 }
