@@ -56,14 +56,18 @@ namespace OfflineAccessDataLayer.Manager
         }
 
         /// <summary>
-        /// Binds the data to the parent like AddDataBindingNoRightCheck, after checking that the current user may move
-        /// the data (InsufficientRightsException otherwise).
+        /// Binds the data to the parent like AddDataBindingNoRightCheck. A parent other than the current user is a
+        /// shared unit: as in AddMtoContainer, the current user needs the append right on it
+        /// (InsufficientRightsException otherwise).
         /// </summary>
         public void AddDataBinding(Guid dataId, MtoEntityObjectType dataType, Guid parentId, MtoEntityObjectType parentType)
         {
-            using (var rightManager = RightManager)
+            if (parentId != UserContext.UserId)
             {
-                rightManager.VerifyObjectRight(dataId, Rights.RightMove);
+                using (var rightManager = RightManager)
+                {
+                    rightManager.VerifyObjectRight(parentId, Rights.RightAppend);
+                }
             }
             AddDataBindingNoRightCheck(dataId, dataType, parentId, parentType);
         }

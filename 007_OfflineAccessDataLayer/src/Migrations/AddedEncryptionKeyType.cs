@@ -26,7 +26,7 @@ namespace OfflineAccessDataLayer.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // All six columns go into the one MtoData table, because MtoContainer,
-            // MtoContainerItem, MtoOrganisationUnit, MtoRole, MtoSeal and MtoServerKey are stored
+            // MtoContainerItem, JalrotorOrganisationUnit, MtoRole, MtoSeal and MtoServerKey are stored
             // there together and told apart by the Discriminator column. The plain name belongs to
             // MtoContainer, and the others carry their type prefix, as the HasColumnName calls in
             // BuildTargetModel record. Each column must be nullable. SQLite's ADD COLUMN fills
@@ -44,7 +44,7 @@ namespace OfflineAccessDataLayer.Migrations
                 nullable: true);
 
             migrationBuilder.AddColumn<int>(
-                name: "MtoOrganisationUnit_EncryptionKeyType",
+                name: "JalrotorOrganisationUnit_EncryptionKeyType",
                 table: "MtoData",
                 nullable: true);
 
@@ -80,7 +80,7 @@ namespace OfflineAccessDataLayer.Migrations
                 table: "MtoData");
 
             migrationBuilder.DropColumn(
-                name: "MtoOrganisationUnit_EncryptionKeyType",
+                name: "JalrotorOrganisationUnit_EncryptionKeyType",
                 table: "MtoData");
 
             migrationBuilder.DropColumn(

@@ -7,11 +7,11 @@ namespace OfflineAccessDataLayer.Migrations
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // Nullable so existing JalrotorData rows, which have no template group, keep a valid
+            // Nullable so existing MtoData rows, which have no template group, keep a valid
             // NULL value when the column is added.
             migrationBuilder.AddColumn<Guid>(
                 name: "RightTemplateGroupId",
-                table: "JalrotorData",
+                table: "MtoData",
                 nullable: true);
         }
 
@@ -23,7 +23,7 @@ namespace OfflineAccessDataLayer.Migrations
         {
             migrationBuilder.DropColumn(
                 name: "RightTemplateGroupId",
-                table: "JalrotorData");
+                table: "MtoData");
         }
     }
 }

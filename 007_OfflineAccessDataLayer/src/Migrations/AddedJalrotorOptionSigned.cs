@@ -10,7 +10,7 @@ namespace OfflineAccessDataLayer.Migrations
             // non-signed options have no signature.
             migrationBuilder.AddColumn<byte[]>(
                 name: "Signature",
-                table: "JalrotorOption",
+                table: "MtoOption",
                 nullable: true);
         }
 
@@ -20,7 +20,7 @@ namespace OfflineAccessDataLayer.Migrations
             // restore them.
             migrationBuilder.DropColumn(
                 name: "Signature",
-                table: "JalrotorOption");
+                table: "MtoOption");
         }
     }
 }

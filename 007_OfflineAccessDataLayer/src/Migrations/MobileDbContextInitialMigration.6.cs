@@ -14,11 +14,23 @@ namespace OfflineAccessDataLayer.Migrations
                 name: "MtoDataRight",
                 columns: table => new
                 {
-                    DataId = table.Column<long>(nullable: false),
-                    LegitimateId = table.Column<long>(nullable: false),
-                    SealId = table.Column<long>(nullable: true),
-                    ValidFrom = table.Column<DateTime>(type: "datetime", nullable: false),
-                    ValidTo = table.Column<DateTime>(type: "datetime", nullable: false)
+                    DataId = table.Column<Guid>(nullable: false),
+                    LegitimateId = table.Column<Guid>(nullable: false),
+                    Rights = table.Column<int>(nullable: false),
+                    RightKey = table.Column<byte[]>(nullable: true),
+                    OwnerRight = table.Column<bool>(nullable: false),
+                    SecuredData = table.Column<bool>(nullable: false),
+                    SealId = table.Column<Guid>(nullable: true),
+                    ValidFromUtc = table.Column<DateTime>(nullable: true),
+                    ValidToUtc = table.Column<DateTime>(nullable: true),
+                    HashCode = table.Column<int>(nullable: false),
+                    TimeStampUtc = table.Column<string>(nullable: false),
+                    ExistsOnServer = table.Column<bool>(nullable: false),
+                    HasLocalChanges = table.Column<bool>(nullable: false),
+                    RequireResync = table.Column<bool>(nullable: false),
+                    IsDeleted = table.Column<bool>(nullable: false),
+                    HadErrorWhileSyncToServer = table.Column<bool>(nullable: false),
+                    LastSyncToServerError = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace OfflineAccessDataLayer.Migrations
@@ -7,24 +8,32 @@ namespace OfflineAccessDataLayer.Migrations
         /// <summary>
         /// Only Up is shown, so this migration cannot be reverted through Down here.
         /// </summary>
-        private void UpMtoDataTagTemplate(MigrationBuilder migrationBuilder)
+        private void UpJalrotorDataTagTemplate(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.CreateTable(
-                name: "MtoDataTagTemplate",
+                name: "JalrotorDataTagTemplate",
                 columns: table => new
                 {
-                    DataId = table.Column<int>(nullable: false),
-                    TargetId = table.Column<int>(nullable: false),
-                    TemplateGroupId = table.Column<int>(nullable: false),
-                    DataType = table.Column<int>(nullable: false)
+                    DataId = table.Column<Guid>(nullable: false),
+                    TargetId = table.Column<Guid>(nullable: false),
+                    DataType = table.Column<int>(nullable: false),
+                    TemplateGroupId = table.Column<Guid>(nullable: false),
+                    SerializedTagIds = table.Column<string>(nullable: true),
+                    TimeStampUtc = table.Column<DateTime>(nullable: false),
+                    ExistsOnServer = table.Column<bool>(nullable: false),
+                    HasLocalChanges = table.Column<bool>(nullable: false),
+                    RequireResync = table.Column<bool>(nullable: false),
+                    IsDeleted = table.Column<bool>(nullable: false),
+                    HadErrorWhileSyncToServer = table.Column<bool>(nullable: false),
+                    LastSyncToServerError = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
                     // The key spans all four columns, so the same data/target/template-group
                     // triple may appear once per DataType; a repeated full tuple is rejected.
-                    table.PrimaryKey("PK_MtoDataTagTemplate", x => new { x.DataId, x.TargetId, x.TemplateGroupId, x.DataType });
+                    table.PrimaryKey("PK_JalrotorDataTagTemplate", x => new { x.DataId, x.TargetId, x.TemplateGroupId, x.DataType });
                     table.ForeignKey(
-                        name: "FK_MtoDataTagTemplate_MtoData_DataId",
+                        name: "FK_JalrotorDataTagTemplate_MtoData_DataId",
                         column: x => x.DataId,
                         principalTable: "MtoData",
                         principalColumn: "Id",
@@ -32,7 +41,7 @@ namespace OfflineAccessDataLayer.Migrations
                     // DataId and TargetId both reference MtoData, so deleting one MtoData row
                     // removes links where it is either side.
                     table.ForeignKey(
-                        name: "FK_MtoDataTagTemplate_MtoData_TargetId",
+                        name: "FK_JalrotorDataTagTemplate_MtoData_TargetId",
                         column: x => x.TargetId,
                         principalTable: "MtoData",
                         principalColumn: "Id",
@@ -40,7 +49,7 @@ namespace OfflineAccessDataLayer.Migrations
                     // Deleting a template group drops its links too; no link outlives any of its
                     // three parents.
                     table.ForeignKey(
-                        name: "FK_MtoDataTagTemplate_MtoTemplateGroup_TemplateGroupId",
+                        name: "FK_JalrotorDataTagTemplate_MtoTemplateGroup_TemplateGroupId",
                         column: x => x.TemplateGroupId,
                         principalTable: "MtoTemplateGroup",
                         principalColumn: "Id",

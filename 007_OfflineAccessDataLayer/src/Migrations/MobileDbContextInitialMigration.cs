@@ -24,10 +24,10 @@ namespace OfflineAccessDataLayer.Migrations
                 name: "MtoDataRightTemplate");
 
             migrationBuilder.DropTable(
-                name: "MtoDataTag");
+                name: "JalrotorDataTag");
 
             migrationBuilder.DropTable(
-                name: "MtoDataTagTemplate");
+                name: "JalrotorDataTagTemplate");
 
             migrationBuilder.DropTable(
                 name: "MtoDiscoveredRemapping");

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using MtoEncryptionLibV2.MtoEncryption;
+using VelrivikApi.Data;
 
 namespace VelrivikApi.Managers
 {
@@ -40,10 +41,11 @@ namespace VelrivikApi.Managers
             return _privateKey != null && (legitimateId == _userId || _roleKeys.ContainsKey(legitimateId));
         }
 
-        /// <summary>Decrypts a key the server encrypted for the logged-in user (a decryption instruction) with the user's private key.</summary>
-        public byte[] Decrypt(byte[] decryptionInstruction)
+        /// <summary>Decrypts a key the server encrypted for the logged-in user or one of the user's roles (a decryption instruction).</summary>
+        public byte[] Decrypt(VelrivikDecryptionInstruction decryptionInstruction)
         {
-            return MtoEncryption.Decrypt(_privateKey, decryptionInstruction);
+            var key = decryptionInstruction.LegitimateId == _userId ? _privateKey : _roleKeys[decryptionInstruction.LegitimateId];
+            return MtoEncryption.Decrypt(key, decryptionInstruction.EncryptedKey);
         }
     }
 

@@ -7,6 +7,7 @@ using System.Data.Common;
 using System.Linq;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using MtoEncryptionLibV2.Keys;
 
 namespace OfflineAccessDataLayer.Database.Context
 {
@@ -122,7 +123,8 @@ namespace OfflineAccessDataLayer.Database.Context
                 }
             }
             else {
-                context.Database.Migrate();
+                // The global database has no migrations: its tables are created from the model.
+                context.Database.EnsureCreated();
             }
 
 
@@ -148,10 +150,10 @@ namespace OfflineAccessDataLayer.Database.Context
                 }
 
                 // The record kind is chosen by the first stored byte of PublicKey, read as hex: 50
-                // gives YubiKey and 92 gives OriginalKey. Rows with a null or other key are left
-                // unchanged.
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {columnName} = {(int)EncryptionKeyType.YubiKey} WHERE Discriminator = '{type}' AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {columnName} = {(int)EncryptionKeyType.OriginalKey} WHERE Discriminator = '{type}' AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
+                // gives the YubiKey kind (RSA 2048) and 92 the original key (RSA 4096). Rows with a
+                // null or other key are left unchanged.
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {columnName} = {(int)MtoKeyType.AsymmetricKeyRsa2048} WHERE Discriminator = '{type}' AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {columnName} = {(int)MtoKeyType.AsymmetricKeyRsa4096} WHERE Discriminator = '{type}' AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
             }
 
             void UpdateEncryptionKeyTypeForContainerItems() {
@@ -159,25 +161,25 @@ namespace OfflineAccessDataLayer.Database.Context
 
                 // Only ADUName, SecureConnectName and CustomConnection items are updated, and any
                 // other container item type is left as it is.
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)EncryptionKeyType.YubiKey} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)MtoKeyType.AsymmetricKeyRsa2048} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)EncryptionKeyType.OriginalKey} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)MtoKeyType.AsymmetricKeyRsa4096} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
 
-                //Do not know so setting to legacy as default
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)EncryptionKeyType.Legacy} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NULL");
+                //Do not know so setting to legacy (Normal) as default
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainerItem)}_{nameof(MtoContainerItem.EncryptionKeyType)} = {(int)MtoKeyType.Normal} WHERE Discriminator = '{nameof(MtoContainerItem)}' AND {nameof(MtoContainerItem.ContainerItemType)} IN ({(int)MtoContainerItemType.ADUName},{(int)MtoContainerItemType.SecureConnectName},{(int)MtoContainerItemType.CustomConnection}) AND PublicKey IS NULL");
 
             }
 
             void UpdateEncryptionKeyTypeForDocuments()
             {
                 //do not use enum name here due to enum contains inheritance 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.YubiKey} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)MtoKeyType.AsymmetricKeyRsa2048} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '50%'");
 
                 //do not use enum name here due to enum contains inheritance 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.OriginalKey} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)MtoKeyType.AsymmetricKeyRsa4096} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NOT NULL AND hex(PublicKey) LIKE '92%'");
 
-                //document data will be legacy 
-                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)EncryptionKeyType.Legacy} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NULL");
+                //document data will be legacy (Normal) 
+                ExecuteSql($"UPDATE {nameof(MtoData)} SET {nameof(MtoContainer.EncryptionKeyType)} = {(int)MtoKeyType.Normal} WHERE Discriminator = '{nameof(MtoContainer)}' AND {nameof(MtoContainer.ContainerType)} = {(int)MtoContainerType.ContainerDocument} AND PublicKey IS NULL");
             }
 
             void ExecuteSql(string cmd) {

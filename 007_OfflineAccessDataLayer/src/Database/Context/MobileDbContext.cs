@@ -128,6 +128,9 @@ namespace OfflineAccessDataLayer.Database.Context
             // User, group and role each point to one profile that many of them may share; the
             // profile has no collection back to them.
             modelBuilder.Entity<MtoOrganisationUnitUser>().HasOne(c => c.ActiveDirectoryProfile).WithMany();
+            // The container keeps the plain EncryptionKeyType column (as the migrations create it), the unit the
+            // prefixed one.
+            modelBuilder.Entity<JalrotorOrganisationUnit>().Property(c => c.EncryptionKeyType).HasColumnName("JalrotorOrganisationUnit_EncryptionKeyType");
 
             modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasMany(c => c.ParentDataBindings);
             modelBuilder.Entity<JalrotorOrganisationUnitGroup>().HasMany(c => c.ChildDataBindings);

@@ -148,7 +148,9 @@ namespace OfflineAccessDataLayer.Database.DataAccess
         }
         public int UpdateWhere<T>(Expression<Func<T, bool>> where, Expression<Func<T, T>> what) where T : class, IMtoEntity, ISynchronizable
         {
-            throw new NotImplementedException("DataRepository - UpdateWhere");
+            // A set-based update of the given members only: no sync stamps are added, so a flag such as
+            // RequireResync does not mark the rows as local changes.
+            return _repository.UpdateWhere(where, what);
         }
 
 
@@ -283,6 +285,11 @@ namespace OfflineAccessDataLayer.Database.DataAccess
                         // This must be set before the loop below, because IsDeleted is one of the
                         // columns that stays marked as modified and so gets written.
                         item.IsDeleted = true;
+                        // Switching the tracked state to Modified makes the save issue an UPDATE
+                        // instead of a DELETE, so the row stays in the local database as a soft
+                        // delete that can still be uploaded. It marks every column modified, so it
+                        // comes before the loop below.
+                        entity.State = EntityState.Modified;
                         // Every column except IsDeleted, HasLocalChanges and TimeStampUtc is
                         // marked unmodified, so a deletion writes only the deletion flag and the
                         // sync stamp. Any other edits on the object are not saved.
@@ -293,10 +300,6 @@ namespace OfflineAccessDataLayer.Database.DataAccess
                                 p.IsModified = false;
                             }
                         }
-                        // Switching the tracked state to Modified makes the save issue an UPDATE
-                        // instead of a DELETE, so the row stays in the local database as a soft
-                        // delete that can still be uploaded.
-                        entity.State = EntityState.Modified;
                     }
                 }
             }

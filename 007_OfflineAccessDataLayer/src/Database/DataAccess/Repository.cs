@@ -569,6 +569,9 @@ namespace OfflineAccessDataLayer.Database.DataAccess {
         /// </summary>
         public void PrepareEmptyDatabase(bool recreateDatabase = true) {
             using (var context = NewContext()) {
+                // The file cannot be deleted and made anew while this repository's shared connection holds it open.
+                context.Database.CloseConnection();
+                context.Database.GetDbConnection().Close();
                 // EnsureCreated builds the schema from the model, not from migrations.
                 context.Database.EnsureDeleted();
                 if (recreateDatabase) {

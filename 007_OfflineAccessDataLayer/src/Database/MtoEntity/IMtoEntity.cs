@@ -21,13 +21,15 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         bool IsDeleted { get; set; }
         bool HadErrorWhileSyncToServer { get; set; }
         string LastSyncToServerError { get; set; }
+        bool RequireResync { get; set; }
     }
 
     public interface ISynchronizeableMtoEntity : IMtoEntity, ISynchronizable
     {
         SyncOperation SyncOperation { get; set; }
         Guid TransactionId { get; set; }
-        bool RequireResync { get; set; }
+        /// <summary>Not stored in the offline database; the sync keys send it to the server.</summary>
+        long Revision { get; set; }
     }
 
     public interface IMtoEntityWithObjectType

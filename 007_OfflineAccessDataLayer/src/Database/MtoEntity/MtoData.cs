@@ -52,7 +52,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity;
 [KnownType(typeof(MtoSystemTask))]
 [KnownType(typeof(MtoServerKey))]
 [KnownType(typeof(JalrotorDiscoveredContainer))]
-public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged, ISynchronizeableMtoEntity
+public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged, ISynchronizeableMtoEntity, INamedMtoDataObject, IObjectWithId
 {
     #region Fields
 
@@ -128,6 +128,8 @@ public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged
     public bool HasLocalChanges { get; set; }
 
     public bool RequireResync { get; set; }
+    [NotMapped]
+    public long Revision { get; set; }
 
     public bool IsDeleted { get; set; }
     public bool HadErrorWhileSyncToServer { get; set; }

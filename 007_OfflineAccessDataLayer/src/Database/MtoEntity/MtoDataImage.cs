@@ -28,6 +28,9 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         public bool DeleteIcon { get; set; }
         [NotMapped]
         public bool DeleteLogo { get; set; }
+        /// <summary>Where the icon file was stored on this device (not stored).</summary>
+        [NotMapped]
+        public string IconPath { get; set; }
 
         public override MtoEntityObjectType DataType()
         {

@@ -32,6 +32,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         public bool ExistsOnServer { get; set; }
         public bool HasLocalChanges { get; set; }
         public bool RequireResync { get; set; }
+        [NotMapped]
+        public long Revision { get; set; }
         public bool IsDeleted { get; set; }
         public bool HadErrorWhileSyncToServer { get; set; }
         public string LastSyncToServerError { get; set; }

@@ -159,6 +159,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         public Boolean ExistsOnServer { get; set; }
         public Boolean HasLocalChanges { get; set; }
         public Boolean RequireResync { get; set; }
+        [NotMapped]
+        public long Revision { get; set; }
         public Boolean IsDeleted { get; set; }
         public Boolean HadErrorWhileSyncToServer { get; set; }
         public String LastSyncToServerError { get; set; }

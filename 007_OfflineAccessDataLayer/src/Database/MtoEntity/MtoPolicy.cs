@@ -11,7 +11,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
     /// Not derived from MtoData, so the naming and type members are implemented directly here. No
     /// Compare2 applies. Id must be assigned before insert.
     /// </summary>
-    public class MtoPolicy : IMtoPolicy, ISynchronizeableMtoEntity
+    public class MtoPolicy : IMtoPolicy, ISynchronizeableMtoEntity, IObjectWithId
     {
         [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; }
@@ -90,6 +90,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         public Boolean ExistsOnServer { get; set; }
         public Boolean HasLocalChanges { get; set; }
         public Boolean RequireResync { get; set; }
+        [NotMapped]
+        public long Revision { get; set; }
         public Boolean IsDeleted { get; set; }
         public Boolean HadErrorWhileSyncToServer { get; set; }
         public String LastSyncToServerError { get; set; }

@@ -96,6 +96,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
 		/// failed their last upload.
 		/// </summary>
 		public bool RequireResync { get; set; }
+		[NotMapped]
+		public long Revision { get; set; }
 		public bool IsDeleted { get; set; }
 		public bool HadErrorWhileSyncToServer { get; set; }
 		public string LastSyncToServerError { get; set; }

@@ -8,5 +8,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         MtoSealStateUndecided = 0,
         MtoSealStateGranted = 1,
         MtoSealStateDenied = 2,
+
+        Release, Requested, Rejected, Released, Broken
     }
 }

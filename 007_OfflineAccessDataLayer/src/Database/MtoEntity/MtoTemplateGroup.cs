@@ -77,6 +77,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         public bool HasLocalChanges { get; set; }
         /// <inheritdoc />
         public bool RequireResync { get; set; }
+        [NotMapped]
+        public long Revision { get; set; }
         /// <inheritdoc />
         public bool IsDeleted { get; set; }
 

@@ -35,6 +35,11 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         // Names the managers use for combinations of the rights above.
         RightGet = RightRead,
         RightReadWrite = RightRead | RightWrite,
-        RightOwner = RightAll
+        RightOwner = RightAll,
+
+        // Names the client layer uses for a user's right on its own record.
+        Read = RightRead, Write = RightWrite, Delete = RightDelete, Permission = RightRight,
+        Explicit = 256, Granted = 512, Group = 1024,
+        ReadPolicy = RightRead, WorkOnPolicy = RightWrite, AssignPolicy = RightRight, RealKey = 2048
     }
 }

@@ -6,6 +6,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         /// Certificate is 0 and Pkcs11 is 1.
         /// </summary>
         ServerKeyTypeCertificate = 0,
-        ServerKeyTypePkcs11
+        ServerKeyTypePkcs11,
+
+        Local, RemoteServer, Normal, Shared
     }
 }
