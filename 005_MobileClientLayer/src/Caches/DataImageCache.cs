@@ -7,6 +7,7 @@ using AppUtils;
 using AppUtils.Extensions;
 using OfflineAccessDataLayer;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 using MobileClientLayer.Session;
 using AlleRo;
@@ -27,7 +28,7 @@ namespace MobileClientLayer.Caches
         /// Maps a search value to its matched image, or to null when nothing matched, so a miss is
         /// not looked up again until ClearCache.
         /// </summary>
-        protected readonly ConcurrentDictionary<string, JalrotorDataImage> SearchValueImageCache;
+        protected readonly ConcurrentDictionary<string, MtoDataImage> SearchValueImageCache;
         public readonly ConcurrentDictionary<Guid, string> ContainerImagePathCache;
         public readonly ConcurrentDictionary<string, bool> IsSvgImageCache;
 
@@ -37,7 +38,7 @@ namespace MobileClientLayer.Caches
         {
             this.CachedData = cachedData;
             DataAccess = cachedData.DataAccess;
-            SearchValueImageCache = new ConcurrentDictionary<string, JalrotorDataImage>();
+            SearchValueImageCache = new ConcurrentDictionary<string, MtoDataImage>();
             ContainerImagePathCache = new ConcurrentDictionary<Guid, string>();
             IsSvgImageCache = new ConcurrentDictionary<string, bool>();
             RequestImageByIdLock = new NamedSemaphoreLocker();
@@ -47,13 +48,13 @@ namespace MobileClientLayer.Caches
         /// Order of precedence: first URL item by Position, then each tag in DataTags order, then
         /// the entry name; the first non-null hit wins.
         /// </summary>
-        public async Task<JalrotorDataImage> GetImage(JalrotorContainer container)
+        public async Task<MtoDataImage> GetImage(MtoContainer container)
         {
-            JalrotorDataImage image = null;
+            MtoDataImage image = null;
 
 
             var urlContainerItem = container.Items
-                .Where(x => x.ContainerItemType == JalrotorContainerItemType.Url).OrderBy(x => x.Position)
+                .Where(x => x.ContainerItemType == MtoContainerItemType.Url).OrderBy(x => x.Position)
                 .FirstOrDefault();
             if (!string.IsNullOrWhiteSpace(urlContainerItem?.Value))
             {
@@ -171,7 +172,7 @@ namespace MobileClientLayer.Caches
         /// For a URL, tries the full host first, then the host without subdomain; both cache hits
         /// and the database query follow that order.
         /// </summary>
-        private async Task<JalrotorDataImage> GetImage(string url, bool isUrl = true)
+        private async Task<MtoDataImage> GetImage(string url, bool isUrl = true)
         {
 
             var urlHost = "";
@@ -205,7 +206,7 @@ namespace MobileClientLayer.Caches
 
 
 
-            IList<JalrotorDataImage> images;
+            IList<MtoDataImage> images;
 
             ListFilter filter = new ListFilter()
             {
@@ -255,7 +256,7 @@ namespace MobileClientLayer.Caches
             }
             else
             {
-                images = new List<JalrotorDataImage>();
+                images = new List<MtoDataImage>();
             }
 
 

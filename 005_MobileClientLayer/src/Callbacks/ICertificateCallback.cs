@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
-using MobileClientLayer.Data.Command;
 using MobileClientLayer.Enums;
 using OfflineAccessDataLayer.UserContext;
 using VelrivikApi.Data;

@@ -1,4 +1,3 @@
-using MtoEncryptionLib;
 using VelrivikApi;
 
 namespace MobileClientLayer.Data

@@ -12,15 +12,13 @@ using MobileClientLayer.Operations;
 using MobileClientLayer.Operations.IOperations;
 using MobileClientLayer.Operations.OfflineOperations;
 using MobileClientLayer.Operations.OnlineOperations;
-using AlleRo.Extensions;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.UserContext;
 using VelrivikApi;
 using VelrivikApi.Data;
 using VelrivikApi.Data.Enums;
 using VelrivikApi.Internals.AuthFlow;
-using VelrivikApi.Internals.Extensions;
-using VelrivikApi.Internals.DataView;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Manager;
 using MobileClientLayer.Synchronisation;
@@ -54,7 +52,7 @@ namespace MobileClientLayer.Session
             DataAccessCallback = callback ?? throw new ArgumentException("DataAccess - ctor - callbacks cannot be null");
             UserProfile = dbProfile ?? throw new ArgumentException("DataAccess - ctor - dbProfile cannot be null");
             DataAccessConfiguration = dataAccessConfiguration ?? throw new ArgumentException("DataAccess - ctor - dataAccessConfiguration cannot be null");
-            OfflineOperations = new OfflineOperations(dbProfile, DataAccessConfiguration);
+            OfflineOperations = new OfflineOperations(dbProfile, DataAccessConfiguration, false);
             OnlineOperations = new OnlineOperations(dbProfile, callback);
             // Reads go to the offline database by default.
             Operations = OfflineOperations;
@@ -147,7 +145,7 @@ namespace MobileClientLayer.Session
                 if (!correctOfflinePw || offlineDbExpired)
                     waitForSync = true;
                 if (!correctOfflinePw && !await DataAccessCallback.ShowYesNoMessage("Login.OfflineDbPasswordIncorrectQuestionPasswordChanged"))
-                    throw new JalrotorException("Login cancelled by user (offline db password wrong and user does not wish to sync)", VelrivikApiExceptionCode.Canceled);
+                    throw new MtoException("Login cancelled by user (offline db password wrong and user does not wish to sync)", VelrivikApiExceptionCode.Canceled);
 
                 syncAbortedByUser = false;
                 if (offlineDbExpired)
@@ -166,12 +164,12 @@ namespace MobileClientLayer.Session
                 {
                     await syncTask;
                     if (syncAbortedByUser)
-                        throw new JalrotorException("Login cancelled by user (user settings would deny sync and user does not want to sync)", VelrivikApiExceptionCode.Canceled);
+                        throw new MtoException("Login cancelled by user (user settings would deny sync and user does not want to sync)", VelrivikApiExceptionCode.Canceled);
                 }
                 // Still expired after the sync means it did not refresh LastOfflineSyncUtc, so
                 // login is refused.
                 if (offlineDbExpired && await IsDbExpired())
-                    throw new JalrotorException("offline database expired", VelrivikApiExceptionCode.OfflineDatabaseExpired);
+                    throw new MtoException("offline database expired", VelrivikApiExceptionCode.OfflineDatabaseExpired);
                 if (correctOfflinePw)
                     OfflineOperations.AuthOperations.Login(password);
                 else
@@ -211,7 +209,7 @@ namespace MobileClientLayer.Session
             var onlineUserKey = OnlineOperations.Api.CurrentUser.PublicKey;
             var offlineUserKey = OfflineOperations.OrganisationUnitOperations.GetCurrentUser().PublicKey;
             var currentUserId = OnlineOperations.Api.CurrentUser.Id;
-            var currentRightKey = repo.GetFirstOrDefault<JalrotorDataRight>(x => x.DataId == currentUserId && x.LegitimateId == currentUserId);
+            var currentRightKey = repo.GetFirstOrDefault<MtoDataRight>(x => x.DataId == currentUserId && x.LegitimateId == currentUserId);
 
             byte[] privateKey;
             if (onlineUserKey.SequenceEqual(offlineUserKey))
@@ -226,7 +224,7 @@ namespace MobileClientLayer.Session
                 {
                     offlinePw = await DataAccessCallback.RequestOfflineDatabasePassword(counter++);
                     if (offlinePw == null)
-                        throw new JalrotorException("Login cancelled by user", VelrivikApiExceptionCode.Canceled);
+                        throw new MtoException("Login cancelled by user", VelrivikApiExceptionCode.Canceled);
                 }
                 OfflineOperations.AuthOperations.Login(offlinePw);
                 privateKey = OfflineOperations.EncryptionOperations.Decrypt(offlinePw.GetBytes(), currentRightKey.RightKey);
@@ -236,16 +234,16 @@ namespace MobileClientLayer.Session
             var encryptedPrivateKey = OfflineOperations.EncryptionOperations.EncryptWithPassword(onlinePw.GetBytes(), privateKey);
             // Without an existing self-right a new one is created as New; an existing one is
             // marked Changed so UpdateByEntityState updates it instead of inserting.
-            var rightKeyEntity = currentRightKey ?? new JalrotorDataRight {
+            var rightKeyEntity = currentRightKey ?? new MtoDataRight {
                 DataId = currentUserId,
                 LegitimateId = currentUserId,
                 Rights = Rights.ReadPolicy | Rights.WorkOnPolicy | Rights.RealKey | Rights.AssignPolicy,
-                EntityState = JalrotorEntityState.New,
+                EntityState = MtoEntityState.New,
                 TimeStampUtc = DateTime.UtcNow
             };
             rightKeyEntity.RightKey = encryptedPrivateKey;
             if (currentRightKey != null)
-                rightKeyEntity.EntityState = JalrotorEntityState.Changed;
+                rightKeyEntity.EntityState = MtoEntityState.Changed;
             repo.UpdateByEntityState(rightKeyEntity);
             DataAccessCallback.OfflinePwChanged(onlinePw);
         }

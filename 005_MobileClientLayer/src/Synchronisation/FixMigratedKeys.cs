@@ -10,6 +10,7 @@ using MtoEncryptionLibV2.Keys;
 using MtoEncryptionLibV2.KeyDetection;
 using MtoEncryptionLibV2.MtoEncryption;
 using OfflineAccessDataLayer.Database.MtoEntity;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using VelrivikApi.Synchronization;
 
 namespace MobileClientLayer.Synchronisation
@@ -74,7 +75,7 @@ namespace MobileClientLayer.Synchronisation
         {
             IList<MtoOrganisationUnitUser> usersWithOldKey = GetDataListWithOldKeys<MtoOrganisationUnitUser>();
             IList<MtoRole> rolesWithOldKey = GetDataListWithOldKeys<MtoRole>();
-            IList<MtoOrganisationUnitGroup> groupsWithOldKey = GetDataListWithOldKeys<MtoOrganisationUnitGroup>();
+            IList<JalrotorOrganisationUnitGroup> groupsWithOldKey = GetDataListWithOldKeys<JalrotorOrganisationUnitGroup>();
             IList<MtoContainerItem> containerItemsWithOldKey = GetDataListWithOldKeys<MtoContainerItem>();
             List<Guid> userIdsWithOldKey = usersWithOldKey.Select(x => x.Id).ToList();
             // Only roles whose key the online key manager holds are sent to the server; other
@@ -338,13 +339,13 @@ namespace MobileClientLayer.Synchronisation
             ParameterExpression parameter = Expression.Parameter(typeof(T), "x");
             ConstantExpression enumNormalValue = Expression.Constant(MtoKeyType.Normal, typeof(MtoKeyType));
             UnaryExpression enumNormalValueAsNumber = Expression.Convert(enumNormalValue, typeof(int?));
-            MethodCallExpression enumKeyTypeAccess = Expression.Call(parameter, typeof(IDataWithKey).GetMethod("get_EncryptionKeyType"));
+            MemberExpression enumKeyTypeAccess = Expression.Property(parameter, typeof(IDataWithKey).GetProperty("EncryptionKeyType"));
             UnaryExpression enumKeyTypeAccessAsNumber = Expression.Convert(enumKeyTypeAccess, typeof(int?));
             BinaryExpression normalKeyType = Expression.Equal(enumKeyTypeAccessAsNumber,enumNormalValueAsNumber);
             
             ConstantExpression existsOnServerValue = Expression.Constant(existsOnServer, typeof(bool));
             
-            MethodCallExpression existOnServerAccess = Expression.Call(parameter, typeof(MtoData).GetProperty("ExistsOnServer").GetGetMethod());
+            MemberExpression existOnServerAccess = Expression.Property(parameter, typeof(MtoData).GetProperty("ExistsOnServer"));
             BinaryExpression existsOnServerCheck = Expression.Equal(existOnServerAccess, existsOnServerValue);
 
             var binAnd = Expression.AndAlso(normalKeyType, existsOnServerCheck);

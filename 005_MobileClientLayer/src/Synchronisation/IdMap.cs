@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AlleRo;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using VelrivikApi.Data.Enums;
 using VelrivikApi.Synchronization;
 
@@ -54,10 +55,10 @@ namespace MobileClientLayer.Synchronisation
             switch (entityClass)
             {
                 case VelrivikEntityClass.ActiveDirectoryProfile:
-                    return typeof(JalrotorActiveDirectoryProfile);
+                    return typeof(MtoActiveDirectoryProfile);
 
                 case VelrivikEntityClass.Application:
-                    return typeof(JalrotorApplication);
+                    return typeof(MtoApplication);
 
                 case VelrivikEntityClass.ApplicationRecord:
                     return typeof(JalrotorApplicationRecord);
@@ -69,25 +70,25 @@ namespace MobileClientLayer.Synchronisation
                     return typeof(JalrotorAuthenticator);
 
                 case VelrivikEntityClass.Container:
-                    return typeof(JalrotorContainer);
+                    return typeof(MtoContainer);
 
                 case VelrivikEntityClass.ContainerItem:
-                    return typeof(JalrotorContainerItem);
+                    return typeof(MtoContainerItem);
 
                 case VelrivikEntityClass.ContainerItemListElement:
-                    return typeof(JalrotorContainerItemListElement);
+                    return typeof(MtoContainerItemListElement);
 
                 case VelrivikEntityClass.CredentialCheck:
-                    return typeof(JalrotorCredentialCheck);
+                    return typeof(MtoCredentialCheck);
 
                 case VelrivikEntityClass.DataBinding:
-                    return typeof(JalrotorDataBinding);
+                    return typeof(MtoDataBinding);
 
                 case VelrivikEntityClass.DataImage:
-                    return typeof(JalrotorDataImage);
+                    return typeof(MtoDataImage);
 
                 case VelrivikEntityClass.DataRight:
-                    return typeof(JalrotorDataRight);
+                    return typeof(MtoDataRight);
 
                 case VelrivikEntityClass.DataTagTemplate:
                     return typeof(JalrotorDataTagTemplate);
@@ -105,13 +106,13 @@ namespace MobileClientLayer.Synchronisation
                     return typeof(JalrotorDiscoveredContainerItem);
 
                 case VelrivikEntityClass.DocumentData:
-                    return typeof(JalrotorDocumentData);
+                    return typeof(MtoDocumentData);
 
                 case VelrivikEntityClass.ForwardingRule:
                     return typeof(JalrotorForwardingRule);
 
                 case VelrivikEntityClass.Logbook:
-                    return typeof(JalrotorLogbook);
+                    return typeof(MtoLogbook);
 
                 case VelrivikEntityClass.LoginLock:
                     return typeof(JalrotorLoginLock);
@@ -129,7 +130,7 @@ namespace MobileClientLayer.Synchronisation
                     return typeof(JalrotorNotifyTrigger);
 
                 case VelrivikEntityClass.NotifyTriggerAlert:
-                    return typeof(JalrotorNotifyTriggerAlert);
+                    return typeof(MtoNotifyTriggerAlert);
 
                 case VelrivikEntityClass.NotifyTriggerAlertAdditionalData:
                     return typeof(JalrotorNotifyTriggerAlertAdditionalData);
@@ -147,46 +148,46 @@ namespace MobileClientLayer.Synchronisation
                     return typeof(JalrotorOrganisationUnitGroup);
 
                 case VelrivikEntityClass.OrganisationUnitUser:
-                    return typeof(JalrotorOrganisationUnitUser);
+                    return typeof(MtoOrganisationUnitUser);
 
                 case VelrivikEntityClass.PasswordReset:
-                    return typeof(JalrotorPasswordReset);
+                    return typeof(MtoPasswordReset);
 
                 case VelrivikEntityClass.PasswordResetScript:
-                    return typeof(JalrotorPasswordResetScript);
+                    return typeof(MtoPasswordResetScript);
 
                 case VelrivikEntityClass.Policy:
-                    return typeof(JalrotorPolicy);
+                    return typeof(MtoPolicy);
 
                 case VelrivikEntityClass.ReportQueryConfig:
-                    return typeof(JalrotorReportQueryConfig);
+                    return typeof(MtoReportQueryConfig);
 
                 case VelrivikEntityClass.Role:
-                    return typeof(JalrotorRole);
+                    return typeof(MtoRole);
 
                 case VelrivikEntityClass.Seal:
-                    return typeof(JalrotorSeal);
+                    return typeof(MtoSeal);
 
                 case VelrivikEntityClass.SealKey:
-                    return typeof(JalrotorSealKey);
+                    return typeof(MtoSealKey);
 
                 case VelrivikEntityClass.SealKeyRelease:
-                    return typeof(JalrotorSealKeyRelease);
+                    return typeof(MtoSealKeyRelease);
 
                 case VelrivikEntityClass.ServerKey:
-                    return typeof(JalrotorServerKey);
+                    return typeof(MtoServerKey);
 
                 case VelrivikEntityClass.Session:
-                    return typeof(JalrotorSession);
+                    return typeof(MtoSession);
 
                 case VelrivikEntityClass.SystemTask:
-                    return typeof(JalrotorSystemTask);
+                    return typeof(MtoSystemTask);
 
                 case VelrivikEntityClass.Tag:
-                    return typeof(JalrotorTag);
+                    return typeof(MtoTag);
 
                 case VelrivikEntityClass.TemplateGroup:
-                    return typeof(JalrotorTemplateGroup);
+                    return typeof(MtoTemplateGroup);
 
                 default:
                     throw new ArgumentOutOfRangeException($"EntityClassToType - No Type found for VelrivikEntityClass: {entityClass}");

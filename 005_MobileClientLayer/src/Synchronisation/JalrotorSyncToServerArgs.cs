@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using MobileClientLayer.Helper.Mapper;
 
 namespace MobileClientLayer.Synchronisation
@@ -12,9 +13,9 @@ namespace MobileClientLayer.Synchronisation
     /// </summary>
     public class JalrotorSyncToServerArgs
     {
-        public List<JalrotorContainer> Containers;
-        public List<JalrotorTag> Tags;
-        public List<JalrotorLogbook> LogbookEntries
+        public List<MtoContainer> Containers;
+        public List<MtoTag> Tags;
+        public List<MtoLogbook> LogbookEntries
         {
             get;set;
         }

@@ -9,6 +9,7 @@ using OfflineAccessDataLayer.Database.Context;
 using OfflineAccessDataLayer.Database.Context.GlobalDatabase;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Manager;
 using VelrivikApi.Data.DataKeys;
 using VelrivikApi.Data.Enums;
@@ -57,21 +58,21 @@ namespace MobileClientLayer.Synchronisation
                     // The first pass collects a key for every stored record of each class, so the
                     // server can tell which ones this device holds and which it must delete or
                     // send.
-                    var containerKeys = GetIds<JalrotorContainer>(repo, VelrivikEntityClass.JalrotorContainer, false);
-                    var containerItemKeys = GetIds<JalrotorContainerItem>(repo, VelrivikEntityClass.JalrotorContainerItem, false);
+                    var containerKeys = GetIds<MtoContainer>(repo, VelrivikEntityClass.JalrotorContainer, false);
+                    var containerItemKeys = GetIds<MtoContainerItem>(repo, VelrivikEntityClass.JalrotorContainerItem, false);
                     var groupKeys = GetIds<JalrotorOrganisationUnitGroup>(repo, VelrivikEntityClass.JalrotorOrganisationUnitGroup, false);
-                    var userKeys = GetIds<JalrotorOrganisationUnitUser>(repo, VelrivikEntityClass.JalrotorOrganisationUnitUser, false);
-                    var tagKeys = GetIds<JalrotorTag>(repo, VelrivikEntityClass.JalrotorTag, false);
-                    var policyKeys = GetIds<JalrotorPolicy>(repo, VelrivikEntityClass.JalrotorPolicy, false);
+                    var userKeys = GetIds<MtoOrganisationUnitUser>(repo, VelrivikEntityClass.JalrotorOrganisationUnitUser, false);
+                    var tagKeys = GetIds<MtoTag>(repo, VelrivikEntityClass.JalrotorTag, false);
+                    var policyKeys = GetIds<MtoPolicy>(repo, VelrivikEntityClass.JalrotorPolicy, false);
                     var optionKeys = GetIds<JalrotorOption>(repo, VelrivikEntityClass.JalrotorOption, false);
-                    var roleKeys = GetIds<JalrotorRole>(repo, VelrivikEntityClass.JalrotorRole, false);
+                    var roleKeys = GetIds<MtoRole>(repo, VelrivikEntityClass.JalrotorRole, false);
                     var dataTagKeys = GetIds<JalrotorDataTag>(repo, VelrivikEntityClass.JalrotorDataTag, false);
-                    var dataImageKeys = GetIds<JalrotorDataImage>(repo, VelrivikEntityClass.JalrotorDataImage, false);
-                    var appKeys = GetIds<JalrotorApplication>(repo, VelrivikEntityClass.JalrotorApplication, false);
+                    var dataImageKeys = GetIds<MtoDataImage>(repo, VelrivikEntityClass.JalrotorDataImage, false);
+                    var appKeys = GetIds<MtoApplication>(repo, VelrivikEntityClass.JalrotorApplication, false);
                     var dataBindingKeys = GetDataBindingIds(repo, false);
                     var dataRightKeys = GetDataRightIds(repo, false);
                     var credentialCheckKeys = GetCredentialCheckIds(repo, false);
-                    var templateGroupKeys = GetIds<JalrotorTemplateGroup>(repo, VelrivikEntityClass.JalrotorTemplateGroup, false);
+                    var templateGroupKeys = GetIds<MtoTemplateGroup>(repo, VelrivikEntityClass.JalrotorTemplateGroup, false);
 
                     var keys = new List<VelrivikKey>();
                     keys.AddRange(containerKeys);
@@ -92,21 +93,21 @@ namespace MobileClientLayer.Synchronisation
 
                     // The second pass collects only records flagged RequireResync. These are sent
                     // separately from the full key list so the server can send them again.
-                    var containerKeys_ = GetIds<JalrotorContainer>(repo, VelrivikEntityClass.JalrotorContainer, true);
-                    var containerItemKeys_ = GetIds<JalrotorContainerItem>(repo, VelrivikEntityClass.JalrotorContainerItem, true);
+                    var containerKeys_ = GetIds<MtoContainer>(repo, VelrivikEntityClass.JalrotorContainer, true);
+                    var containerItemKeys_ = GetIds<MtoContainerItem>(repo, VelrivikEntityClass.JalrotorContainerItem, true);
                     var groupKeys_ = GetIds<JalrotorOrganisationUnitGroup>(repo, VelrivikEntityClass.JalrotorOrganisationUnitGroup, true);
-                    var userKeys_ = GetIds<JalrotorOrganisationUnitUser>(repo, VelrivikEntityClass.JalrotorOrganisationUnitUser, true);
-                    var tagKeys_ = GetIds<JalrotorTag>(repo, VelrivikEntityClass.JalrotorTag, true);
-                    var policyKeys_ = GetIds<JalrotorPolicy>(repo, VelrivikEntityClass.JalrotorPolicy, true);
+                    var userKeys_ = GetIds<MtoOrganisationUnitUser>(repo, VelrivikEntityClass.JalrotorOrganisationUnitUser, true);
+                    var tagKeys_ = GetIds<MtoTag>(repo, VelrivikEntityClass.JalrotorTag, true);
+                    var policyKeys_ = GetIds<MtoPolicy>(repo, VelrivikEntityClass.JalrotorPolicy, true);
                     var optionKeys_ = GetIds<JalrotorOption>(repo, VelrivikEntityClass.JalrotorOption, true);
-                    var roleKeys_ = GetIds<JalrotorRole>(repo, VelrivikEntityClass.JalrotorRole, true);
+                    var roleKeys_ = GetIds<MtoRole>(repo, VelrivikEntityClass.JalrotorRole, true);
                     var dataTagKeys_ = GetIds<JalrotorDataTag>(repo, VelrivikEntityClass.JalrotorDataTag, true);
-                    var dataImageKeys_ = GetIds<JalrotorDataImage>(repo, VelrivikEntityClass.JalrotorDataImage, true);
-                    var appKeys_ = GetIds<JalrotorApplication>(repo, VelrivikEntityClass.JalrotorApplication, true);
+                    var dataImageKeys_ = GetIds<MtoDataImage>(repo, VelrivikEntityClass.JalrotorDataImage, true);
+                    var appKeys_ = GetIds<MtoApplication>(repo, VelrivikEntityClass.JalrotorApplication, true);
                     var dataBindingKeys_ = GetDataBindingIds(repo, true);
                     var dataRightKeys_ = GetDataRightIds(repo, true);
                     var credentialCheckKeys_ = GetCredentialCheckIds(repo, true);
-                    var templateGroupKeys_ = GetIds<JalrotorTemplateGroup>(repo, VelrivikEntityClass.JalrotorTemplateGroup, true);
+                    var templateGroupKeys_ = GetIds<MtoTemplateGroup>(repo, VelrivikEntityClass.JalrotorTemplateGroup, true);
 
                     var backKeys = new List<VelrivikKey>();
                     backKeys.AddRange(containerKeys_);
@@ -166,13 +167,13 @@ namespace MobileClientLayer.Synchronisation
                         var idMap = args.SyncToServerResult.IdMap; 
                         // Bindings and data tags count as container changes only when they point
                         // at one of these object types.
-                        var containerTypes = new List<JalrotorEntityObjectType> {JalrotorEntityObjectType.Container, JalrotorEntityObjectType.ContainerItem, JalrotorEntityObjectType.Normal};
-                        var deletedContainers = protocol.GetDeleted<JalrotorContainer>().ToList();
-                        var containersAdded = protocol.GetAdded<JalrotorContainer>().Select(x => x.Id).ToList();
-                        var containersUpdated = protocol.GetUpdated<JalrotorContainer>().Select(x => x.Id).ToList();
-                        var containersChanged = protocol.GetChangedAsList<JalrotorContainerItem>().Select(x => x.ContainerId).ToList();
-                        var dataBindingsChanged = protocol.GetChangedAsList<JalrotorDataBinding>().Where(x => containerTypes.Contains(x.DataType)).Select(x => x.DataId).ToList();
-                        var parentDataBindingsChanged = protocol.GetChangedAsList<JalrotorDataBinding>().Where(x => containerTypes.Contains(x.ParentDataType)).Select(x => x.ParentDataId).ToList();
+                        var containerTypes = new List<MtoEntityObjectType> {MtoEntityObjectType.Container, MtoEntityObjectType.ContainerItem, MtoEntityObjectType.Normal};
+                        var deletedContainers = protocol.GetDeleted<MtoContainer>().ToList();
+                        var containersAdded = protocol.GetAdded<MtoContainer>().Select(x => x.Id).ToList();
+                        var containersUpdated = protocol.GetUpdated<MtoContainer>().Select(x => x.Id).ToList();
+                        var containersChanged = protocol.GetChangedAsList<MtoContainerItem>().Select(x => x.ContainerId).ToList();
+                        var dataBindingsChanged = protocol.GetChangedAsList<MtoDataBinding>().Where(x => containerTypes.Contains(x.DataType)).Select(x => x.DataId).ToList();
+                        var parentDataBindingsChanged = protocol.GetChangedAsList<MtoDataBinding>().Where(x => containerTypes.Contains(x.ParentDataType)).Select(x => x.ParentDataId).ToList();
                         var tagsChanged = protocol.GetChangedAsList<JalrotorDataTag>().Select(x => x.DataId).ToList(); 
 
                         // Added and deleted containers are removed from the update list, so each
@@ -183,23 +184,23 @@ namespace MobileClientLayer.Synchronisation
                         allContainerIds = allContainerIds.Except(containersAdded).ToList();
                         allContainerIds = allContainerIds.Except(deletedContainers.Select(x => x.Id).ToList()).ToList();
 
-                        var tagInfo = protocol.GetChangedItems<JalrotorTag>();
+                        var tagInfo = protocol.GetChangedItems<MtoTag>();
                         // Added and updated containers are loaded again from the local store after
                         // all pages are applied, so listeners get the final state.
                         var containerInfo = this.LoadChanges(guids =>
                         {
                             using (var containerManager = userAccess.ContainerManager)
                             {
-                                return containerManager.GetContainerList(repo.Query<JalrotorContainer>().Where(x => guids.Contains(x.Id)), true);
+                                return containerManager.GetContainerList(repo.Query<MtoContainer>().Where(x => guids.Contains(x.Id)), true);
                             }
                         }, containersAdded, allContainerIds, deletedContainers);
-                        var deviceTypes = new List<JalrotorEntityObjectType> {JalrotorEntityObjectType.OrganisationUnit, JalrotorEntityObjectType.OrganisationUnitUser };
+                        var deviceTypes = new List<MtoEntityObjectType> {MtoEntityObjectType.OrganisationUnit, MtoEntityObjectType.OrganisationUnitUser };
                         var ou_added = protocol.GetAdded<JalrotorOrganisationUnit>().ToList();
                         var ou_deleted= protocol.GetDeleted<JalrotorOrganisationUnit>().ToList();
                         var ou_updated= protocol.GetUpdated<JalrotorOrganisationUnit>().ToList();
                         // Only bindings whose data side is an organisational unit or unit user
                         // count as changes to that unit.
-                        var ou_bindingsChanged = protocol.GetChangedAsList<JalrotorDataBinding>().Where(x =>deviceTypes.Contains(x.DataType ) ).Select(x => x.DataId).ToList();
+                        var ou_bindingsChanged = protocol.GetChangedAsList<MtoDataBinding>().Where(x =>deviceTypes.Contains(x.DataType ) ).Select(x => x.DataId).ToList();
 
                         var ou_added_ids= ou_added.Select(x => x.Id).ToList();                 
                         var all_ou_Ids = ou_updated.Select(x => x.Id).Concat(ou_bindingsChanged).Distinct().ToList();
@@ -212,7 +213,7 @@ namespace MobileClientLayer.Synchronisation
                         {
                             var list = new List<JalrotorOrganisationUnit>();
 
-                            var users = repo.Get<JalrotorOrganisationUnitUser>(x => guids.Contains(x.Id));
+                            var users = repo.Get<MtoOrganisationUnitUser>(x => guids.Contains(x.Id));
                             var groups = repo.Get<JalrotorOrganisationUnitGroup>(x => guids.Contains(x.Id));
                             list.AddRange(users);
                             list.AddRange(groups);
@@ -223,8 +224,8 @@ namespace MobileClientLayer.Synchronisation
                         // IdChanges are filled only when the upload result carries an id map.
                         if (idMap != null)
                         {
-                            tagInfo.IdChanges = idMap.GetAllMappingsOfType<JalrotorTag>();
-                            containerInfo.IdChanges = idMap.GetAllMappingsOfType<JalrotorContainer>();                             
+                            tagInfo.IdChanges = idMap.GetAllMappingsOfType<MtoTag>();
+                            containerInfo.IdChanges = idMap.GetAllMappingsOfType<MtoContainer>();                             
                             ou_Info0.IdChanges = idMap.GetAllMappingsOfType<JalrotorOrganisationUnit>();
                         }
  
@@ -288,22 +289,22 @@ namespace MobileClientLayer.Synchronisation
 
             // Delete
 
-            Delete<JalrotorTemplateGroup>(repo, deleteTemplateGroupKeys, protocol);
+            Delete<MtoTemplateGroup>(repo, deleteTemplateGroupKeys, protocol);
             DeleteDataBindings(repo, deleteDataBindingKeys, protocol);
             DeleteDataRights(repo, deleteDataRightKeys, protocol);
             DeleteCredentialChecks(repo, deleteCredentialCheckKeys, protocol);
 
             Delete<JalrotorDataTag>(repo, deleteDataTagKeys, protocol);
             Delete<JalrotorOption>(repo, deleteOptionKeys, protocol);
-            Delete<JalrotorTag>(repo, deleteTagKeys, protocol);
-            Delete<JalrotorOrganisationUnitUser>(repo, deleteUserKeys, protocol);
+            Delete<MtoTag>(repo, deleteTagKeys, protocol);
+            Delete<MtoOrganisationUnitUser>(repo, deleteUserKeys, protocol);
             Delete<JalrotorOrganisationUnitGroup>(repo, deleteGroupKeys, protocol);
-            Delete<JalrotorContainerItem>(repo, deleteContainerItemKeys, protocol);
-            Delete<JalrotorContainer>(repo, deleteContainerKeys, protocol);
-            Delete<JalrotorPolicy>(repo, deletePolicyKeys, protocol);
-            Delete<JalrotorRole>(repo, deleteRoleKeys, protocol);
-            Delete<JalrotorDataImage>(repo, deleteDataImageKeys, protocol);
-            Delete<JalrotorApplication>(repo, deleteAppKeys, protocol);
+            Delete<MtoContainerItem>(repo, deleteContainerItemKeys, protocol);
+            Delete<MtoContainer>(repo, deleteContainerKeys, protocol);
+            Delete<MtoPolicy>(repo, deletePolicyKeys, protocol);
+            Delete<MtoRole>(repo, deleteRoleKeys, protocol);
+            Delete<MtoDataImage>(repo, deleteDataImageKeys, protocol);
+            Delete<MtoApplication>(repo, deleteAppKeys, protocol);
 
 
             // Image rows are deleted above. Their cached icon and logo files are removed here so
@@ -379,7 +380,7 @@ namespace MobileClientLayer.Synchronisation
         /// them by which list each id came from. An id found in both lists appears in both results.
         /// Deleted items are passed through as given, because they can no longer be loaded.
         /// </summary>
-        private ChangedItems<T> LoadChanges<T>(Func<List<Guid>, IList<T>> loadDataFunc, List<Guid> addedItemIds, List<Guid> updatedItemIds, List<T> deletedItems) where T : class, IJalrotorEntity, IObjectWithId
+        private ChangedItems<T> LoadChanges<T>(Func<List<Guid>, IList<T>> loadDataFunc, List<Guid> addedItemIds, List<Guid> updatedItemIds, List<T> deletedItems) where T : class, IMtoEntity, IObjectWithId
         {
             var changedItems = new ChangedItems<T>();
             var anyContainers = addedItemIds.Any() || updatedItemIds.Any();
@@ -398,23 +399,23 @@ namespace MobileClientLayer.Synchronisation
         }
 
 
-        private List<JalrotorCredentialCheck> DeleteCredentialChecks(Repository repo, List<CredentialCheckKey> itemKeys, SyncFromServerProtocol protocol)
+        private List<MtoCredentialCheck> DeleteCredentialChecks(Repository repo, List<CredentialCheckKey> itemKeys, SyncFromServerProtocol protocol)
         {
-            return Delete<JalrotorCredentialCheck, CredentialCheckKey>(repo, itemKeys, key => (x => x.ContainerId == key.ContainerId), protocol);
+            return Delete<MtoCredentialCheck, CredentialCheckKey>(repo, itemKeys, key => (x => x.ContainerId == key.ContainerId), protocol);
         }
 
-        private List<JalrotorDataRight> DeleteDataRights(Repository repo, List<DataRightKey> itemKeys, SyncFromServerProtocol protocol)
+        private List<MtoDataRight> DeleteDataRights(Repository repo, List<DataRightKey> itemKeys, SyncFromServerProtocol protocol)
         {
-            return Delete<JalrotorDataRight, DataRightKey>(repo, itemKeys, key => (x => x.DataId == key.DataId && x.LegitimateId == key.LegitimateId), protocol);
+            return Delete<MtoDataRight, DataRightKey>(repo, itemKeys, key => (x => x.DataId == key.DataId && x.LegitimateId == key.LegitimateId), protocol);
         }
 
-        private List<JalrotorDataBinding> DeleteDataBindings(Repository repo, List<DataBindingKey> itemKeys, SyncFromServerProtocol protocol)
+        private List<MtoDataBinding> DeleteDataBindings(Repository repo, List<DataBindingKey> itemKeys, SyncFromServerProtocol protocol)
         {
-            return Delete<JalrotorDataBinding, DataBindingKey>(repo, itemKeys, key => (x => x.DataId == key.DataId && x.ParentDataId == key.ParentDataId), protocol);
+            return Delete<MtoDataBinding, DataBindingKey>(repo, itemKeys, key => (x => x.DataId == key.DataId && x.ParentDataId == key.ParentDataId), protocol);
         }
 
 
-        private List<T> Delete<T>(Repository repo, List<ObjectWithIdKey> itemKeys, SyncFromServerProtocol protocol) where T : class, IObjectWithId, ISynchronizeableJalrotorEntity
+        private List<T> Delete<T>(Repository repo, List<ObjectWithIdKey> itemKeys, SyncFromServerProtocol protocol) where T : class, IObjectWithId, ISynchronizeableMtoEntity
         {
             return Delete<T, ObjectWithIdKey>(repo, itemKeys, key => (x => x.Id == key.Id), protocol);
         }
@@ -425,7 +426,7 @@ namespace MobileClientLayer.Synchronisation
         /// before any repository call. Only the entities actually deleted are reported to the
         /// protocol.
         /// </summary>
-        private List<T> Delete<T, TKey>(Repository repo, List<TKey> keys, Func<TKey, Expression<Func<T, bool>>> idFunc, SyncFromServerProtocol protocol) where T : class, ISynchronizeableJalrotorEntity where TKey : VelrivikKey
+        private List<T> Delete<T, TKey>(Repository repo, List<TKey> keys, Func<TKey, Expression<Func<T, bool>>> idFunc, SyncFromServerProtocol protocol) where T : class, ISynchronizeableMtoEntity where TKey : VelrivikKey
         {
             if (!keys.Any())
                 return new List<T>();
@@ -438,7 +439,7 @@ namespace MobileClientLayer.Synchronisation
                 var id = repo.GetFirstOrDefault(whereId);
                 if (id != null && id.ExistsOnServer)
                 { 
-                    id.EntityState =JalrotorEntityState.Deleted;
+                    id.EntityState =MtoEntityState.Deleted;
                     entities.Add(id);
                 }
             }
@@ -453,7 +454,7 @@ namespace MobileClientLayer.Synchronisation
         /// Fills in the encryption key type only for entities that carry a key and have none set.
         /// An existing value is never overwritten.
         /// </summary>
-        private void CorrectEncryptionKeyTypeIfRequired(Repository repo, IJalrotorEntity entity)
+        private void CorrectEncryptionKeyTypeIfRequired(Repository repo, IMtoEntity entity)
         {
             var keyEntity = entity as IDataWithKey;
 
@@ -469,7 +470,7 @@ namespace MobileClientLayer.Synchronisation
         /// resync pending and no upload error. This stops the next upload from sending them back.
         /// An empty list makes no repository or protocol call.
         /// </summary>
-        private void Add<T>(Repository repo, List<T> items, SyncFromServerProtocol protocol) where T : class, IJalrotorEntity, ISynchronizable
+        private void Add<T>(Repository repo, List<T> items, SyncFromServerProtocol protocol) where T : class, IMtoEntity, ISynchronizable
         {
             if (!items.Any())
                 return;
@@ -493,7 +494,7 @@ namespace MobileClientLayer.Synchronisation
         /// Applies the same sync-state reset as Add, then marks each entity Updated before writing
         /// it.
         /// </summary>
-        private void Update<T>(Repository repo, List<T> items, SyncFromServerProtocol protocol, bool useBulk = false) where T : class, IJalrotorEntity, ISynchronizable
+        private void Update<T>(Repository repo, List<T> items, SyncFromServerProtocol protocol, bool useBulk = false) where T : class, IMtoEntity, ISynchronizable
         {
             if (!items.Any())
                 return;
@@ -512,7 +513,7 @@ namespace MobileClientLayer.Synchronisation
 
             foreach (var t in items)
             {
-                t.EntityState =JalrotorEntityState.Updated;
+                t.EntityState =MtoEntityState.Updated;
             }
 
             // too long sql exception
@@ -524,7 +525,7 @@ namespace MobileClientLayer.Synchronisation
             protocol.MarkAsUpdated(items.ToArray());
         }
 
-        private T GetSingle<T>(Repository repo, Expression<Func<T, bool>> where) where T : class, IJalrotorEntity
+        private T GetSingle<T>(Repository repo, Expression<Func<T, bool>> where) where T : class, IMtoEntity
         {
             return repo.GetFirstOrDefault(where);
         }
@@ -534,7 +535,7 @@ namespace MobileClientLayer.Synchronisation
               return _dataAccess.UserProfile.LastOfflineSyncUtc;
         }
 
-        private List<ObjectWithIdKey> GetIds<T>(Repository repo, VelrivikEntityClass tClass, bool withRequireResync) where T : class, IObjectWithId, ISynchronizeableJalrotorEntity
+        private List<ObjectWithIdKey> GetIds<T>(Repository repo, VelrivikEntityClass tClass, bool withRequireResync) where T : class, IObjectWithId, ISynchronizeableMtoEntity
         {
             // With a null filter every record of the class is returned. With the filter, only
             // records flagged RequireResync are returned.
@@ -555,7 +556,7 @@ namespace MobileClientLayer.Synchronisation
         /// </summary>
         private List<DataBindingKey> GetDataBindingIds(Repository repo, bool withRequireResync)
         {
-            var items = repo.QueryWhere<JalrotorDataBinding>(withRequireResync ? (Expression<Func<JalrotorDataBinding, bool>>)(x => x.RequireResync) : null);
+            var items = repo.QueryWhere<MtoDataBinding>(withRequireResync ? (Expression<Func<MtoDataBinding, bool>>)(x => x.RequireResync) : null);
 
             return items.Select(x => new DataBindingKey
             {
@@ -573,7 +574,7 @@ namespace MobileClientLayer.Synchronisation
         /// </summary>
         private List<DataRightKey> GetDataRightIds(Repository repo, bool withRequireResync)
         {
-            var items = repo.QueryWhere<JalrotorDataRight>(withRequireResync ? (Expression<Func<JalrotorDataRight, bool>>)(x => x.RequireResync) : null);
+            var items = repo.QueryWhere<MtoDataRight>(withRequireResync ? (Expression<Func<MtoDataRight, bool>>)(x => x.RequireResync) : null);
 
             return items.Select(x => new DataRightKey
             {
@@ -591,7 +592,7 @@ namespace MobileClientLayer.Synchronisation
         /// </summary>
         private List<CredentialCheckKey> GetCredentialCheckIds(Repository repo, bool withRequireResync)
         {
-            var items = repo.QueryWhere<JalrotorCredentialCheck>(withRequireResync ? (Expression<Func<JalrotorCredentialCheck, bool>>)(x => x.RequireResync) : null);
+            var items = repo.QueryWhere<MtoCredentialCheck>(withRequireResync ? (Expression<Func<MtoCredentialCheck, bool>>)(x => x.RequireResync) : null);
 
             return items.Select(x => new CredentialCheckKey
             {
@@ -617,27 +618,27 @@ namespace MobileClientLayer.Synchronisation
             {
                 // Only entries of container type Container go into the index. Other container
                 // types are ignored here and in the update and delete steps.
-                var addedContainters= protocol.GetAdded<JalrotorContainer>().Where(x => x.ContainerType == JalrotorContainerType.Container).ToList();//newly added ones
+                var addedContainters= protocol.GetAdded<MtoContainer>().Where(x => x.ContainerType == MtoContainerType.Container).ToList();//newly added ones
 
                 if (addedContainters.Count > 0)
                 {
                     // The items are loaded onto each added container before its metadata is
                     // written to the index.
-                    addedContainters.ForEach(c => c.Items = repo.Get<JalrotorContainerItem>(item => item.ContainerId == c.Id));
+                    addedContainters.ForEach(c => c.Items = repo.Get<MtoContainerItem>(item => item.ContainerId == c.Id));
                     GlobalOperations.GlobalOfflineOperations.GlobalOfflineStoreOperations.Instance.AddKeyStoreMetadata(addedContainters, userProfile);
                 }
 
-                var updatedContainers = protocol.GetUpdated<JalrotorContainer>().Where(x => x.ContainerType == JalrotorContainerType.Container).ToList();
+                var updatedContainers = protocol.GetUpdated<MtoContainer>().Where(x => x.ContainerType == MtoContainerType.Container).ToList();
                 if (updatedContainers.Count > 0)
                 {
-                    addedContainters.ForEach(c => c.Items = repo.Get<JalrotorContainerItem>(item => item.ContainerId == c.Id));
+                    updatedContainers.ForEach(c => c.Items = repo.Get<MtoContainerItem>(item => item.ContainerId == c.Id));
                     updatedContainers.ForEach(c =>
                     {
                         GlobalOperations.GlobalOfflineOperations.GlobalOfflineStoreOperations.Instance.UpdateKeyStoreValue(c);
                     });
                 }
                 //Delete
-                var deletedContainers = protocol.GetDeleted<JalrotorContainer>().Where(x => x.ContainerType == JalrotorContainerType.Container).ToList();
+                var deletedContainers = protocol.GetDeleted<MtoContainer>().Where(x => x.ContainerType == MtoContainerType.Container).ToList();
                 if (deletedContainers.Count > 0)
                 {
                     var containerIds = deletedContainers.Select(c => c.Id).ToList();
@@ -660,7 +661,7 @@ namespace MobileClientLayer.Synchronisation
         {
             // Items are loaded with each container. Skip and Take run without an explicit
             // ordering.
-            var containers = repo.QueryWhere<JalrotorContainer>(x => x.ContainerType == JalrotorContainerType.Container, NavigationProperties<JalrotorContainer>.With(x => x.Items)).Skip(from).Take(1000).ToList();
+            var containers = repo.QueryWhere<MtoContainer>(x => x.ContainerType == MtoContainerType.Container, NavigationProperties<MtoContainer>.With(x => x.Items)).Skip(from).Take(1000).ToList();
             GlobalOperations.GlobalOfflineOperations.GlobalOfflineStoreOperations.Instance.AddKeyStoreMetadata(containers, userProfile);
             return containers.Count == 1000;
         }

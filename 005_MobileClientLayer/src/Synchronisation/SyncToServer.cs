@@ -3,24 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using MobileClientLayer.Session;
-using AlleRo.DataTypes;
 using OfflineAccessDataLayer.Database.DataAccess;
-using OfflineAccessDataLayer.Database.Model;
 using VelrivikApi.Data.Enums;
-using VelrivikApi.Extensions;
 using Newtonsoft.Json;
 using MobileClientLayer.GlobalOperations;
 using MobileClientLayer.Operations;
 using OfflineAccessDataLayer.Database.Context;
 using OfflineAccessDataLayer.Database.Context.GlobalDatabase;
 using OfflineAccessDataLayer.Database.MtoEntity;
-using OfflineAccessDataLayer.Database.Session;
-using OfflineAccessDataLayer.Security.Keystore;
-using VelrivikApi.Data.Comparison.Object;
-using VelrivikApi.Data.Err;
-using VelrivikApi.Data.Objects;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using VelrivikApi.Synchronization;
-using RemoteAppServiceClient.Configuration;
 using Task = System.Threading.Tasks.Task;
 
 namespace MobileClientLayer.Synchronisation
@@ -99,7 +91,7 @@ namespace MobileClientLayer.Synchronisation
         var logbookEntries = repo.Get<MtoLogbook>(null);
         syncPrep.PrepareWithOperation(logbookEntries, SyncOperation.Update);
 
-        var toVelrivik = new MtoSyncToServerArgs
+        var toVelrivik = new JalrotorSyncToServerArgs
         {
           Containers = scc,
           Tags = tags,
@@ -308,14 +300,14 @@ namespace MobileClientLayer.Synchronisation
           x => new MtoTag {Id = to}
         );
 
-        repository.UpdateWhere<MtoDataTag>(x => x.TagId == from,
-          x => new MtoDataTag {TagId = to}
+        repository.UpdateWhere<JalrotorDataTag>(x => x.TagId == from,
+          x => new JalrotorDataTag {TagId = to}
         );
       }
-      else if (type == typeof(MtoDataTag))
+      else if (type == typeof(JalrotorDataTag))
       {
-        repository.UpdateWhere<MtoDataTag>(x => x.Id == from,
-          x => new MtoDataTag {Id = to}
+        repository.UpdateWhere<JalrotorDataTag>(x => x.Id == from,
+          x => new JalrotorDataTag {Id = to}
         );
       }
       else
@@ -344,8 +336,8 @@ namespace MobileClientLayer.Synchronisation
           x => new MtoDataRight {LegitimateId = to}
         );
 
-        repository.UpdateWhere<MtoDataTag>(x => x.DataId == from,
-          x => new MtoDataTag {DataId = to}
+        repository.UpdateWhere<JalrotorDataTag>(x => x.DataId == from,
+          x => new JalrotorDataTag {DataId = to}
         );
       }
     }

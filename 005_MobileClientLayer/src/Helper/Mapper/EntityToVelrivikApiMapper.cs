@@ -1,6 +1,7 @@
 using AppUtils.Extensions;
 using AlleRo;
 using OfflineAccessDataLayer.Database.MtoEntity;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using VelrivikApi.Data;
 using VelrivikApi.Data.Enums;
 using System;
@@ -76,7 +77,7 @@ namespace MobileClientLayer.Helper.Mapper
                 velrivikContainer.Info = MapContainerInfo(mtoContainer.Info);
             }
             velrivikContainer.ContainerQuality = mtoContainer.ContainerQuality;
-            velrivikContainer.EncryptionKeyType = mtoContainer.EncryptionKeyType;
+            velrivikContainer.EncryptionKeyType = (int?)mtoContainer.EncryptionKeyType;
 
             return velrivikContainer;
         }
@@ -133,12 +134,21 @@ namespace MobileClientLayer.Helper.Mapper
                 case MtoContainerInfoFieldType.GroupTableRow: return VelrivikContainerInfoFieldType.GroupTableRow;
                 case MtoContainerInfoFieldType.GroupTableHeader: return VelrivikContainerInfoFieldType.GroupTableHeader;
                 case MtoContainerInfoFieldType.GroupTableHead: return VelrivikContainerInfoFieldType.GroupTableHead;
+                case MtoContainerInfoFieldType.Normal: return VelrivikContainerInfoFieldType.Normal;
+                case MtoContainerInfoFieldType.Strikethrough: return VelrivikContainerInfoFieldType.Strikethrough;
+                case MtoContainerInfoFieldType.Underline: return VelrivikContainerInfoFieldType.Underline;
+                case MtoContainerInfoFieldType.Italic: return VelrivikContainerInfoFieldType.Italic;
+                case MtoContainerInfoFieldType.BoldItalic: return VelrivikContainerInfoFieldType.BoldItalic;
+                case MtoContainerInfoFieldType.Bold: return VelrivikContainerInfoFieldType.Bold;
+                case MtoContainerInfoFieldType.Highlight: return VelrivikContainerInfoFieldType.Highlight;
+                case MtoContainerInfoFieldType.HighlightEnd: return VelrivikContainerInfoFieldType.HighlightEnd;
+                case MtoContainerInfoFieldType.RecoveryCode: return VelrivikContainerInfoFieldType.RecoveryCode;
                 default: throw new ArgumentException($"Illegal enum value {fieldType}");
             }
         }
 
         /// <summary>
-        /// Only None, Standard and Secure are accepted. Any other value throws ArgumentException.
+        /// Only the listed container types are accepted. Any other value throws ArgumentException.
         /// </summary>
         private static VelrivikContainerType MapContainerType(MtoContainerType containerType)
         {
@@ -147,6 +157,9 @@ namespace MobileClientLayer.Helper.Mapper
                 case MtoContainerType.None: return VelrivikContainerType.None;
                 case MtoContainerType.Standard: return VelrivikContainerType.Standard;
                 case MtoContainerType.Secure: return VelrivikContainerType.Secure;
+                case MtoContainerType.Container: return VelrivikContainerType.Container;
+                case MtoContainerType.RemoteConnectConfig: return VelrivikContainerType.RemoteConnectConfig;
+                case MtoContainerType.MailConnectConfig: return VelrivikContainerType.MailConnectConfig;
                 default: throw new ArgumentException($"Illegal enum value {containerType}");
             }
         }
@@ -225,7 +238,7 @@ namespace MobileClientLayer.Helper.Mapper
             velrivikContainerItem.CheckPolicy = mtoContainerItem.CheckPolicy;
             velrivikContainerItem.ListItems = mtoContainerItem.ListItems;
             velrivikContainerItem.NoPermission = mtoContainerItem.NoPermission;
-            velrivikContainerItem.EncryptionKeyType = mtoContainerItem.EncryptionKeyType;
+            velrivikContainerItem.EncryptionKeyType = (int?)mtoContainerItem.EncryptionKeyType;
             return velrivikContainerItem;
         }
         #endregion Container item\
@@ -280,8 +293,8 @@ namespace MobileClientLayer.Helper.Mapper
             // return null for a unit that matches neither of its branches.
             velrivikData.ChangedOrganisationUnit = mtoData.ChangedOrganisationUnit == null ? null : MapOrganisationUnit(mtoData.ChangedOrganisationUnit);
             velrivikData.PublicKey = mtoData.PublicKey;
-            // The data state goes through a strict switch. Valid, Invalid and Deleted are the only
-            // accepted values, and anything else throws.
+            // The data state goes through a strict switch. Only the listed values are accepted, and
+            // anything else throws.
             velrivikData.DataStates = MapDataState(mtoData.DataStates);
             // Parent and child bindings are mapped separately. Each binding's Data and ParentData
             // are mapped in full through MapMtoData, so nested objects are rebuilt rather than
@@ -323,7 +336,7 @@ namespace MobileClientLayer.Helper.Mapper
             if (mtoData.DataTags != null)
             {
                 List<VelrivikDataTag> velrivikDataTagList = new List<VelrivikDataTag>();
-                foreach (MtoDataTag mtoDataTag in mtoData.DataTags)
+                foreach (JalrotorDataTag mtoDataTag in mtoData.DataTags)
                 {
                     velrivikDataTagList.Add(MapDataTag(mtoDataTag));
                 }
@@ -340,9 +353,9 @@ namespace MobileClientLayer.Helper.Mapper
                 velrivikData.LogbookEntries = velrivikLogbookEntryList;
             }
 
-            velrivikData.IsFavorite = velrivikData.IsFavorite;
-            velrivikData.HasTrigger = velrivikData.HasTrigger;
-            velrivikData.HasTriggerAlert = velrivikData.HasTriggerAlert;
+            velrivikData.IsFavorite = mtoData.IsFavorite;
+            velrivikData.HasTrigger = mtoData.HasTrigger;
+            velrivikData.HasTriggerAlert = mtoData.HasTriggerAlert;
 
             return velrivikData;
         }
@@ -351,16 +364,16 @@ namespace MobileClientLayer.Helper.Mapper
         /// The result is null when the unit matches neither branch. Callers must allow a null
         /// organisation unit even when the source had one.
         /// </summary>
-        private static VelrivikOrganisationUnit MapOrganisationUnit(MtoOrganisationUnit changedOrganisationUnit)
+        private static VelrivikOrganisationUnit MapOrganisationUnit(JalrotorOrganisationUnit changedOrganisationUnit)
         {
             VelrivikOrganisationUnit velrivikOrganisationUnit = null;
-            if (typeof(VelrivikOrganisationUnitUser).IsAssignableFrom(changedOrganisationUnit.GetType()))
+            if (typeof(MtoOrganisationUnitUser).IsAssignableFrom(changedOrganisationUnit.GetType()))
             {
                 velrivikOrganisationUnit = MapOrganisationUnitUser(changedOrganisationUnit as MtoOrganisationUnitUser);
             }
-            else if (typeof(VelrivikOrganisationUnitGroup).IsAssignableFrom(changedOrganisationUnit.GetType()))
+            else if (typeof(JalrotorOrganisationUnitGroup).IsAssignableFrom(changedOrganisationUnit.GetType()))
             {
-                velrivikOrganisationUnit = MapOrganisationUnitGroup(changedOrganisationUnit as MtoOrganisationUnitGroup);
+                velrivikOrganisationUnit = MapOrganisationUnitGroup(changedOrganisationUnit as JalrotorOrganisationUnitGroup);
             }
             return velrivikOrganisationUnit;
         }
@@ -369,7 +382,7 @@ namespace MobileClientLayer.Helper.Mapper
         /// The shared data fields are filled first, then the organisation unit base fields, then
         /// the group-specific fields. All three steps write to the same instance.
         /// </summary>
-        internal static VelrivikOrganisationUnitGroup MapOrganisationUnitGroup(MtoOrganisationUnitGroup mtoOrganisationUnitGroup)
+        internal static VelrivikOrganisationUnitGroup MapOrganisationUnitGroup(JalrotorOrganisationUnitGroup mtoOrganisationUnitGroup)
         {
             VelrivikOrganisationUnitGroup velrivikOrganisationUnitGroup = new VelrivikOrganisationUnitGroup();
             velrivikOrganisationUnitGroup = MapMtoData(mtoOrganisationUnitGroup, velrivikOrganisationUnitGroup) as VelrivikOrganisationUnitGroup;
@@ -379,7 +392,7 @@ namespace MobileClientLayer.Helper.Mapper
             velrivikOrganisationUnitGroup.GroupName = mtoOrganisationUnitGroup.GroupName;
             velrivikOrganisationUnitGroup.Description = mtoOrganisationUnitGroup.Description;
             velrivikOrganisationUnitGroup.ActiveDirectoryDomain = mtoOrganisationUnitGroup.ActiveDirectoryDomain;
-            velrivikOrganisationUnitGroup.EncryptionKeyType = mtoOrganisationUnitGroup.EncryptionKeyType;
+            velrivikOrganisationUnitGroup.EncryptionKeyType = (int?)mtoOrganisationUnitGroup.EncryptionKeyType;
             return velrivikOrganisationUnitGroup;
         }
 
@@ -412,7 +425,7 @@ namespace MobileClientLayer.Helper.Mapper
             velrivikOrganisationUnitUser.RestrictiveUser = mtoOrganisationUnitUser.RestrictiveUser;
             velrivikOrganisationUnitUser.LastLoginUtc = mtoOrganisationUnitUser.LastLoginUtc;
             velrivikOrganisationUnitUser.LastPasswordChangeUtc = mtoOrganisationUnitUser.LastPasswordChangeUtc;
-            velrivikOrganisationUnitUser.EncryptionKeyType = mtoOrganisationUnitUser.EncryptionKeyType;
+            velrivikOrganisationUnitUser.EncryptionKeyType = (int?)mtoOrganisationUnitUser.EncryptionKeyType;
 
             return velrivikOrganisationUnitUser;
         }
@@ -421,7 +434,7 @@ namespace MobileClientLayer.Helper.Mapper
         /// This sets only the fields that users and groups share, and returns the same object it
         /// was given.
         /// </summary>
-        private static VelrivikOrganisationUnit MapOrganisationUnitBase(MtoOrganisationUnit mtoOrganisationUnit, VelrivikOrganisationUnit velrivikOrganisationUnit)
+        private static VelrivikOrganisationUnit MapOrganisationUnitBase(JalrotorOrganisationUnit mtoOrganisationUnit, VelrivikOrganisationUnit velrivikOrganisationUnit)
         {
             velrivikOrganisationUnit.Image = mtoOrganisationUnit.Image;
             velrivikOrganisationUnit.ActiveDirectoryObjektId = mtoOrganisationUnit.ActiveDirectoryObjektId;
@@ -479,7 +492,7 @@ namespace MobileClientLayer.Helper.Mapper
         }
 
         /// <summary>
-        /// Only Local and RemoteServer are accepted. Any other key type throws ArgumentException.
+        /// Only the listed key types are accepted. Any other key type throws ArgumentException.
         /// </summary>
         private static VelrivikServerKeyType MapKeyType(ServerKeyType keyType)
         {
@@ -487,12 +500,14 @@ namespace MobileClientLayer.Helper.Mapper
             {
                 case ServerKeyType.Local: return VelrivikServerKeyType.Local;
                 case ServerKeyType.RemoteServer: return VelrivikServerKeyType.RemoteServer;
+                case ServerKeyType.Normal: return VelrivikServerKeyType.Normal;
+                case ServerKeyType.Shared: return VelrivikServerKeyType.Shared;
                 default: throw new ArgumentException($"Illegal enum value {keyType}");
             }
         }
 
         /// <summary>
-        /// This is a strict three-value mapping. Any other value throws, and that failure aborts
+        /// This is a strict mapping of the listed values. Any other value throws, and that failure aborts
         /// the mapping of the whole enclosing object.
         /// </summary>
         private static VelrivikDataStates MapDataState(DataStates dataStates)
@@ -502,6 +517,8 @@ namespace MobileClientLayer.Helper.Mapper
                 case DataStates.Valid: return VelrivikDataStates.Valid;
                 case DataStates.Invalid: return VelrivikDataStates.Invalid;
                 case DataStates.Deleted: return VelrivikDataStates.Deleted;
+                case DataStates.Current: return VelrivikDataStates.Current;
+                case DataStates.Expired: return VelrivikDataStates.Expired;
                 default: throw new ArgumentException($"Illegal enum value {dataStates}");
             }
         }
@@ -573,13 +590,44 @@ namespace MobileClientLayer.Helper.Mapper
                 case MtoLogbookEvent.TagUnuse: return VelrivikLogbookEvent.TagUnuse;
                 case MtoLogbookEvent.TagUse: return VelrivikLogbookEvent.TagUse;
                 case MtoLogbookEvent.UserLoggedOff: return VelrivikLogbookEvent.UserLoggedOff;
+                case MtoLogbookEvent.AddNew: return VelrivikLogbookEvent.AddNew;
+                case MtoLogbookEvent.Edit: return VelrivikLogbookEvent.Edit;
+                case MtoLogbookEvent.ShowSecret: return VelrivikLogbookEvent.ShowSecret;
+                case MtoLogbookEvent.ShowSecretCopy: return VelrivikLogbookEvent.ShowSecretCopy;
+                case MtoLogbookEvent.AddNewRight: return VelrivikLogbookEvent.AddNewRight;
+                case MtoLogbookEvent.EditRight: return VelrivikLogbookEvent.EditRight;
+                case MtoLogbookEvent.DeleteRight: return VelrivikLogbookEvent.DeleteRight;
+                case MtoLogbookEvent.DeleteAlternativeRight: return VelrivikLogbookEvent.DeleteAlternativeRight;
+                case MtoLogbookEvent.AlternativeRightsGranting: return VelrivikLogbookEvent.AlternativeRightsGranting;
+                case MtoLogbookEvent.AddNewAlternativeRights: return VelrivikLogbookEvent.AddNewAlternativeRights;
+                case MtoLogbookEvent.EditAlternativeRight: return VelrivikLogbookEvent.EditAlternativeRight;
+                case MtoLogbookEvent.AlternativeRightsHasToken: return VelrivikLogbookEvent.AlternativeRightsHasToken;
+                case MtoLogbookEvent.DeleteAlternativeRightToken: return VelrivikLogbookEvent.DeleteAlternativeRightToken;
+                case MtoLogbookEvent.Delete: return VelrivikLogbookEvent.Delete;
+                case MtoLogbookEvent.Access: return VelrivikLogbookEvent.Access;
+                case MtoLogbookEvent.AddNewReleaseAll: return VelrivikLogbookEvent.AddNewReleaseAll;
+                case MtoLogbookEvent.AddNewReleaseMin: return VelrivikLogbookEvent.AddNewReleaseMin;
+                case MtoLogbookEvent.AddNewReleaseNone: return VelrivikLogbookEvent.AddNewReleaseNone;
+                case MtoLogbookEvent.ReleaseAccepted: return VelrivikLogbookEvent.ReleaseAccepted;
+                case MtoLogbookEvent.ReleaseRefused: return VelrivikLogbookEvent.ReleaseRefused;
+                case MtoLogbookEvent.AddNewUser: return VelrivikLogbookEvent.AddNewUser;
+                case MtoLogbookEvent.EditUser: return VelrivikLogbookEvent.EditUser;
+                case MtoLogbookEvent.AddNewGroup: return VelrivikLogbookEvent.AddNewGroup;
+                case MtoLogbookEvent.EditGroup: return VelrivikLogbookEvent.EditGroup;
+                case MtoLogbookEvent.AddNewUserToGroup: return VelrivikLogbookEvent.AddNewUserToGroup;
+                case MtoLogbookEvent.DeleteUserFromGroup: return VelrivikLogbookEvent.DeleteUserFromGroup;
+                case MtoLogbookEvent.ChangePasswordUser: return VelrivikLogbookEvent.ChangePasswordUser;
+                case MtoLogbookEvent.ResetPasswordToTempUser: return VelrivikLogbookEvent.ResetPasswordToTempUser;
+                case MtoLogbookEvent.ResetUserAccount: return VelrivikLogbookEvent.ResetUserAccount;
+                case MtoLogbookEvent.AlternativeRightsAccess: return VelrivikLogbookEvent.AlternativeRightsAccess;
+                case MtoLogbookEvent.SealBroken: return VelrivikLogbookEvent.SealBroken;
+                case MtoLogbookEvent.PasswordRead: return VelrivikLogbookEvent.PasswordRead;
                 default: throw new ArgumentException($"Illegal enum value {logbookEvent}");
             }
         }
 
         /// <summary>
-        /// Null stays null. Any other value is returned through the implicit conversion that the
-        /// non-nullable overload also relies on.
+        /// Null stays null. Any other value is cast as in the non-nullable overload.
         /// </summary>
         private static VelrivikEntityObjectType? MapEntityObjectType(MtoEntityObjectType? dataType)
         {
@@ -589,24 +637,23 @@ namespace MobileClientLayer.Helper.Mapper
             }
             else
             {
-                return dataType.Value;
+                return (VelrivikEntityObjectType)dataType.Value;
             }
         }
 
         /// <summary>
-        /// The value is returned unchanged. This compiles only because the two types convert
-        /// implicitly, so no translation table is involved.
+        /// The value is cast unchanged, so no translation table is involved.
         /// </summary>
         private static VelrivikEntityObjectType MapEntityObjectType(MtoEntityObjectType dataType)
         {
-            return dataType;
+            return (VelrivikEntityObjectType)dataType;
         }
 
         /// <summary>
         /// The tag and the organisation unit are mapped only when present. Their ids are copied
         /// either way.
         /// </summary>
-        private static VelrivikDataTag MapDataTag(MtoDataTag mtoDataTag)
+        private static VelrivikDataTag MapDataTag(JalrotorDataTag mtoDataTag)
         {
             return new VelrivikDataTag
             {
@@ -680,9 +727,9 @@ namespace MobileClientLayer.Helper.Mapper
                 {
                     velrivikData = MapOrganisationUnitUser(data as MtoOrganisationUnitUser);
                 }
-                else if (typeof(MtoOrganisationUnitGroup).IsAssignableFrom(data.GetType()))
+                else if (typeof(JalrotorOrganisationUnitGroup).IsAssignableFrom(data.GetType()))
                 {
-                    velrivikData = MapOrganisationUnitGroup(data as MtoOrganisationUnitGroup);
+                    velrivikData = MapOrganisationUnitGroup(data as JalrotorOrganisationUnitGroup);
                 }
             }
             return velrivikData;
@@ -772,7 +819,7 @@ namespace MobileClientLayer.Helper.Mapper
         }
 
         /// <summary>
-        /// Only the four listed application types are accepted. Any other value throws
+        /// Only the listed application types are accepted. Any other value throws
         /// ArgumentException.
         /// </summary>
         private static VelrivikApplicationType MapApplicationType(MtoApplicationType applicationType)
@@ -783,6 +830,10 @@ namespace MobileClientLayer.Helper.Mapper
                 case MtoApplicationType.PasswordSafe: return VelrivikApplicationType.PasswordSafe;
                 case MtoApplicationType.Readme: return VelrivikApplicationType.Readme;
                 case MtoApplicationType.VisualCMD: return VelrivikApplicationType.VisualCMD;
+                case MtoApplicationType.SecretManagement: return VelrivikApplicationType.SecretManagement;
+                case MtoApplicationType.EncryptionTool: return VelrivikApplicationType.EncryptionTool;
+                case MtoApplicationType.NetworkTool: return VelrivikApplicationType.NetworkTool;
+                case MtoApplicationType.TemplateManagement: return VelrivikApplicationType.TemplateManagement;
                 default: throw new ArgumentException($"Illegal enum value {applicationType}");
             }
         }
@@ -854,7 +905,7 @@ namespace MobileClientLayer.Helper.Mapper
             velrivikSeal.BreakRunTime = seal.BreakRunTime;
             velrivikSeal.ReleaseRequiredAll = seal.ReleaseRequiredAll;
             velrivikSeal.AllowMultiBreak = seal.AllowMultiBreak;
-            velrivikSeal.EncryptionKeyType = seal.EncryptionKeyType;
+            velrivikSeal.EncryptionKeyType = (int?)seal.EncryptionKeyType;
 
             var keyList = new List<VelrivikSealKey>();
             // foreach over a null Keys collection throws NullReferenceException. An empty
@@ -920,7 +971,7 @@ namespace MobileClientLayer.Helper.Mapper
         }
 
         /// <summary>
-        /// Only Release, Requested and Rejected are accepted. Any other state throws, which aborts
+        /// Only the listed states are accepted. Any other state throws, which aborts
         /// the mapping of the key release and of every seal above it.
         /// </summary>
         private static VelrivikSealState MapSealState(MtoSealState state)
@@ -930,17 +981,18 @@ namespace MobileClientLayer.Helper.Mapper
                 case MtoSealState.Release: return VelrivikSealState.Release;
                 case MtoSealState.Requested: return VelrivikSealState.Requested;
                 case MtoSealState.Rejected: return VelrivikSealState.Rejected;
+                case MtoSealState.Released: return VelrivikSealState.Released;
+                case MtoSealState.Broken: return VelrivikSealState.Broken;
                 default: throw new ArgumentException($"Illegal enum value {state}");
             }
         }
 
         /// <summary>
-        /// The value is returned unchanged through an implicit conversion. Flags combinations pass
-        /// through as they are.
+        /// The value is cast unchanged. Flags combinations pass through as they are.
         /// </summary>
         private static VelrivikRights MapRights(Rights rights)
         {
-            return rights;
+            return (VelrivikRights)rights;
         }
         #endregion
         #region MtoData
@@ -972,7 +1024,7 @@ namespace MobileClientLayer.Helper.Mapper
         /// </summary>
         private static VelrivikApi.Data.Enums.VelrivikLogbookEvent MapLogbookEvent(MtoLogbookEvent logbookType)
         {
-            return logbookType;
+            return (VelrivikLogbookEvent)logbookType;
         }
 
         /// <summary>
@@ -1000,12 +1052,29 @@ namespace MobileClientLayer.Helper.Mapper
                 case MtoContainerItemType.SingleLineDate: return VelrivikContainerItemType.SingleLineDate;
                 case MtoContainerItemType.StandardWithReplicate: return VelrivikContainerItemType.StandardWithReplicate;
                 case MtoContainerItemType.SecurePassword: return VelrivikContainerItemType.SecurePassword;
+                case MtoContainerItemType.File: return VelrivikContainerItemType.File;
+                case MtoContainerItemType.Secret: return VelrivikContainerItemType.Secret;
+                case MtoContainerItemType.Info: return VelrivikContainerItemType.Info;
+                case MtoContainerItemType.MailAccount: return VelrivikContainerItemType.MailAccount;
+                case MtoContainerItemType.CreditCard: return VelrivikContainerItemType.CreditCard;
+                case MtoContainerItemType.HierarchySecret: return VelrivikContainerItemType.HierarchySecret;
+                case MtoContainerItemType.BankAccount: return VelrivikContainerItemType.BankAccount;
+                case MtoContainerItemType.Certificate: return VelrivikContainerItemType.Certificate;
+                case MtoContainerItemType.Identity: return VelrivikContainerItemType.Identity;
+                case MtoContainerItemType.WordListEntry: return VelrivikContainerItemType.WordListEntry;
+                case MtoContainerItemType.WordListEntryGenerate: return VelrivikContainerItemType.WordListEntryGenerate;
+                case MtoContainerItemType.DownloadLink: return VelrivikContainerItemType.DownloadLink;
+                case MtoContainerItemType.PasswordGroupLink: return VelrivikContainerItemType.PasswordGroupLink;
+                case MtoContainerItemType.BrowserAutoLogin: return VelrivikContainerItemType.BrowserAutoLogin;
+                case MtoContainerItemType.HierarchySecretGenerate: return VelrivikContainerItemType.HierarchySecretGenerate;
+                case MtoContainerItemType.RsaKey: return VelrivikContainerItemType.RsaKey;
+                case MtoContainerItemType.EccPublicKey: return VelrivikContainerItemType.EccPublicKey;
                 default: throw new ArgumentException($"Illegal enum value {containerItemType}");
             }
         }
 
         /// <summary>
-        /// Only the four listed highlight kinds are accepted. Any other value throws
+        /// Only the listed highlight kinds are accepted. Any other value throws
         /// ArgumentException.
         /// </summary>
         private static VelrivikContainerItemDescHighlight MapMtoContainerItemDescHighlightType(MtoContainerItemDescHighlight containerItemDescHighlightType)
@@ -1016,13 +1085,17 @@ namespace MobileClientLayer.Helper.Mapper
                 case MtoContainerItemDescHighlight.CodeCSharp: return VelrivikContainerItemDescHighlight.CodeCSharp;
                 case MtoContainerItemDescHighlight.Html: return VelrivikContainerItemDescHighlight.Html;
                 case MtoContainerItemDescHighlight.Markdown: return VelrivikContainerItemDescHighlight.Markdown;
+                case MtoContainerItemDescHighlight.Info: return VelrivikContainerItemDescHighlight.Info;
+                case MtoContainerItemDescHighlight.Warning: return VelrivikContainerItemDescHighlight.Warning;
+                case MtoContainerItemDescHighlight.Error: return VelrivikContainerItemDescHighlight.Error;
+                case MtoContainerItemDescHighlight.None: return VelrivikContainerItemDescHighlight.None;
                 default: throw new ArgumentException($"Illegal enum value {containerItemDescHighlightType}");
             }
         }
         #endregion ContainerItem
         #region DataState
         // mto and velrivik entitys are same, just return it:
-        private static VelrivikSyncOperation MapSyncOperation(SyncOperation syncOperation) { return syncOperation; }
+        private static VelrivikSyncOperation MapSyncOperation(SyncOperation syncOperation) { return (VelrivikSyncOperation)syncOperation; }
         #endregion
     }
 }

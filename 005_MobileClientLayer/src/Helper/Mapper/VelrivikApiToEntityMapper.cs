@@ -1,6 +1,8 @@
 using AppUtils.Extensions;
 using AlleRo;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
+using MtoEncryptionLibV2.Keys;
 using VelrivikApi.Data;
 using VelrivikApi.Data.Enums;
 using System;
@@ -20,13 +22,13 @@ namespace MobileClientLayer.Helper.Mapper
         /// container that is referenced twice is built twice. A cycle through BaseContainer would
         /// recurse until the stack overflows.
         /// </summary>
-        public static JalrotorContainer MapContainer(VelrivikContainer velrivikContainer)
+        public static MtoContainer MapContainer(VelrivikContainer velrivikContainer)
         {
-            var result = new JalrotorContainer() as JalrotorContainer;
+            var result = new MtoContainer() as MtoContainer;
 
             // The shared VelrivikData fields have to be mapped first. MapVelrivikData fills and returns the
             // same instance, which keeps the specific fields assigned after it.
-            result = MapVelrivikData(velrivikContainer, result) as JalrotorContainer;
+            result = MapVelrivikData(velrivikContainer, result) as MtoContainer;
 
             result.Name = velrivikContainer.Name;
             result.Description = velrivikContainer.Description;
@@ -41,10 +43,10 @@ namespace MobileClientLayer.Helper.Mapper
             // entity constructor gives it.
             if (velrivikContainer.Items.IsAny())
             {
-                List<JalrotorContainerItem> items = new List<JalrotorContainerItem>();
+                List<MtoContainerItem> items = new List<MtoContainerItem>();
                 foreach (VelrivikContainerItem velrivikItem in velrivikContainer.Items)
                 {
-                    var item = new JalrotorContainerItem();
+                    var item = new MtoContainerItem();
 
                     // Each item gets the container being built as its Container, so item.Container
                     // and the returned container are the same object.
@@ -73,7 +75,7 @@ namespace MobileClientLayer.Helper.Mapper
                 result.Info = MapContainerInfo(velrivikContainer.Info);
             }
             result.ContainerQuality = velrivikContainer.ContainerQuality;
-            result.EncryptionKeyType = velrivikContainer.EncryptionKeyType;
+            result.EncryptionKeyType = (MtoKeyType?)velrivikContainer.EncryptionKeyType;
 
             return result;
         }
@@ -82,11 +84,11 @@ namespace MobileClientLayer.Helper.Mapper
         /// Maps one field of a container. The container argument becomes the Container navigation
         /// and may be null. A base item is mapped recursively and attached to the same container.
         /// </summary>
-        public static JalrotorContainerItem MapContainerItem(VelrivikContainerItem velrivikContainerItem, JalrotorContainer container)
+        public static MtoContainerItem MapContainerItem(VelrivikContainerItem velrivikContainerItem, MtoContainer container)
         {
-            var result = new JalrotorContainerItem() as JalrotorContainerItem;
+            var result = new MtoContainerItem() as MtoContainerItem;
 
-            result = MapVelrivikData(velrivikContainerItem, result) as JalrotorContainerItem;
+            result = MapVelrivikData(velrivikContainerItem, result) as MtoContainerItem;
 
             result.Name = velrivikContainerItem.Name;
             result.Description = velrivikContainerItem.Description;
@@ -119,49 +121,83 @@ namespace MobileClientLayer.Helper.Mapper
             result.CheckPolicy = velrivikContainerItem.CheckPolicy;
             result.ListItems = velrivikContainerItem.ListItems;
             result.NoPermission = velrivikContainerItem.NoPermission;
-            result.EncryptionKeyType = velrivikContainerItem.EncryptionKeyType;
+            result.EncryptionKeyType = (MtoKeyType?)velrivikContainerItem.EncryptionKeyType;
 
             return result;
         }
 
-        private static JalrotorContainerItemType MapContainerItemType(VelrivikContainerItemType velrivikContainerItemType)
+        private static MtoContainerItemType MapContainerItemType(VelrivikContainerItemType velrivikContainerItemType)
         {
             switch (velrivikContainerItemType)
             {
                 case VelrivikContainerItemType.File:
-                    return JalrotorContainerItemType.File;
+                    return MtoContainerItemType.File;
                 case VelrivikContainerItemType.Secret:
-                    return JalrotorContainerItemType.Secret;
+                    return MtoContainerItemType.Secret;
                 case VelrivikContainerItemType.Info:
-                    return JalrotorContainerItemType.Info;
+                    return MtoContainerItemType.Info;
                 case VelrivikContainerItemType.MailAccount:
-                    return JalrotorContainerItemType.MailAccount;
+                    return MtoContainerItemType.MailAccount;
                 case VelrivikContainerItemType.CreditCard:
-                    return JalrotorContainerItemType.CreditCard;
+                    return MtoContainerItemType.CreditCard;
                 case VelrivikContainerItemType.HierarchySecret:
-                    return JalrotorContainerItemType.HierarchySecret;
+                    return MtoContainerItemType.HierarchySecret;
                 case VelrivikContainerItemType.BankAccount:
-                    return JalrotorContainerItemType.BankAccount;
+                    return MtoContainerItemType.BankAccount;
                 case VelrivikContainerItemType.Certificate:
-                    return JalrotorContainerItemType.Certificate;
+                    return MtoContainerItemType.Certificate;
                 case VelrivikContainerItemType.Identity:
-                    return JalrotorContainerItemType.Identity;
+                    return MtoContainerItemType.Identity;
                 case VelrivikContainerItemType.WordListEntry:
-                    return JalrotorContainerItemType.WordListEntry;
+                    return MtoContainerItemType.WordListEntry;
                 case VelrivikContainerItemType.WordListEntryGenerate:
-                    return JalrotorContainerItemType.WordListEntryGenerate;
+                    return MtoContainerItemType.WordListEntryGenerate;
                 case VelrivikContainerItemType.DownloadLink:
-                    return JalrotorContainerItemType.DownloadLink;
+                    return MtoContainerItemType.DownloadLink;
                 case VelrivikContainerItemType.PasswordGroupLink:
-                    return JalrotorContainerItemType.PasswordGroupLink;
+                    return MtoContainerItemType.PasswordGroupLink;
                 case VelrivikContainerItemType.BrowserAutoLogin:
-                    return JalrotorContainerItemType.BrowserAutoLogin;
+                    return MtoContainerItemType.BrowserAutoLogin;
                 case VelrivikContainerItemType.HierarchySecretGenerate:
-                    return JalrotorContainerItemType.HierarchySecretGenerate;
+                    return MtoContainerItemType.HierarchySecretGenerate;
                 case VelrivikContainerItemType.RsaKey:
-                    return JalrotorContainerItemType.RsaKey;
+                    return MtoContainerItemType.RsaKey;
                 case VelrivikContainerItemType.EccPublicKey:
-                    return JalrotorContainerItemType.EccPublicKey;
+                    return MtoContainerItemType.EccPublicKey;
+                case VelrivikContainerItemType.None:
+                    return MtoContainerItemType.None;
+                case VelrivikContainerItemType.SingleLine:
+                    return MtoContainerItemType.SingleLine;
+                case VelrivikContainerItemType.MultiLine:
+                    return MtoContainerItemType.MultiLine;
+                case VelrivikContainerItemType.Password:
+                    return MtoContainerItemType.Password;
+                case VelrivikContainerItemType.FileFoobar:
+                    return MtoContainerItemType.FileFoobar;
+                case VelrivikContainerItemType.Url:
+                    return MtoContainerItemType.Url;
+                case VelrivikContainerItemType.UrlKeePass:
+                    return MtoContainerItemType.UrlKeePass;
+                case VelrivikContainerItemType.Email:
+                    return MtoContainerItemType.Email;
+                case VelrivikContainerItemType.Art:
+                    return MtoContainerItemType.Art;
+                case VelrivikContainerItemType.Button:
+                    return MtoContainerItemType.Button;
+                case VelrivikContainerItemType.SingleChoice:
+                    return MtoContainerItemType.SingleChoice;
+                case VelrivikContainerItemType.MultiChoice:
+                    return MtoContainerItemType.MultiChoice;
+                case VelrivikContainerItemType.Toggle:
+                    return MtoContainerItemType.Toggle;
+                case VelrivikContainerItemType.Batch:
+                    return MtoContainerItemType.Batch;
+                case VelrivikContainerItemType.SingleLineDate:
+                    return MtoContainerItemType.SingleLineDate;
+                case VelrivikContainerItemType.StandardWithReplicate:
+                    return MtoContainerItemType.StandardWithReplicate;
+                case VelrivikContainerItemType.SecurePassword:
+                    return MtoContainerItemType.SecurePassword;
                 default:
                     // An item type that has no counterpart throws instead of being stored with a
                     // wrong type. This applies to every enum switch in this class.
@@ -169,9 +205,9 @@ namespace MobileClientLayer.Helper.Mapper
             }
         }
 
-        public static JalrotorPolicy MapPolicy(VelrivikPolicy policy)
+        public static MtoPolicy MapPolicy(VelrivikPolicy policy)
         {
-            return new JalrotorPolicy
+            return new MtoPolicy
             {
                 Id = policy.Id,
                 Name = policy.Name,
@@ -196,26 +232,34 @@ namespace MobileClientLayer.Helper.Mapper
             };
         }
 
-        private static JalrotorContainerItemDescHighlight MapJalrotorContainerItemDescHighlightType(VelrivikContainerItemDescHighlight velrivikContainerItemDescHighlightType)
+        private static MtoContainerItemDescHighlight MapJalrotorContainerItemDescHighlightType(VelrivikContainerItemDescHighlight velrivikContainerItemDescHighlightType)
         {
             switch (velrivikContainerItemDescHighlightType)
             {
                 case VelrivikContainerItemDescHighlight.Info:
-                    return JalrotorContainerItemDescHighlight.Info;
+                    return MtoContainerItemDescHighlight.Info;
                 case VelrivikContainerItemDescHighlight.Warning:
-                    return JalrotorContainerItemDescHighlight.Warning;
+                    return MtoContainerItemDescHighlight.Warning;
                 case VelrivikContainerItemDescHighlight.Error:
-                    return JalrotorContainerItemDescHighlight.Error;
+                    return MtoContainerItemDescHighlight.Error;
                 case VelrivikContainerItemDescHighlight.None:
-                    return JalrotorContainerItemDescHighlight.None;
+                    return MtoContainerItemDescHighlight.None;
+                case VelrivikContainerItemDescHighlight.Code:
+                    return MtoContainerItemDescHighlight.Code;
+                case VelrivikContainerItemDescHighlight.CodeCSharp:
+                    return MtoContainerItemDescHighlight.CodeCSharp;
+                case VelrivikContainerItemDescHighlight.Html:
+                    return MtoContainerItemDescHighlight.Html;
+                case VelrivikContainerItemDescHighlight.Markdown:
+                    return MtoContainerItemDescHighlight.Markdown;
                 default:
                     throw new ArgumentException($"Illegal enum value {velrivikContainerItemDescHighlightType}");
             }
         }
 
-        public static JalrotorDocumentData MapDocumentData(VelrivikDocumentData documentData)
+        public static MtoDocumentData MapDocumentData(VelrivikDocumentData documentData)
         {
-            return new JalrotorDocumentData
+            return new MtoDocumentData
             {
                 SyncOperation = MapSyncOperation(documentData.SyncOperation),
                 TransactionId = documentData.TransactionId,
@@ -224,30 +268,36 @@ namespace MobileClientLayer.Helper.Mapper
             };
         }
 
-        public static JalrotorContainerType MapContainerType(VelrivikContainerType containerType)
+        public static MtoContainerType MapContainerType(VelrivikContainerType containerType)
         {
             switch (containerType)
             {
                 case VelrivikContainerType.Container:
-                    return JalrotorContainerType.Container;
+                    return MtoContainerType.Container;
                 case VelrivikContainerType.RemoteConnectConfig:
-                    return JalrotorContainerType.RemoteConnectConfig;
+                    return MtoContainerType.RemoteConnectConfig;
                 case VelrivikContainerType.MailConnectConfig:
-                    return JalrotorContainerType.MailConnectConfig;
+                    return MtoContainerType.MailConnectConfig;
+                case VelrivikContainerType.None:
+                    return MtoContainerType.None;
+                case VelrivikContainerType.Standard:
+                    return MtoContainerType.Standard;
+                case VelrivikContainerType.Secure:
+                    return MtoContainerType.Secure;
                 default:
                     throw new ArgumentException($"Illegal enum value {containerType}");
             }
         }
 
-        public static JalrotorContainerInfo MapContainerInfo(VelrivikContainerInfo info)
+        public static MtoContainerInfo MapContainerInfo(VelrivikContainerInfo info)
         {
             // ContainerInfoFields is always set to a list, and that list is empty when the source
             // has no fields.
-            var newInfo = new JalrotorContainerInfo();
+            var newInfo = new MtoContainerInfo();
             newInfo.BaseContainerName = info.BaseContainerName;
             newInfo.ContainerName = info.ContainerName;
             newInfo.ContainerInfo = info.ContainerInfo;
-            List<JalrotorContainerInfoField> infoFields = new List<JalrotorContainerInfoField>();
+            List<MtoContainerInfoField> infoFields = new List<MtoContainerInfoField>();
             if (info.ContainerInfoFields.IsAny())
             {
                 foreach (VelrivikContainerInfoField containerInfoField in info.ContainerInfoFields)
@@ -260,9 +310,9 @@ namespace MobileClientLayer.Helper.Mapper
             return newInfo;
         }
 
-        public static JalrotorContainerInfoField MapContainerInfoField(VelrivikContainerInfoField containerInfoField)
+        public static MtoContainerInfoField MapContainerInfoField(VelrivikContainerInfoField containerInfoField)
         {
-            return new JalrotorContainerInfoField
+            return new MtoContainerInfoField
             {
                 ContainerId = containerInfoField.ContainerId,
                 Text = containerInfoField.Text,
@@ -272,35 +322,53 @@ namespace MobileClientLayer.Helper.Mapper
             };
         }
 
-        public static JalrotorContainerInfoFieldType MapInfoFieldType(VelrivikContainerInfoFieldType fieldType)
+        public static MtoContainerInfoFieldType MapInfoFieldType(VelrivikContainerInfoFieldType fieldType)
         {
             switch (fieldType)
             {
                 case VelrivikContainerInfoFieldType.Normal:
-                    return JalrotorContainerInfoFieldType.Normal;
+                    return MtoContainerInfoFieldType.Normal;
                 case VelrivikContainerInfoFieldType.Strikethrough:
-                    return JalrotorContainerInfoFieldType.Strikethrough;
+                    return MtoContainerInfoFieldType.Strikethrough;
                 case VelrivikContainerInfoFieldType.Underline:
-                    return JalrotorContainerInfoFieldType.Underline;
+                    return MtoContainerInfoFieldType.Underline;
                 case VelrivikContainerInfoFieldType.Italic:
-                    return JalrotorContainerInfoFieldType.Italic;
+                    return MtoContainerInfoFieldType.Italic;
                 case VelrivikContainerInfoFieldType.BoldItalic:
-                    return JalrotorContainerInfoFieldType.BoldItalic;
+                    return MtoContainerInfoFieldType.BoldItalic;
                 case VelrivikContainerInfoFieldType.Bold:
-                    return JalrotorContainerInfoFieldType.Bold;
+                    return MtoContainerInfoFieldType.Bold;
                 case VelrivikContainerInfoFieldType.Highlight:
-                    return JalrotorContainerInfoFieldType.Highlight;
+                    return MtoContainerInfoFieldType.Highlight;
                 case VelrivikContainerInfoFieldType.HighlightEnd:
-                    return JalrotorContainerInfoFieldType.HighlightEnd;
+                    return MtoContainerInfoFieldType.HighlightEnd;
                 case VelrivikContainerInfoFieldType.RecoveryCode:
-                    return JalrotorContainerInfoFieldType.RecoveryCode;
+                    return MtoContainerInfoFieldType.RecoveryCode;
+                case VelrivikContainerInfoFieldType.Empty:
+                    return MtoContainerInfoFieldType.Empty;
+                case VelrivikContainerInfoFieldType.Field:
+                    return MtoContainerInfoFieldType.Field;
+                case VelrivikContainerInfoFieldType.FieldDate:
+                    return MtoContainerInfoFieldType.FieldDate;
+                case VelrivikContainerInfoFieldType.FieldUsername:
+                    return MtoContainerInfoFieldType.FieldUsername;
+                case VelrivikContainerInfoFieldType.Group:
+                    return MtoContainerInfoFieldType.Group;
+                case VelrivikContainerInfoFieldType.GroupTableCell:
+                    return MtoContainerInfoFieldType.GroupTableCell;
+                case VelrivikContainerInfoFieldType.GroupTableRow:
+                    return MtoContainerInfoFieldType.GroupTableRow;
+                case VelrivikContainerInfoFieldType.GroupTableHeader:
+                    return MtoContainerInfoFieldType.GroupTableHeader;
+                case VelrivikContainerInfoFieldType.GroupTableHead:
+                    return MtoContainerInfoFieldType.GroupTableHead;
                 default:
                     throw new ArgumentException($"Illegal enum value {fieldType}");
             }
         }
-        public static JalrotorDataBinding MapDataBinding(JalrotorData jalrotorData, VelrivikDataBinding velrivikDataBinding)
+        public static MtoDataBinding MapDataBinding(MtoData jalrotorData, VelrivikDataBinding velrivikDataBinding)
         {
-            var result = new JalrotorDataBinding
+            var result = new MtoDataBinding
             {
                 TimeStampUtc = velrivikDataBinding.TimeStampUtc,
                 SyncOperation = MapSyncOperation(velrivikDataBinding.SyncOperation),
@@ -318,9 +386,9 @@ namespace MobileClientLayer.Helper.Mapper
         /// <summary>
         /// This overload leaves Data and ParentData unset. Only the ids and types are carried over.
         /// </summary>
-        public static JalrotorDataBinding MapDataBinding(VelrivikDataBinding velrivikDataBinding)
+        public static MtoDataBinding MapDataBinding(VelrivikDataBinding velrivikDataBinding)
         {
-            var result = new JalrotorDataBinding
+            var result = new MtoDataBinding
             {
                 TimeStampUtc = velrivikDataBinding.TimeStampUtc,
                 SyncOperation = MapSyncOperation(velrivikDataBinding.SyncOperation),
@@ -337,9 +405,9 @@ namespace MobileClientLayer.Helper.Mapper
         /// Maps a right and links it to its owner. Legitimate is mapped through the type dispatch
         /// and ends up null when the source is null or of an unlisted type.
         /// </summary>
-        public static JalrotorDataRight MapDataRight(JalrotorData jalrotorData, VelrivikDataRight velrivikDataRight)
+        public static MtoDataRight MapDataRight(MtoData jalrotorData, VelrivikDataRight velrivikDataRight)
         {
-            var result = new JalrotorDataRight();
+            var result = new MtoDataRight();
             result.TimeStampUtc = velrivikDataRight.TimeStampUtc;
             result.SyncOperation = MapSyncOperation(velrivikDataRight.SyncOperation);
             result.TransactionId = velrivikDataRight.TransactionId;
@@ -364,9 +432,9 @@ namespace MobileClientLayer.Helper.Mapper
         /// Same as the overload above, except that Data is left unset and only DataId links the
         /// right to its data.
         /// </summary>
-        public static JalrotorDataRight MapDataRight(VelrivikDataRight velrivikDataRight)
+        public static MtoDataRight MapDataRight(VelrivikDataRight velrivikDataRight)
         {
-            var result = new JalrotorDataRight();
+            var result = new MtoDataRight();
             result.TimeStampUtc = velrivikDataRight.TimeStampUtc;
             result.SyncOperation = MapSyncOperation(velrivikDataRight.SyncOperation);
             result.TransactionId = velrivikDataRight.TransactionId;
@@ -401,7 +469,7 @@ namespace MobileClientLayer.Helper.Mapper
         /// right gets the target as its Data, so navigation from a child back to its owner points
         /// at the object being built and not at a copy.
         /// </summary>
-        private static JalrotorData MapVelrivikData(VelrivikData velrivikData, JalrotorData jalrotorData)
+        private static MtoData MapVelrivikData(VelrivikData velrivikData, MtoData jalrotorData)
         {
             jalrotorData.SyncOperation = MapSyncOperation(velrivikData.SyncOperation);
             jalrotorData.TransactionId = velrivikData.TransactionId;
@@ -416,7 +484,7 @@ namespace MobileClientLayer.Helper.Mapper
             //FK Geschichten
             if (velrivikData.ParentDataBindings != null)
             {
-                var jalrotorDataBindings = new List<JalrotorDataBinding>();
+                var jalrotorDataBindings = new List<MtoDataBinding>();
                 foreach (var velrivikDataBinding in velrivikData.ParentDataBindings)
                 {
                     // Child bindings also receive jalrotorData as Data, the same as parent
@@ -428,7 +496,7 @@ namespace MobileClientLayer.Helper.Mapper
             }
             if (velrivikData.ChildDataBindings != null)
             {
-                var jalrotorDataBindings = new List<JalrotorDataBinding>();
+                var jalrotorDataBindings = new List<MtoDataBinding>();
                 foreach (var velrivikDataBinding in velrivikData.ChildDataBindings)
                 {
                     jalrotorDataBindings.Add(MapDataBinding(jalrotorData, velrivikDataBinding));
@@ -437,7 +505,7 @@ namespace MobileClientLayer.Helper.Mapper
             }
             if (velrivikData.DataRights != null)
             {
-                var jalrotorDataRights = new List<JalrotorDataRight>();
+                var jalrotorDataRights = new List<MtoDataRight>();
                 foreach (var velrivikDataRight in velrivikData.DataRights)
                 {
                     jalrotorDataRights.Add(MapDataRight(jalrotorData, velrivikDataRight));
@@ -455,7 +523,7 @@ namespace MobileClientLayer.Helper.Mapper
             }
             if (velrivikData.LogbookEntries != null)
             {
-                var jalrotorLogbookEntries = new List<JalrotorLogbook>();
+                var jalrotorLogbookEntries = new List<MtoLogbook>();
                 foreach (var velrivikLogbookEntry in velrivikData.LogbookEntries)
                 {
                     jalrotorLogbookEntries.Add(MapLogbookEntry(velrivikLogbookEntry));
@@ -471,9 +539,9 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorData;
         }
 
-        private static JalrotorLogbook MapLogbookEntry(VelrivikLogbook velrivikLogbookEntry)
+        private static MtoLogbook MapLogbookEntry(VelrivikLogbook velrivikLogbookEntry)
         {
-            return new JalrotorLogbook
+            return new MtoLogbook
             {
                 Id = velrivikLogbookEntry.Id,
                 Info = velrivikLogbookEntry.Info,
@@ -495,72 +563,136 @@ namespace MobileClientLayer.Helper.Mapper
             };
         }
 
-        private static JalrotorLogbookEvent MapLogBookEvent(VelrivikLogbookEvent logbookEvent)
+        private static MtoLogbookEvent MapLogBookEvent(VelrivikLogbookEvent logbookEvent)
         {
             switch (logbookEvent)
             {
                 case VelrivikLogbookEvent.AddNew:
-                    return JalrotorLogbookEvent.AddNew;
+                    return MtoLogbookEvent.AddNew;
                 case VelrivikLogbookEvent.Edit:
-                    return JalrotorLogbookEvent.Edit;
+                    return MtoLogbookEvent.Edit;
                 case VelrivikLogbookEvent.ShowSecret:
-                    return JalrotorLogbookEvent.ShowSecret;
+                    return MtoLogbookEvent.ShowSecret;
                 case VelrivikLogbookEvent.ShowSecretCopy:
-                    return JalrotorLogbookEvent.ShowSecretCopy;
+                    return MtoLogbookEvent.ShowSecretCopy;
                 case VelrivikLogbookEvent.AddNewRight:
-                    return JalrotorLogbookEvent.AddNewRight;
+                    return MtoLogbookEvent.AddNewRight;
                 case VelrivikLogbookEvent.EditRight:
-                    return JalrotorLogbookEvent.EditRight;
+                    return MtoLogbookEvent.EditRight;
                 case VelrivikLogbookEvent.DeleteRight:
-                    return JalrotorLogbookEvent.DeleteRight;
+                    return MtoLogbookEvent.DeleteRight;
                 case VelrivikLogbookEvent.DeleteAlternativeRight:
-                    return JalrotorLogbookEvent.DeleteAlternativeRight;
+                    return MtoLogbookEvent.DeleteAlternativeRight;
                 case VelrivikLogbookEvent.AlternativeRightsGranting:
-                    return JalrotorLogbookEvent.AlternativeRightsGranting;
+                    return MtoLogbookEvent.AlternativeRightsGranting;
                 case VelrivikLogbookEvent.AddNewAlternativeRights:
-                    return JalrotorLogbookEvent.AddNewAlternativeRights;
+                    return MtoLogbookEvent.AddNewAlternativeRights;
                 case VelrivikLogbookEvent.EditAlternativeRight:
-                    return JalrotorLogbookEvent.EditAlternativeRight;
+                    return MtoLogbookEvent.EditAlternativeRight;
                 case VelrivikLogbookEvent.AlternativeRightsHasToken:
-                    return JalrotorLogbookEvent.AlternativeRightsHasToken;
+                    return MtoLogbookEvent.AlternativeRightsHasToken;
                 case VelrivikLogbookEvent.DeleteAlternativeRightToken:
-                    return JalrotorLogbookEvent.DeleteAlternativeRightToken;
+                    return MtoLogbookEvent.DeleteAlternativeRightToken;
                 case VelrivikLogbookEvent.Delete:
-                    return JalrotorLogbookEvent.Delete;
+                    return MtoLogbookEvent.Delete;
                 case VelrivikLogbookEvent.Access:
-                    return JalrotorLogbookEvent.Access;
+                    return MtoLogbookEvent.Access;
                 case VelrivikLogbookEvent.AddNewReleaseAll:
-                    return JalrotorLogbookEvent.AddNewReleaseAll;
+                    return MtoLogbookEvent.AddNewReleaseAll;
                 case VelrivikLogbookEvent.AddNewReleaseMin:
-                    return JalrotorLogbookEvent.AddNewReleaseMin;
+                    return MtoLogbookEvent.AddNewReleaseMin;
                 case VelrivikLogbookEvent.AddNewReleaseNone:
-                    return JalrotorLogbookEvent.AddNewReleaseNone;
+                    return MtoLogbookEvent.AddNewReleaseNone;
                 case VelrivikLogbookEvent.ReleaseAccepted:
-                    return JalrotorLogbookEvent.ReleaseAccepted;
+                    return MtoLogbookEvent.ReleaseAccepted;
                 case VelrivikLogbookEvent.ReleaseRefused:
-                    return JalrotorLogbookEvent.ReleaseRefused;
+                    return MtoLogbookEvent.ReleaseRefused;
                 case VelrivikLogbookEvent.AddNewUser:
-                    return JalrotorLogbookEvent.AddNewUser;
+                    return MtoLogbookEvent.AddNewUser;
                 case VelrivikLogbookEvent.EditUser:
-                    return JalrotorLogbookEvent.EditUser;
+                    return MtoLogbookEvent.EditUser;
                 case VelrivikLogbookEvent.AddNewGroup:
-                    return JalrotorLogbookEvent.AddNewGroup;
+                    return MtoLogbookEvent.AddNewGroup;
                 case VelrivikLogbookEvent.EditGroup:
-                    return JalrotorLogbookEvent.EditGroup;
+                    return MtoLogbookEvent.EditGroup;
                 case VelrivikLogbookEvent.AddNewUserToGroup:
-                    return JalrotorLogbookEvent.AddNewUserToGroup;
+                    return MtoLogbookEvent.AddNewUserToGroup;
                 case VelrivikLogbookEvent.DeleteUserFromGroup:
-                    return JalrotorLogbookEvent.DeleteUserFromGroup;
+                    return MtoLogbookEvent.DeleteUserFromGroup;
                 case VelrivikLogbookEvent.ChangePasswordUser:
-                    return JalrotorLogbookEvent.ChangePasswordUser;
+                    return MtoLogbookEvent.ChangePasswordUser;
                 case VelrivikLogbookEvent.ResetPasswordToTempUser:
-                    return JalrotorLogbookEvent.ResetPasswordToTempUser;
+                    return MtoLogbookEvent.ResetPasswordToTempUser;
                 case VelrivikLogbookEvent.ResetUserAccount:
-                    return JalrotorLogbookEvent.ResetUserAccount;
+                    return MtoLogbookEvent.ResetUserAccount;
                 case VelrivikLogbookEvent.AlternativeRightsAccess:
-                    return JalrotorLogbookEvent.AlternativeRightsAccess;
+                    return MtoLogbookEvent.AlternativeRightsAccess;
                 case VelrivikLogbookEvent.SealBroken:
-                    return JalrotorLogbookEvent.SealBroken;
+                    return MtoLogbookEvent.SealBroken;
+                case VelrivikLogbookEvent.ContainerAdd:
+                    return MtoLogbookEvent.ContainerAdd;
+                case VelrivikLogbookEvent.ContainerChange:
+                    return MtoLogbookEvent.ContainerChange;
+                case VelrivikLogbookEvent.ContainerDelete:
+                    return MtoLogbookEvent.ContainerDelete;
+                case VelrivikLogbookEvent.ContainerItemAccess:
+                    return MtoLogbookEvent.ContainerItemAccess;
+                case VelrivikLogbookEvent.ContainerItemAdd:
+                    return MtoLogbookEvent.ContainerItemAdd;
+                case VelrivikLogbookEvent.ContainerItemChange:
+                    return MtoLogbookEvent.ContainerItemChange;
+                case VelrivikLogbookEvent.ContainerItemDelete:
+                    return MtoLogbookEvent.ContainerItemDelete;
+                case VelrivikLogbookEvent.ContainerLoaded:
+                    return MtoLogbookEvent.ContainerLoaded;
+                case VelrivikLogbookEvent.LoginFail:
+                    return MtoLogbookEvent.LoginFail;
+                case VelrivikLogbookEvent.LoginSuccess:
+                    return MtoLogbookEvent.LoginSuccess;
+                case VelrivikLogbookEvent.LogoutUser:
+                    return MtoLogbookEvent.LogoutUser;
+                case VelrivikLogbookEvent.ProfileAdd:
+                    return MtoLogbookEvent.ProfileAdd;
+                case VelrivikLogbookEvent.ProfileChange:
+                    return MtoLogbookEvent.ProfileChange;
+                case VelrivikLogbookEvent.ProfileDelete:
+                    return MtoLogbookEvent.ProfileDelete;
+                case VelrivikLogbookEvent.ProfileLoaded:
+                    return MtoLogbookEvent.ProfileLoaded;
+                case VelrivikLogbookEvent.RightAdd:
+                    return MtoLogbookEvent.RightAdd;
+                case VelrivikLogbookEvent.RightChange:
+                    return MtoLogbookEvent.RightChange;
+                case VelrivikLogbookEvent.RightDelete:
+                    return MtoLogbookEvent.RightDelete;
+                case VelrivikLogbookEvent.SealAdd:
+                    return MtoLogbookEvent.SealAdd;
+                case VelrivikLogbookEvent.SealBreak:
+                    return MtoLogbookEvent.SealBreak;
+                case VelrivikLogbookEvent.SealChange:
+                    return MtoLogbookEvent.SealChange;
+                case VelrivikLogbookEvent.SealDelete:
+                    return MtoLogbookEvent.SealDelete;
+                case VelrivikLogbookEvent.SealRelease:
+                    return MtoLogbookEvent.SealRelease;
+                case VelrivikLogbookEvent.SealReleaseReject:
+                    return MtoLogbookEvent.SealReleaseReject;
+                case VelrivikLogbookEvent.SealRequest:
+                    return MtoLogbookEvent.SealRequest;
+                case VelrivikLogbookEvent.TagAdd:
+                    return MtoLogbookEvent.TagAdd;
+                case VelrivikLogbookEvent.TagChange:
+                    return MtoLogbookEvent.TagChange;
+                case VelrivikLogbookEvent.TagDelete:
+                    return MtoLogbookEvent.TagDelete;
+                case VelrivikLogbookEvent.TagUnuse:
+                    return MtoLogbookEvent.TagUnuse;
+                case VelrivikLogbookEvent.TagUse:
+                    return MtoLogbookEvent.TagUse;
+                case VelrivikLogbookEvent.UserLoggedOff:
+                    return MtoLogbookEvent.UserLoggedOff;
+                case VelrivikLogbookEvent.PasswordRead:
+                    return MtoLogbookEvent.PasswordRead;
                 default:
                     throw new ArgumentException($"Illegal enum value {logbookEvent}");
             }
@@ -592,6 +724,10 @@ namespace MobileClientLayer.Helper.Mapper
                     return DataStates.Deleted;
                 case VelrivikDataStates.Expired:
                     return DataStates.Expired;
+                case VelrivikDataStates.Valid:
+                    return DataStates.Valid;
+                case VelrivikDataStates.Invalid:
+                    return DataStates.Invalid;
                 default:
                     throw new ArgumentException($"Illegal enum value {dataStates}");
             }
@@ -621,9 +757,9 @@ namespace MobileClientLayer.Helper.Mapper
         /// is not in the chain, gives null instead of throwing. Order matters when one listed type
         /// derives from another, because the first type that matches wins.
         /// </summary>
-        private static JalrotorData MapVelrivikData(VelrivikData data)
+        private static MtoData MapVelrivikData(VelrivikData data)
         {
-            JalrotorData jalrotorData = null;
+            MtoData jalrotorData = null;
 
             if (data != null)
             {
@@ -684,17 +820,17 @@ namespace MobileClientLayer.Helper.Mapper
             newJalrotorGroup.GroupName = velrivikOrganisationUnitGroup.GroupName;
             newJalrotorGroup.Description = velrivikOrganisationUnitGroup.Description;
             newJalrotorGroup.ActiveDirectoryDomain = velrivikOrganisationUnitGroup.ActiveDirectoryDomain;
-            newJalrotorGroup.EncryptionKeyType = velrivikOrganisationUnitGroup.EncryptionKeyType;
+            newJalrotorGroup.EncryptionKeyType = (MtoKeyType?)velrivikOrganisationUnitGroup.EncryptionKeyType;
 
             return newJalrotorGroup;
         }
 
-        public static JalrotorOrganisationUnitUser MapOrganisationUnitUser(VelrivikOrganisationUnitUser velrivikOrganisationUnitUser)
+        public static MtoOrganisationUnitUser MapOrganisationUnitUser(VelrivikOrganisationUnitUser velrivikOrganisationUnitUser)
         {
-            var newJalrotorUser = new JalrotorOrganisationUnitUser() as JalrotorOrganisationUnitUser;
+            var newJalrotorUser = new MtoOrganisationUnitUser() as MtoOrganisationUnitUser;
 
-            newJalrotorUser = MapVelrivikData(velrivikOrganisationUnitUser, newJalrotorUser) as JalrotorOrganisationUnitUser;
-            newJalrotorUser = MapOrganisationUnitBase(velrivikOrganisationUnitUser, newJalrotorUser) as JalrotorOrganisationUnitUser;
+            newJalrotorUser = MapVelrivikData(velrivikOrganisationUnitUser, newJalrotorUser) as MtoOrganisationUnitUser;
+            newJalrotorUser = MapOrganisationUnitBase(velrivikOrganisationUnitUser, newJalrotorUser) as MtoOrganisationUnitUser;
 
             newJalrotorUser.FirstName = velrivikOrganisationUnitUser.FirstName;
             newJalrotorUser.LastName = velrivikOrganisationUnitUser.LastName;
@@ -715,7 +851,7 @@ namespace MobileClientLayer.Helper.Mapper
             newJalrotorUser.RestrictiveUser = velrivikOrganisationUnitUser.RestrictiveUser;
             newJalrotorUser.LastLoginUtc = velrivikOrganisationUnitUser.LastLoginUtc;
             newJalrotorUser.LastPasswordChangeUtc = velrivikOrganisationUnitUser.LastPasswordChangeUtc;
-            newJalrotorUser.EncryptionKeyType = velrivikOrganisationUnitUser.EncryptionKeyType;
+            newJalrotorUser.EncryptionKeyType = (MtoKeyType?)velrivikOrganisationUnitUser.EncryptionKeyType;
 
             return newJalrotorUser;
         }
@@ -731,10 +867,10 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorOrganisationUnit;
         }
 
-        public static JalrotorActiveDirectoryProfile MapActiveDirectoryProfile(VelrivikActiveDirectoryProfile velrivikActiveDirectoryProfile)
+        public static MtoActiveDirectoryProfile MapActiveDirectoryProfile(VelrivikActiveDirectoryProfile velrivikActiveDirectoryProfile)
         {
-            var jalrotorActiveDirectoryProfile = new JalrotorActiveDirectoryProfile() as JalrotorActiveDirectoryProfile;
-            jalrotorActiveDirectoryProfile = MapVelrivikData(velrivikActiveDirectoryProfile, jalrotorActiveDirectoryProfile) as JalrotorActiveDirectoryProfile;
+            var jalrotorActiveDirectoryProfile = new MtoActiveDirectoryProfile() as MtoActiveDirectoryProfile;
+            jalrotorActiveDirectoryProfile = MapVelrivikData(velrivikActiveDirectoryProfile, jalrotorActiveDirectoryProfile) as MtoActiveDirectoryProfile;
 
             jalrotorActiveDirectoryProfile.Name = velrivikActiveDirectoryProfile.Name;
             jalrotorActiveDirectoryProfile.Description = velrivikActiveDirectoryProfile.Description;
@@ -758,14 +894,14 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorActiveDirectoryProfile;
         }
 
-        private static JalrotorServerKey MapServerKey(VelrivikServerKey velrivikServerKey)
+        private static MtoServerKey MapServerKey(VelrivikServerKey velrivikServerKey)
         {
-            var jalrotorServerKey = new JalrotorServerKey() as JalrotorServerKey;
-            jalrotorServerKey = MapVelrivikData(velrivikServerKey, jalrotorServerKey) as JalrotorServerKey;
+            var jalrotorServerKey = new MtoServerKey() as MtoServerKey;
+            jalrotorServerKey = MapVelrivikData(velrivikServerKey, jalrotorServerKey) as MtoServerKey;
 
             jalrotorServerKey.Name = velrivikServerKey.Name;
             jalrotorServerKey.KeyType = MapKeyType(velrivikServerKey.KeyType);
-            jalrotorServerKey.EncryptionKeyType = velrivikServerKey.EncryptionKeyType;
+            jalrotorServerKey.EncryptionKeyType = (MtoKeyType?)velrivikServerKey.EncryptionKeyType;
 
             return jalrotorServerKey;
         }
@@ -778,15 +914,19 @@ namespace MobileClientLayer.Helper.Mapper
                     return ServerKeyType.Normal;
                 case VelrivikServerKeyType.Shared:
                     return ServerKeyType.Shared;
+                case VelrivikServerKeyType.Local:
+                    return ServerKeyType.Local;
+                case VelrivikServerKeyType.RemoteServer:
+                    return ServerKeyType.RemoteServer;
                 default:
                     throw new ArgumentException($"Illegal enum value {keyType}");
             }
         }
 
-        public static JalrotorRole MapRole(VelrivikRole velrivikRole)
+        public static MtoRole MapRole(VelrivikRole velrivikRole)
         {
-            var jalrotorRole = new JalrotorRole() as JalrotorRole;
-            jalrotorRole = MapVelrivikData(velrivikRole, jalrotorRole) as JalrotorRole;
+            var jalrotorRole = new MtoRole() as MtoRole;
+            jalrotorRole = MapVelrivikData(velrivikRole, jalrotorRole) as MtoRole;
 
 
             jalrotorRole.RoleName = velrivikRole.RoleName;
@@ -796,7 +936,7 @@ namespace MobileClientLayer.Helper.Mapper
             jalrotorRole.ActiveDirectoryProfileId = velrivikRole.ActiveDirectoryProfileId;
             jalrotorRole.ActiveDirectoryProfile = velrivikRole.ActiveDirectoryProfile == null ? null : MapActiveDirectoryProfile(velrivikRole.ActiveDirectoryProfile);
             jalrotorRole.ActiveDirectorySync = velrivikRole.ActiveDirectorySync;
-            jalrotorRole.EncryptionKeyType = velrivikRole.EncryptionKeyType;
+            jalrotorRole.EncryptionKeyType = (MtoKeyType?)velrivikRole.EncryptionKeyType;
 
             return jalrotorRole;
         }
@@ -805,9 +945,9 @@ namespace MobileClientLayer.Helper.Mapper
         /// SyncOperation, TransactionId and the descriptive fields are copied by hand, and
         /// MapVelrivikData is not called. Id and the binding collections are not set here.
         /// </summary>
-        private static JalrotorSealTemplate MapSealTemplate(VelrivikSealTemplate velrivikSealTemplate)
+        private static MtoSealTemplate MapSealTemplate(VelrivikSealTemplate velrivikSealTemplate)
         {
-            var jalrotorSealTemplate = new JalrotorSealTemplate();
+            var jalrotorSealTemplate = new MtoSealTemplate();
 
             jalrotorSealTemplate.SyncOperation = MapSyncOperation(velrivikSealTemplate.SyncOperation);
             jalrotorSealTemplate.TransactionId = velrivikSealTemplate.TransactionId;
@@ -818,7 +958,7 @@ namespace MobileClientLayer.Helper.Mapper
             jalrotorSealTemplate.BreakRunTime = velrivikSealTemplate.BreakRunTime;
             jalrotorSealTemplate.ReleaseRequiredAll = velrivikSealTemplate.ReleaseRequiredAll;
             jalrotorSealTemplate.AllowMultiBreak = velrivikSealTemplate.AllowMultiBreak;
-            var jalrotorSealTemplateLegitimates = new List<JalrotorSealTemplateLegitimate>();
+            var jalrotorSealTemplateLegitimates = new List<MtoSealTemplateLegitimate>();
             // Legitimates must not be null, since the loop would throw.
             foreach (var velrivikLegitimate in velrivikSealTemplate.Legitimates)
             {
@@ -830,9 +970,9 @@ namespace MobileClientLayer.Helper.Mapper
 
         }
 
-        private static JalrotorSealTemplateLegitimate MapSealTemplateLegitimate(VelrivikSealTemplateLegitimate velrivikLegitimate)
+        private static MtoSealTemplateLegitimate MapSealTemplateLegitimate(VelrivikSealTemplateLegitimate velrivikLegitimate)
         {
-            return new JalrotorSealTemplateLegitimate
+            return new MtoSealTemplateLegitimate
             {
                 SyncOperation = MapSyncOperation(velrivikLegitimate.SyncOperation),
                 Id = velrivikLegitimate.Id,
@@ -846,10 +986,10 @@ namespace MobileClientLayer.Helper.Mapper
             };
         }
 
-        public static JalrotorTag MapTag(VelrivikTag velrivikTag)
+        public static MtoTag MapTag(VelrivikTag velrivikTag)
         {
-            var jalrotorTag = new JalrotorTag() as JalrotorTag;
-            jalrotorTag = MapVelrivikData(velrivikTag, jalrotorTag) as JalrotorTag;
+            var jalrotorTag = new MtoTag() as MtoTag;
+            jalrotorTag = MapVelrivikData(velrivikTag, jalrotorTag) as MtoTag;
 
             jalrotorTag.Name = velrivikTag.Name;
             jalrotorTag.Description = velrivikTag.Description;
@@ -861,10 +1001,10 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorTag;
         }
 
-        public static JalrotorDataImage MapDataImage(VelrivikDataImage velrivikDataImage)
+        public static MtoDataImage MapDataImage(VelrivikDataImage velrivikDataImage)
         {
-            var jalrotorDataImage = new JalrotorDataImage() as JalrotorDataImage;
-            jalrotorDataImage = MapVelrivikData(velrivikDataImage, jalrotorDataImage) as JalrotorDataImage;
+            var jalrotorDataImage = new MtoDataImage() as MtoDataImage;
+            jalrotorDataImage = MapVelrivikData(velrivikDataImage, jalrotorDataImage) as MtoDataImage;
             jalrotorDataImage.Name = velrivikDataImage.Name;
             jalrotorDataImage.SearchValue = velrivikDataImage.SearchValue;
             jalrotorDataImage.Icon = velrivikDataImage.Icon;
@@ -878,9 +1018,9 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorDataImage;
         }
 
-        public static JalrotorApplication MapApplication(VelrivikApplication velrivikApplication)
+        public static MtoApplication MapApplication(VelrivikApplication velrivikApplication)
         {
-            var jalrotorApplication = new JalrotorApplication();
+            var jalrotorApplication = new MtoApplication();
             jalrotorApplication.SyncOperation = MapSyncOperation(velrivikApplication.SyncOperation);
             jalrotorApplication.Id = velrivikApplication.Id;
             jalrotorApplication.Name = velrivikApplication.Name;
@@ -890,9 +1030,9 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorApplication;
         }
 
-        public static JalrotorTemplateGroup MapTemplateGroup(VelrivikTemplateGroup velrivikTemplateGroup)
+        public static MtoTemplateGroup MapTemplateGroup(VelrivikTemplateGroup velrivikTemplateGroup)
         {
-            var jalrotorTemplateGroup = new JalrotorTemplateGroup();
+            var jalrotorTemplateGroup = new MtoTemplateGroup();
             jalrotorTemplateGroup.SyncOperation = MapSyncOperation(velrivikTemplateGroup.SyncOperation);
             jalrotorTemplateGroup.Id = velrivikTemplateGroup.Id;
             jalrotorTemplateGroup.TimeStampUtc = velrivikTemplateGroup.TimeStampUtc;
@@ -904,28 +1044,36 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorTemplateGroup;
         }
 
-        private static JalrotorApplicationType MapApplicationType(VelrivikApplicationType applicationType)
+        private static MtoApplicationType MapApplicationType(VelrivikApplicationType applicationType)
         {
             switch (applicationType)
             {
                 case VelrivikApplicationType.SecretManagement:
-                    return JalrotorApplicationType.SecretManagement;
+                    return MtoApplicationType.SecretManagement;
                 case VelrivikApplicationType.EncryptionTool:
-                    return JalrotorApplicationType.EncryptionTool;
+                    return MtoApplicationType.EncryptionTool;
                 case VelrivikApplicationType.NetworkTool:
-                    return JalrotorApplicationType.NetworkTool;
+                    return MtoApplicationType.NetworkTool;
                 case VelrivikApplicationType.TemplateManagement:
-                    return JalrotorApplicationType.TemplateManagement;
+                    return MtoApplicationType.TemplateManagement;
+                case VelrivikApplicationType.AccessApp:
+                    return MtoApplicationType.AccessApp;
+                case VelrivikApplicationType.PasswordSafe:
+                    return MtoApplicationType.PasswordSafe;
+                case VelrivikApplicationType.Readme:
+                    return MtoApplicationType.Readme;
+                case VelrivikApplicationType.VisualCMD:
+                    return MtoApplicationType.VisualCMD;
                 default:
                     throw new ArgumentException($"Illegal enum value {applicationType}");
             }
         }
 
-        private static AlleRo.JalrotorEntityObjectType MapEntityObjectType(VelrivikEntityObjectType dataType)
+        private static AlleRo.MtoEntityObjectType MapEntityObjectType(VelrivikEntityObjectType dataType)
         {
             // Direct cast: this relies on both enums sharing the same numeric values, and no range
             // check is made.
-            return (JalrotorEntityObjectType)dataType;
+            return (MtoEntityObjectType)dataType;
         }
 
         private static SyncOperation MapSyncOperation(VelrivikSyncOperation syncOperation)
@@ -935,10 +1083,10 @@ namespace MobileClientLayer.Helper.Mapper
             return (SyncOperation)syncOperation;
         }
 
-        private static JalrotorSeal MapSeal(VelrivikSeal seal)
+        private static MtoSeal MapSeal(VelrivikSeal seal)
         {
-            var jalrotorSeal = new JalrotorSeal() as JalrotorSeal;
-            jalrotorSeal = MapVelrivikData(seal, jalrotorSeal) as JalrotorSeal;
+            var jalrotorSeal = new MtoSeal() as MtoSeal;
+            jalrotorSeal = MapVelrivikData(seal, jalrotorSeal) as MtoSeal;
 
             jalrotorSeal.Name = seal.Name;
             jalrotorSeal.Description = seal.Description;
@@ -948,7 +1096,7 @@ namespace MobileClientLayer.Helper.Mapper
             jalrotorSeal.ReleaseRequiredAll = seal.ReleaseRequiredAll;
             jalrotorSeal.AllowMultiBreak = seal.AllowMultiBreak;
 
-            var sealKeys = new List<JalrotorSealKey>();
+            var sealKeys = new List<MtoSealKey>();
             // Keys must not be null. Each key maps its Seal again, so a key that refers back to
             // this seal recurses again.
             foreach (var velrivikSealKey in seal.Keys)
@@ -956,14 +1104,14 @@ namespace MobileClientLayer.Helper.Mapper
                 sealKeys.Add(MapSealKey(velrivikSealKey));
             }
             jalrotorSeal.Keys = sealKeys;
-            jalrotorSeal.EncryptionKeyType = seal.EncryptionKeyType;
+            jalrotorSeal.EncryptionKeyType = (MtoKeyType?)seal.EncryptionKeyType;
 
             return jalrotorSeal;
         }
 
-        private static JalrotorSealKey MapSealKey(VelrivikSealKey velrivikSealKey)
+        private static MtoSealKey MapSealKey(VelrivikSealKey velrivikSealKey)
         {
-            var jalrotorSealKey = new JalrotorSealKey();
+            var jalrotorSealKey = new MtoSealKey();
 
             jalrotorSealKey.SyncOperation = MapSyncOperation(velrivikSealKey.SyncOperation);
             jalrotorSealKey.TransactionId = velrivikSealKey.TransactionId;
@@ -974,7 +1122,7 @@ namespace MobileClientLayer.Helper.Mapper
             jalrotorSealKey.Legitimate = velrivikSealKey.Legitimate == null ? null : MapVelrivikData(velrivikSealKey.Legitimate);
             jalrotorSealKey.SealKey = velrivikSealKey.SealKey;
             jalrotorSealKey.Required = velrivikSealKey.Required;
-            var keyReleases = new List<JalrotorSealKeyRelease>();
+            var keyReleases = new List<MtoSealKeyRelease>();
             // KeyReleases must not be null. A release that carries its SealKey maps that key
             // again, and with it the key's own releases.
             foreach (var velrivikKeyRelease in velrivikSealKey.KeyReleases)
@@ -986,9 +1134,9 @@ namespace MobileClientLayer.Helper.Mapper
             return jalrotorSealKey;
         }
 
-        private static JalrotorSealKeyRelease MapKeyRelease(VelrivikSealKeyRelease velrivikKeyRelease)
+        private static MtoSealKeyRelease MapKeyRelease(VelrivikSealKeyRelease velrivikKeyRelease)
         {
-            return new JalrotorSealKeyRelease
+            return new MtoSealKeyRelease
             {
                 SyncOperation = MapSyncOperation(velrivikKeyRelease.SyncOperation),
                 TransactionId = velrivikKeyRelease.TransactionId,
@@ -1010,16 +1158,20 @@ namespace MobileClientLayer.Helper.Mapper
             };
         }
 
-        private static JalrotorSealState MapSealState(VelrivikSealState state)
+        private static MtoSealState MapSealState(VelrivikSealState state)
         {
             switch (state)
             {
                 case VelrivikSealState.Requested:
-                    return JalrotorSealState.Requested;
+                    return MtoSealState.Requested;
                 case VelrivikSealState.Released:
-                    return JalrotorSealState.Released;
+                    return MtoSealState.Released;
                 case VelrivikSealState.Broken:
-                    return JalrotorSealState.Broken;
+                    return MtoSealState.Broken;
+                case VelrivikSealState.Release:
+                    return MtoSealState.Release;
+                case VelrivikSealState.Rejected:
+                    return MtoSealState.Rejected;
                 default:
                     throw new ArgumentException($"Illegal enum value {state}");
             }
@@ -1032,13 +1184,13 @@ namespace MobileClientLayer.Helper.Mapper
         /// <summary>
         /// A null check is done only here. Null input gives null instead of an exception.
         /// </summary>
-        public static JalrotorCredentialCheck MapCredentialCheck(VelrivikCredentialCheck credentialCheck)
+        public static MtoCredentialCheck MapCredentialCheck(VelrivikCredentialCheck credentialCheck)
         {
             if (credentialCheck == null)
             {
                 return null;
             }
-            var jalrotorCredentialCheck = new JalrotorCredentialCheck() as JalrotorCredentialCheck;
+            var jalrotorCredentialCheck = new MtoCredentialCheck() as MtoCredentialCheck;
 
             jalrotorCredentialCheck.TimeStampUtc = credentialCheck.TimeStampUtc;
             jalrotorCredentialCheck.SyncOperation = MapSyncOperation(credentialCheck.SyncOperation);
@@ -1123,10 +1275,10 @@ namespace MobileClientLayer.Helper.Mapper
             throw new NotSupportedException("VelrivikApiEntityMapper - MapJalrotorOption - unknown type: " + option.GetType());
         }
 
-        private static JalrotorOptionGroup MapOptionGroup(VelrivikOptionGroup group)
+        private static MtoOptionGroup MapOptionGroup(VelrivikOptionGroup group)
         {
             // Direct cast: this relies on both enums sharing the same numeric values.
-            return (JalrotorOptionGroup)group;
+            return (MtoOptionGroup)group;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using AlleRo;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace MobileClientLayer.Operations.Interfaces
 {
@@ -12,13 +13,13 @@ namespace MobileClientLayer.Operations.Interfaces
     /// </summary>
     public interface IBindingOperations
     {
-        Task<IEnumerable<JalrotorDataBinding>> GetDataBindingsByData(Guid dataId,
-            JalrotorEntityObjectType? parentType = null);
+        Task<IEnumerable<MtoDataBinding>> GetDataBindingsByData(Guid dataId,
+            MtoEntityObjectType? parentType = null);
 
-        Task<IEnumerable<JalrotorDataBinding>> GetDataBindingsByParent(Guid parentId,
-            JalrotorEntityObjectType? childType = null);
+        Task<IEnumerable<MtoDataBinding>> GetDataBindingsByParent(Guid parentId,
+            MtoEntityObjectType? childType = null);
 
-        Task<bool> MoveDataBinding(Guid dataId, JalrotorEntityObjectType dataType, Guid newParentOrganisationUnitId,
-            JalrotorEntityObjectType newParentOrganisationUnitType);
+        Task<bool> MoveDataBinding(Guid dataId, MtoEntityObjectType dataType, Guid newParentOrganisationUnitId,
+            MtoEntityObjectType newParentOrganisationUnitType);
     }
 }

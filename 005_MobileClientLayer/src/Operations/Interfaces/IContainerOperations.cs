@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 using System.Collections.Generic;
 using OfflineAccessDataLayer.Sync;
@@ -13,21 +14,21 @@ namespace MobileClientLayer.Operations.Interfaces
     public interface IContainerOperations
     {
         Task<Dictionary<Guid, SyncErrorRootContainer>> GetContainerSyncErrors(ContainerListFilter filter);
-        Task<IList<JalrotorContainer>> GetContainerList(JalrotorContainerType containerType, ContainerListFilter filter);
-        Task<int> GetContainerCount(JalrotorContainerType containerType, ContainerListFilter filter);
-        Task<JalrotorContainer> GetContainer(Guid id);
+        Task<IList<MtoContainer>> GetContainerList(MtoContainerType containerType, ContainerListFilter filter);
+        Task<int> GetContainerCount(MtoContainerType containerType, ContainerListFilter filter);
+        Task<MtoContainer> GetContainer(Guid id);
         /// <summary>
         /// An empty reason is the default; password protection is checked unless it is turned off.
         /// </summary>
-        string DecryptContainerItem(JalrotorContainerItem containerItem, string reason = "", bool checkPasswordProtection = true);
+        string DecryptContainerItem(MtoContainerItem containerItem, string reason = "", bool checkPasswordProtection = true);
         int CheckPasswordStrength(string password);
         /// <summary>
         /// A null parent id is allowed by the signature.
         /// </summary>
-        Task<JalrotorContainer> AddContainer(JalrotorContainer container, Guid? parentOrganisationUnitId);
-        Task<JalrotorContainer> UpdateContainer(JalrotorContainer container);
-	    Task<JalrotorContainer> InitializePasswordContainerWithBaseContainer(JalrotorContainer selectedForm);
-        Task DeleteContainer(JalrotorContainer container);
+        Task<MtoContainer> AddContainer(MtoContainer container, Guid? parentOrganisationUnitId);
+        Task<MtoContainer> UpdateContainer(MtoContainer container);
+	    Task<MtoContainer> InitializePasswordContainerWithBaseContainer(MtoContainer selectedForm);
+        Task DeleteContainer(MtoContainer container);
 	    Task ForceContainerResync(Guid containerId);
     }
 }

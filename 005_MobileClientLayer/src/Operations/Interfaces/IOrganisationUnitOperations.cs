@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 
 namespace MobileClientLayer.Operations.Interfaces
@@ -11,7 +12,7 @@ namespace MobileClientLayer.Operations.Interfaces
     /// </summary>
     public interface IOrganisationUnitOperations
     {
-        JalrotorOrganisationUnitUser GetCurrentUser();
+        MtoOrganisationUnitUser GetCurrentUser();
 
         JalrotorOrganisationUnitGroup GetOrganisationUnitGroup(Guid id);
 

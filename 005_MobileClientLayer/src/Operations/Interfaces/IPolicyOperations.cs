@@ -1,4 +1,5 @@
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -10,7 +11,7 @@ namespace MobileClientLayer.Operations.Interfaces
     /// </summary>
     public interface IPolicyOperations
     {
-        Task<JalrotorPolicy> GetPolicy(Guid id);
-        Task<List<JalrotorPolicy>> GetAllPolicies();
+        Task<MtoPolicy> GetPolicy(Guid id);
+        Task<List<MtoPolicy>> GetAllPolicies();
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace MobileClientLayer.Operations.Interfaces
 {
@@ -11,6 +12,6 @@ namespace MobileClientLayer.Operations.Interfaces
     {
         bool HasObjectRight(Guid id, Rights rights);
 
-        IEnumerable<JalrotorDataRight> GetLegitimateDataRights(Guid dataId);
+        IEnumerable<MtoDataRight> GetLegitimateDataRights(Guid dataId);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 
 namespace MobileClientLayer.Operations.Interfaces
@@ -11,8 +12,8 @@ namespace MobileClientLayer.Operations.Interfaces
     /// </summary>
     public interface ITagOperations
     {
-        Task<IList<JalrotorTag>> GetTags(ListFilter filter);
-        Task<JalrotorTag> GetTag(Guid id);
-        Task<JalrotorTag> AddOrUpdateTag(JalrotorTag newTag);
+        Task<IList<MtoTag>> GetTags(ListFilter filter);
+        Task<MtoTag> GetTag(Guid id);
+        Task<MtoTag> AddOrUpdateTag(MtoTag newTag);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace MobileClientLayer.Operations.Interfaces
 {
@@ -10,6 +11,6 @@ namespace MobileClientLayer.Operations.Interfaces
     /// </summary>
     public interface ITemplateOperations
     {
-        Task<List<JalrotorTemplateGroup>> GetTemplateGroupList(Guid? organisationUnitId, bool ignoreOrganisationUnitPath = false);
+        Task<List<MtoTemplateGroup>> GetTemplateGroupList(Guid? organisationUnitId, bool ignoreOrganisationUnitPath = false);
     }
 }

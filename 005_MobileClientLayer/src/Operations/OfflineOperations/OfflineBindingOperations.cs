@@ -1,6 +1,7 @@
 using MobileClientLayer.Operations.Interfaces;
 using AlleRo;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +19,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
         /// Each Task.Run opens and disposes its own data access, so the returned sequence should be
         /// materialised before disposal.
         /// </summary>
-        public Task<IEnumerable<JalrotorDataBinding>> GetDataBindingsByData(Guid dataId, JalrotorEntityObjectType? parentType = null)
+        public Task<IEnumerable<MtoDataBinding>> GetDataBindingsByData(Guid dataId, MtoEntityObjectType? parentType = null)
         {
             return Task.Run(() =>
             {
@@ -29,7 +30,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             });
         }
 
-        public Task<IEnumerable<JalrotorDataBinding>> GetDataBindingsByParent(Guid parentId, JalrotorEntityObjectType? childType = null)
+        public Task<IEnumerable<MtoDataBinding>> GetDataBindingsByParent(Guid parentId, MtoEntityObjectType? childType = null)
         {
             return Task.Run(() =>
             {
@@ -40,7 +41,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             });
         }
 
-        public Task<bool> MoveDataBinding(Guid dataId, JalrotorEntityObjectType dataType, Guid newParentOrganisationUnitId, JalrotorEntityObjectType newParentOrganisationUnitType)
+        public Task<bool> MoveDataBinding(Guid dataId, MtoEntityObjectType dataType, Guid newParentOrganisationUnitId, MtoEntityObjectType newParentOrganisationUnitType)
         {
             return Task.Run(() =>
             {
@@ -51,7 +52,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
                     {
                         // Removes the user-to-organisation-unit binding whatever dataType is, then
                         // adds the new one; the result is always true.
-                        userDataAccess.BindingManager.RemoveDataBinding(dataId, JalrotorEntityObjectType.User, JalrotorEntityObjectType.OrganisationUnit);
+                        userDataAccess.BindingManager.RemoveDataBinding(dataId, MtoEntityObjectType.User, MtoEntityObjectType.OrganisationUnit);
                         userDataAccess.BindingManager.AddDataBinding(dataId, dataType, newParentOrganisationUnitId, newParentOrganisationUnitType);
                     }
                 }

@@ -1,7 +1,8 @@
 using AppUtils.Exceptions;
 using MobileClientLayer.Operations.Interfaces;
-using JalrotorEncryptionLibV2.JalrotorEncryption;
+using MtoEncryptionLibV2.MtoEncryption;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 using OfflineAccessDataLayer.Sync;
 using OfflineAccessDataLayer.UserContext;
@@ -38,7 +39,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             });
         }
 
-        public Task<int> GetContainerCount(JalrotorContainerType containerType, ContainerListFilter filter)
+        public Task<int> GetContainerCount(MtoContainerType containerType, ContainerListFilter filter)
         {
             return Task.Run(() =>
             {
@@ -49,7 +50,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             });
         }
 
-        public Task<JalrotorContainer> GetContainer(Guid id)
+        public Task<MtoContainer> GetContainer(Guid id)
         {
             return Task.Run(() =>
             {
@@ -60,7 +61,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             });
         }
 
-        public Task<IList<JalrotorContainer>> GetContainerList(JalrotorContainerType containerType, ContainerListFilter filter)
+        public Task<IList<MtoContainer>> GetContainerList(MtoContainerType containerType, ContainerListFilter filter)
         {
             return Task.Run(() =>
             {
@@ -75,12 +76,12 @@ namespace MobileClientLayer.Operations.OfflineOperations
         /// Runs synchronously and needs a prior offline Login, because it reads the user context
         /// and user key.
         /// </summary>
-        public string DecryptContainerItem(JalrotorContainerItem containerItem, string reason = "", bool checkPasswordProtection = true)
+        public string DecryptContainerItem(MtoContainerItem containerItem, string reason = "", bool checkPasswordProtection = true)
         {
             using (var userDataAccess = UserDataAccess)
             {
                 if (userDataAccess.UserContext.User.RestrictiveUser)
-                    throw new JalrotorException("DecryptContainerItem: Restrictive user cant get secret values", VelrivikApiExceptionCode.ReadAccessDenied);
+                    throw new MtoException("DecryptContainerItem: Restrictive user cant get secret values", VelrivikApiExceptionCode.ReadAccessDenied);
 
                 var rightManager = userDataAccess.RightManager;
                 RemoteConsole.Log("Getting RightsOnContainerItem");
@@ -89,7 +90,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
                 if (!rights.Any())
                 {
                     RemoteConsole.Log("Getting No rights found");
-                    throw new JalrotorException("DecryptContainerItem", VelrivikApiExceptionCode.ReadRightNotFound);
+                    throw new MtoException("DecryptContainerItem", VelrivikApiExceptionCode.ReadRightNotFound);
                 }
 
                 if (checkPasswordProtection)
@@ -100,7 +101,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
                     if (rights.All(r => r.SecuredData))
                     {
                         RemoteConsole.Log("Password is protected, can not decrypt");
-                        throw new JalrotorException("DecryptContainerItem: Item is protected", VelrivikApiExceptionCode.PwProtectedAndCallerIsNotOwner);
+                        throw new MtoException("DecryptContainerItem: Item is protected", VelrivikApiExceptionCode.PwProtectedAndCallerIsNotOwner);
                     }
                 }
 
@@ -109,7 +110,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
                 if (rights.All(r => r.SealId.HasValue))
                 {
                     RemoteConsole.Log("Password is sealed, can not decrypt");
-                    throw new JalrotorException("DecryptContainerItem: Item is sealed", VelrivikApiExceptionCode.SealedRight);
+                    throw new MtoException("DecryptContainerItem: Item is sealed", VelrivikApiExceptionCode.SealedRight);
                 }
 
                 RemoteConsole.Log("Found rights decrypting");
@@ -118,14 +119,14 @@ namespace MobileClientLayer.Operations.OfflineOperations
 
                 // ValueMemo must be Base64; otherwise FormatException is thrown before any logbook
                 // entry.
-                var password = JalrotorEncryption.Decrypt(rightKeys, Convert.FromBase64String(containerItem.ValueMemo)).GetText();
+                var password = MtoEncryption.Decrypt(rightKeys, Convert.FromBase64String(containerItem.ValueMemo)).GetText();
 
                 // The read is logged only if the parent container is found; otherwise the password
                 // is still returned but not recorded.
                 var container = userDataAccess.ContainerManager.GetContainer(containerItem.ContainerId);
                 if (container != null)
                 {
-                    userDataAccess.LogbookManager.AddLogbookEntry(JalrotorLogbookEvent.PasswordRead, container, reason);
+                    userDataAccess.LogbookManager.AddLogbookEntry(MtoLogbookEvent.PasswordRead, container, reason);
                 }
 
                 return password;
@@ -137,18 +138,18 @@ namespace MobileClientLayer.Operations.OfflineOperations
             return PasswordManager.GetPasswordStrengthStatic(password);
         }
 
-        public Task<JalrotorContainer> AddContainer(JalrotorContainer container, Guid? parentOrganisationUnitId)
+        public Task<MtoContainer> AddContainer(MtoContainer container, Guid? parentOrganisationUnitId)
         {
             return Task.Run(() =>
             {
                 using (var userDataAccess = UserDataAccess)
                 {
-                    return userDataAccess.ContainerManager.AddJalrotorContainer(container, parentOrganisationUnitId);
+                    return userDataAccess.ContainerManager.AddMtoContainer(container, parentOrganisationUnitId);
                 }
             });
         }
         
-        public Task<JalrotorContainer> UpdateContainer(JalrotorContainer container)
+        public Task<MtoContainer> UpdateContainer(MtoContainer container)
         {
             return Task.Run(() =>
             {
@@ -160,7 +161,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             });
         }
         
-        public Task<JalrotorContainer> InitializePasswordContainerWithBaseContainer(JalrotorContainer selectedForm)
+        public Task<MtoContainer> InitializePasswordContainerWithBaseContainer(MtoContainer selectedForm)
         {
             return Task.Run(() =>
             {
@@ -171,7 +172,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             });
         }
 
-        public Task DeleteContainer(JalrotorContainer container)
+        public Task DeleteContainer(MtoContainer container)
         {
             return Task.Run(() =>
             {

@@ -1,6 +1,5 @@
 using AppUtils.Extensions;
 using MobileClientLayer.Operations.Interfaces;
-using OfflineAccessDataLayer.Database.SyncEngine;
 using System;
 using System.IO;
 using System.Threading.Tasks;

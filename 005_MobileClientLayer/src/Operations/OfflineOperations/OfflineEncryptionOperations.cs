@@ -1,6 +1,6 @@
 using OfflineAccessDataLayer.Database.JalrotorEntity;
-using JalrotorEncryptionLibV2.AsymmetricEncryption;
-using JalrotorEncryptionLibV2.Keys;
+using MtoEncryptionLibV2.AsymmetricEncryption;
+using MtoEncryptionLibV2.Keys;
 
 namespace MobileClientLayer.Operations.OfflineOperations
 {
@@ -27,7 +27,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
             }
         }
 
-        public IJalrotorKey GenerateDataKey()
+        public IMtoKey GenerateDataKey()
         {
             using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
             {

@@ -1,4 +1,5 @@
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Collections.Generic;
@@ -16,10 +17,10 @@ namespace MobileClientLayer.Operations.OfflineOperations
         {
         }
 
-        public Task<IList<JalrotorDataImage>> GetDataImageList(ListFilter filter)
+        public Task<IList<MtoDataImage>> GetDataImageList(ListFilter filter)
         {
             // Task.Run moves the synchronous list query off the caller's thread.
-            Task<IList<JalrotorDataImage>> result = Task.Run(() =>
+            Task<IList<MtoDataImage>> result = Task.Run(() =>
             {
                 using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
                 {

@@ -7,7 +7,6 @@ using OfflineAccessDataLayer.Database.Context;
 using OfflineAccessDataLayer.Database.DataAccess;
 using OfflineAccessDataLayer.Manager;
 using OfflineAccessDataLayer.UserContext;
-using JalrotorObjectLib.Helper;
 using OfflineAccessDataLayer.KeyStore;
 using AppUtils;
 

@@ -1,5 +1,6 @@
 using MobileClientLayer.Operations.Interfaces;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Collections.Generic;
@@ -16,7 +17,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
         {
         }
 
-        public JalrotorOrganisationUnitUser GetCurrentUser()
+        public MtoOrganisationUnitUser GetCurrentUser()
         {
             using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
             {

@@ -2,6 +2,7 @@ using MobileClientLayer.Operations.Interfaces;
 using System;
 using System.Collections.Generic;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using System.Threading.Tasks;
 
 namespace MobileClientLayer.Operations.OfflineOperations
@@ -15,9 +16,9 @@ namespace MobileClientLayer.Operations.OfflineOperations
 		{
 		}
 
-        public Task<JalrotorPolicy> GetPolicy(Guid id)
+        public Task<MtoPolicy> GetPolicy(Guid id)
         {
-            Task<JalrotorPolicy> result = Task.Run(() =>
+            Task<MtoPolicy> result = Task.Run(() =>
             {
                 using (Session.UserDataAccess userDataAccess = UserDataAccess)
                 {
@@ -32,9 +33,9 @@ namespace MobileClientLayer.Operations.OfflineOperations
         /// Returns a List, so the results are already materialised when the access object is
         /// disposed.
         /// </summary>
-        public Task<List<JalrotorPolicy>> GetAllPolicies()
+        public Task<List<MtoPolicy>> GetAllPolicies()
         {
-            Task<List<JalrotorPolicy>> result = Task.Run(() =>
+            Task<List<MtoPolicy>> result = Task.Run(() =>
             {
                 using (Session.UserDataAccess userDataAccess = UserDataAccess)
                 {

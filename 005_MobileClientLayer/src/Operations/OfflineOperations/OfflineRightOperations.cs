@@ -1,5 +1,6 @@
 using MobileClientLayer.Operations.Interfaces;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using System;
 using System.Collections.Generic;
 
@@ -23,7 +24,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
         /// The returned sequence outlives the disposed access object, so it is only usable if the
         /// manager has already materialised it.
         /// </summary>
-        public IEnumerable<JalrotorDataRight> GetLegitimateDataRights(Guid dataId)
+        public IEnumerable<MtoDataRight> GetLegitimateDataRights(Guid dataId)
         {
             using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
             {

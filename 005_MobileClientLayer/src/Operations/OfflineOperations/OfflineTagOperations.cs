@@ -1,5 +1,6 @@
 using MobileClientLayer.Operations.Interfaces;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
 using System;
 using System.Collections.Generic;
@@ -16,9 +17,9 @@ namespace MobileClientLayer.Operations.OfflineOperations
         {
         }
 
-        public Task<JalrotorTag> GetTag(Guid id)
+        public Task<MtoTag> GetTag(Guid id)
         {
-            Task<JalrotorTag> result = Task.Run(() =>
+            Task<MtoTag> result = Task.Run(() =>
             {
                 using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
                 {
@@ -29,9 +30,9 @@ namespace MobileClientLayer.Operations.OfflineOperations
             return result;
         }
 
-        public Task<IList<JalrotorTag>> GetTags(ListFilter filter)
+        public Task<IList<MtoTag>> GetTags(ListFilter filter)
         {
-            Task<IList<JalrotorTag>> result = Task.Run(() =>
+            Task<IList<MtoTag>> result = Task.Run(() =>
             {
                 using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
                 {
@@ -47,9 +48,9 @@ namespace MobileClientLayer.Operations.OfflineOperations
         /// fixed true flag. Other fields of the argument, including any id, are ignored, and the
         /// tag the manager returns is the result.
         /// </summary>
-        public Task<JalrotorTag> AddOrUpdateTag(JalrotorTag newTag)
+        public Task<MtoTag> AddOrUpdateTag(MtoTag newTag)
         {
-            Task<JalrotorTag> result = Task.Run(() =>
+            Task<MtoTag> result = Task.Run(() =>
             {
                 using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
                 {

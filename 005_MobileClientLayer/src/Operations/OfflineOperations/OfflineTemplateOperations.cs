@@ -1,5 +1,6 @@
 using MobileClientLayer.Operations.Interfaces;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -19,10 +20,10 @@ namespace MobileClientLayer.Operations.OfflineOperations
         /// organisationUnitId may be null; it and ignoreOrganisationUnitPath go to the manager
         /// unchanged.
         /// </summary>
-        public Task<List<JalrotorTemplateGroup>> GetTemplateGroupList(Guid? organisationUnitId, bool ignoreOrganisationUnitPath = false)
+        public Task<List<MtoTemplateGroup>> GetTemplateGroupList(Guid? organisationUnitId, bool ignoreOrganisationUnitPath = false)
         {
 
-            Task<List<JalrotorTemplateGroup>> result = Task.Run(() =>
+            Task<List<MtoTemplateGroup>> result = Task.Run(() =>
             {
                 using (MobileClientLayer.Session.UserDataAccess userDataAccess = UserDataAccess)
                 {

@@ -79,7 +79,7 @@ namespace MobileClientLayer.Operations.OnlineOperations
                 var r = await this.Operations.Callback.RequestNewUserPassword(userPasswordPolicy, userHasToChangePasswordOnNextLogin, lastPasswordChange);
                 // A null answer means the user cancelled, which ends the login as access denied.
                 if (r == null)
-                    throw new JalrotorException("User Password Change aborted", VelrivikApiExceptionCode.AccessDenied);
+                    throw new MtoException("User Password Change aborted", VelrivikApiExceptionCode.AccessDenied);
 
                 try
                 {

@@ -50,7 +50,7 @@ namespace MobileClientLayer.Operations.OnlineOperations
                     {
                         var canReconnect = await Callback.ShouldReconnectAfterSessionExpired();
                         if (!canReconnect)
-                            throw new JalrotorException("Login canceled after session expired", VelrivikApiExceptionCode.AccessDenied);
+                            throw new MtoException("Login canceled after session expired", VelrivikApiExceptionCode.AccessDenied);
 
                         await Callback.RequestOnlineLogin();
                         continue;
@@ -60,7 +60,7 @@ namespace MobileClientLayer.Operations.OnlineOperations
                     {
                         var canReconnect = await Callback.ShouldReconnectAfterCredentialsBecameInvalid();
                         if (!canReconnect)
-                            throw new JalrotorException("Login canceled after credentials became invalid", VelrivikApiExceptionCode.AccessDenied);
+                            throw new MtoException("Login canceled after credentials became invalid", VelrivikApiExceptionCode.AccessDenied);
 
                         await Callback.RequestOnlineLogin();
                         continue;

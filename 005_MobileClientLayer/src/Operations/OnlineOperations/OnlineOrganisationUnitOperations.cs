@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using MobileClientLayer.Helper.Mapper;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace MobileClientLayer.Operations.OnlineOperations
 {
@@ -10,7 +11,7 @@ namespace MobileClientLayer.Operations.OnlineOperations
         {
         }
 
-        public Task<JalrotorOrganisationUnitUser> GetCurrentUser()
+        public Task<MtoOrganisationUnitUser> GetCurrentUser()
         {
             // Maps the cached current user on a worker thread without calling the server; if no
             // user is signed in, the outcome depends on the mapper.
