@@ -3,6 +3,10 @@ namespace AlleRo
 	/// <summary>
 	/// The kind of an entity object as the app's layers and the server exchange it. The server's
 	/// VelrivikEntityObjectType holds the same names with the same values, so a cast between the two keeps the meaning.
+	/// The layers name one kind in several ways (a container's DataType() is ObjectStandardContainer where bindings
+	/// are looked up as Container; a user's is MtoOrganisationUnitUser where parents are looked up as User, OrganisationUnitUser or
+	/// OrganisationUnitOwner; a group's is JalrotorOrganisationUnitGroup where they are looked up as OrganisationUnit or
+	/// OrganisationUnitGroup): those names share one value.
 	/// </summary>
 	public enum MtoEntityObjectType
 	{
@@ -10,17 +14,17 @@ namespace AlleRo
 		Data = 1,
 		Container = 2,
 		ContainerItem = 3,
-		ObjectStandardContainer = 4,
+		ObjectStandardContainer = Container,
 		ObjectFormularContainer = 5,
 		ObjectDocumentContainer = 6,
-		ObjectContainerField = 7,
-		OrganisationUnit = 8,
+		ObjectContainerField = ContainerItem,
 		OrganisationUnitUser = 9,
 		OrganisationUnitGroup = 10,
-		OrganisationUnitOwner = 11,
-		User = 12,
-		MtoOrganisationUnitUser = 13,
-		JalrotorOrganisationUnitGroup = 14,
+		OrganisationUnit = OrganisationUnitGroup,
+		OrganisationUnitOwner = OrganisationUnitUser,
+		User = OrganisationUnitUser,
+		MtoOrganisationUnitUser = OrganisationUnitUser,
+		JalrotorOrganisationUnitGroup = OrganisationUnitGroup,
 		Tag = 15,
 		Seal = 16,
 		SealTemplate = 17,

@@ -8,10 +8,11 @@ namespace VelrivikApi.Data.Enums
     /// <summary>Same members and values as AlleRo.MtoEntityObjectType (the app casts between the two).</summary>
     public enum VelrivikEntityObjectType
     {
-        Normal = 0, Data = 1, Container = 2, ContainerItem = 3, ObjectStandardContainer = 4, ObjectFormularContainer = 5,
-        ObjectDocumentContainer = 6, ObjectContainerField = 7, OrganisationUnit = 8, OrganisationUnitUser = 9,
-        OrganisationUnitGroup = 10, OrganisationUnitOwner = 11, User = 12, MtoOrganisationUnitUser = 13,
-        JalrotorOrganisationUnitGroup = 14, Tag = 15, Seal = 16, SealTemplate = 17, SystemTask = 18, MtoPasswordReset = 19,
+        Normal = 0, Data = 1, Container = 2, ContainerItem = 3, ObjectStandardContainer = Container, ObjectFormularContainer = 5,
+        ObjectDocumentContainer = 6, ObjectContainerField = ContainerItem, OrganisationUnitUser = 9,
+        OrganisationUnitGroup = 10, OrganisationUnit = OrganisationUnitGroup, OrganisationUnitOwner = OrganisationUnitUser,
+        User = OrganisationUnitUser, MtoOrganisationUnitUser = OrganisationUnitUser,
+        JalrotorOrganisationUnitGroup = OrganisationUnitGroup, Tag = 15, Seal = 16, SealTemplate = 17, SystemTask = 18, MtoPasswordReset = 19,
         MtoPolicy = 20, MtoReportQueryConfig = 21, DiscoveredContainer = 22
     }
 

@@ -134,10 +134,10 @@ namespace MobileApp.Tests.MobileClientLayer
                 Assert.False(operations.RightOperations.HasObjectRight(Guid.NewGuid(), Rights.RightRead));
                 Assert.Equal(session.User.Id, Assert.Single(operations.RightOperations.GetLegitimateDataRights(session.Group.Id)).LegitimateId);
 
-                var container = await operations.ContainerOperations.AddContainer(NewContainer("Wiki"), null);
-                Assert.True(await operations.BindingOperations.MoveDataBinding(container.Id, container.DataType(), session.Group.Id, session.Group.DataType()));
-                Assert.Equal(session.Group.Id, Assert.Single(await operations.BindingOperations.GetDataBindingsByData(container.Id)).ParentDataId);
+                var container = await operations.ContainerOperations.AddContainer(NewContainer("Wiki"), session.Group.Id);
                 Assert.Contains(await operations.BindingOperations.GetDataBindingsByParent(session.Group.Id), b => b.DataId == container.Id);
+                Assert.True(await operations.BindingOperations.MoveDataBinding(container.Id, container.DataType(), session.User.Id, session.User.DataType()));
+                Assert.Equal(session.User.Id, Assert.Single((await operations.BindingOperations.GetDataBindingsByData(container.Id)).Where(b => !b.IsDeleted)).ParentDataId);
             }
         }
 
