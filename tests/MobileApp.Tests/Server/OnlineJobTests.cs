@@ -92,12 +92,14 @@ namespace MobileApp.Tests.Server
             });
             await Rename(anna, mail, "Mail (anna)");
             await Rename(anna, printer, "Printer (anna)");
+            var added = await anna.Operations.ContainerOperations.AddContainer(new MtoContainer { Name = "Added offline", Items = new List<MtoContainerItem>() }, null);
             var announced = new List<ChangedItems<MtoContainer>>();
             anna.Distributor.SubscribeChanges<MtoContainer>(announced.Add);
 
             await anna.BackgroundQueues.QueueFullSync(new FullSyncArgs { IsManualSync = true, ThrowExceptions = true });
 
             Assert.Equal("Mail (anna)", server.Main.Containers[mail].Name);
+            Assert.Equal(VelrivikContainerType.Container, server.Main.Containers.Values.Single(c => c.Name == "Added offline").ContainerType);
             Assert.Equal("Wifi 5G", (await anna.Operations.ContainerOperations.GetContainer(wifi)).Name);
             Assert.Contains(announced, a => a.UpdatedItems.Any(c => c.Id == wifi));
             Assert.Null(await anna.Operations.ContainerOperations.GetContainer(old));
