@@ -5,6 +5,7 @@ using System.Text;
 using AppUtils.Exceptions;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Database.MtoEntity;
+using OfflineAccessDataLayer.Filter;
 using OfflineAccessDataLayer.Manager;
 using VelrivikApi;
 using Xunit;
@@ -65,6 +66,7 @@ namespace MobileApp.Tests.OfflineAccessDataLayer
 
             _db.Containers.DeleteContainer(updated);
             Assert.True(_db.Containers.GetContainer(added.Id).IsDeleted);
+            Assert.Equal(0, _db.Containers.GetContainerCount(MtoContainerType.ContainerPassword, new ContainerListFilter()));
         }
 
         [Fact]

@@ -239,7 +239,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess
         private void PrepareItems(DbContext ctx, bool allowIsDeletedChange=false)
         {
             DateTime utcNow = DateTime.UtcNow;
-            var allowChangedProperties = new[] { "IsDeleted", "HasLocalChanges", "TimeStampUtc" };
+            var allowChangedProperties = new[] { "IsDeleted", "HasLocalChanges", "TimeStampUtc", "DataStates" };
             // This runs as a callback with the repository's context, so it sees every
             // synchronizable entry in that change tracker, not only the items passed to the
             // calling method. The MtoEntityState set on each item, not the EF state, decides
@@ -290,9 +290,9 @@ namespace OfflineAccessDataLayer.Database.DataAccess
                         // delete that can still be uploaded. It marks every column modified, so it
                         // comes before the loop below.
                         entity.State = EntityState.Modified;
-                        // Every column except IsDeleted, HasLocalChanges and TimeStampUtc is
-                        // marked unmodified, so a deletion writes only the deletion flag and the
-                        // sync stamp. Any other edits on the object are not saved.
+                        // Every column except IsDeleted, HasLocalChanges, TimeStampUtc and DataStates
+                        // is marked unmodified, so a deletion writes only the deletion flag, the
+                        // deleted state and the sync stamp. Any other edits on the object are not saved.
                         foreach (var p in entity.Properties)
                         {
                             if (!allowChangedProperties.Contains(p.Metadata.Name))
