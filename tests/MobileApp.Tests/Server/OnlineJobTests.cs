@@ -54,6 +54,7 @@ namespace MobileApp.Tests.Server
             using var offline = server.Open(profile, new TestCallback("Ben-1234"));
             await offline.Login("Ben-1234");
             var wifi = await offline.Operations.ContainerOperations.GetContainer(server.Main.Containers.Values.Single(c => c.Name == "Wifi").Id);
+            Assert.True(wifi.Items.Single(i => i.Name == "Password").IsSecret());
             Assert.Equal("wifi-secret", offline.Operations.ContainerOperations.DecryptContainerItem(wifi.Items.Single(i => i.Name == "Password")));
             Assert.Null(await offline.Operations.ContainerOperations.GetContainer(server.Main.Containers.Values.Single(c => c.Name == "Mail").Id));
         }

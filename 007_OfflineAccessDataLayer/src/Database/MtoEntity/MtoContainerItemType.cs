@@ -2,7 +2,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
 {
     /// <summary>
     /// Kind of a container field. The ContainerItem* members are the offline store's own kinds; the others are the
-    /// names the client layer and the app use (the server's field types among them).
+    /// names the client layer and the app use (the server's field types among them). The server's Password field is
+    /// the store's ContainerItemPassword: the two names share one value, so a downloaded password stays a secret.
     /// </summary>
     public enum MtoContainerItemType
     {
@@ -13,6 +14,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         ContainerItemMemo,
         ContainerItemUserName,
         ContainerItemPassword,
+        Password = ContainerItemPassword,
         ContainerItemPasswordMemo,
         ContainerItemOtp,
         ContainerItemList,
@@ -26,7 +28,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         SecureConnectName,
         CustomConnection,
 
-        None, SingleLine, MultiLine, Password, FileFoobar, Url, UrlKeePass, Email, Art, Button, SingleChoice,
+        None, SingleLine, MultiLine, FileFoobar, Url, UrlKeePass, Email, Art, Button, SingleChoice,
         MultiChoice, Toggle, Batch, SingleLineDate, StandardWithReplicate, SecurePassword, File, Secret, Info,
         MailAccount, CreditCard, HierarchySecret, BankAccount, Certificate, Identity, WordListEntry,
         WordListEntryGenerate, DownloadLink, PasswordGroupLink, BrowserAutoLogin, HierarchySecretGenerate, RsaKey,
