@@ -11,6 +11,9 @@ using Newtonsoft.Json.Serialization;
 using VelrivikApi.Data;
 using VelrivikApi.Managers;
 
+// The server stand-in speaks the same protocol: it shares the session header and the JSON settings.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("VelrivikServer")]
+
 namespace VelrivikApi
 {
     public class VelrivikApiOptions

@@ -21,9 +21,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Serialization;
 using VelrivikApi;
 using VelrivikApi.Data;
 
@@ -31,15 +29,10 @@ namespace VelrivikServer
 {
     public sealed class ServerHost : IAsyncDisposable
     {
-        internal const string SessionHeader = "Velrivik-Session";
+        internal const string SessionHeader = global::VelrivikApi.VelrivikApi.SessionHeader;
 
-        /// <summary>The JSON settings of PROTOCOL.md; $type is accepted only for VelrivikApi types.</summary>
-        internal static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
-        {
-            TypeNameHandling = TypeNameHandling.Auto,
-            SerializationBinder = new VelrivikTypesOnlyBinder(),
-            Converters = { new StringEnumConverter() }
-        };
+        /// <summary>The JSON settings of PROTOCOL.md, the client library's own; $type is accepted only for VelrivikApi types.</summary>
+        internal static readonly JsonSerializerSettings JsonSettings = global::VelrivikApi.VelrivikApi.JsonSettings;
 
         private readonly WebApplication _app;
 
@@ -155,17 +148,6 @@ namespace VelrivikServer
             }
             session.LastUseUtc = DateTime.UtcNow;
             return session;
-        }
-
-        private class VelrivikTypesOnlyBinder : DefaultSerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                Type type = base.BindToType(assemblyName, typeName);
-                if (type.Assembly != typeof(VelrivikData).Assembly)
-                    throw new JsonSerializationException($"Type {typeName} is not a VelrivikApi type");
-                return type;
-            }
         }
     }
 
