@@ -20,7 +20,7 @@ namespace VelrivikServer
 {
     internal static class Routes
     {
-        private const string GoogleAuthenticator = "GoogleAuthenticator";
+        private const string GoogleAuthenticator = "GoogleAuthCredentialRequirement";
 
         public static void Map(ServerHost host, WebApplication app)
         {

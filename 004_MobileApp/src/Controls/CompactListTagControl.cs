@@ -4,6 +4,7 @@ namespace MobileApp.Controls
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using OfflineAccessDataLayer.Database.JalrotorEntity;
     using OfflineAccessDataLayer.Database.MtoEntity;
     using Xamarin.Forms;
 
@@ -14,16 +15,16 @@ namespace MobileApp.Controls
     public class CompactListTagControl : ContentView
     {
         public const int DefaultTagElementsCount = 3;
-        public static readonly BindableProperty DataTagsProperty = BindableProperty.Create("DataTags", typeof(List<MtoDataTag>), typeof(CompactListTagControl), null, BindingMode.OneWay, null, DataTagsChanged);
+        public static readonly BindableProperty DataTagsProperty = BindableProperty.Create("DataTags", typeof(List<JalrotorDataTag>), typeof(CompactListTagControl), null, BindingMode.OneWay, null, DataTagsChanged);
         public static readonly BindableProperty TagElementsCountProperty = BindableProperty.Create("TagElementsCount", typeof(int), typeof(CompactListTagControl), DefaultTagElementsCount,BindingMode.OneWay);
 
         private readonly MobileApp.Session.AppSession _session;
         private readonly Frame _contentFrame;
         private readonly Grid _tagsGrid;
 
-        public List<MtoDataTag> DataTags
+        public List<JalrotorDataTag> DataTags
         {
-            get => (List<MtoDataTag>)GetValue(DataTagsProperty);
+            get => (List<JalrotorDataTag>)GetValue(DataTagsProperty);
             set => SetValue(DataTagsProperty, value);
         }
 
@@ -92,12 +93,12 @@ namespace MobileApp.Controls
         /// Keeps tags in input order and drops those whose TagId isn't in the cache. For example,
         /// with five tags and maxCount 3, the first three matches are taken.
         /// </summary>
-        private async Task<IList<MtoDataTag>> FillDataTags(List<MtoDataTag> dataTags, int maxCount)
+        private async Task<IList<JalrotorDataTag>> FillDataTags(List<JalrotorDataTag> dataTags, int maxCount)
         {
             if (dataTags == null || dataTags.Count == 0)
-                return new List<MtoDataTag>();
+                return new List<JalrotorDataTag>();
 
-            var takenTags = new List<MtoDataTag>();
+            var takenTags = new List<JalrotorDataTag>();
             var tags = await _session.CachedData.TagCache.GetList();
             if (tags == null || tags.Count < 1)
                 return takenTags;

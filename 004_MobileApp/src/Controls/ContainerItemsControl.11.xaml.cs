@@ -1,4 +1,3 @@
-using MobileApp.Interface;
 using MobileApp.Resources;
 using MobileApp.Resources.Images;
 using MobileApp.Utils;
@@ -8,7 +7,7 @@ namespace MobileApp.Controls
 {
     public partial class ContainerItemsControl : ContentView
     {
-        private DataTemplate CreateGroupHeaderTemplate()
+        private DataTemplate LoadContainerItemHeaderTemplate()
         {
             // The factory runs once per group header, so each header gets its own view tree.
             return new DataTemplate(CreateGroupHeaderView);

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using OfflineAccessDataLayer.Database.MtoEntity.DbEntities;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using MobileApp.Utils;
 using Plugin.Multilingual;
-using MobileApp.Utils.Logger;
 using MobileApp.Utils.Converter;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
@@ -20,7 +19,7 @@ namespace MobileApp.Controls
 		/// the item's BindingContext, while those given source itemsControl read state shared by
 		/// the whole control.
 		/// </summary>
-		private View LoadDataTemplate()
+		private Xamarin.Forms.View LoadContainerItemOtpTemplate()
 		{
 			// Looked up by name so per-item triggers and commands can bind to control-level
 			// properties; if the name is absent this is null and those bindings fall back to the
@@ -31,7 +30,7 @@ namespace MobileApp.Controls
 			{
 				Style = FindStaticResource("ItemNameLabelStyle") as Style
 			};
-			nameLabel.SetBinding(Label.TextProperty, new Binding(nameof(ContainerItem.Name), BindingMode.OneWay));
+			nameLabel.SetBinding(Label.TextProperty, new Binding(nameof(MtoContainerItem.Name), BindingMode.OneWay));
 
 			var errorSignalLayout = new StackLayout()
 			{
@@ -50,7 +49,7 @@ namespace MobileApp.Controls
 					}
 				}
 			};
-			errorSignalLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(ContainerItem.HasError)));
+			errorSignalLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(MtoContainerItem.HasError)));
 
 			var otpEntry = new CustomEntry()
 			{
@@ -213,10 +212,10 @@ namespace MobileApp.Controls
 			{
 				Style = FindStaticResource("ItemPlausibilityError") as Style
 			};
-			errorLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(ContainerItem.HasError)));
+			errorLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(MtoContainerItem.HasError)));
 			// The converter turns the Error object into display text; if the resource is missing
 			// the converter is null and the raw value is shown.
-			errorLabel.SetBinding(Label.TextProperty, new Binding(nameof(ContainerItem.Error), BindingMode.OneWay,
+			errorLabel.SetBinding(Label.TextProperty, new Binding(nameof(MtoContainerItem.Error), BindingMode.OneWay,
 				FindStaticResource("PlausibilityExceptionItemToStringConverter") as IValueConverter));
 
 			return new StackLayout()

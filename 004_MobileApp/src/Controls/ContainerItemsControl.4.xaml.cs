@@ -1,14 +1,12 @@
 using FFImageLoading.Svg.Forms;
 using MobileApp.Utils.Behaviors;
 using MobileApp.Utils.Converter;
-using MobileApp.ViewModels.Studies.Plausibility;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MobileApp.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContainerItemsControl : ContentView
     {
         /// <summary>
@@ -16,7 +14,7 @@ namespace MobileApp.Controls
         /// "Name" and "Value" resolve against it, while paths with source ItemsControl resolve
         /// against the control.
         /// </summary>
-        private object LoadDataTemplate()
+        private object LoadContainerItemTextTemplate()
         {
             var root = new StackLayout { Margin = new Thickness(30, 5, 30, 15) };
 

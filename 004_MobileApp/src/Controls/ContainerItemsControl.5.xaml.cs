@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileApp.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContainerItemsControl : ContentView
     {
         /// <summary>
@@ -62,6 +61,27 @@ namespace MobileApp.Controls
             {
                 SetValue(ParentValuesProperty, value);
             }
+        }
+
+        /// <summary>
+        /// Views given through Items stand one below the other in place of the templated item
+        /// stack; without them the stack of ContainerItems is shown again.
+        /// </summary>
+        private void OnPropertiesChanged()
+        {
+            if (Items == null)
+            {
+                Content = Stack;
+                return;
+            }
+
+            var itemsLayout = new StackLayout { Spacing = 0 };
+            foreach (var item in Items)
+            {
+                itemsLayout.Children.Add(item);
+            }
+
+            Content = itemsLayout;
         }
     }
 }

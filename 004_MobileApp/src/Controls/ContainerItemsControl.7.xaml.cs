@@ -10,7 +10,7 @@ namespace MobileApp.Controls
 
     public partial class ContainerItemsControl : ContentView
     {
-        private DataTemplate CreateBoolItemTemplate()
+        private DataTemplate LoadContainerItemCheckTemplate()
         {
             return new DataTemplate(() =>
             {
@@ -43,7 +43,7 @@ namespace MobileApp.Controls
             });
         }
 
-        private DataTemplate CreateDateItemTemplate()
+        private DataTemplate LoadContainerItemDateTemplate()
         {
             return new DataTemplate(() =>
             {

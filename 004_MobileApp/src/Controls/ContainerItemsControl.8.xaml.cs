@@ -1,15 +1,13 @@
 using FFImageLoading.Svg.Forms;
-using MobileApp.ViewModels;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MobileApp.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContainerItemsControl : ContentView
     {
-        private View CreateItemView()
+        private Xamarin.Forms.View LoadContainerItemIntTemplate()
         {
             var itemPanel = new StackLayout { Margin = new Thickness(30, 5, 30, 15) };
 
@@ -43,19 +41,6 @@ namespace MobileApp.Controls
 
             itemPanel.Children.Add(valueGrid);
             return itemPanel;
-        }
-
-        private Style FindStyle(string key)
-        {
-            // The control's own resources win over the application's; a missing key or a non-Style
-            // value gives null.
-            if (Resources.TryGetValue(key, out object value)
-                || (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value)))
-            {
-                return value as Style;
-            }
-
-            return null;
         }
     }
 }

@@ -2,19 +2,17 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using MobileApp.Utils;
-using MobileClientLayer.DataManager;
 using FFImageLoading.Svg.Forms;
 
 namespace MobileApp.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContainerItemsControl : ContentView
     {
         /// <summary>
         /// The factory runs once per displayed item, so each item gets its own panel, label, error
         /// marker and editor instead of sharing views.
         /// </summary>
-        private DataTemplate CreateTextItemTemplate()
+        private DataTemplate LoadContainerItemMemoTemplate()
         {
             return new DataTemplate(() =>
             {

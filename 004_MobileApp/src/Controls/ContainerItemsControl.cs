@@ -5,7 +5,7 @@ namespace MobileApp.Controls
 {
 	public partial class ContainerItemsControl : ContentView
 	{
-		private DataTemplate CreateDecimalItemTemplate()
+		private DataTemplate LoadContainerItemDecimalTemplate()
 		{
 			// The factory runs once per displayed item, so every item gets its own fresh set of
 			// views.
@@ -57,22 +57,6 @@ namespace MobileApp.Controls
 				itemPanel.Children.Add(valueGrid);
 				return itemPanel;
 			});
-		}
-
-		/// <summary>
-		/// Looks in this control's own resources first, then falls back to the application's
-		/// resources. The cast fails if the resource under the key is not a Style.
-		/// </summary>
-		private Style FindStyle(string key)
-		{
-			if (Resources != null && Resources.TryGetValue(key, out var localValue))
-			{
-				return (Style)localValue;
-			}
-
-			// A missing key here throws, since the dictionary indexer is used rather than
-			// TryGetValue.
-			return (Style)Application.Current.Resources[key];
 		}
 	}
 }

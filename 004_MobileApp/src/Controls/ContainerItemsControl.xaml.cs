@@ -1,5 +1,4 @@
 using OfflineAccessDataLayer.Database.MtoEntity;
-using OfflineAccessDataLayer.Exceptions;
 using VelrivikApi.Data;
 using VelrivikApi.Managers;
 using Rg.Plugins.Popup.Animations;
@@ -28,6 +27,36 @@ namespace MobileApp.Controls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContainerItemsControl : ContentView
     {
+        public static readonly BindableProperty ContainerItemsProperty = BindableProperty.Create(nameof(ContainerItems), typeof(System.Collections.Generic.List<MtoContainerItem>), typeof(ContainerItemsControl), null, BindingMode.OneWay);
+
+        /// <summary>
+        /// Defaults to true, so entries are read-only unless the host turns this off. The callback
+        /// runs only when the value actually changes, and then hides any visible one-time codes.
+        /// </summary>
+        public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly),
+            typeof(bool), typeof(ContainerItemsControl), true, BindingMode.OneWay,  propertyChanged: (obj, oldVal, newVal) =>
+            {
+                var root = obj as ContainerItemsControl;
+                root?.HideAllOtpTokens();
+            });
+
+        public static readonly BindableProperty AllowHiddenPasswordEntryProperty = BindableProperty.Create(
+            propertyName: nameof(AllowHiddenPasswordEntry), returnType: typeof(bool), declaringType: typeof(ContainerItemsControl), defaultValue: false);
+
+        public static readonly BindableProperty CanShowOrHidePasswordProperty = BindableProperty.Create(
+            propertyName: nameof(CanShowOrHidePassword), returnType: typeof(bool), declaringType: typeof(ContainerItemsControl), defaultValue: true);
+
+        /// <summary>
+        /// Defaults to false. Hides visible one-time codes whenever the value changes, in either
+        /// direction.
+        /// </summary>
+        public static readonly BindableProperty ForceStopOtpRefreshProperty = BindableProperty.Create(
+            propertyName: nameof(ForceStopOtpRefresh), returnType: typeof(bool), declaringType: typeof(ContainerItemsControl), propertyChanged: (obj, oldVal, newVal) =>
+             {
+                 var root = obj as ContainerItemsControl;
+                 root?.HideAllOtpTokens();
+             });
+
         /// <summary>
         /// List of container items
         /// </summary>
@@ -143,7 +172,7 @@ namespace MobileApp.Controls
                 var reason = string.Empty;
                 if (containerItem.SecretValueRequiredReason)
                 {
-                    var value = await PopupHelper.DisplayInputDialog(InputType.Text, "", null,"Password.DecryptReason");
+                    var value = await PopupHelper.DisplayInputDialog(InputType.Text, "", null,"Password.DecryptReason", true);
                     if (value != null)
                     {
                         reason = (string) value;
@@ -270,7 +299,7 @@ namespace MobileApp.Controls
                 };
 
                 var action = await PopupHelper.DisplayActionSheet("", new KeyValuePair<string, ICommand>("Global.Cancel", null),
-                    actionSheet);
+                    actionSheet, true);
                 
                 // Null for Cancel, or when the sheet is dismissed without a choice.
                 action?.Execute(null);
@@ -307,7 +336,7 @@ namespace MobileApp.Controls
             {
                 if(string.IsNullOrWhiteSpace(value))
                 {
-                    PopupHelper.DisplayAlert(null, "Password.NoOtpSecretConfigured", "Global.Ok");
+                    PopupHelper.DisplayAlert(null, "Password.NoOtpSecretConfigured", "Global.Ok", null, true);
                     return;
                 }
 
@@ -364,7 +393,7 @@ namespace MobileApp.Controls
             var reason = "";
             if (item.SecretValueRequiredReason)
             {
-                var value = await PopupHelper.DisplayInputDialog(InputType.Text, "", null,"Password.DecryptReason");
+                var value = await PopupHelper.DisplayInputDialog(InputType.Text, "", null,"Password.DecryptReason", true);
                 if (value != null)
                 {
                     reason = (string)value;
@@ -425,7 +454,7 @@ namespace MobileApp.Controls
 
                 if (string.IsNullOrWhiteSpace(secret))
                 {
-                    PopupHelper.DisplayAlert(null, "Password.NoOtpSecretConfigured", "Global.Ok");
+                    PopupHelper.DisplayAlert(null, "Password.NoOtpSecretConfigured", "Global.Ok", null, true);
                     return;
                 }
                 otpResult = OneTimePasswordManager.GenerateGoogleAuthenticatorOtp(secret);

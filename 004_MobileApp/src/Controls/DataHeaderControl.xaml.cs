@@ -73,11 +73,12 @@ namespace MobileApp.Controls
 		private void DataChanged (OfflineAccessDataLayer.Database.MtoEntity.MtoData data)
 		{
 			DataName = data.DataName();
+			LoadParent();
 		}
 
 		private async void LoadParent()
 		{
-			var parent = default(OfflineAccessDataLayer.Database.MtoEntity.MtoOrganisationUnit);
+			var parent = default(OfflineAccessDataLayer.Database.JalrotorEntity.JalrotorOrganisationUnit);
 
 			try
 			{

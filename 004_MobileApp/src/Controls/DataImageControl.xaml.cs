@@ -5,7 +5,7 @@ using AppUtils.Extensions;
 using FFImageLoading.Svg.Forms;
 using MobileApp.Session;
 using MobileApp.Threading;
-using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Stopwatch = AppUtils.VelrivikStopwatch;
@@ -24,7 +24,7 @@ namespace MobileApp.Controls
 
         public static readonly BindableProperty DataProperty = BindableProperty.Create(
             nameof(Data),
-            typeof(JalrotorData),
+            typeof(MtoData),
             typeof(DataImageControl),
             null,
             BindingMode.OneWay,
@@ -32,9 +32,9 @@ namespace MobileApp.Controls
             DataPropertyChanged
         );
 
-        public JalrotorData Data
+        public MtoData Data
         {
-            get => (JalrotorData)GetValue( DataProperty );
+            get => (MtoData)GetValue( DataProperty );
             set => SetValue( DataProperty, value );
         }
 
@@ -84,7 +84,7 @@ namespace MobileApp.Controls
         /// Runs on the background image queue. Only the source assignment is marshalled back to the
         /// UI thread.
         /// </summary>
-        private async Task LoadImageTask(JalrotorContainer container)
+        private async Task LoadImageTask(MtoContainer container)
         {
             var icon = await LoadIconForContainer(container);
             await UiThread.ExecuteOnUi(() => LoadImageToUi(icon));
@@ -109,7 +109,7 @@ namespace MobileApp.Controls
             // Only containers get an icon lookup. Any other data type keeps the placeholder.
             switch (Data)
             {
-                case JalrotorContainer container:
+                case MtoContainer container:
                 {
                     // A cache hit loads the stored path right away. A miss queues a background
                     // load, whose null path also ends on the placeholder.
@@ -143,7 +143,7 @@ namespace MobileApp.Controls
             await dataImageControl.DataChanged();
         }
 
-        private async Task<string> LoadIconForContainer(JalrotorContainer container)
+        private async Task<string> LoadIconForContainer(MtoContainer container)
         {
             var image = await _session.CachedData.DataImageCache.GetImage(container);
 

@@ -150,7 +150,7 @@ namespace MobileApp.Controls
             // after all items are added. A null Items leaves the control with no content.
             Content = null;
 
-            var controls = ContentStack.Children.OfType<ContentControl>();
+            var controls = ContentStack.Children.OfType<ContentControl>().ToList();
             ContentStack.Children.Clear();
             foreach (var contentControl in controls)
             {
@@ -258,7 +258,7 @@ namespace MobileApp.Controls
                         }
 
                         // A template whose content is not a View yields null Content.
-                        var view = contentTemplate.CreateContent() as View;
+                        var view = contentTemplate.CreateContent() as Xamarin.Forms.View;
                         self.Content = view;
 
                     }

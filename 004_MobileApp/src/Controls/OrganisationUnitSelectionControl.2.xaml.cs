@@ -1,8 +1,7 @@
 using MobileApp.Threading;
 using MobileApp.Utils;
-using MobileClientLayer;
 using MobileClientLayer.Events;
-using MobileClientLayer.FilterObjects;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using System;
 using System.Collections.Generic;
@@ -33,7 +32,7 @@ namespace MobileApp.Controls
         public static readonly BindableProperty ApplyCommandProperty =
             BindableProperty.Create(
                 nameof(ApplyCommand),
-                typeof(DelegateCommand<MtoOrganisationUnit>),
+                typeof(DelegateCommand<JalrotorOrganisationUnit>),
                 typeof(OrganisationUnitSelectionControl),
                 null,
                 BindingMode.TwoWay);
@@ -70,7 +69,7 @@ namespace MobileApp.Controls
                 return;
             }
 
-            List<MtoOrganisationUnit> rootOrganisationUnits;
+            List<JalrotorOrganisationUnit> rootOrganisationUnits;
 
             try
             {
@@ -79,10 +78,10 @@ namespace MobileApp.Controls
                 if (selectedOrganisationUnitId == Guid.Empty)
                 {
                     // CanSelectUsers picks the entity type to load. Group results are cast back to
-                    // MtoOrganisationUnit so that both branches fill the same list and cache.
+                    // JalrotorOrganisationUnit so that both branches fill the same list and cache.
                     rootOrganisationUnits = CanSelectUsers
-                        ? (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitRootList<MtoOrganisationUnit>(new OfflineAccessDataLayer.Filter.ListFilter { FilterGroups = new List<OfflineAccessDataLayer.Filter.ListFilterGroup>() }))?.ToList()
-                        : (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitRootList<MtoOrganisationUnitGroup>(new OfflineAccessDataLayer.Filter.ListFilter { FilterGroups = new List<OfflineAccessDataLayer.Filter.ListFilterGroup>() }))?.Cast<MtoOrganisationUnit>().ToList();
+                        ? (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitRootList<JalrotorOrganisationUnit>(new OfflineAccessDataLayer.Filter.ListFilter { FilterGroups = new List<OfflineAccessDataLayer.Filter.ListFilterGroup>() }))?.ToList()
+                        : (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitRootList<JalrotorOrganisationUnitGroup>(new OfflineAccessDataLayer.Filter.ListFilter { FilterGroups = new List<OfflineAccessDataLayer.Filter.ListFilterGroup>() }))?.Cast<JalrotorOrganisationUnit>().ToList();
                 }
                 else
                 {
@@ -106,8 +105,8 @@ namespace MobileApp.Controls
 
                     rootOrganisationUnits =
                         CanSelectUsers
-                        ? (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitList<MtoOrganisationUnit>(organisationFilter)).ToList()
-                        : (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitList<MtoOrganisationUnitGroup>(organisationFilter)).Cast<MtoOrganisationUnit>().ToList();
+                        ? (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitList<JalrotorOrganisationUnit>(organisationFilter)).ToList()
+                        : (await _session.DataAccess.Operations.OrganisationUnitOperations.GetOrganisationUnitList<JalrotorOrganisationUnitGroup>(organisationFilter)).Cast<JalrotorOrganisationUnit>().ToList();
                 }
 
                 // Paths are filled in before the list is cached, so levels served from the cache
@@ -133,7 +132,7 @@ namespace MobileApp.Controls
         /// Organisation unit list callback method
         /// </summary>
         /// <param name="changedOus">Changed organisation units</param>
-        public async void OnOrganisationUnitListChanged(ChangedItems<MtoOrganisationUnit> changedOus)
+        public async void OnOrganisationUnitListChanged(ChangedItems<JalrotorOrganisationUnit> changedOus)
         {
             // Null and empty collections count alike. When nothing was added, updated or deleted,
             // the search text and cached levels stay as they are.

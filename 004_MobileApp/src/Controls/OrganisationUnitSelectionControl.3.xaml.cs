@@ -15,7 +15,7 @@ namespace MobileApp.Controls
         /// Builds one group entry in code: an icon on the left across all rows, then the group
         /// name, a 1-unit divider and the path stacked in the right column.
         /// </summary>
-        private View LoadOrganisationUnitGroupTemplate()
+        private Xamarin.Forms.View LoadOrganisationUnitGroupTemplate()
         {
             // Matches only when the bound Tag equals the exact string "Selected"; any other value,
             // including null, leaves the default white background.

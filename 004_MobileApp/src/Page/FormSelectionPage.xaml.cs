@@ -1,7 +1,7 @@
 using MobileApp.Resources;
 using MobileApp.Session;
 using MobileApp.ViewModel;
-using OfflineAccessDataLayer.Database.MtoEntity;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -10,7 +10,7 @@ namespace MobileApp.Page
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FormSelectionPage : ContentPage
     {
-        public FormSelectionPage(AppSession session, MtoOrganisationUnit organisationUnit)
+        public FormSelectionPage(AppSession session, JalrotorOrganisationUnit organisationUnit)
         {
             InitializeComponent();
 

@@ -20,7 +20,7 @@ namespace MobileApp.Page
 
             if (AppSettings.DatabaseProfiles.Count < 2)
             {
-                Navigation.PushAsync(new LoginPage(reAuthenticateMode: false));
+                Navigation.PushAsync(new LoginPage(backNavigationAllowed: false));
             }
         }
     }

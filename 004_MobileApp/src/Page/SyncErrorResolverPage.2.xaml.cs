@@ -1,7 +1,7 @@
+using System.Collections.Generic;
 using MobileApp.Utils.Design;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MobileApp.Helper;
 using AppUtils;
 using MobileApp.ViewModel;
 using FFImageLoading.Forms;
@@ -12,7 +12,6 @@ using MobileApp.Utils.Extensions;
 
 namespace MobileApp.Page
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SyncErrorResolverPage : ContentPage
     {
         private const string SelectedImage = "resource://MobileApp.Resources.Images.Svg.ImageSelected.DarkBlue.svg";
@@ -38,7 +37,7 @@ namespace MobileApp.Page
             Resources.Add("GetErrorTitleConverter", new GetSingleSyncErrorTitleConverter());
             Resources.Add("GetErrorResolverSuggestionConverter", new GetSingleSyncErrorSuggestionConverter());
             Resources.Add("StringEmptyToDefaultConverter", new StringEmptyToDefaultConverter());
-            Resources.Add("ErrorItemTemplate", new DataTemplate(CreateErrorItemView));
+            Resources.Add("ErrorItemTemplate", CreateSyncErrorTemplate());
 
             var boolNegationConverter = (IValueConverter)GetStaticResource("BoolNegationConverter");
 
@@ -291,6 +290,52 @@ namespace MobileApp.Page
             Content = rootGrid;
         }
 
+        private DataTemplate CreateSyncErrorTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var layout = new StackLayout { Spacing = 3 };
+
+                var titleLabel = new Label
+                {
+                    Style = (Style)GetStaticResource("ExplanationTextStyle")
+                };
+                // The "." path hands the whole error item to the converter, which produces the
+                // title text; the same item feeds the suggestion converter below.
+                titleLabel.SetBinding(Label.TextProperty, new Binding(".", BindingMode.OneWay, (IValueConverter)GetStaticResource("GetErrorTitleConverter")));
+                titleLabel.LineBreakMode = LineBreakMode.WordWrap;
+                // Android names a bundled font by file name plus "#" and family name; iOS uses the
+                // font's own name only.
+                titleLabel.FontFamily = new OnPlatform<string>
+                {
+                    Platforms =
+                    {
+                        new On { Platform = new List<string> { Device.Android }, Value = "ChronicaPro-Regular.otf#ChronicaProRegular" },
+                        new On { Platform = new List<string> { Device.iOS }, Value = "ChronicaPro-Regular" }
+                    }
+                };
+                layout.Children.Add(titleLabel);
+
+                var suggestionLabel = new Label
+                {
+                    Margin = new Thickness(20, 0)
+                };
+                suggestionLabel.SetBinding(Label.TextProperty, new Binding(".", BindingMode.OneWay, (IValueConverter)GetStaticResource("GetErrorResolverSuggestionConverter")));
+                suggestionLabel.TextColor = Color.FromHex("#DDDDDD");
+                suggestionLabel.FontFamily = new OnPlatform<string>
+                {
+                    Platforms =
+                    {
+                        new On { Platform = new List<string> { Device.Android }, Value = "ChronicaPro-Book.otf#ChronicaProBook" },
+                        new On { Platform = new List<string> { Device.iOS }, Value = "ChronicaPro-Book" }
+                    }
+                };
+                layout.Children.Add(suggestionLabel);
+
+                return layout;
+            });
+        }
+
         private Label CreateCenteredLabel(string textKey)
         {
             return new Label
@@ -383,7 +428,7 @@ namespace MobileApp.Page
         /// The binding is OneTime, so the command is read once from the binding context. Replacing
         /// the command property afterwards does not reach the gesture.
         /// </summary>
-        private static void AddTapCommand(View view, string commandPath)
+        private static void AddTapCommand(Xamarin.Forms.View view, string commandPath)
         {
             var tap = new TapGestureRecognizer();
             tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(commandPath, BindingMode.OneTime));

@@ -6,7 +6,6 @@ using FFImageLoading.Svg.Forms;
 
 using MobileApp.Controls;
 using MobileApp.Resources.Images;
-using MobileApp.Resources.Strings;
 using MobileApp.Utils;
 
 using Xamarin.Forms;

@@ -301,15 +301,15 @@ namespace MobileApp.Session
             switch (AppSettings.SyncMode)
             {
                 // don't automatically execute sync
-                case AutomaticSyncMode.ActivateAutomaticSyncManually:
+                case AutomaticSyncMode.Disabled:
                     return false;
 
                 // only sync if WiFi connection is available
-                case AutomaticSyncMode.SyncOverWiFiOnly:
+                case AutomaticSyncMode.OnlyWiFi:
                     return this.IsWifiConnectionAvailable();
 
                 // always execute sync
-                case AutomaticSyncMode.SyncOverAnyConnection:
+                case AutomaticSyncMode.EveryConnection:
                 // Any unrecognised mode behaves like syncing over any connection.
                 default:
                     return true;
@@ -319,7 +319,7 @@ namespace MobileApp.Session
         public Task ShowMessage(string resourceName)
         {
             return UiThread.ExecuteAsyncOnUi(async () =>
-                await PopupHelper.DisplayAlert("", resourceName.Instant(), "Global.Ok".Instant(), null, droidForceYes: false));
+                await PopupHelper.DisplayAlert("", resourceName.Instant(), "Global.Ok".Instant(), null));
         }
 
         public Task<bool> ShowYesNoMessage(string resourceName)
@@ -330,7 +330,7 @@ namespace MobileApp.Session
                 var positiveButtonText = "Global.Yes".Instant();
                 var negativeButtonText = "Global.No".Instant();
 
-                var result = await PopupHelper.DisplayAlert("", resource, negativeButtonText, positiveButtonText, droidForceYes: false);
+                var result = await PopupHelper.DisplayAlert("", resource, negativeButtonText, positiveButtonText);
                 return result;
             });
         }

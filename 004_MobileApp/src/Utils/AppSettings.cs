@@ -5,7 +5,6 @@ using Plugin.Settings.Abstractions;
 using System;
 using MobileClientLayer.Data;
 using MobileClientLayer.Enums;
-using MobileClientLayer.Model;
 
 namespace MobileApp.Utils
 {
@@ -106,7 +105,7 @@ namespace MobileApp.Utils
         {
             // The enum is stored as its int value; renumbering AutomaticSyncMode members would
             // change how stored settings are read back.
-            get => (AutomaticSyncMode)Settings.GetValueOrDefault("SyncMode", (int)AutomaticSyncMode.WhenConnected, APP_GROUP);
+            get => (AutomaticSyncMode)Settings.GetValueOrDefault("SyncMode", (int)AutomaticSyncMode.EveryConnection, APP_GROUP);
             set => Settings.AddOrUpdateValue("SyncMode", (int)value, APP_GROUP);
         }
 

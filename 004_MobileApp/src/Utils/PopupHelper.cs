@@ -89,6 +89,11 @@ namespace MobileApp.Utils
             return result;
         }
 
+        /// <summary>
+        /// Shows a message given as translation keys, with an OK button only.
+        /// </summary>
+        public static Task<bool> DisplayAlert(string title, string message) => DisplayAlert(title, message, "Global.Ok", null, true);
+
         public static async Task<ICommand> DisplayActionSheet(string title, KeyValuePair<string, ICommand>? cancel, Dictionary<string, ICommand> buttonsWithCommand, bool needTranslation = false)
         {
             ActionSheetConfig config = new ActionSheetConfig

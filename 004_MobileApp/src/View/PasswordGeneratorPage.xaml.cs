@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using MobileApp.Interfaces;
 using MobileApp.ViewModel;
 using Xamarin.Forms;
@@ -8,12 +10,34 @@ namespace MobileApp.View
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PasswordGeneratorPage : IConfirmable<string>
     {
+        private readonly PasswordGeneratorViewModel _viewModel;
+
         public PasswordGeneratorPage()
         {
             InitializeComponent();
             
             // The view model backs every XAML binding.
-            BindingContext = new PasswordGeneratorViewModel();
+            BindingContext = _viewModel = new PasswordGeneratorViewModel();
+            _viewModel.CloseRequested += (sender, args) =>
+            {
+                WasCancelled = !_viewModel.WasSaved;
+                Result = _viewModel.WasSaved ? _viewModel.Password : null;
+                ConfirmButtonEventHandler?.Invoke(this, EventArgs.Empty);
+            };
+        }
+
+        public event EventHandler ConfirmButtonEventHandler;
+
+        public string Result { get; private set; }
+
+        public bool WasCancelled { get; private set; }
+
+        /// <summary>
+        /// Loads the policies and makes the first password; called before the popup opens.
+        /// </summary>
+        public Task Initialize()
+        {
+            return _viewModel.Initialize();
         }
 
         private void Slider_OnValueChanged(object sender, ValueChangedEventArgs e)

@@ -30,7 +30,7 @@ namespace MobileApp.View
                         // follow a later language change.
                         Text = "Login.NewPassword".Translate(),
                         LineBreakMode = LineBreakMode.TailTruncation,
-                        Style = (Style) Application.Current.Resources["LabelStyle"],
+                        Style = (Style) Resources["LabelStyle"],
                         FontAttributes = (FontAttributes) new FontAttributesConverter().ConvertFromInvariantString("Bold"),
                         MaxLines = 1
                     },
@@ -46,7 +46,7 @@ namespace MobileApp.View
                     {
                         Text = "Login.ConfirmNewPassword".Translate(),
                         LineBreakMode = LineBreakMode.TailTruncation,
-                        Style = (Style) Application.Current.Resources["LabelStyle"],
+                        Style = (Style) Resources["LabelStyle"],
                         FontAttributes = (FontAttributes) new FontAttributesConverter().ConvertFromInvariantString("Bold"),
                         MaxLines = 1
                     },
@@ -61,11 +61,11 @@ namespace MobileApp.View
                     new Label
                     {
                         LineBreakMode = LineBreakMode.WordWrap,
-                        Style = (Style) Application.Current.Resources["LabelStyle"],
+                        Style = (Style) Resources["LabelStyle"],
                         FontAttributes = (FontAttributes) new FontAttributesConverter().ConvertFromInvariantString("Bold"),
                         TextColor = Color.PaleVioletRed,
                     }.Apply( x=> x.SetBinding(Label.TextProperty, new Binding("ValidationError", BindingMode.OneWay,
-                        (IValueConverter) Application.Current.Resources["GetStringResourceConverter"],
+                        (IValueConverter) Resources["GetStringResourceConverter"],
                         "Login.ChangePasswordError")))
                 }
             };

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using MobileApp.ViewModel;
 
@@ -10,6 +11,11 @@ namespace MobileApp.View
 		public SharedLoginView ()
 		{
 			InitializeComponent ();
+
+			// The XAML declares these templates empty; their content is built in code (.3, .4).
+			((IDataTemplate)Resources["ChangePasswordTemplate"]).LoadTemplate = LoadDataTemplate;
+			((IDataTemplate)Resources["SetupNewOfflineDbPasswordTemplate"]).LoadTemplate = LoadDataTemplate;
+			((IDataTemplate)Resources["LoginSelectionItem"]).LoadTemplate = LoadRequirementButtonTemplate;
 		}
 
 		private object LoadRequirementButtonTemplate ()

@@ -13,9 +13,7 @@ using MobileApp.Page.Password;
 using MobileApp.Session;
 using MobileApp.Threading;
 using MobileApp.Utils;
-using MobileApp.Utils.EventAggregator;
 using MobileApp.Utils.Extensions;
-using MobileApp.Utils.Logging;
 using MobileApp.ViewModel.Base;
 using MobileClientLayer.Data;
 using Plugin.Fingerprint.Abstractions;
@@ -479,7 +477,7 @@ namespace MobileApp.ViewModel
 
                 if (_logFileTapsCount >= RequiredTapsForLogFile)
                 {
-                    NavigateTo(new LogfileViewPage());
+                    NavigateTo(new LogfileViewPage(null));
 
                     // The count is reset after opening, so a fourth quick tap starts a new series
                     // instead of opening the view again.

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using OfflineAccessDataLayer.Database.Context;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Extensions;
 using MobileApp.Logging;
 using MobileApp.Page.Dialogs;
@@ -30,7 +31,7 @@ namespace MobileApp.ViewModel
     public class PasswordDetailPageViewModel : PageViewModelBase
     {
         private readonly Dictionary<string, string> _originalValues = new Dictionary<string, string>();
-        private readonly List<JalrotorTemplateGroup> _availableRightTemplates = new List<JalrotorTemplateGroup>();
+        private readonly List<MtoTemplateGroup> _availableRightTemplates = new List<MtoTemplateGroup>();
         private bool _isReadOnly = true;
         private DateTime? _originalValidDateTime = null;
         private Guid _currentOuDefaultTemplateId = Guid.Empty;
@@ -186,8 +187,8 @@ namespace MobileApp.ViewModel
         public string PasswordOrganisationUnitText => PasswordParentOrganisationUnit != null ? PasswordParentOrganisationUnit.DataName() : "Password.Detail.SelectOrganisationUnit".Instant();
         public string SelectedRightTemplateText => SelectedRightTemplate != null ? SelectedRightTemplate.Name : "Password.Detail.SelectRightTemplate".Instant();
 
-        private JalrotorTemplateGroup _selectedRightTemplate;
-        public JalrotorTemplateGroup SelectedRightTemplate
+        private MtoTemplateGroup _selectedRightTemplate;
+        public MtoTemplateGroup SelectedRightTemplate
         {
             get => _selectedRightTemplate;
             set
@@ -217,7 +218,7 @@ namespace MobileApp.ViewModel
                 SyncError = containerBinding.SyncError
             };
 
-            ContainerBinding.Container.Items.Where(i => i.ContainerItemType == JalrotorContainerItemType.OtpRsa)
+            ContainerBinding.Container.Items.Where(i => i.ContainerItemType == MtoContainerItemType.OtpRsa)
             .ForEach(i => i.OtpPlaceholder = "Password.Otp.NotChanged".Instant());
         }
 
@@ -226,7 +227,7 @@ namespace MobileApp.ViewModel
             IsNew = true;
             AllowHiddenPasswordEntry = true;
 
-            ContainerBinding.Container.Items.Where(i => i.ContainerItemType == JalrotorContainerItemType.OtpRsa)
+            ContainerBinding.Container.Items.Where(i => i.ContainerItemType == MtoContainerItemType.OtpRsa)
                 .ForEach(i => i.OtpPlaceholder = "Password.Otp.NotConfigured".Instant());
 
             // Both preset rights and the organisation unit (which loads its templates) are loaded
@@ -247,12 +248,12 @@ namespace MobileApp.ViewModel
 
         public override void OnAppearing()
         {
-            Session.DataAccess.Distributor.SubscribeChanges<JalrotorContainer>(ContainerChanges);
+            Session.DataAccess.Distributor.SubscribeChanges<MtoContainer>(ContainerChanges);
         }
 
         public override void OnDisappearing()
         {
-            Session.DataAccess.Distributor.UnsubscribeChanges<JalrotorContainer>(ContainerChanges);
+            Session.DataAccess.Distributor.UnsubscribeChanges<MtoContainer>(ContainerChanges);
             /* stop otp refreshing */
             ForceStopOtpRefresh = true;
             // Setting the flag to true and straight back to false makes two change notifications,
@@ -323,7 +324,7 @@ namespace MobileApp.ViewModel
             }
         }
 
-        private async void ContainerChanges(ChangedItems<JalrotorContainer> containerChanges)
+        private async void ContainerChanges(ChangedItems<MtoContainer> containerChanges)
         {
             /* ignore changes triggered by the view model itself */
             if (containerChanges.Sender == this)
@@ -448,7 +449,8 @@ namespace MobileApp.ViewModel
                 {
                     // Dictionary.Add throws if two items share the same name, so item names are
                     // expected to be unique within a container.
-                    _originalValues.Add(item.Name, item.GetValueAsString(""));
+                    // Secrets are compared by their change flag, so their value is not read here.
+                    _originalValues.Add(item.Name, item.IsSecret() ? null : item.GetValueAsString(""));
                 }
             }
 
@@ -456,7 +458,7 @@ namespace MobileApp.ViewModel
             PreventSaving = false;
         }
 
-        private Task<List<JalrotorDataRight>> GetItemDataRights(Guid id)
+        private Task<List<MtoDataRight>> GetItemDataRights(Guid id)
         {
             // Data rights are read on a worker thread, so the sealed check does not block the UI.
             return Task.Run(() => Session.DataAccess.Operations.RightOperations.GetLegitimateDataRights(id).ToList());
@@ -474,7 +476,7 @@ namespace MobileApp.ViewModel
             try
             {
                 // A failed right check is logged and treated as no edit right.
-                hasEditRight = Session.DataAccess.Operations.RightOperations.HasObjectRight(id, Rights.Edit);
+                hasEditRight = Session.DataAccess.Operations.RightOperations.HasObjectRight(id, Rights.RightWrite);
             }
             catch (Exception ex)
             {
@@ -517,7 +519,7 @@ namespace MobileApp.ViewModel
             if (hasChanges)
             {
                 /* fetch a clean copy */
-                JalrotorContainer newContainer;
+                MtoContainer newContainer;
                 try
                 {
                     newContainer = await Session.DataAccess.Operations.ContainerOperations.GetContainer(ContainerBinding.Container.Id);
@@ -540,7 +542,7 @@ namespace MobileApp.ViewModel
 
         private async void SavePassword()
         {
-            JalrotorContainer container = null;
+            MtoContainer container = null;
             var navigateBack = false;
             var newContainer = false;
 
@@ -581,7 +583,7 @@ namespace MobileApp.ViewModel
                         var executeMove = true;
 
                         //move only if user has the move right
-                        if (await Task.Run(() => Session.DataAccess.Operations.RightOperations.HasObjectRight(ContainerBinding.Container.Id, Rights.Move)) == false)
+                        if (await Task.Run(() => Session.DataAccess.Operations.RightOperations.HasObjectRight(ContainerBinding.Container.Id, Rights.RightMove)) == false)
                         {
                             executeMove = false;
                             // The update has already been saved at this point, so only the move is
@@ -591,7 +593,7 @@ namespace MobileApp.ViewModel
 
                         if (executeMove)
                         {
-                            await Session.DataAccess.Operations.BindingOperations.MoveDataBinding(ContainerBinding.Container.Id, JalrotorEntityObjectType.Data, PasswordParentOrganisationUnit.Id, PasswordParentOrganisationUnit.DataType());
+                            await Session.DataAccess.Operations.BindingOperations.MoveDataBinding(ContainerBinding.Container.Id, MtoEntityObjectType.Data, PasswordParentOrganisationUnit.Id, PasswordParentOrganisationUnit.DataType());
                         }
                     }
                 }
@@ -627,11 +629,11 @@ namespace MobileApp.ViewModel
             {
                 await Task.Run(() =>
                 {
-                    Session.DataAccess.Distributor.TriggerChanges(new ChangedItems<JalrotorContainer>
+                    Session.DataAccess.Distributor.TriggerChanges(new ChangedItems<MtoContainer>
                         {
-                            AddedItems = newContainer ? new List<JalrotorContainer> { container } : new List<JalrotorContainer>(),
-                            UpdatedItems = newContainer ? new List<JalrotorContainer>() : new List<JalrotorContainer> { container },
-                            DeletedItems = new List<JalrotorContainer>(),
+                            AddedItems = newContainer ? new List<MtoContainer> { container } : new List<MtoContainer>(),
+                            UpdatedItems = newContainer ? new List<MtoContainer>() : new List<MtoContainer> { container },
+                            DeletedItems = new List<MtoContainer>(),
                             Sender = this
                         });
                 });
@@ -643,7 +645,7 @@ namespace MobileApp.ViewModel
             }
         }
 
-        private void QueueCredentialStoreUpdate(bool isNew, JalrotorContainer jalrotorContainer)
+        private void QueueCredentialStoreUpdate(bool isNew, MtoContainer jalrotorContainer)
         {
             if (isNew)
             {
@@ -655,7 +657,7 @@ namespace MobileApp.ViewModel
             }
         }
 
-        private void RefreshContainer(JalrotorContainer container)
+        private void RefreshContainer(MtoContainer container)
         {
             ContainerBinding.Container = container;
             ContainerBinding.UpdateProperties();
@@ -736,7 +738,7 @@ namespace MobileApp.ViewModel
             }
         }
 
-        private void AddDataTag(JalrotorTag tag)
+        private void AddDataTag(MtoTag tag)
         {
             // Tags can only be added while editing. The tag goes into both the bound list and the
             // container, because the container list is what gets saved.
@@ -825,7 +827,9 @@ namespace MobileApp.ViewModel
 
         private void ForceUpdateTagUi()
         {
+            // True and straight back to false, so every refresh is a change a bound view sees.
             ForceUpdateTagsUi = true;
+            ForceUpdateTagsUi = false;
         }
 
         private async void SelectOrganisationUnit()
@@ -888,7 +892,7 @@ namespace MobileApp.ViewModel
             selection?.Execute(null);
         }
 
-        private void UseGroup(JalrotorTemplateGroup group)
+        private void UseGroup(MtoTemplateGroup group)
         {
             if (group == null)
                 return;

@@ -2,7 +2,6 @@ using AppUtils;
 using AppUtils.Exceptions;
 using MobileApp.Logging;
 using MobileApp.Page;
-using MobileApp.Service.Synchronisation;
 using MobileApp.Session;
 using MobileApp.Utils;
 using MobileApp.Utils.Extensions;
@@ -10,8 +9,8 @@ using MobileApp.View;
 using MobileApp.ViewModel.Base;
 using MobileClientLayer.Synchronisation;
 using Newtonsoft.Json;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Database.MtoEntity;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -271,7 +270,7 @@ namespace MobileApp.ViewModel
             //Following searches for previously saved tabs and moves them to the new place
             if(string.IsNullOrWhiteSpace(savedTabs)){
                 // load old settings from the stored options
-                var savedTabsPath = await Session.DataAccess.Operations.OptionOperations.GetOption("LightClientOpenedTabs") as MtoOptionString;
+                var savedTabsPath = await Session.DataAccess.Operations.OptionOperations.GetOption("LightClientOpenedTabs") as JalrotorOptionString;
                 if (savedTabsPath != null)
                 {
                     try
@@ -339,7 +338,7 @@ namespace MobileApp.ViewModel
                         if (add == currentUser.Id.ToString())
                             continue;
 
-                        MtoOrganisationUnitGroup ou;
+                        JalrotorOrganisationUnitGroup ou;
                         try
                         {
                             // Invalid guid text throws; that entry is logged and dropped instead
@@ -524,14 +523,14 @@ namespace MobileApp.ViewModel
 
         #region AddTabCommand
         #region DelegateCommand definition
-        private DelegateCommand<MtoOrganisationUnit> _addTabCommand;
-        public DelegateCommand<MtoOrganisationUnit> AddTabCommand
+        private DelegateCommand<JalrotorOrganisationUnit> _addTabCommand;
+        public DelegateCommand<JalrotorOrganisationUnit> AddTabCommand
         {
-            get { return _addTabCommand ?? (_addTabCommand = new DelegateCommand<MtoOrganisationUnit>(AddTab)); }
+            get { return _addTabCommand ?? (_addTabCommand = new DelegateCommand<JalrotorOrganisationUnit>(AddTab)); }
         }
         #endregion
 
-        private void AddTab(MtoOrganisationUnit organisationUnit)
+        private void AddTab(JalrotorOrganisationUnit organisationUnit)
         {
             if (organisationUnit == null)
                 return;
@@ -568,7 +567,7 @@ namespace MobileApp.ViewModel
         /// <summary>
         /// Returns null for a null unit; callers check for that before adding.
         /// </summary>
-        private PasswordListViewBinding CreatePasswordListForOu(MtoOrganisationUnit organisationUnit, bool allowClose = true)
+        private PasswordListViewBinding CreatePasswordListForOu(JalrotorOrganisationUnit organisationUnit, bool allowClose = true)
         {
             if (organisationUnit == null)
                 return null;

@@ -24,7 +24,6 @@ using MobileApp.Enums;
 using MobileApp.ViewModel.Base;
 using MobileApp.Threading;
 using MobileApp.View;
-using MobileApp.Types.Globalization;
 
 namespace MobileApp.ViewModel
 {
@@ -369,6 +368,8 @@ namespace MobileApp.ViewModel
 			SyncMode = AppSettings.SyncMode;
 			MaxDataDisplayCount = AppSettings.MaxDataDisplayCount;
 			AllowScreenshots = AppSettings.AllowScreenshots;
+			IsBiometricAuthActive = Session.DataAccess.UserProfile.CanUseFingerprintAuth;
+			BiometricAuthText = TranslateExtension.Instant(_fingerprintService?.GetAuthMethodResourceKey() ?? "Settings.Fingerprint.Description.Fingerprint");
 			HidePersonalTabSetting = Session.DataAccess.UserProfile.HidePersonalTab;
 			ShowSearchTab = Session.DataAccess.UserProfile.ShowSearchTab;
 			ShowAllPasswordsInSearchTab = Session.DataAccess.UserProfile.ShowAllPasswordsInSearchTab;
@@ -567,9 +568,9 @@ namespace MobileApp.ViewModel
 		{
 			var command = await PopupHelper.DisplayActionSheet(TranslateExtension.Instant("Settings.AutomaticSynchronization"), null, new Dictionary<string, ICommand>
 			{
-				{TranslateExtension.Instant("Settings.AutoSyncMode.EveryConnection"), new DelegateCommand(() => SetAutoSyncMode(AutomaticSyncMode.Always))},
-				{TranslateExtension.Instant("Settings.AutoSyncMode.OnlyWiFi"), new DelegateCommand(() => SetAutoSyncMode(AutomaticSyncMode.WifiOnly))},
-				{TranslateExtension.Instant("Settings.AutoSyncMode.Disabled"), new DelegateCommand(() => SetAutoSyncMode(AutomaticSyncMode.Never))}
+				{TranslateExtension.Instant("Settings.AutoSyncMode.EveryConnection"), new DelegateCommand(() => SetAutoSyncMode(AutomaticSyncMode.EveryConnection))},
+				{TranslateExtension.Instant("Settings.AutoSyncMode.OnlyWiFi"), new DelegateCommand(() => SetAutoSyncMode(AutomaticSyncMode.OnlyWiFi))},
+				{TranslateExtension.Instant("Settings.AutoSyncMode.Disabled"), new DelegateCommand(() => SetAutoSyncMode(AutomaticSyncMode.Disabled))}
 			}, false);
 
 			command?.Execute(null);

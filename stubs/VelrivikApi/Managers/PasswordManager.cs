@@ -8,22 +8,6 @@ using VelrivikApi.Data;
 
 namespace VelrivikApi.Managers
 {
-    public enum PasswordGenerationMode
-    {
-        Policy,
-        Custom,
-        Phonetic
-    }
-
-    public enum PasswordGeneratorSeparator
-    {
-        None,
-        Hyphen,
-        Underscore,
-        Space,
-        UpperCaseLetter
-    }
-
     public static class PasswordManager
     {
         private const string LowerChars = "abcdefghijklmnopqrstuvwxyz";

@@ -6,7 +6,7 @@ namespace MobileApp.Page.Dialogs
 {
     public class AlertDialogBase<T> : PopupPage
     {
-        public AlertDialogBase(View content)
+        public AlertDialogBase(Xamarin.Forms.View content)
         {
             Content = content;
             PageClosedTaskCompletionSource = new TaskCompletionSource<T>();

@@ -26,7 +26,7 @@ namespace MobileApp.Page.Dialogs
 
         public void ForceClose()
         {
-            // Closing from outside counts as cancelling the sign-in: Result becomes Block and
+            // Closing from outside counts as cancelling the sign-in: Result becomes Deny and
             // listeners are notified as for a button press.
             Block();
         }
@@ -39,19 +39,19 @@ namespace MobileApp.Page.Dialogs
 
         private void AllowThisTime()
         {
-            Result = MobileClientLayer.Enums.InvalidCertificateAction.AllowThisTime;
+            Result = MobileClientLayer.Enums.InvalidCertificateAction.AllowThisSession;
             ButtonEventHandler?.Invoke(this, EventArgs.Empty);
         }
 
         private void AllowAlways()
         {
-            Result = MobileClientLayer.Enums.InvalidCertificateAction.AlwaysAllow;
+            Result = MobileClientLayer.Enums.InvalidCertificateAction.AllowAlways;
             ButtonEventHandler?.Invoke(this, EventArgs.Empty);
         }
 
         private void Block()
         {
-            Result = MobileClientLayer.Enums.InvalidCertificateAction.Block;
+            Result = MobileClientLayer.Enums.InvalidCertificateAction.Deny;
             ButtonEventHandler?.Invoke(this, EventArgs.Empty);
         }
 

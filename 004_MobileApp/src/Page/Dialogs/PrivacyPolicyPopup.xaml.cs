@@ -1,7 +1,6 @@
 using System;
 using MobileApp.Interfaces;
 using MobileApp.Utils;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,7 @@
 using FFImageLoading.Svg.Forms;
 using MobileApp.Controls;
-using MobileApp.Layout;
 using MobileApp.Page.Base;
+using MobileApp.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -10,6 +10,25 @@ namespace MobileApp.Page.Password
 {
     public partial class PasswordDetailPage : VelrivikContentPage
     {
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            BindableLayout.SetItemTemplate(DataTagsLayout, CreateDataTagTemplate());
+            if (BindingContext is PasswordDetailPageViewModel viewModel)
+            {
+                viewModel.PropertyChanged += (sender, args) =>
+                {
+                    // Tags resolved after the chips were built: a new template builds them again, so
+                    // they show their names and colours.
+                    if (args.PropertyName == nameof(PasswordDetailPageViewModel.ForceUpdateTagsUi) && viewModel.ForceUpdateTagsUi)
+                    {
+                        BindableLayout.SetItemTemplate(DataTagsLayout, CreateDataTagTemplate());
+                    }
+                };
+            }
+        }
+
         private IValueConverter FindConverter(string key)
         {
             // Resources on the page win over application-wide ones, so a page can override a

@@ -1,7 +1,7 @@
 using MobileApp.Page.Base;
 using MobileApp.Utils.BindingObjects;
 using MobileApp.ViewModel;
-using OfflineAccessDataLayer.Database.MtoEntity;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -21,7 +21,7 @@ namespace MobileApp.Page.Password
         /// <summary>
         /// Opens a new entry under the given organisational unit.
         /// </summary>
-        public PasswordDetailPage(ContainerListBinding container, MtoOrganisationUnit newPasswordOrganisationUnit, MobileApp.Session.AppSession session)
+        public PasswordDetailPage(ContainerListBinding container, JalrotorOrganisationUnit newPasswordOrganisationUnit, MobileApp.Session.AppSession session)
         {
             InitializeComponent();
 

@@ -5,8 +5,8 @@ using System.Linq;
 using MobileApp.Resources;
 using MobileApp.Utils.Enums;
 using MobileApp.Utils.Extensions;
-using MobileApp.ViewModels;
 using MobileClientLayer.Data;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Sync;
 
@@ -30,7 +30,7 @@ namespace MobileApp.Utils.BindingObjects
 		private bool? _hasUrlField;
 		private bool? _hasOtpField;
 		private SyncErrorRootContainer? _syncError;
-		private ObservableCollection<MtoDataTag>? _dataTags;
+		private ObservableCollection<JalrotorDataTag>? _dataTags;
 		private bool _validTimeStampExpiringSoon;
 		private bool _validTimeStampIsExpired;
 
@@ -84,6 +84,12 @@ namespace MobileApp.Utils.BindingObjects
 					    i.ContainerItemType is MtoContainerItemType.Username or MtoContainerItemType.Email) ?? false;
 			}
 		}
+		/// <summary>
+		/// The value of the field that HasUsernameField finds, shown under the name in the list.
+		/// </summary>
+		public string? UserName => Container?.Items?.FirstOrDefault(i =>
+			i.ContainerItemType is MtoContainerItemType.Username or MtoContainerItemType.Email)?.Value;
+
 		public bool HasPasswordField
 		{
 			get
@@ -132,7 +138,7 @@ namespace MobileApp.Utils.BindingObjects
 			}
 		}
 		public bool HasSyncError => SyncError != null;
-		public ObservableCollection<MtoDataTag>? DataTags
+		public ObservableCollection<JalrotorDataTag>? DataTags
 		{
 			get => _dataTags;
 			set => SetProperty(ref _dataTags, value);
@@ -171,7 +177,7 @@ namespace MobileApp.Utils.BindingObjects
 
 			ContainerName = Container.DataName();
 			ContainerTimeStamp = Container.TimeStampUtc.ToLocalTime();
-			DataTags = new ObservableCollection<MtoDataTag>(Container.DataTags ?? new List<MtoDataTag>());
+			DataTags = new ObservableCollection<JalrotorDataTag>(Container.DataTags ?? new List<JalrotorDataTag>());
 
 			if (string.IsNullOrWhiteSpace(ContainerName))
 			{
@@ -212,6 +218,7 @@ namespace MobileApp.Utils.BindingObjects
 			_hasUrlField = default;
 			_hasOtpField = default;
 			OnPropertyChanged(nameof(HasUsernameField));
+			OnPropertyChanged(nameof(UserName));
 			OnPropertyChanged(nameof(HasPasswordField));
 			OnPropertyChanged(nameof(HasUrlField));
 			OnPropertyChanged(nameof(HasOtpField));
@@ -226,7 +233,7 @@ namespace MobileApp.Utils.BindingObjects
 			// not be null. An empty or null DataTags leaves the container with an empty list.
 			if (Container!.DataTags == null)
 			{
-				Container.DataTags = new List<MtoDataTag>();
+				Container.DataTags = new List<JalrotorDataTag>();
 			}
 			else
 			{

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using MobileApp.Annotations;
 using MobileApp.Utils.Enums;
 using OfflineAccessDataLayer.Database.MtoEntity;
-using VelrivikApi.Managers;
 
 namespace MobileApp.Utils.BindingObjects
 {
@@ -211,7 +210,7 @@ namespace MobileApp.Utils.BindingObjects
 		public event PropertyChangedEventHandler? PropertyChanged;
 
 		[NotifyPropertyChangedInvocator]
-		private void OnPropertyChanged([CallerMemberName] string? propertyName = null) =>
+		protected void OnPropertyChanged([CallerMemberName] string? propertyName = null) =>
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 	}
 }

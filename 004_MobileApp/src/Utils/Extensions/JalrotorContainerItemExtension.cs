@@ -1,5 +1,5 @@
 using MobileApp.View;
-using OfflineAccessDataLayer.Database.JalrotorEntity;
+using OfflineAccessDataLayer.Database.MtoEntity;
 using System;
 using MobileApp.Session;
 using MobileApp.Utils.Exception;
@@ -13,35 +13,39 @@ namespace MobileApp.Utils.Extensions
         /// </summary>
         /// <param name="containerItem">Container, dessen Wert zurückgegeben werden soll. Das ggf. verschlüsselte Item wird entschlüsselt.</param>
         /// <returns>Wert des Containers. Im Fehlerfall null</returns>
-        public static string GetValueAsString(this JalrotorContainerItem containerItem , string reason = "" )
+        public static string GetValueAsString(this MtoContainerItem containerItem , string reason = "" )
         {
             // Title items carry no value; their text lives in Name.
-            if (containerItem == null || containerItem.ContainerItemType == JalrotorContainerItemType.Title)
+            if (containerItem == null || containerItem.ContainerItemType == MtoContainerItemType.Title)
                 return null;
 
             switch (containerItem.ContainerItemType)
             {
-                case JalrotorContainerItemType.String:
-                case JalrotorContainerItemType.Html:
-                case JalrotorContainerItemType.Uri:
-                case JalrotorContainerItemType.Password:
-                case JalrotorContainerItemType.PasswordWithComments:
-                case JalrotorContainerItemType.SupportContact:
-                case JalrotorContainerItemType.Otp:
-                case JalrotorContainerItemType.OTPSecret:
-                case JalrotorContainerItemType.OtpSecretWithPassword:
+                case MtoContainerItemType.String:
+                case MtoContainerItemType.Memo:
+                case MtoContainerItemType.Email:
+                case MtoContainerItemType.Catalog:
+                case MtoContainerItemType.Html:
+                case MtoContainerItemType.Uri:
+                case MtoContainerItemType.PasswordWithComments:
+                case MtoContainerItemType.SupportContact:
+                case MtoContainerItemType.Otp:
+                case MtoContainerItemType.OTPSecret:
+                case MtoContainerItemType.OtpSecretWithPassword:
                     //wird untersetzt
                     return containerItem.Value;
 
 
-                case JalrotorContainerItemType.Date:
+                case MtoContainerItemType.Date:
                     // The format follows the current culture.
                     return containerItem.ValueDate?.ToShortDateString();
-                case JalrotorContainerItemType.Bool:
+                case MtoContainerItemType.Bool:
                     return TranslateExtension.Instant(containerItem.ValueBool.GetValueOrDefault() ? "Global.Yes" : "Global.No");
-                case JalrotorContainerItemType.EncryptedString:
-                case JalrotorContainerItemType.EncryptedComment:
-                case JalrotorContainerItemType.Shortid:
+                case MtoContainerItemType.Password:
+                case MtoContainerItemType.OTP:
+                case MtoContainerItemType.EncryptedString:
+                case MtoContainerItemType.EncryptedComment:
+                case MtoContainerItemType.Shortid:
                     // Decryption uses the current session and passes reason along. Failures are
                     // shown to the user and come back as null.
                     try
@@ -55,9 +59,9 @@ namespace MobileApp.Utils.Extensions
                         return null;
                     }
 
-                case JalrotorContainerItemType.Int:
+                case MtoContainerItemType.Int:
                     return containerItem.ValueInt?.ToString();
-                case JalrotorContainerItemType.Decimal:
+                case MtoContainerItemType.Decimal:
                     return containerItem.ValueDecimal?.ToString();
 
                 default:
@@ -70,7 +74,7 @@ namespace MobileApp.Utils.Extensions
 		/// Setzt den Wert des Containers, die eingegebenen Daten werden in die entsprechende Eigenschaft korrekt eingefügt. 
 		/// </summary>
 		/// <remarks>Der Typ des ContainerItems muss im Vorfeld richtig gesetzt sein.</remarks>
-		public static void SetValueAsString(this JalrotorContainerItem containerItem, string value)
+		public static void SetValueAsString(this MtoContainerItem containerItem, string value)
         {
             // A null value leaves the item untouched; to clear it, pass an empty string.
             if (containerItem == null || value == null)
@@ -78,14 +82,14 @@ namespace MobileApp.Utils.Extensions
 
             switch (containerItem.ContainerItemType)
             {
-                case JalrotorContainerItemType.Bool:
+                case MtoContainerItemType.Bool:
 
                     // Anything other than "1", "wahr" or "true" (any case) becomes false,
                     // including an empty string.
                     containerItem.ValueBool = value == "1" || value.ToLower() == "wahr" || value.ToLower() == "true";
                     break;
 
-                case JalrotorContainerItemType.Date:
+                case MtoContainerItemType.Date:
                     if (string.IsNullOrWhiteSpace(value))
                     {
                         containerItem.ValueDate = null;
@@ -103,13 +107,13 @@ namespace MobileApp.Utils.Extensions
                         {
                             // Text that will not parse changes the item to String so nothing the
                             // user typed is lost. Value is cleared whenever a typed field is set.
-                            containerItem.ContainerItemType = JalrotorContainerItemType.String;
+                            containerItem.ContainerItemType = MtoContainerItemType.String;
                             containerItem.Value = value;
                         }
                     }
                     break;
 
-                case JalrotorContainerItemType.Int:
+                case MtoContainerItemType.Int:
                     if (string.IsNullOrWhiteSpace(value))
                     {
                         containerItem.ValueInt = null;
@@ -126,12 +130,12 @@ namespace MobileApp.Utils.Extensions
                         else
                         {
                             containerItem.Value = value;
-                            containerItem.ContainerItemType = JalrotorContainerItemType.String;
+                            containerItem.ContainerItemType = MtoContainerItemType.String;
                         }
                     }
                     break;
 
-                case JalrotorContainerItemType.Decimal:
+                case MtoContainerItemType.Decimal:
                     if (string.IsNullOrWhiteSpace(value))
                     {
                         containerItem.ValueDecimal = null;
@@ -146,13 +150,13 @@ namespace MobileApp.Utils.Extensions
                         }
                         else
                         {
-                            containerItem.ContainerItemType = JalrotorContainerItemType.String;
+                            containerItem.ContainerItemType = MtoContainerItemType.String;
                             containerItem.Value = value;
                         }
                     }
                     break;
 
-                case JalrotorContainerItemType.Title:
+                case MtoContainerItemType.Title:
                     // Titles store their text in Name, matching GetValueAsString, which returns
                     // null for titles.
                     containerItem.Name= value;

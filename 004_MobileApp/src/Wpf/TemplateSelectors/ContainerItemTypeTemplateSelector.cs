@@ -37,6 +37,7 @@ namespace MobileApp.Wpf.TemplateSelectors
                 case MtoContainerItemType.File:
                 case MtoContainerItemType.FileLocationLink:
                 case MtoContainerItemType.Url:
+                case MtoContainerItemType.Email:
                     return TextTemplate;
 
                 // Both password kinds share the masked template.

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Database.MtoEntity;
 
 namespace MobileApp.Wpf.TemplateSelectors
@@ -16,7 +17,7 @@ namespace MobileApp.Wpf.TemplateSelectors
             if (item is MtoOrganisationUnitUser)
                 return UserTemplate;
 
-            if (item is MtoOrganisationUnitGroup)
+            if (item is JalrotorOrganisationUnitGroup)
                 return GroupTemplate;
 
             return null;

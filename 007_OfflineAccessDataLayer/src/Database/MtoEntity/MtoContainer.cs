@@ -109,8 +109,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
 		}
 
 		/// <summary>
-		/// Standard containers take their display name from their fields. Document and formular
-		/// containers use Name, and any other type gets an empty string.
+		/// Standard containers take their display name from their fields. Password, document and
+		/// formular containers use Name, and any other type gets an empty string.
 		/// </summary>
 		public override string DataName()
 		{
@@ -139,6 +139,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
 
 					return string.Empty;
 				
+				case MtoContainerType.ContainerPassword:
 				case MtoContainerType.ContainerDocument:
 				case MtoContainerType.ContainerFormular:
 					return Name;

@@ -4,6 +4,9 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
     /// Kind of a container field. The ContainerItem* members are the offline store's own kinds; the others are the
     /// names the client layer and the app use (the server's field types among them). The server's Password field is
     /// the store's ContainerItemPassword: the two names share one value, so a downloaded password stays a secret.
+    /// The app's names for a server kind share its value too (String is SingleLine, Memo MultiLine, WebUrl and Uri
+    /// Url, CryptPass Password, Catalog SingleChoice, Bool Toggle, Date and DateOnly SingleLineDate), so a downloaded
+    /// field shows with the template of its kind; the app's OTP names are the store's secret ContainerItemOtp.
     /// </summary>
     public enum MtoContainerItemType
     {
@@ -34,9 +37,23 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         WordListEntryGenerate, DownloadLink, PasswordGroupLink, BrowserAutoLogin, HierarchySecretGenerate, RsaKey,
         EccPublicKey,
 
-        Unknown, String, Int, Decimal, Bool, Date, DateOnly, Char, Blob, Catalog, Memo, Note, Group, Username,
-        MobileNumber, WebUrl, WebPass, CryptPass, Passphrase, OTP, Otp, OneTimePassword, RequestOTP, FileLocationLink,
-        EncryptedComment, EncryptedString, Html, OTPSecret, OtpRsa, OtpSecretWithPassword, PasswordWithComments, Shortid,
-        SupportContact, Title, Uri
+        Unknown, Int, Decimal, Char, Blob, Note, Group, Username,
+        MobileNumber, WebPass, Passphrase, Otp, FileLocationLink,
+        EncryptedComment, EncryptedString, Html, OTPSecret, OtpSecretWithPassword, PasswordWithComments, Shortid,
+        SupportContact, Title,
+
+        String = SingleLine,
+        Memo = MultiLine,
+        WebUrl = Url,
+        Uri = Url,
+        CryptPass = Password,
+        Catalog = SingleChoice,
+        Bool = Toggle,
+        Date = SingleLineDate,
+        DateOnly = SingleLineDate,
+        OTP = ContainerItemOtp,
+        RequestOTP = ContainerItemOtp,
+        OneTimePassword = ContainerItemOtp,
+        OtpRsa = ContainerItemOtp
     }
 }

@@ -36,7 +36,7 @@ namespace VelrivikApi.Internals.AuthFlow.Data
         public FillableChangePasswordAuthentication(VelrivikPolicy policy)
         {
             Policy = policy;
-            AuthType = "ChangePassword";
+            AuthType = "PasswordHashAuthConfigurationRequirement";
         }
 
         public PolicyCheckResult CheckPolicy()
@@ -53,12 +53,6 @@ namespace VelrivikApi.Internals.AuthFlow.Data
     /// <summary>Setting up an authenticator app for the user.</summary>
     public class FillableGoogleAuthConfiguration : FillableAuthentication
     {
-    }
-
-    /// <summary>A login step that sets a new password.</summary>
-    public interface ISetupNewPasswordAuthentication
-    {
-        string NewPassword { get; }
     }
 }
 

@@ -23,8 +23,8 @@ namespace VelrivikApi.Internals.AuthFlow
     /// </summary>
     public class AuthenticationFlowNew : IAuthenticationFlow
     {
-        internal const string PasswordAuthType = "Password";
-        internal const string GoogleAuthenticatorAuthType = "GoogleAuthenticator";
+        internal const string PasswordAuthType = "PasswordHashCredentialRequirement";
+        internal const string GoogleAuthenticatorAuthType = "GoogleAuthCredentialRequirement";
 
         private readonly VelrivikApi _api;
         private readonly string _database;

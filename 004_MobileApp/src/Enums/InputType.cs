@@ -1,0 +1,12 @@
+namespace MobileApp.Enums
+{
+    /// <summary>
+    /// Kind of value an input dialog asks for.
+    /// </summary>
+    public enum InputType
+    {
+        Text,
+        Password,
+        Int
+    }
+}
