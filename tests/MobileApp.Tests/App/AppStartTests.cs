@@ -37,5 +37,48 @@ namespace MobileApp.Tests.App
             app.Restart();
             app.See("LoginPage");
         }
+    
+
+        [Fact]
+        public async Task ASecondProfile_ForTheTotpUser_MakesTheStartShowTheProfileList()
+        {
+            await using var app = await PhoneSession.StartAsync();
+            app.SetUpProfile();
+            app.Restart();
+            app.See("LoginPage");
+
+            app.Do("tap ImageAdd", "type address " + app.Server.Address, "tap Connect");
+            app.See("Certificate warning");
+            app.Do("tap Allow this time");
+            app.See("Demo");
+            app.Do("tap Demo", "type User ben", "tap Log in");
+            app.See("Enter password");
+            app.Do("type password Ben-1234", "tap Confirm");
+            app.See("Certificate warning");
+            app.Do("tap Always allow");
+            app.See("authenticator");
+            app.Do("type token 000000", "tap Confirm");
+            app.See("Error");
+            app.Do("tap OK", "type token " + PhoneSession.Otp(), "tap Confirm");
+            app.See("fingerprint", 60);
+            app.Do("tap No");
+            app.See("Team WiFi", 30);
+
+            app.Restart();
+            var start = app.See("ProfileSelectionPage");
+            Assert.Contains("| anna", start);
+            Assert.Contains("| ben", start);
+        }
+
+        [Fact]
+        public async Task TheLogoOnTheWelcomePage_OpensTheLogFile()
+        {
+            await using var app = await PhoneSession.StartAsync();
+            app.See("WelcomePage");
+            app.Do("tap ImageV8CombiInverted", "tap ImageV8CombiInverted");
+            Assert.Contains("WelcomePage", app.Phone.Show());
+            app.Do("tap ImageV8CombiInverted");
+            app.See("LogfileViewPage");
+        }
     }
 }
