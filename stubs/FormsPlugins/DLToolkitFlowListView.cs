@@ -1,8 +1,8 @@
 // Stand-in for the DLToolkit.Forms.Controls.FlowListView package (not served): a ListView that lays out
 // FlowItemsSource in rows of N columns, N = max(1, floor(width / FlowColumnMinWidth)), width = the view's Width or,
 // before layout, 360 (a phone's width). Each row is a Grid whose cells come from FlowColumnTemplate (a DataTemplate
-// or DataTemplateSelector) with BindingContext = the item; tapping a cell sets FlowLastTappedItem and runs
-// FlowItemTappedCommand with the item.
+// or DataTemplateSelector) with BindingContext = the item; tapping a cell (or a row of one cell) sets
+// FlowLastTappedItem and runs FlowItemTappedCommand with the item.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,6 +53,8 @@ namespace DLToolkit.Forms.Controls
         public FlowListView(ListViewCachingStrategy cachingStrategy) : base(cachingStrategy)
         {
             ItemTemplate = new DataTemplate(() => new FlowRowCell(this));
+            // A row of one cell is that cell: a tap on the row is a tap on its item.
+            ItemTapped += (sender, e) => { if (e.Item is IList<object> row && row.Count == 1) OnItemTapped(row[0]); };
         }
 
         public IEnumerable FlowItemsSource

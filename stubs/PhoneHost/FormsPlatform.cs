@@ -20,7 +20,7 @@ namespace PhoneHost
     {
         private readonly BlockingCollection<(SendOrPostCallback Callback, object State)> _queue = new BlockingCollection<(SendOrPostCallback, object)>();
         private readonly Thread _thread;
-        private long _lastWorkTicks = DateTime.UtcNow.Ticks;
+        private long _busyTicks;
         private int _running;
 
         /// <summary>Called with every exception that escapes a piece of UI work (the phone would crash).</summary>
@@ -36,7 +36,6 @@ namespace PhoneHost
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            Interlocked.Exchange(ref _lastWorkTicks, DateTime.UtcNow.Ticks);
             if (!_queue.IsAddingCompleted)
                 _queue.Add((d, state));
         }
@@ -67,16 +66,25 @@ namespace PhoneHost
 
         public void Invoke(Action action) => Invoke(() => { action(); return true; });
 
-        /// <summary>Waits until no UI work has run or waited for <paramref name="quiet"/>, at most <paramref name="max"/>.</summary>
+        /// <summary>
+        /// Waits until the UI thread has settled: nothing waiting, nothing running and, over <paramref name="quiet"/>,
+        /// busy less than a tenth of the time (a ticking countdown does not keep it from settling); at most <paramref name="max"/>.
+        /// </summary>
         public void WaitIdle(TimeSpan quiet, TimeSpan max)
         {
             var end = DateTime.UtcNow + max;
+            var windowStart = DateTime.UtcNow;
+            var windowBusy = Interlocked.Read(ref _busyTicks);
             while (DateTime.UtcNow < end)
             {
-                var sinceWork = DateTime.UtcNow - new DateTime(Interlocked.Read(ref _lastWorkTicks));
-                if (_queue.Count == 0 && Volatile.Read(ref _running) == 0 && sinceWork >= quiet)
-                    return;
                 Thread.Sleep(20);
+                if (DateTime.UtcNow - windowStart < quiet)
+                    continue;
+                var busy = Interlocked.Read(ref _busyTicks) - windowBusy;
+                if (_queue.Count == 0 && Volatile.Read(ref _running) == 0 && busy < quiet.Ticks / 10)
+                    return;
+                windowStart = DateTime.UtcNow;
+                windowBusy = Interlocked.Read(ref _busyTicks);
             }
         }
 
@@ -88,6 +96,7 @@ namespace PhoneHost
             foreach (var (callback, state) in _queue.GetConsumingEnumerable())
             {
                 Volatile.Write(ref _running, 1);
+                var started = DateTime.UtcNow.Ticks;
                 try
                 {
                     callback(state);
@@ -98,8 +107,8 @@ namespace PhoneHost
                 }
                 finally
                 {
+                    Interlocked.Add(ref _busyTicks, DateTime.UtcNow.Ticks - started);
                     Volatile.Write(ref _running, 0);
-                    Interlocked.Exchange(ref _lastWorkTicks, DateTime.UtcNow.Ticks);
                 }
             }
         }

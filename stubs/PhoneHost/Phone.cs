@@ -64,6 +64,9 @@ namespace PhoneHost
         public List<Exception> Crashes { get; } = new List<Exception>();
         public string ClipboardText { get; set; }
 
+        /// <summary>The platform's own alert dialog (Page.DisplayAlert) while it is open: it covers the app until a button or back closes it.</summary>
+        public AlertArguments Alert { get; private set; }
+
         private Phone(string dataFolder, PhoneOptions options, TextWriter output)
         {
             DataFolder = Path.GetFullPath(dataFolder);
@@ -92,17 +95,55 @@ namespace PhoneHost
             // Loaded before DependencyService first looks for services: it brings the loader of XAML resources.
             _ = typeof(Xamarin.Forms.Xaml.Extensions).Assembly;
             register?.Invoke(phone);
+            MessagingCenter.Subscribe<Xamarin.Forms.Page, AlertArguments>(phone, Xamarin.Forms.Page.AlertSignalName, (page, args) => phone.Alert = args);
             phone.Ui.Invoke(() =>
             {
                 phone.App = createApp();
                 // The screen shows the main page: it appears, and the one it replaces disappears.
                 phone.App.PropertyChanging += (sender, e) => { if (e.PropertyName == nameof(Application.MainPage)) phone.App.MainPage?.SendDisappearing(); };
-                phone.App.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Application.MainPage)) phone.App.MainPage?.SendAppearing(); };
+                phone.App.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Application.MainPage)) { Show(phone.App.MainPage); phone.App.MainPage?.SendAppearing(); } };
+                Show(phone.App.MainPage);
                 phone.App.MainPage?.SendAppearing();
                 phone.App.SendStart();
             });
             phone.Ui.WaitIdle(Quiet, TimeSpan.FromSeconds(10));
             return phone;
+        }
+
+        /// <summary>The screen shows the top page of the main navigation stack: a pushed page appears over the one it hides, a pop shows that one again.</summary>
+        private static void Show(Xamarin.Forms.Page page)
+        {
+            if (page == null)
+                return;
+            page.IsPlatformEnabled = true;
+            if (!(page is NavigationPage navigation))
+                return;
+            navigation.Pushed -= OnPushed;
+            navigation.Pushed += OnPushed;
+            navigation.Popped -= OnPopped;
+            navigation.Popped += OnPopped;
+            navigation.PoppedToRoot -= OnPopped;
+            navigation.PoppedToRoot += OnPopped;
+        }
+
+        private static void OnPushed(object sender, NavigationEventArgs e)
+        {
+            var navigation = (NavigationPage)sender;
+            var stack = navigation.Navigation.NavigationStack;
+            if (Application.Current?.MainPage != navigation)
+                return;
+            if (stack.Count > 1)
+                stack[stack.Count - 2].SendDisappearing();
+            e.Page.SendAppearing();
+        }
+
+        private static void OnPopped(object sender, NavigationEventArgs e)
+        {
+            var navigation = (NavigationPage)sender;
+            if (Application.Current?.MainPage != navigation)
+                return;
+            ((e as PoppedToRootEventArgs)?.PoppedPages.LastOrDefault() ?? e.Page).SendDisappearing();
+            navigation.CurrentPage.SendAppearing();
         }
 
         public void Print(string text)
@@ -192,9 +233,22 @@ namespace PhoneHost
             return false;
         }
 
-        /// <summary>The back key: the top popup first, then the page; at the root the phone would leave the app.</summary>
+        /// <summary>Closes the open alert dialog with its accept (true) or cancel (false) button.</summary>
+        public void CloseAlert(bool accept)
+        {
+            var alert = Alert;
+            Alert = null;
+            alert?.SetResult(accept);
+        }
+
+        /// <summary>The back key: an alert dialog first, then the top popup, then the page; at the root the phone would leave the app.</summary>
         private void Back()
         {
+            if (Alert != null)
+            {
+                CloseAlert(false);
+                return;
+            }
             var popups = PopupNavigation.Instance.PopupStack;
             if (popups.Count > 0)
             {
@@ -222,6 +276,7 @@ namespace PhoneHost
         {
             if (Current == this)
                 Current = null;
+            MessagingCenter.Unsubscribe<Xamarin.Forms.Page, AlertArguments>(this, Xamarin.Forms.Page.AlertSignalName);
             try
             {
                 Ui.Invoke(() =>

@@ -47,7 +47,8 @@ namespace PhoneHost
                 screen._text.AppendLine("(no page)");
                 return screen;
             }
-            screen._touchable = popups.Count == 0;
+            var alert = Phone.Current?.Alert;
+            screen._touchable = popups.Count == 0 && alert == null;
             Draw(page);
             screen._text.AppendLine($"== {page.GetType().Name}{(string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title)} ==");
             foreach (var item in page.ToolbarItems)
@@ -55,10 +56,20 @@ namespace PhoneHost
             screen.Visit(page, 1);
             for (int i = 0; i < popups.Count; i++)
             {
-                screen._touchable = i == popups.Count - 1;
+                screen._touchable = i == popups.Count - 1 && alert == null;
                 Draw(popups[i]);
                 screen._text.AppendLine($"-- popup: {(popups[i].Content ?? (Element)popups[i]).GetType().Name} --");
                 screen.Visit(popups[i], 1);
+            }
+            if (alert != null)
+            {
+                screen._touchable = true;
+                screen._text.AppendLine($"-- dialog: {alert.Title} --");
+                screen.Line(1, alert.Message);
+                if (alert.Accept != null)
+                    screen.AddTarget(alert.Accept, 1, () => Phone.Current.CloseAlert(true));
+                if (alert.Cancel != null)
+                    screen.AddTarget(alert.Cancel, 1, () => Phone.Current.CloseAlert(false));
             }
             return screen;
         }
@@ -136,6 +147,8 @@ namespace PhoneHost
             {
                 var text = string.Join(" ", Texts(element));
                 AddTarget(text.Length > 0 ? text : ImageName(element), indent, () => tap.SendTapped(tappable));
+                // Its fields are named by its first text (a field's name label inside a tappable row).
+                _lastLabel = Texts(element).FirstOrDefault() ?? _lastLabel;
                 VisitControlsOnly(element, indent + 1);
                 return;
             }
@@ -168,15 +181,27 @@ namespace PhoneHost
                 case DatePicker datePicker:
                     AddField(Name(null, _lastLabel), indent, datePicker.Date.ToString("yyyy-MM-dd"), value => datePicker.Date = DateTime.Parse(value));
                     return;
+                case Slider slider:
+                    // Typing a value is the finger dragging the slider to it.
+                    AddField(Name(null, _lastLabel), indent, slider.Value.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        value => slider.Value = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
+                    return;
                 case Switch toggle:
                     AddTarget($"{(toggle.IsToggled ? "(on)" : "(off)")} {_lastLabel}", indent, () => { if (toggle.IsEnabled) toggle.IsToggled = !toggle.IsToggled; });
                     return;
                 case CheckBox check:
                     AddTarget($"{(check.IsChecked ? "[x]" : "[ ]")} {_lastLabel}", indent, () => { if (check.IsEnabled) check.IsChecked = !check.IsChecked; });
                     return;
+                case CachedImage image:
+                    // A picture that does nothing on a tap (a logo, the sync indicator): shown by its name.
+                    Line(indent, $"({ImageName(image)})");
+                    return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning)
                         Line(indent, "(busy…)");
+                    return;
+                case ProgressBar bar:
+                    Line(indent, $"(progress {bar.Progress:0.00})");
                     return;
                 case WebView web:
                     Line(indent, web.Source is HtmlWebViewSource html ? $"(web page, {html.Html?.Length ?? 0} characters)" : $"(web page {(web.Source as UrlWebViewSource)?.Url})");
@@ -210,7 +235,7 @@ namespace PhoneHost
             {
                 if (child is VisualElement visual && !visual.IsVisible)
                     continue;
-                if (child is Button || child is Entry || child is Switch || child is Editor || child is Picker
+                if (child is Button || child is Entry || child is Switch || child is Editor || child is Picker || child is DatePicker || child is Slider || child is ProgressBar
                     || (child as Xamarin.Forms.View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Any() == true)
                     Visit(child, indent);
                 else

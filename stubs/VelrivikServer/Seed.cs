@@ -1,5 +1,6 @@
 // Stand-in for the app's server: the seed file format (seed.json), read once at start. Names link the entries
 // (a container's Parent, Rights and Tags name users, groups and tags of the same database).
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using VelrivikApi.Data;
@@ -64,8 +65,9 @@ namespace VelrivikServer
         public string Form { get; set; }
         /// <summary>The user or group whose folder holds the container.</summary>
         public string Parent { get; set; }
-        /// <summary>Users and groups with all rights on it (default: the Parent).</summary>
+        /// <summary>Users and groups with rights on it (default: the Parent): "name" has all rights, "name:RightRead, RightWrite" those.</summary>
         public List<string> Rights { get; set; }
+        public DateTime? ValidUntil { get; set; }
         public List<string> Tags { get; set; } = new List<string>();
         public List<SeedItem> Items { get; set; } = new List<SeedItem>();
     }
@@ -75,7 +77,12 @@ namespace VelrivikServer
         public string Name { get; set; }
         /// <summary>A VelrivikContainerItemType name; Password, SecurePassword and Secret values are stored encrypted.</summary>
         public string Type { get; set; } = "SingleLine";
+        /// <summary>The value as text; a SingleLineDate's is a date, a Toggle's true or false.</summary>
         public string Value { get; set; }
+        /// <summary>The rules of the item (a container made from a form takes those of the form's item).</summary>
+        public bool Mandatory { get; set; }
+        public int MaxLength { get; set; }
+        public bool SecretValueRequiredReason { get; set; }
     }
 
     public class SeedPolicy : VelrivikPolicy

@@ -4,6 +4,7 @@
 // Rows are kept as the VelrivikApi DTOs the client receives, without nested collections.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -83,11 +84,12 @@ namespace VelrivikServer
                     }
                 };
                 db.Groups.Add(group);
-                // The group's private key reaches each member as a right key under the member's public key.
+                // The group's private key reaches each member as a right key under the member's public key; members may
+                // add data to the group (the client's add and move check the append right on a unit other than the user).
                 foreach (UserRow member in group.Members.Select(id => db.User(id)))
                     db.Rights.Add(new VelrivikDataRight
                     {
-                        DataId = group.Id, LegitimateId = member.Id, LegitimatePublicKey = member.Dto.PublicKey, Rights = VelrivikRights.RightRead,
+                        DataId = group.Id, LegitimateId = member.Id, LegitimatePublicKey = member.Dto.PublicKey, Rights = VelrivikRights.RightRead | VelrivikRights.RightAppend,
                         RightKey = MtoEncryption.EncryptWithPublicKey(member.Dto.PublicKey, keys.DecryptionKey), HasRightKey = true, TimeStampUtc = now
                     });
                 foreach (UserRow member in group.Members.Select(id => db.User(id)))
@@ -148,19 +150,23 @@ namespace VelrivikServer
             VelrivikContainer form = c.Form == null ? null : db.Containers[IdOf(db.Name, "container", c.Form)];
             db.Containers[id] = new VelrivikContainer
             {
-                Id = id, Name = c.Name, Description = c.Description, BaseContainerId = form?.Id,
+                Id = id, Name = c.Name, Description = c.Description, BaseContainerId = form?.Id, ValidTimeStampUtc = c.ValidUntil?.ToUniversalTime(),
                 ContainerType = (VelrivikContainerType)Enum.Parse(typeof(VelrivikContainerType), c.ContainerType),
                 TimeStampUtc = now, DataStates = VelrivikDataStates.Valid
             };
             Guid parentId = db.OrganisationUnitId(c.Parent);
             db.Bind(id, VelrivikEntityObjectType.Container, parentId, db.Users.Any(u => u.Id == parentId)
                 ? VelrivikEntityObjectType.OrganisationUnitUser : VelrivikEntityObjectType.OrganisationUnitGroup, now);
-            List<(Guid Id, byte[] PublicKey)> legitimates = (c.Rights ?? new List<string> { c.Parent })
-                .Select(name => (db.OrganisationUnitId(name), db.PublicKeyOf(db.OrganisationUnitId(name)))).ToList();
+            List<(Guid Id, byte[] PublicKey, VelrivikRights Rights)> legitimates = (c.Rights ?? new List<string> { c.Parent }).Select(entry =>
+            {
+                string[] parts = entry.Split(':');
+                Guid legitimateId = db.OrganisationUnitId(parts[0]);
+                return (legitimateId, db.PublicKeyOf(legitimateId), parts.Length > 1 ? Enum.Parse<VelrivikRights>(parts[1]) : VelrivikRights.RightAll);
+            }).ToList();
             foreach (var legitimate in legitimates)
                 db.Rights.Add(new VelrivikDataRight
                 {
-                    DataId = id, LegitimateId = legitimate.Id, LegitimatePublicKey = legitimate.PublicKey, Rights = VelrivikRights.RightAll,
+                    DataId = id, LegitimateId = legitimate.Id, LegitimatePublicKey = legitimate.PublicKey, Rights = legitimate.Rights,
                     TimeStampUtc = now
                 });
             // One data key per container for its secret values: AES from encryption version 1 on, an RSA pair before.
@@ -170,11 +176,13 @@ namespace VelrivikServer
             {
                 SeedItem i = c.Items[position];
                 bool secret = SecretItemTypes.Contains(i.Type);
+                VelrivikContainerItem baseItem = form == null ? null : db.Items.GetValueOrDefault(IdOf(db.Name, "item", form.Name, i.Name));
                 var item = new VelrivikContainerItem
                 {
                     Id = IdOf(db.Name, "item", c.Name, i.Name), ContainerId = id, Name = i.Name, Position = position,
                     ContainerItemType = (VelrivikContainerItemType)Enum.Parse(typeof(VelrivikContainerItemType), i.Type),
-                    BaseContainerItemId = form == null ? (Guid?)null : IdOf(db.Name, "item", form.Name, i.Name),
+                    BaseContainerItemId = baseItem?.Id, Mandatory = baseItem?.Mandatory ?? i.Mandatory, MaxLength = baseItem?.MaxLength ?? i.MaxLength,
+                    SecretValueRequiredReason = baseItem?.SecretValueRequiredReason ?? i.SecretValueRequiredReason,
                     TimeStampUtc = now, DataStates = VelrivikDataStates.Valid
                 };
                 if (secret)
@@ -187,13 +195,17 @@ namespace VelrivikServer
                     item.EncryptionKeyType = itemPublicKey == null ? KeyTypeSymmetric : KeyTypeNormal;
                     db.DataKeys[item.Id] = dataKey.DecryptionKey;
                 }
+                else if (item.ContainerItemType == VelrivikContainerItemType.SingleLineDate)
+                    item.ValueDateUtc = i.Value == null ? (DateTime?)null : DateTime.SpecifyKind(DateTime.Parse(i.Value, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+                else if (item.ContainerItemType == VelrivikContainerItemType.Toggle)
+                    item.ValueBool = i.Value == null ? (bool?)null : bool.Parse(i.Value);
                 else
                     item.Value = i.Value;
                 db.Items[item.Id] = item;
                 foreach (var legitimate in legitimates)
                     db.Rights.Add(new VelrivikDataRight
                     {
-                        DataId = item.Id, LegitimateId = legitimate.Id, LegitimatePublicKey = legitimate.PublicKey, Rights = VelrivikRights.RightAll,
+                        DataId = item.Id, LegitimateId = legitimate.Id, LegitimatePublicKey = legitimate.PublicKey, Rights = legitimate.Rights,
                         RightKey = secret ? MtoEncryption.EncryptWithPublicKey(legitimate.PublicKey, dataKey.DecryptionKey) : null, HasRightKey = secret,
                         TimeStampUtc = now
                     });

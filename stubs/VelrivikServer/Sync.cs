@@ -332,7 +332,9 @@ namespace VelrivikServer
                     return existing?.Id;
                 if (kind == Kind.Add || (existing == null && AddsIfMissing(op)))
                 {
-                    Guid id = NewId(entityClass, data.Id, existing != null);
+                    // A new container gets an id of the server's: the client's is temporary (the client swaps it in its
+                    // store and then asks for the container's pending rights).
+                    Guid id = NewId(entityClass, data.Id, existing != null || entityClass == VelrivikEntityClass.Container);
                     rows[id] = Store(data, id);
                     Ok(data.TransactionId, VelrivikSyncOperation.Create);
                     return id;

@@ -259,6 +259,8 @@ namespace MobileApp.Controls
                 // explicitly.
                 containerItem.Quality = PasswordManager.GetPasswordStrengthStatic(password);
                 containerItem.PasswordValue = password;
+                // Set from a value never decrypted (null), the new password is not flagged by the setter.
+                containerItem.IsPasswordValueChanged = true;
                 containerItem.RaisePropertyChanged(nameof(containerItem.Quality));
             }
             catch (Exception exception)

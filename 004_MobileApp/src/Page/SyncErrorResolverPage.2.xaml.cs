@@ -459,7 +459,8 @@ namespace MobileApp.Page
         /// </summary>
         private object GetStaticResource(string key)
         {
-            if (Resources.TryGetValue(key, out object value))
+            // TryGetValue also searches the merged dictionaries that the indexer skips.
+            if (Resources.TryGetValue(key, out object value) || Application.Current.Resources.TryGetValue(key, out value))
                 return value;
             return Application.Current.Resources[key];
         }

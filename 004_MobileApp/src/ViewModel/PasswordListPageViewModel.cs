@@ -86,8 +86,7 @@ namespace MobileApp.ViewModel
         }
 
         /// <summary>
-        /// The list is cut at MaxDataDisplayCount and more passwords exist (the count leaves the search text aside,
-        /// so a shorter result is complete).
+        /// The list is cut at MaxDataDisplayCount and more passwords match.
         /// </summary>
         public bool NotAllPasswordsDisplayed => Containers.Count >= AppSettings.MaxDataDisplayCount && _totalCount > AppSettings.MaxDataDisplayCount;
 

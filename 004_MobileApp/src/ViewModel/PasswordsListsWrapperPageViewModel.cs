@@ -234,7 +234,7 @@ namespace MobileApp.ViewModel
             if (!canAccessPasswordModule)
             {
                 // The user no longer has the right to view the password module at all, so let's log out
-                await PopupHelper.DisplayAlert("", "Global.NoRightForAnyModule", "Global.Logout");
+                await PopupHelper.DisplayAlert("", "Global.NoRightForAnyModule", "Global.Logout", null, true);
                 // Forced logout skips the confirmation question.
                 Logout(true);
                 return;
@@ -254,9 +254,9 @@ namespace MobileApp.ViewModel
 
             // Add search tab
             var searchTabBindings = GetGlobalSearchTab();
-            // Always added here, regardless of ShowSearchTab; OnAppearing adjusts it only when the
-            // option changes.
-            all.Add(searchTabBindings);
+            // Added when the profile shows it; OnAppearing adjusts it when the option changes.
+            if (Session.DataAccess.UserProfile.ShowSearchTab)
+                all.Add(searchTabBindings);
 
             if (!Session.DataAccess.UserProfile.HidePersonalTab) {
                 // Add user tab
@@ -435,7 +435,7 @@ namespace MobileApp.ViewModel
         {
             if (!force)
             {
-                var logout = await PopupHelper.DisplayAlert("", "Global.LogoutQuestion", "Global.No", "Global.Yes");
+                var logout = await PopupHelper.DisplayAlert("", "Global.LogoutQuestion", "Global.No", "Global.Yes", true);
 
                 if (!logout)
                     return;
@@ -495,7 +495,7 @@ namespace MobileApp.ViewModel
             buttons.Add("Global.Logout", LogoutCommand);
 
             // The cancel entry carries a null command, so cancelling executes nothing.
-            var result = await PopupHelper.DisplayActionSheet("Global.Actions", new KeyValuePair<string, ICommand>("Global.Cancel", null), buttons);
+            var result = await PopupHelper.DisplayActionSheet("Global.Actions", new KeyValuePair<string, ICommand>("Global.Cancel", null), buttons, true);
 
             result?.Execute(null);
         }
@@ -627,7 +627,7 @@ namespace MobileApp.ViewModel
             if (!await PopupHelper.DisplayAlert(null, msg, cancel, ok, false))
                 return;
 
-            await PopupHelper.DisplayAlert("", "Sync.RunningInBackground", "Global.Ok");
+            await PopupHelper.DisplayAlert("", "Sync.RunningInBackground", "Global.Ok", null, true);
             Session.DataAccess.BackgroundQueues.QueueFullSync(new FullSyncArgs { IsManualSync = true });
         }
         #endregion

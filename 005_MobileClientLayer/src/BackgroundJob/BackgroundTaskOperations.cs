@@ -77,7 +77,7 @@ namespace MobileClientLayer.BackgroundJob
                 string onlinePw = _dataAccess.DataAccessCallback.GetLastValidOnlinePassword();
 
                 //login for sync
-                await _dataAccess.DataAccessCallback.RequestOnlineLogin();
+                await _dataAccess.OnlineOperations.AuthOperations.EnsureLoggedIn();
 
                 await _dataAccess.ReencryptOfflineUserKeyWithOnlinePassword();
 

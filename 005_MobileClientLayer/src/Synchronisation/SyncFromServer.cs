@@ -136,7 +136,8 @@ namespace MobileClientLayer.Synchronisation
 
                     // ConfigureAwait(false) lets the rest of this method resume on a thread-pool
                     // thread. Nothing that follows may depend on the calling context.
-                    var changes = await _dataAccess.OnlineOperations.SyncOperations.GetChangesFromServer(keys, backKeys).ConfigureAwait(false);
+                    // A sync of all changes asks the server to send every stored record again.
+                    var changes = await _dataAccess.OnlineOperations.SyncOperations.GetChangesFromServer(keys, args.SyncAllChanges ? keys : backKeys).ConfigureAwait(false);
 
                     var currentChangesToProcess = new JalrotorSyncServerChanges(changes);
                     await ProcessSyncChange(repo, currentChangesToProcess, protocol);

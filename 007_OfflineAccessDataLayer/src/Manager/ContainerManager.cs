@@ -76,9 +76,8 @@ namespace OfflineAccessDataLayer.Manager
             // of that filter.
             filter.ContainerType = containerType;
 
-            var exp = GetContainerListExpression(filter);
-
-            return DataRepository.Count(exp.Expand());
+            // The list's own query, so a search narrows the count as it narrows the list.
+            return BuildQueryForContainerFilter(filter).Count();
         }
 
         public MtoContainer GetContainer(Guid id)
@@ -542,14 +541,13 @@ namespace OfflineAccessDataLayer.Manager
             }
             else
             {
-                // Containers of a specific type match on Name only. An inexact search here is a
-                // case-insensitive equality, not a Contains. For example, "mail" does not match
-                // "Mail Server".
+                // Containers of a specific type match on Name only; an inexact search is a
+                // case-insensitive Contains.
                 result = filterObj.ExactSearch
                         ? DataRepository.Query<MtoContainer>()
                                         .Where(x => x.Name == filterObj.Search)
                         : DataRepository.Query<MtoContainer>()
-                                        .Where(x => x.Name.ToLower() == lowerSearch);
+                                        .Where(x => x.Name.ToLower().Contains(lowerSearch));
             }
 
             return result;
@@ -1251,6 +1249,9 @@ namespace OfflineAccessDataLayer.Manager
             {
                 foreach (MtoContainer container in containers)
                 {
+                    // A removed tag link stays as a soft delete until the sync has sent it; it is no tag of the container.
+                    container.DataTags?.RemoveAll(dt => dt.IsDeleted);
+
                     if (sysTagFavorite != null)
                     {
                         bool isFavorite = false;

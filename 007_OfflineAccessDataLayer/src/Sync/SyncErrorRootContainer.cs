@@ -35,7 +35,7 @@ namespace OfflineAccessDataLayer.Sync
 
         /// <summary>
         /// The stored error is the server's transaction error as JSON; its exception code names the error and the
-        /// recommendation, and its message is shown when there is no code.
+        /// recommendation, and its message is shown when there is no code or only the unspecified one.
         /// </summary>
         private void Add(string dataName, ISynchronizable entity)
         {
@@ -46,7 +46,7 @@ namespace OfflineAccessDataLayer.Sync
             SyncErrors.Add(new SyncError
             {
                 DataName = dataName,
-                ErrorMessage = code != VelrivikApiExceptionCode.NONE ? code.ToString() : error.Value<string>("Message"),
+                ErrorMessage = code > VelrivikApiExceptionCode.Unspecified ? code.ToString() : error.Value<string>("Message"),
                 Recommendation = code.ToString()
             });
         }

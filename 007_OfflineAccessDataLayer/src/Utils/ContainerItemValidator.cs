@@ -33,7 +33,9 @@ namespace OfflineAccessDataLayer.Utils
 
         private static MtoExceptionPlausibilityItem Error(MtoContainerItem item, MtoExceptionPlausibilityType type)
         {
-            return new MtoExceptionPlausibilityItem("CheckContainerItem: " + type, VelrivikApiExceptionCode.NONE)
+            // A value too long is the code the store gives a too long item (the app shows the text of the code).
+            return new MtoExceptionPlausibilityItem("CheckContainerItem: " + type,
+                type == MtoExceptionPlausibilityType.TooMuchChars ? VelrivikApiExceptionCode.PLAUSI_CONTAINER_ITEM_TOO_LONG : VelrivikApiExceptionCode.NONE)
             {
                 PlausibilityObjectName = item.Name,
                 PlausibilityType = type

@@ -65,10 +65,21 @@ namespace MobileApp.Tests.App
             return Phone.Show();
         }
 
+        /// <summary>Stops the server and starts it again on the same port (new state from the seed, new keys and certificate).</summary>
+        public async Task RestartServer(params string[] serverSettings)
+        {
+            var port = new Uri(Server.Address).Port;
+            await Server.DisposeAsync();
+            var settings = new string[serverSettings.Length + 1];
+            settings[0] = "--Port=" + port;
+            serverSettings.CopyTo(settings, 1);
+            Server = await ServerHost.StartAsync(settings);
+        }
+
         public static string Otp() => OneTimePasswordManager.GenerateGoogleAuthenticatorOtp(BenTotp).OneTimePassword;
 
-        /// <summary>The first start as a user does it: server address, certificate, database, user, password, no fingerprint.</summary>
-        public void SetUpProfile(string user = "anna", string password = "Anna-1234", string database = "Demo")
+        /// <summary>The first start as a user does it: server address, certificate, database, user, password, fingerprint login or not.</summary>
+        public void SetUpProfile(string user = "anna", string password = "Anna-1234", string database = "Demo", bool fingerprint = false)
         {
             See("Start");
             Do("tap Start", "type address " + Server.Address, "tap Connect");
@@ -84,11 +95,13 @@ namespace MobileApp.Tests.App
             Do("tap Always allow");
             if (user == "ben")
             {
-                See("one-time");
+                See("authenticator");
                 Do("type #1 " + Otp(), "tap Confirm");
             }
             See("fingerprint", 60);
-            Do("tap No");
+            Do(fingerprint ? "tap Yes" : "tap No");
+            if (fingerprint)
+                Do("tap OK");
             See("PasswordsListsWrapperPage", 30);
         }
 

@@ -53,6 +53,7 @@ namespace MobileClientLayer.Operations.OnlineOperations
                 return;
 
             await Callback.RequestOnlineLogin();
+            await LoginSuccessful();
         }
 
         public async Task Logout()

@@ -6,7 +6,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
     /// the store's ContainerItemPassword: the two names share one value, so a downloaded password stays a secret.
     /// The app's names for a server kind share its value too (String is SingleLine, Memo MultiLine, WebUrl and Uri
     /// Url, CryptPass Password, Catalog SingleChoice, Bool Toggle, Date and DateOnly SingleLineDate), so a downloaded
-    /// field shows with the template of its kind; the app's OTP names are the store's secret ContainerItemOtp.
+    /// field shows with the template of its kind; the app's OTP names are the store's secret ContainerItemOtp, and so is the server's Secret
+    /// (an OTP item's value is its secret: stored encrypted, decrypted to make the one-time code).
     /// </summary>
     public enum MtoContainerItemType
     {
@@ -32,7 +33,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         CustomConnection,
 
         None, SingleLine, MultiLine, FileFoobar, Url, UrlKeePass, Email, Art, Button, SingleChoice,
-        MultiChoice, Toggle, Batch, SingleLineDate, StandardWithReplicate, SecurePassword, File, Secret, Info,
+        MultiChoice, Toggle, Batch, SingleLineDate, StandardWithReplicate, SecurePassword, File, Info,
         MailAccount, CreditCard, HierarchySecret, BankAccount, Certificate, Identity, WordListEntry,
         WordListEntryGenerate, DownloadLink, PasswordGroupLink, BrowserAutoLogin, HierarchySecretGenerate, RsaKey,
         EccPublicKey,
@@ -54,6 +55,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         OTP = ContainerItemOtp,
         RequestOTP = ContainerItemOtp,
         OneTimePassword = ContainerItemOtp,
-        OtpRsa = ContainerItemOtp
+        OtpRsa = ContainerItemOtp,
+        Secret = ContainerItemOtp
     }
 }
