@@ -41,9 +41,9 @@ namespace VelrivikServer
             Post("user/privatekey", true, (r, s) => new
             {
                 EncryptedPrivateKey = s.Db.SelfRight(s.User).RightKey,
-                // The user's groups are the roles whose private keys the user holds.
+                // The roles of the user's groups are the roles whose private keys the user holds.
                 RoleKeys = s.Db.Groups.Where(g => g.Members.Contains(s.User.Id))
-                    .ToDictionary(g => g.Id, g => MtoEncryption.EncryptWithPublicKey(s.User.Dto.PublicKey, g.PrivateKey))
+                    .ToDictionary(g => g.Role.Id, g => MtoEncryption.EncryptWithPublicKey(s.User.Dto.PublicKey, g.RolePrivateKey))
             });
             Post("user/needspasswordchange", true, (r, s) => s.User.Dto.HasToChangePasswordOnNextLogin);
             Post("user/changepassword", true, (r, s) => ChangePassword(s, (string)r["OldPassword"], (string)r["NewPassword"]));

@@ -1,6 +1,8 @@
 // Stand-in for the app's server: its in-memory state, made at start from the seed. The server makes every key the
-// client expects with the encryption stand-in: a key pair per user and group (a user's private key stored under the
-// user's password), a data key per container for its secret values, and right keys encrypted for each legitimate.
+// client expects with the encryption stand-in: a key pair per user, group and group's role (a user's private key stored
+// under the user's password), a data key per container for its secret values, and right keys encrypted for each
+// legitimate. The legitimates are the users and roles: what goes to a group goes to the group's role, which each member
+// holds (the client opens data with its own key and its roles' keys only).
 // Rows are kept as the VelrivikApi DTOs the client receives, without nested collections.
 using System;
 using System.Collections.Generic;
@@ -74,12 +76,20 @@ namespace VelrivikServer
             foreach (SeedGroup g in s.Groups)
             {
                 var keys = crypto.GenerateKeyPair();
+                var roleKeys = crypto.GenerateKeyPair();
                 var group = new GroupRow
                 {
                     PrivateKey = keys.DecryptionKey, Members = g.Members.Select(m => db.User(m).Id).ToList(),
                     Dto = new VelrivikOrganisationUnitGroup
                     {
                         Id = IdOf(s.Name, "group", g.Name), GroupName = g.Name, PublicKey = keys.EncryptionKey, EncryptionKeyType = KeyTypeRsa2048,
+                        TimeStampUtc = now, DataStates = VelrivikDataStates.Valid
+                    },
+                    // Its own id: the client keeps groups and roles in one table.
+                    RolePrivateKey = roleKeys.DecryptionKey,
+                    Role = new VelrivikRole
+                    {
+                        Id = IdOf(s.Name, "role", g.Name), RoleName = g.Name, PublicKey = roleKeys.EncryptionKey, EncryptionKeyType = KeyTypeRsa2048,
                         TimeStampUtc = now, DataStates = VelrivikDataStates.Valid
                     }
                 };
@@ -91,6 +101,13 @@ namespace VelrivikServer
                     {
                         DataId = group.Id, LegitimateId = member.Id, LegitimatePublicKey = member.Dto.PublicKey, Rights = VelrivikRights.RightRead | VelrivikRights.RightAppend,
                         RightKey = MtoEncryption.EncryptWithPublicKey(member.Dto.PublicKey, keys.DecryptionKey), HasRightKey = true, TimeStampUtc = now
+                    });
+                // So is the private key of the group's role (the legitimate of what goes to the group).
+                foreach (UserRow member in group.Members.Select(id => db.User(id)))
+                    db.Rights.Add(new VelrivikDataRight
+                    {
+                        DataId = group.Role.Id, LegitimateId = member.Id, LegitimatePublicKey = member.Dto.PublicKey, Rights = VelrivikRights.RightRead,
+                        RightKey = MtoEncryption.EncryptWithPublicKey(member.Dto.PublicKey, roleKeys.DecryptionKey), HasRightKey = true, TimeStampUtc = now
                     });
                 foreach (UserRow member in group.Members.Select(id => db.User(id)))
                     db.Bind(member.Id, VelrivikEntityObjectType.OrganisationUnitUser, group.Id, VelrivikEntityObjectType.OrganisationUnitGroup, now);
@@ -160,7 +177,7 @@ namespace VelrivikServer
             List<(Guid Id, byte[] PublicKey, VelrivikRights Rights)> legitimates = (c.Rights ?? new List<string> { c.Parent }).Select(entry =>
             {
                 string[] parts = entry.Split(':');
-                Guid legitimateId = db.OrganisationUnitId(parts[0]);
+                Guid legitimateId = db.LegitimateOf(db.OrganisationUnitId(parts[0]));
                 return (legitimateId, db.PublicKeyOf(legitimateId), parts.Length > 1 ? Enum.Parse<VelrivikRights>(parts[1]) : VelrivikRights.RightAll);
             }).ToList();
             foreach (var legitimate in legitimates)
@@ -246,7 +263,9 @@ namespace VelrivikServer
         public UserRow User(Guid id) => Users.First(u => u.Id == id);
         public GroupRow Group(string name) => Groups.First(g => g.Dto.GroupName == name);
         public Guid OrganisationUnitId(string name) => Users.FirstOrDefault(u => u.Dto.UserName == name)?.Id ?? Group(name).Id;
-        public byte[] PublicKeyOf(Guid legitimateId) => Users.FirstOrDefault(u => u.Id == legitimateId)?.Dto.PublicKey ?? Groups.FirstOrDefault(g => g.Id == legitimateId)?.Dto.PublicKey;
+        public byte[] PublicKeyOf(Guid legitimateId) => Users.FirstOrDefault(u => u.Id == legitimateId)?.Dto.PublicKey ?? Groups.FirstOrDefault(g => g.Role.Id == legitimateId)?.Role.PublicKey;
+        /// <summary>The legitimate that holds what goes to an organisation unit: a user itself, a group its role.</summary>
+        public Guid LegitimateOf(Guid organisationUnitId) => Groups.FirstOrDefault(g => g.Id == organisationUnitId)?.Role.Id ?? organisationUnitId;
         public VelrivikDataRight SelfRight(UserRow user) => Rights.First(r => r.DataId == user.Id && r.LegitimateId == user.Id);
         public Dictionary<Guid, DateTime> KnownBy(UserRow user) => Known.TryGetValue(user.Id, out var known) ? known : Known[user.Id] = new Dictionary<Guid, DateTime>();
 
@@ -255,8 +274,8 @@ namespace VelrivikServer
             Bindings.Add(new VelrivikDataBinding { DataId = dataId, DataType = dataType, ParentDataId = parentId, ParentDataType = parentType, TimeStampUtc = now });
         }
 
-        /// <summary>The user and the groups the user belongs to.</summary>
-        public HashSet<Guid> LegitimatesOf(UserRow user) => new HashSet<Guid>(Groups.Where(g => g.Members.Contains(user.Id)).Select(g => g.Id)) { user.Id };
+        /// <summary>The user, the groups the user belongs to and their roles.</summary>
+        public HashSet<Guid> LegitimatesOf(UserRow user) => new HashSet<Guid>(Groups.Where(g => g.Members.Contains(user.Id)).SelectMany(g => new[] { g.Id, g.Role.Id })) { user.Id };
 
         public bool Has(UserRow user, Guid dataId, VelrivikRights rights)
         {
@@ -264,7 +283,7 @@ namespace VelrivikServer
             return Rights.Any(r => r.DataId == dataId && (r.Rights & rights) == rights && legitimates.Contains(r.LegitimateId));
         }
 
-        /// <summary>What the user may read: the user, the user's groups, the containers with a read right and their items.</summary>
+        /// <summary>What the user may read: the user, the user's groups and roles, the containers with a read right and their items.</summary>
         public HashSet<Guid> Readable(UserRow user)
         {
             var readable = LegitimatesOf(user);
@@ -293,6 +312,8 @@ namespace VelrivikServer
         public VelrivikOrganisationUnitGroup Dto;
         public byte[] PrivateKey;
         public List<Guid> Members;
+        public VelrivikRole Role;
+        public byte[] RolePrivateKey;
         public Guid Id => Dto.Id;
     }
 

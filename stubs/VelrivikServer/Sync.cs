@@ -32,7 +32,7 @@ namespace VelrivikServer
         {
             [VelrivikEntityClass.Container] = "Containers", [VelrivikEntityClass.ContainerItem] = "ContainerItems",
             [VelrivikEntityClass.Tag] = "Tags", [VelrivikEntityClass.OrganisationUnitUser] = "Users",
-            [VelrivikEntityClass.OrganisationUnitGroup] = "Groups", [VelrivikEntityClass.DataTag] = "DataTags",
+            [VelrivikEntityClass.OrganisationUnitGroup] = "Groups", [VelrivikEntityClass.Role] = "Roles", [VelrivikEntityClass.DataTag] = "DataTags",
             [VelrivikEntityClass.DataRight] = "DataRights", [VelrivikEntityClass.DataBinding] = "DataBindings",
             [VelrivikEntityClass.Policy] = "Policies", [VelrivikEntityClass.Option] = "Options",
             [VelrivikEntityClass.DataImage] = "DataImages", [VelrivikEntityClass.TemplateGroup] = "TemplateGroups"
@@ -49,6 +49,8 @@ namespace VelrivikServer
             yield return R(VelrivikEntityClass.OrganisationUnitUser, user.Id, user.Dto.TimeStampUtc, user.Dto);
             foreach (GroupRow g in db.Groups.Where(g => readable.Contains(g.Id)))
                 yield return R(VelrivikEntityClass.OrganisationUnitGroup, g.Id, g.Dto.TimeStampUtc, g.Dto);
+            foreach (GroupRow g in db.Groups.Where(g => readable.Contains(g.Role.Id)))
+                yield return R(VelrivikEntityClass.Role, g.Role.Id, g.Role.TimeStampUtc, g.Role);
             foreach (VelrivikContainer c in db.Containers.Values.Where(c => readable.Contains(c.Id)))
                 yield return R(VelrivikEntityClass.Container, c.Id, c.TimeStampUtc, c);
             foreach (VelrivikContainerItem i in db.Items.Values.Where(i => readable.Contains(i.Id)))
@@ -168,7 +170,8 @@ namespace VelrivikServer
             var all = new List<(int List, VelrivikGetMigratedDataKeyInstruction Instruction)>();
             all.AddRange((args.UserIdsWithOldKey ?? new List<Guid>()).Where(id => id == s.User.Id)
                 .Select(id => (0, Instruction(id, s.User.Dto.PublicKey, s.User.PrivateKey))));
-            // Roles: the server has none beyond the groups (list 1 stays empty).
+            all.AddRange(db.Groups.Where(g => readable.Contains(g.Role.Id) && (args.RoleIdsWithOldKey ?? new List<Guid>()).Contains(g.Role.Id))
+                .Select(g => (1, Instruction(g.Role.Id, g.Role.PublicKey, g.RolePrivateKey))));
             all.AddRange(db.Groups.Where(g => readable.Contains(g.Id) && (args.GroupIdsWithOldKey ?? new List<Guid>()).Contains(g.Id))
                 .Select(g => (2, Instruction(g.Id, g.Dto.PublicKey, g.PrivateKey))));
             all.AddRange((args.ContainerItemIdsWithOldKey ?? new List<Guid>())
@@ -236,7 +239,7 @@ namespace VelrivikServer
             {
                 VelrivikTemplateGroup group = s.Db.TemplateGroups.FirstOrDefault(t => t.Id == pair.Value);
                 if (group != null)
-                    s.Db.PendingRights[apply.ServerId(VelrivikEntityClass.Container, pair.Key)] = new List<Guid> { group.OrganisationUnitId };
+                    s.Db.PendingRights[apply.ServerId(VelrivikEntityClass.Container, pair.Key)] = new List<Guid> { s.Db.LegitimateOf(group.OrganisationUnitId) };
             }
             return apply.Result;
         }

@@ -92,6 +92,9 @@ namespace MobileApp.Tests.App
             app.Do("tap Server room", "tap Copy one-time password");
             Assert.Contains(app.Phone.ClipboardText, new[] { codeBefore, PhoneSession.Otp() });
             Assert.Equal(new[] { "User copied to the clipboard.", "Password copied to the clipboard.", "Login code copied to the clipboard." }, app.Phone.Toasts);
+            // Help desk's rights go to Support: anna opens it with the key of Support's role.
+            app.Do("tap Help desk", "tap Copy password");
+            Assert.Equal("desk-secret-4", app.Phone.ClipboardText);
             app.Do("tap Mail", "tap Open website");
             Assert.Equal(new[] { "https://mail.example.org/" }, app.Phone.OpenedUris);
 

@@ -162,7 +162,7 @@ namespace MobileApp.Tests.App
                 return office != null && office.BaseContainerId == db.Containers.Values.First(c => c.Name == "Web login").Id
                        && Item(db, "Office", "User").Value == "office@example.org" && Item(db, "Office", "Password").ValueMemo != null
                        && db.Bindings.Any(b => b.DataId == office.Id && b.ParentDataId == db.Group("Team").Id)
-                       && db.Rights.Any(r => r.DataId == office.Id && r.LegitimateId == db.Group("Team").Id);
+                       && db.Rights.Any(r => r.DataId == office.Id && r.LegitimateId == db.Group("Team").Role.Id);
             });
         }
 
