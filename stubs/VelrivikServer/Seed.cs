@@ -83,6 +83,8 @@ namespace VelrivikServer
         public bool Mandatory { get; set; }
         public int MaxLength { get; set; }
         public bool SecretValueRequiredReason { get; set; }
+        /// <summary>A SingleChoice item's choices.</summary>
+        public List<string> Choices { get; set; }
     }
 
     public class SeedPolicy : VelrivikPolicy

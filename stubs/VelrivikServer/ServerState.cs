@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
 using MtoEncryptionLibV2.MtoEncryption;
@@ -200,6 +201,7 @@ namespace VelrivikServer
                     ContainerItemType = (VelrivikContainerItemType)Enum.Parse(typeof(VelrivikContainerItemType), i.Type),
                     BaseContainerItemId = baseItem?.Id, Mandatory = baseItem?.Mandatory ?? i.Mandatory, MaxLength = baseItem?.MaxLength ?? i.MaxLength,
                     SecretValueRequiredReason = baseItem?.SecretValueRequiredReason ?? i.SecretValueRequiredReason,
+                    ListItems = i.Choices, AdditionalData = i.Choices == null ? null : SerializedChoices(i.Choices),
                     TimeStampUtc = now, DataStates = VelrivikDataStates.Valid
                 };
                 if (secret)
@@ -229,6 +231,16 @@ namespace VelrivikServer
             }
             foreach (string tag in c.Tags)
                 db.DataTags.Add(new VelrivikDataTag { Id = IdOf(db.Name, "datatag", c.Name, tag), DataId = id, TagId = IdOf(db.Name, "tag", tag), TimeStampUtc = now });
+        }
+
+        /// <summary>A choice item's choices as the client's store keeps them in AdditionalData: a BinaryFormatter-serialized List of strings, base64.</summary>
+        private static string SerializedChoices(List<string> choices)
+        {
+            using var stream = new MemoryStream();
+#pragma warning disable SYSLIB0011
+            new BinaryFormatter().Serialize(stream, choices);
+#pragma warning restore SYSLIB0011
+            return Convert.ToBase64String(stream.ToArray());
         }
     }
 

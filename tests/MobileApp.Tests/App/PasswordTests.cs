@@ -20,7 +20,7 @@ namespace MobileApp.Tests.App
             app.Do("tap Server room", "tap Open");
             var page = app.See("Login code");
             foreach (var shown in new[] { "Berg, Anna (anna)", "[Rack: R4]", "[Notes: Key at the desk]", "[Console: https://console.example.org]",
-                         "[Admin: admin@example.org]", "[Serviced: 2026-03-15]", "<(on) Alarm>", "[Valid until: 2030-06-30]", "Work" })
+                         "[Admin: admin@example.org]", "[Serviced: 2026-03-15]", "<(on) Alarm>", "[Floor: Basement]", "[Valid until: 2030-06-30]", "Work" })
                 Assert.Contains(shown, page);
             Assert.DoesNotContain("room-secret-5", page);
 
@@ -104,9 +104,9 @@ namespace MobileApp.Tests.App
             Assert.Contains("The secret is not a valid Base32 key.", app.Phone.Show());
             app.Do("type secret GEZDGNBVGY3TQOJQ", "tap Save");
             Assert.Contains("[Changed: ]", app.Phone.Show());
-            app.Do("tap Save");
-            app.See("<Edit>");
-            AssertOnServer(app, db => Item(db, "Server room", "Login code").ValueMemo != oldSecret);
+            app.Do("type Floor Ground", "tap Save");
+            Assert.Contains("[Floor: Ground]", app.See("<Edit>"));
+            AssertOnServer(app, db => Item(db, "Server room", "Login code").ValueMemo != oldSecret && Item(db, "Server room", "Floor").Value == "Ground");
 
             // Without the move right the change is saved, the move is not.
             app.Do("tap ImageArrowLeft", "tap Printer", "tap Open", "tap Edit", "type User printer@example.org",

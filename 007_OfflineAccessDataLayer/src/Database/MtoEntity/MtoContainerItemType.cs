@@ -7,7 +7,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
     /// The app's names for a server kind share its value too (String is SingleLine, Memo MultiLine, WebUrl and Uri
     /// Url, CryptPass Password, Catalog SingleChoice, Bool Toggle, Date and DateOnly SingleLineDate), so a downloaded
     /// field shows with the template of its kind; the app's OTP names are the store's secret ContainerItemOtp, and so is the server's Secret
-    /// (an OTP item's value is its secret: stored encrypted, decrypted to make the one-time code).
+    /// (an OTP item's value is its secret: stored encrypted, decrypted to make the one-time code), and the server's
+    /// SingleChoice is the store's ContainerItemList, whose choices (ListItems) the store keeps.
     /// </summary>
     public enum MtoContainerItemType
     {
@@ -32,7 +33,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         SecureConnectName,
         CustomConnection,
 
-        None, SingleLine, MultiLine, FileFoobar, Url, UrlKeePass, Email, Art, Button, SingleChoice,
+        None, SingleLine, MultiLine, FileFoobar, Url, UrlKeePass, Email, Art, Button,
         MultiChoice, Toggle, Batch, SingleLineDate, StandardWithReplicate, SecurePassword, File, Info,
         MailAccount, CreditCard, HierarchySecret, BankAccount, Certificate, Identity, WordListEntry,
         WordListEntryGenerate, DownloadLink, PasswordGroupLink, BrowserAutoLogin, HierarchySecretGenerate, RsaKey,
@@ -48,6 +49,7 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
         WebUrl = Url,
         Uri = Url,
         CryptPass = Password,
+        SingleChoice = ContainerItemList,
         Catalog = SingleChoice,
         Bool = Toggle,
         Date = SingleLineDate,
