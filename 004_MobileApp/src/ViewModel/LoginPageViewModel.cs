@@ -28,11 +28,6 @@ namespace MobileApp.ViewModel
     {
         #region Private Fields
 
-        private const int LogFileRequiredTime = 1000; // milliseconds
-        private const int RequiredTapsForLogFile = 3;
-        private DateTime? _logFileLastTap = null;
-        private int _logFileTapsCount = 0;
-        
         private bool _backNavigationAllowed;
         private UserProfile _selectedProfile;
         private bool _isAddVisible;
@@ -463,34 +458,6 @@ namespace MobileApp.ViewModel
             App.Aggregators.UnsubscribeAddEvent<UserProfile>(ProfileAdded);
             App.Aggregators.UnsubscribeEditEvent<UserProfile>(ProfileChanged);
             App.Aggregators.UnsubscribeDeleteEvent<UserProfile>(ProfileDeleted);
-        }
-
-        private void ShowLogFile()
-        {
-            // Taps count as a series only while each comes within LogFileRequiredTime (1000 ms) of
-            // the last one. For example, taps at 0, 600 and 1100 ms open the log view on the third
-            // tap, while a gap of 1000 ms or more starts counting again from 1.
-            if (_logFileLastTap == null || (DateTime.Now - _logFileLastTap.Value).TotalMilliseconds < LogFileRequiredTime)
-            {
-                _logFileTapsCount += 1;
-                _logFileLastTap = DateTime.Now;
-
-                if (_logFileTapsCount >= RequiredTapsForLogFile)
-                {
-                    NavigateTo(new LogfileViewPage(null));
-
-                    // The count is reset after opening, so a fourth quick tap starts a new series
-                    // instead of opening the view again.
-                    _logFileTapsCount = 0;
-                    _logFileLastTap = null;
-                }
-            }
-            else
-            {
-                _logFileTapsCount = 1;
-                _logFileLastTap = DateTime.Now;
-            }
-
         }
         
         #endregion

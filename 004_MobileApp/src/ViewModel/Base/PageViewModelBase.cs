@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using MobileApp.Page.Debug;
 using MobileApp.Session;
 using MobileApp.Utils;
 using Xamarin.Forms;
@@ -8,10 +9,15 @@ namespace MobileApp.ViewModel.Base
 {
     /// <summary>
     /// Base of the page view models: the session (null before login), the title, property change
-    /// notification, the page lifecycle and navigation on the app's navigation stack.
+    /// notification, the page lifecycle, navigation on the app's navigation stack and the start pages' taps that open the
+    /// log file.
     /// </summary>
     public abstract class PageViewModelBase : BindableBase
     {
+        private const int LogFileRequiredTime = 1000; // milliseconds
+        private const int RequiredTapsForLogFile = 3;
+        private DateTime? _logFileLastTap = null;
+        private int _logFileTapsCount = 0;
         private string _title;
 
         protected PageViewModelBase(AppSession session)
@@ -33,6 +39,36 @@ namespace MobileApp.ViewModel.Base
 
         public virtual void OnDisappearing()
         {
+        }
+
+        /// <summary>
+        /// Counts the taps on a start page's logo; the third quick one opens the log file view.
+        /// </summary>
+        protected void ShowLogFile()
+        {
+            // Taps count as a series only while each comes within LogFileRequiredTime (1000 ms) of
+            // the last one. For example, taps at 0, 600 and 1100 ms open the log view on the third
+            // tap, while a gap of 1000 ms or more starts counting again from 1.
+            if (_logFileLastTap == null || (DateTime.Now - _logFileLastTap.Value).TotalMilliseconds < LogFileRequiredTime)
+            {
+                _logFileTapsCount += 1;
+                _logFileLastTap = DateTime.Now;
+
+                if (_logFileTapsCount >= RequiredTapsForLogFile)
+                {
+                    NavigateTo(new LogfileViewPage(null));
+
+                    // The count is reset after opening, so a fourth quick tap starts a new series
+                    // instead of opening the view again.
+                    _logFileTapsCount = 0;
+                    _logFileLastTap = null;
+                }
+            }
+            else
+            {
+                _logFileTapsCount = 1;
+                _logFileLastTap = DateTime.Now;
+            }
         }
 
         /// <summary>
