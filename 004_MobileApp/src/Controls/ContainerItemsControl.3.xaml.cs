@@ -9,36 +9,6 @@ namespace MobileApp.Controls
     public partial class ContainerItemsControl
     {
        
-        public static readonly BindableProperty ContainerItemsProperty = BindableProperty.Create(nameof(ContainerItems), typeof(System.Collections.Generic.List<MtoContainerItem>), typeof(ContainerItemsControl), null, BindingMode.OneWay);
-
-        /// <summary>
-        /// Defaults to true, so entries are read-only unless the host turns this off. The callback
-        /// runs only when the value actually changes, and then hides any visible one-time codes.
-        /// </summary>
-        public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly),
-            typeof(bool), typeof(ContainerItemsControl), true, BindingMode.OneWay,  propertyChanged: (obj, oldVal, newVal) =>
-            {
-                var root = obj as ContainerItemsControl;
-                root?.HideAllOtpTokens();
-            });
-
-        public static readonly BindableProperty AllowHiddenPasswordEntryProperty = BindableProperty.Create(
-            propertyName: nameof(AllowHiddenPasswordEntry), returnType: typeof(bool), declaringType: typeof(ContainerItemsControl), defaultValue: false);
-
-        public static readonly BindableProperty CanShowOrHidePasswordProperty = BindableProperty.Create(
-            propertyName: nameof(CanShowOrHidePassword), returnType: typeof(bool), declaringType: typeof(ContainerItemsControl), defaultValue: true);
-
-        /// <summary>
-        /// Defaults to false. Hides visible one-time codes whenever the value changes, in either
-        /// direction.
-        /// </summary>
-        public static readonly BindableProperty ForceStopOtpRefreshProperty = BindableProperty.Create(
-            propertyName: nameof(ForceStopOtpRefresh), returnType: typeof(bool), declaringType: typeof(ContainerItemsControl), propertyChanged: (obj, oldVal, newVal) =>
-             {
-                 var root = obj as ContainerItemsControl;
-                 root?.HideAllOtpTokens();
-             });
-
         public ContainerItemsControl()
         {
             InitializeComponent();
