@@ -136,21 +136,7 @@ namespace MobileApp.Controls
         /// </summary>
         private object LoadContainerItemPasswordTemplate()
         {
-            var root = new StackLayout { Margin = new Thickness(30, 5, 30, 15) };
-
-            var nameLabel = new Label { Style = FindStyle("ItemNameLabelStyle") };
-            nameLabel.SetBinding(Label.TextProperty, new Binding("Name", BindingMode.OneWay));
-            root.Children.Add(nameLabel);
-
-            var grid = new Grid
-            {
-                ColumnSpacing = 0,
-                ColumnDefinitions =
-                {
-                    new ColumnDefinition { Width = GridLength.Auto },
-                    new ColumnDefinition { Width = GridLength.Star }
-                }
-            };
+            var root = CreateNamedItemLayout(out Grid grid);
 
             var errorPanel = new StackLayout { HeightRequest = 40, BackgroundColor = Color.White };
             errorPanel.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasError"));
@@ -185,8 +171,6 @@ namespace MobileApp.Controls
             multilineTrigger.Setters.Add(new Setter { Property = PasswordEditControl.IsMultilineProperty, Value = true });
             passwordEdit.Style = new Style(typeof(PasswordEditControl)) { Triggers = { multilineTrigger } };
             grid.Children.Add(passwordEdit);
-
-            root.Children.Add(grid);
             return root;
         }
 
@@ -196,21 +180,7 @@ namespace MobileApp.Controls
         /// </summary>
         private object LoadContainerItemListTemplate()
         {
-            var root = new StackLayout { Margin = new Thickness(30, 5, 30, 15) };
-
-            var nameLabel = new Label { Style = FindStyle("ItemNameLabelStyle") };
-            nameLabel.SetBinding(Label.TextProperty, new Binding("Name", BindingMode.OneWay));
-            root.Children.Add(nameLabel);
-
-            var grid = new Grid
-            {
-                ColumnSpacing = 0,
-                ColumnDefinitions =
-                {
-                    new ColumnDefinition { Width = GridLength.Auto },
-                    new ColumnDefinition { Width = GridLength.Star }
-                }
-            };
+            var root = CreateNamedItemLayout(out Grid grid);
 
             var errorPanel = new StackLayout { Style = FindStyle("ErrorParentPanelStyle") };
             errorPanel.Children.Add(new SvgCachedImage { Style = FindStyle("ErrorImageStyle") });
@@ -222,7 +192,30 @@ namespace MobileApp.Controls
             picker.SetBinding(Picker.SelectedItemProperty, new Binding("Value", BindingMode.TwoWay));
             picker.SetBinding(VisualElement.IsEnabledProperty, new Binding("IsReadOnly", converter: (IValueConverter)Resources["BoolNegationConverter"], source: ItemsControl));
             grid.Children.Add(picker);
+            return root;
+        }
 
+        /// <summary>
+        /// The frame of the password and list templates: the item's name above a grid whose first
+        /// column takes the error mark and whose second the value.
+        /// </summary>
+        private StackLayout CreateNamedItemLayout(out Grid grid)
+        {
+            var root = new StackLayout { Margin = new Thickness(30, 5, 30, 15) };
+
+            var nameLabel = new Label { Style = FindStyle("ItemNameLabelStyle") };
+            nameLabel.SetBinding(Label.TextProperty, new Binding("Name", BindingMode.OneWay));
+            root.Children.Add(nameLabel);
+
+            grid = new Grid
+            {
+                ColumnSpacing = 0,
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = GridLength.Star }
+                }
+            };
             root.Children.Add(grid);
             return root;
         }
