@@ -117,8 +117,8 @@ namespace MobileClientLayer.Session
             var offlineDbExists = OfflineOperations.DatabaseOperations.DatabaseExists();
             if (!offlineDbExists)
             {
-                // Profile-changed events are muted while UserId and DatabaseId are filled in, and
-                // unmuted before the first sync.
+                // Profile-changed events are muted while UserId, DatabaseId and the encryption version
+                // are filled in, and unmuted before the first sync.
                 DataAccessCallback.SetIgnoreDbProfileChangedEvent(true);
                 await DataAccessCallback.RequestOnlineLogin();
                 // The online dialog may have used a different password, and that one also protects
@@ -127,6 +127,8 @@ namespace MobileClientLayer.Session
                 if (!OnlineOperations.AuthOperations.IsRealtimeConnected())
                     DataAccessCallback.Warning("No realtime connection established!");
                 await CompleteDatabaseProfile();
+                // The offline store encrypts the first changes with it, before any full sync has asked for it.
+                await UpdateEncryptionVersion();
                 DataAccessCallback.SetIgnoreDbProfileChangedEvent(false);
                 await BackgroundQueues.QueueSyncFromServer(new SyncFromServerArgs { DistributeChanges = false, PasswordForOfflineDb = password });
                 OfflineOperations.AuthOperations.Login(password);

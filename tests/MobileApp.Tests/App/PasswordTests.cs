@@ -79,6 +79,12 @@ namespace MobileApp.Tests.App
                        && tags.SequenceEqual(new[] { "Banking", "Home" }) && Item(db, "Mail", "Password").ValueMemo != oldCipher
                        && db.Bindings.Where(b => b.DataId == mail.Id).Select(b => b.ParentDataId).SequenceEqual(new[] { db.Group("Team").Id });
             });
+
+            // The changed password still opens once the sync of all data has brought back the keys the server holds.
+            app.Do("tap ImageMenu", "tap Settings", "tap Synchronise all data");
+            SettingsTests.SyncAfter(app, "tap OK");
+            app.Do("tap ImageArrowLeft", "tap Mail", "tap Open");
+            Assert.Contains("[Password: " + generated + "]", app.Do("tap Show"));
         }
 
         [Fact]

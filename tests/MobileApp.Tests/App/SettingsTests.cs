@@ -217,7 +217,7 @@ namespace MobileApp.Tests.App
         }
 
         /// <summary>Does the touch and waits until a sync from the server has finished after it; returns its time.</summary>
-        private static DateTime SyncAfter(PhoneSession app, string touch)
+        internal static DateTime SyncAfter(PhoneSession app, string touch)
         {
             DateTime? LastSync() => app.Phone.Ui.Invoke(() => AppSettings.DatabaseProfiles.Single().LastOfflineSyncUtc);
             var before = LastSync();
