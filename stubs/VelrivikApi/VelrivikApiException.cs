@@ -7,7 +7,7 @@ namespace VelrivikApi
     public enum VelrivikApiExceptionCode
     {
         NONE = 0,
-        Unspecified,
+        Unspecified = NONE,
         InvalidLogin,
         WrongPassword,
         LoginTimeout,
@@ -30,7 +30,12 @@ namespace VelrivikApi
         PLAUSI_OE_DATETIME_AFTER_MAX,
         PLAUSI_OE_DATETIME_BEFORE_MIN,
         PLAUSI_UIOPTION_CANT_USE_PRIVATE_DATA,
-        PLAUSI_UIOPTION_NO_ADD_RIGHT
+        PLAUSI_UIOPTION_NO_ADD_RIGHT,
+        // The rules of a container item, under the names of MtoExceptionPlausibilityType.
+        IsNull,
+        TooFewChars,
+        NotAllowedChars,
+        RegexNotMatch
     }
 
     /// <summary>An error raised by the client library itself.</summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using AppUtils.Exceptions;
@@ -33,9 +34,11 @@ namespace OfflineAccessDataLayer.Utils
 
         private static MtoExceptionPlausibilityItem Error(MtoContainerItem item, MtoExceptionPlausibilityType type)
         {
-            // A value too long is the code the store gives a too long item (the app shows the text of the code).
+            // The app shows the text of the code: a value too long has the code the store gives a too long item,
+            // every other rule the code of its own name.
             return new MtoExceptionPlausibilityItem("CheckContainerItem: " + type,
-                type == MtoExceptionPlausibilityType.TooMuchChars ? VelrivikApiExceptionCode.PLAUSI_CONTAINER_ITEM_TOO_LONG : VelrivikApiExceptionCode.NONE)
+                type == MtoExceptionPlausibilityType.TooMuchChars ? VelrivikApiExceptionCode.PLAUSI_CONTAINER_ITEM_TOO_LONG
+                    : (VelrivikApiExceptionCode)Enum.Parse(typeof(VelrivikApiExceptionCode), type.ToString()))
             {
                 PlausibilityObjectName = item.Name,
                 PlausibilityType = type
