@@ -81,7 +81,8 @@ namespace MobileApp.Tests.App
             });
 
             // The changed password still opens once the sync of all data has brought back the keys the server holds.
-            app.Do("tap ImageMenu", "tap Settings", "tap Synchronise all data");
+            SettingsTests.OpenSettings(app);
+            app.Do("tap Synchronise all data");
             SettingsTests.SyncAfter(app, "tap OK");
             app.Do("tap ImageArrowLeft", "tap Mail", "tap Open");
             Assert.Contains("[Password: " + generated + "]", app.Do("tap Show"));

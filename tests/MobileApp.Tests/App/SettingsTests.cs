@@ -24,7 +24,7 @@ namespace MobileApp.Tests.App
     [Collection("Phone")]
     public class SettingsTests
     {
-        private static string OpenSettings(PhoneSession app)
+        internal static string OpenSettings(PhoneSession app)
         {
             app.Do("tap ImageMenu");
             app.See("Log out");
