@@ -1,3 +1,6 @@
+using System;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
 using DLToolkit.Forms.Controls;
 using MobileApp.DataAccessLayerSecure;
 using MobileApp.Helpers;
@@ -24,9 +27,9 @@ namespace MobileApp
     {
         public App()
         {
-            // The protection password is reset on every launch from IPAddressHelper.GetIP(), so it
-            // follows whatever that call returns at startup.
-            SecureQsProtector.Instance.Password = IPAddressHelper.GetIP();
+            // The protection password is a random value created once and kept in secure storage,
+            // so it stays the same across launches.
+            SecureQsProtector.Instance.Password = GetProtectionPassword();
 
             RemoteAccess.StaticData.Clio.ServerApiKey = "Localhost";
 
@@ -35,6 +38,23 @@ namespace MobileApp
             // Unspecified makes the app follow the device's light or dark setting.
             App.Current.UserAppTheme = OSAppTheme.Unspecified;
 
+        }
+
+        private static string GetProtectionPassword()
+        {
+            const string storageName = "SecureQsProtectorPassword";
+            return Task.Run(async () =>
+            {
+                var stored = await SecureStorage.GetAsync(storageName);
+                if (!string.IsNullOrEmpty(stored))
+                    return stored;
+                var bytes = new byte[32];
+                using (var rng = RandomNumberGenerator.Create())
+                    rng.GetBytes(bytes);
+                var created = Convert.ToBase64String(bytes);
+                await SecureStorage.SetAsync(storageName, created);
+                return created;
+            }).GetAwaiter().GetResult();
         }
     }
 }
