@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using MobileApp.Background;
 using MobileApp.Interfaces;
@@ -179,12 +180,11 @@ namespace MobileApp
             {
                 var disconnectVal = DateTime.Now - _wentToSleepTimeStamp.Value;
                 var elapsedSeconds = disconnectVal.TotalSeconds;
-                // Long absences are capped, so the int cast cannot overflow. For example, 3 hours
-                // away gives 1900 seconds, and 20 minutes gives 1200.
-                var cappedSeconds = elapsedSeconds > 1800 ? 1900 : (int)elapsedSeconds;
+                // Long absences are capped, so the int cast cannot overflow. For example, 20 minutes
+                // gives 1200.
+                var cappedSeconds = elapsedSeconds > int.MaxValue ? int.MaxValue : (int)elapsedSeconds;
 
-                // Because of the cap, only limits of 31 minutes or less can ever be reached; with
-                // a limit of 5, more than 300 seconds expires the session.
+                // With a limit of 5, more than 300 seconds expires the session.
                 if (cappedSeconds > AppSettings.LogoutMinutes * 60)
                 {
                     // Expiry applies only when the password list wrapper is the root page, which
@@ -208,7 +208,7 @@ namespace MobileApp
         {
             if (PopupNavigation.Instance?.PopupStack?.Count > 0)
             {
-                foreach (var popup in PopupNavigation.Instance.PopupStack)
+                foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
                 {
                     if (mfaStayOpen && popup.Content is MultiFactorAuthPopup)
                     {
@@ -223,7 +223,7 @@ namespace MobileApp
                     }
                     else
                     {
-                        await PopupNavigation.Instance.PopAsync(false);
+                        await PopupNavigation.Instance.RemovePageAsync(popup, false);
                     }
                 }
             }

@@ -55,7 +55,7 @@ namespace Rg.Plugins.Popup.Pages
         public async Task SendBackgroundClicked()
         {
             if (OnBackgroundClicked())
-                await Services.PopupNavigation.Instance.RemoveAsync(this);
+                await Services.PopupNavigation.Instance.RemovePageAsync(this);
         }
 
         internal async Task RunAppearingAnimationAsync()
@@ -92,10 +92,10 @@ namespace Rg.Plugins.Popup.Services
         {
             if (_stack.Count == 0)
                 throw new InvalidOperationException("There is no popup to pop.");
-            return RemoveAsync(_stack[_stack.Count - 1]);
+            return RemovePageAsync(_stack[_stack.Count - 1]);
         }
 
-        internal Task RemoveAsync(PopupPage page)
+        public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
             if (!_stack.Remove(page))
                 return Task.CompletedTask;
