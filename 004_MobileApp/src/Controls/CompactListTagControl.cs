@@ -21,6 +21,7 @@ namespace MobileApp.Controls
         private readonly MobileApp.Session.AppSession _session;
         private readonly Frame _contentFrame;
         private readonly Grid _tagsGrid;
+        private int _createTagsVersion;
 
         public List<JalrotorDataTag> DataTags
         {
@@ -64,6 +65,7 @@ namespace MobileApp.Controls
                 return;
 
             var tags = this.DataTags;
+            var version = ++_createTagsVersion;
 
             // Clears the old stripes and columns before the await, so nothing from a previous tag
             // list stays visible.
@@ -73,6 +75,8 @@ namespace MobileApp.Controls
             if (tags != null && tags.Count > 0)
             {
                 var dataTags = await FillDataTags(tags,  TagElementsCount);
+                if (version != _createTagsVersion)
+                    return;
                 if (dataTags.Count > 0)
                 {
                     int currentTag = 0;
