@@ -343,7 +343,15 @@ namespace MobileApp.Controls
                 }
 
                 // For OTP items the current one-time code is copied, not the stored secret.
-                value = OneTimePasswordManager.GenerateGoogleAuthenticatorOtp(value).OneTimePassword;
+                try
+                {
+                    value = OneTimePasswordManager.GenerateGoogleAuthenticatorOtp(value).OneTimePassword;
+                }
+                catch (Exception exception)
+                {
+                    ExceptionNotificationHelper.ShowMessage(exception);
+                    return;
+                }
             }
             else if(string.IsNullOrWhiteSpace(value))
             {
@@ -533,7 +541,7 @@ namespace MobileApp.Controls
         /// </summary>
         private async void OtpTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            CalculateOtpProgress();
+            await UiThread.ExecuteOnUi(() => CalculateOtpProgress());
 
             // Until the shared expiry passes, a tick only updates the progress bar.
             if (_otpNextRefreshTime > DateTime.UtcNow)
