@@ -87,7 +87,12 @@ namespace MobileApp.Controls
         private async Task LoadImageTask(MtoContainer container)
         {
             var icon = await LoadIconForContainer(container);
-            await UiThread.ExecuteOnUi(() => LoadImageToUi(icon));
+            await UiThread.ExecuteOnUi(() =>
+            {
+                // The control may have been given new Data while the load ran.
+                if (ReferenceEquals(Data, container))
+                    LoadImageToUi(icon);
+            });
         }
 
         private async Task DataChanged()
