@@ -187,7 +187,7 @@ namespace MobileApp.Utils.BindingObjects
 			var now = DateTime.Now;
 
 			DateTime? localValidTimeStampUtc = Container.ValidTimeStampUtc?.ToLocalTime();
-			// Without a valid timestamp, both expiry flags keep their previous values.
+			// Without a valid timestamp, both expiry flags are cleared.
 			if (localValidTimeStampUtc != null)
 			{
 				if (localValidTimeStampUtc < now)
@@ -207,6 +207,11 @@ namespace MobileApp.Utils.BindingObjects
 						ValidTimeStampExpiringSoon = true;
 					}
 				}
+			}
+			else
+			{
+				ValidTimeStampExpiringSoon = false;
+				ValidTimeStampIsExpired = false;
 			}
 			LoadContainerQualityLevel();
 
