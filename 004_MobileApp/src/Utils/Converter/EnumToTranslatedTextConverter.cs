@@ -49,10 +49,10 @@ namespace MobileApp.Utils.Converter
             foreach (var enumValue in Enum.GetValues(targetType))
             {
                 string resourceKey = enumClass + "." + enumValue;
-                // This is a reference comparison, so it matches only when the bound value is the
-                // same string instance the resource manager returned. The first enum value that
+                // This is a value comparison, so it matches any bound string equal to the one the
+                // resource manager returned. The first enum value that
                 // matches wins; otherwise the input is returned.
-                if ((object)Resources.AppResources.ResourceManager.GetString(resourceKey) == value)
+                if (Equals(Resources.AppResources.ResourceManager.GetString(resourceKey), value))
                 {
                     return enumValue;
                 }
