@@ -43,7 +43,7 @@ namespace MobileApp.Utils.Extensions
                             if (lockInfo != null)
                                 return true;
                         }
-                        catch (JsonReaderException)
+                        catch (JsonException)
                         {
                         }
                     }
@@ -53,7 +53,7 @@ namespace MobileApp.Utils.Extensions
                     {
                         if (!string.IsNullOrEmpty(exceptionText))
                         {
-                            // A message that is not JSON throws a JsonReaderException and is
+                            // A message that is not JSON throws a JsonException and is
                             // skipped. A JSON message that maps to no fields can still produce a
                             // non-null object and count as a lock.
                             lockInfo = JsonConvert.DeserializeObject<LoginLockInfo>(exceptionText);
@@ -61,7 +61,7 @@ namespace MobileApp.Utils.Extensions
                                 return true;
                         }
                     }
-                    catch (JsonReaderException)
+                    catch (JsonException)
                     {
                     }
 
