@@ -124,7 +124,13 @@ namespace MobileApp.ViewModel
         public bool BiometricAuthPossible
         {
             get => _biometricAuthPossible;
-            set => SetProperty(ref _biometricAuthPossible, value, nameof(BiometricAuthPossible));
+            set
+            {
+                if (SetProperty(ref _biometricAuthPossible, value, nameof(BiometricAuthPossible)))
+                {
+                    BiometricAuthenticationCommand.RaiseCanExecuteChanged();
+                }
+            }
         }
 
         public string BiometricDescriptionText
@@ -213,6 +219,7 @@ namespace MobileApp.ViewModel
             // user did not accept => we can not login
             if (!acceptedPrivacyPolicy)
             {
+                UserPassword = "";
                 return;
             }
             
@@ -477,7 +484,7 @@ namespace MobileApp.ViewModel
         public DelegateCommand LoginCommand => _loginCommand ?? (_loginCommand = new DelegateCommand(ExecuteLogin, () => SelectedProfile != null && !IsLoggingIn));
 
         /// <summary>
-        /// This command's CanExecute is never re-raised here when BiometricAuthPossible changes.
+        /// This command's CanExecute is re-raised by the BiometricAuthPossible setter when the value changes.
         /// </summary>
         public DelegateCommand BiometricAuthenticationCommand => _biometricAuthenticationCommand ?? (_biometricAuthenticationCommand = new DelegateCommand(UseBiometricAuthentication, () => BiometricAuthPossible));
 

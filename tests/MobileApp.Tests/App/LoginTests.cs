@@ -64,6 +64,15 @@ namespace MobileApp.Tests.App
             app.Do("tap Log in with fingerprint");
             app.See("PasswordsListsWrapperPage", 30);
 
+            // Declining a new privacy policy after the scan leaves no password behind for the next login.
+            app.Restart();
+            AppSettings.AcceptedPrivacyPolicyVersion = -1;
+            app.Do("tap Log in with fingerprint");
+            app.See("Privacy policy");
+            app.Do("tap Decline", "tap Log in");
+            app.See("Please enter your password");
+            app.Do("tap OK");
+
             app.Restart();
             app.Phone.Options.Fingerprint = "refuse";
             app.Do("tap Log in with fingerprint");
