@@ -876,7 +876,7 @@ namespace MobileApp.ViewModel
             // Without the show right, the picker never opens. Without the change right, it only
             // opens while the default preset (or, with no default, no preset) is still selected.
             if (!_canSeePresetSelection ||
-                (!_canChangeDefaultPreset && SelectedRightTemplate?.Id != _currentOuDefaultTemplateId))
+                (!_canChangeDefaultPreset && (SelectedRightTemplate?.Id ?? Guid.Empty) != _currentOuDefaultTemplateId))
             {
                 return;
             }
