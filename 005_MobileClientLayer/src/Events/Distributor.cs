@@ -33,25 +33,24 @@ namespace MobileClientLayer.Events
                 foreach (var callback in typedCallbacks.MultiChangedItemsSubscribers)
                     callback(changedItems);
 
-                // Per-item callbacks fire only when T is exactly IObjectWithId, because a generic
-                // class is not covariant. Only updated and deleted items reach them; added items
-                // and IdChanges do not.
-                if (changedItems is ChangedItems<AlleRo.IObjectWithId> other)
+                // Per-item callbacks fire only when T implements IObjectWithId. Only updated and
+                // deleted items reach them; added items and IdChanges do not.
+                if (typeof(AlleRo.IObjectWithId).IsAssignableFrom(typeof(T)))
                 {
-                    foreach (var item in other.UpdatedItems)
+                    foreach (var item in changedItems.UpdatedItems)
                     {
-                        if (typedCallbacks.SingleChangedItemSubscribers.ContainsKey(item.Id))
+                        if ((object)item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
                         {
-                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[item.Id])
-                                callback(ChangeAction.Updated, (T)(object)item);
+                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[obj.Id])
+                                callback(ChangeAction.Updated, item);
                         }
                     }
-                    foreach (var item in other.DeletedItems)
+                    foreach (var item in changedItems.DeletedItems)
                     {
-                        if (typedCallbacks.SingleChangedItemSubscribers.ContainsKey(item.Id))
+                        if ((object)item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
                         {
-                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[item.Id])
-                                callback(ChangeAction.Deleted, (T)(object)item);
+                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[obj.Id])
+                                callback(ChangeAction.Deleted, item);
                         }
                     }
                 }
