@@ -40,5 +40,25 @@ namespace MobileApp.Tests.MobileClientLayer
                 Assert.Equal(events, back.LogbookEntries.Select(l => l.LogbookEvent));
             }
         }
+
+        [Fact]
+        public void Mapper_LinksEachBindingToItsOwnEnd_AndTakesAProfileWithoutServerKey()
+        {
+            var childId = Guid.NewGuid();
+            var sent = new VelrivikContainer
+            {
+                Id = Guid.NewGuid(), Name = "c",
+                ChildDataBindings = new List<VelrivikDataBinding> { new VelrivikDataBinding { DataId = childId } }
+            };
+            sent.ChildDataBindings[0].ParentDataId = sent.Id;
+
+            var mapped = VelrivikApiToEntityMapper.MapContainer(sent);
+
+            var child = Assert.Single(mapped.ChildDataBindings);
+            Assert.Equal(childId, child.DataId);
+            Assert.Same(mapped, child.ParentData);
+            Assert.Null(child.Data);
+            Assert.Null(VelrivikApiToEntityMapper.MapActiveDirectoryProfile(new VelrivikActiveDirectoryProfile { Id = Guid.NewGuid() }).ServerKey);
+        }
     }
 }

@@ -465,9 +465,10 @@ namespace MobileClientLayer.Helper.Mapper
 
         /// <summary>
         /// Fills the fields shared by all data entities into a target the caller has already
-        /// created, and returns that same instance so the caller can cast it back. Each binding and
-        /// right gets the target as its Data, so navigation from a child back to its owner points
-        /// at the object being built and not at a copy.
+        /// created, and returns that same instance so the caller can cast it back. Each parent
+        /// binding and right gets the target as its Data, and each child binding gets it as its
+        /// ParentData, so navigation back to the owner points at the object being built and not at
+        /// a copy.
         /// </summary>
         private static MtoData MapVelrivikData(VelrivikData velrivikData, MtoData jalrotorData)
         {
@@ -487,9 +488,8 @@ namespace MobileClientLayer.Helper.Mapper
                 var jalrotorDataBindings = new List<MtoDataBinding>();
                 foreach (var velrivikDataBinding in velrivikData.ParentDataBindings)
                 {
-                    // Child bindings also receive jalrotorData as Data, the same as parent
-                    // bindings, so Data always refers to the entity being mapped whichever list
-                    // the binding comes from.
+                    // Parent bindings receive jalrotorData as Data. Child bindings receive it as
+                    // ParentData instead, and only DataId links them to the child.
                     jalrotorDataBindings.Add(MapDataBinding(jalrotorData, velrivikDataBinding));
                 }
                 jalrotorData.ParentDataBindings = jalrotorDataBindings;
@@ -499,7 +499,9 @@ namespace MobileClientLayer.Helper.Mapper
                 var jalrotorDataBindings = new List<MtoDataBinding>();
                 foreach (var velrivikDataBinding in velrivikData.ChildDataBindings)
                 {
-                    jalrotorDataBindings.Add(MapDataBinding(jalrotorData, velrivikDataBinding));
+                    var jalrotorDataBinding = MapDataBinding(velrivikDataBinding);
+                    jalrotorDataBinding.ParentData = jalrotorData;
+                    jalrotorDataBindings.Add(jalrotorDataBinding);
                 }
                 jalrotorData.ChildDataBindings = jalrotorDataBindings;
             }
@@ -876,9 +878,8 @@ namespace MobileClientLayer.Helper.Mapper
             jalrotorActiveDirectoryProfile.Description = velrivikActiveDirectoryProfile.Description;
             jalrotorActiveDirectoryProfile.MasterKeyModus = velrivikActiveDirectoryProfile.MasterKeyModus;
             jalrotorActiveDirectoryProfile.ServerKeyId = velrivikActiveDirectoryProfile.ServerKeyId;
-            // ServerKey is mapped without a null check, unlike the other navigations. A null
-            // ServerKey makes MapServerKey dereference null.
-            jalrotorActiveDirectoryProfile.ServerKey = MapServerKey(velrivikActiveDirectoryProfile.ServerKey);
+            // ServerKey is mapped with a null check, like the other navigations.
+            jalrotorActiveDirectoryProfile.ServerKey = velrivikActiveDirectoryProfile.ServerKey == null ? null : MapServerKey(velrivikActiveDirectoryProfile.ServerKey);
             jalrotorActiveDirectoryProfile.MasterKeyUserId = velrivikActiveDirectoryProfile.MasterKeyUserId;
             jalrotorActiveDirectoryProfile.MasterKeyUser = velrivikActiveDirectoryProfile.MasterKeyUser == null ? null : MapOrganisationUnitUser(velrivikActiveDirectoryProfile.MasterKeyUser);
             jalrotorActiveDirectoryProfile.UserDomain = velrivikActiveDirectoryProfile.UserDomain;
