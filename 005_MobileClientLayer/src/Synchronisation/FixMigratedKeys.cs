@@ -124,7 +124,7 @@ namespace MobileClientLayer.Synchronisation
 
         private void RotateKey(MtoData data, IMtoKey key)
         {
-            var repository =_dataAccess.OfflineOperations.NewRepository;
+            using var repository =_dataAccess.OfflineOperations.NewRepository;
 
             // Rights where the data grants itself, or with an empty legitimate id, are left out,
             // so the record's own key right is not re-wrapped here.
