@@ -87,8 +87,8 @@ namespace MobileClientLayer.TaskScheduling
     public class TaskManager
     {
         /// <summary>
-        /// Touched from every running task's thread with no locking, so jobs started in parallel
-        /// share this dictionary unguarded.
+        /// Touched from every running task's thread, so every access locks on the dictionary
+        /// itself.
         /// </summary>
         private readonly Dictionary<Guid, ProgressTask> _runningTasks;
         private readonly ITaskManagerCallback _callback;
@@ -115,7 +115,10 @@ namespace MobileClientLayer.TaskScheduling
         {
             // Add throws on a duplicate key; each task gets a fresh Guid, so that only happens if
             // the same ProgressTask runs twice.
-            _runningTasks.Add(task.TaskId, task);
+            lock (_runningTasks)
+            {
+                _runningTasks.Add(task.TaskId, task);
+            }
             _callback.TaskStarted(task);
         }
 
@@ -123,9 +126,12 @@ namespace MobileClientLayer.TaskScheduling
         {
              // The check keeps a task that never reached TaskStarted from failing here; the host
              // is told of the finish either way.
-             if (_runningTasks.ContainsKey(task.TaskId))
+            lock (_runningTasks)
             {
-                _runningTasks.Remove(task.TaskId);
+                if (_runningTasks.ContainsKey(task.TaskId))
+                {
+                    _runningTasks.Remove(task.TaskId);
+                }
             }
 
             _callback.TaskFinished(task);
