@@ -54,6 +54,7 @@ namespace AlleRo
             var textQualifierOpen = false;
 
             var recordValueStringBuilder = new StringBuilder();
+            var recordHasValues = false;
 
             // Counts every break, including breaks inside quoted values, so LineNumberStart is the
             // physical line on which a record begins.
@@ -87,6 +88,7 @@ namespace AlleRo
 
                         record = new CsvRecord() { LineNumberStart = currentLine };
                         recordValueStringBuilder = new StringBuilder();
+                        recordHasValues = false;
                     }
 
                     //Aktuellen Index an das Ende des gefundenen Zeilenumbruchs verschieben
@@ -136,6 +138,7 @@ namespace AlleRo
                 {
                     record.AddValue(recordValueStringBuilder.ToString());
                     recordValueStringBuilder = new StringBuilder();
+                    recordHasValues = true;
 
                     currentPosition += Seperator.Length;
                 }
@@ -147,8 +150,8 @@ namespace AlleRo
                 }
             }
 
-            // A final value with no trailing break is kept only if it is non-empty.
-            if (!string.IsNullOrEmpty(recordValueStringBuilder.ToString()))
+            // A final value with no trailing break is kept if it is non-empty or its record already has values.
+            if (recordHasValues || !string.IsNullOrEmpty(recordValueStringBuilder.ToString()))
             {
                 record.AddValue(recordValueStringBuilder.ToString());
                 recordsList.Add(record);
