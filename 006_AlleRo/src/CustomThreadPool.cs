@@ -15,8 +15,8 @@ namespace AlleRo
 
         public CustomThreadPool(int maxThreadCount, ThreadPriority priority)
         {
-            // The bag is only local. Each worker is a foreground thread that never exits, so the
-            // workers keep the process alive.
+            // The bag is only local. Each worker is a background thread that never exits, so the
+            // workers do not keep the process alive.
             var threads = new ConcurrentBag<WorkerThread>();
             _queuedTasks = new BlockingCollection<Action>(new ConcurrentQueue<Action>());
             // A count of zero or less starts no workers, and QueueWork with data then never
@@ -81,6 +81,7 @@ namespace AlleRo
                 _queuedTasks = queuedTasks;
                 _thread = new Thread(WorkerLoop);
                 _thread.Priority = priority;
+                _thread.IsBackground = true;
                 _thread.Start();
             }
 
