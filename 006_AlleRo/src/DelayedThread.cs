@@ -36,14 +36,19 @@ namespace AlleRo
                 // Only one polling thread runs at a time; later triggers only move _triggerTime.
                 _checkingThread = new Thread(() =>
                 {
+                    DateTime firedTime;
                     do
                     {
-                        // Polls every 50 ms, so the action fires up to about 50 ms after the
-                        // trigger time.
-                        Thread.Sleep(_sleepTime);
-                    } while (!(DateTime.Now > _triggerTime));
+                        do
+                        {
+                            // Polls every 50 ms, so the action fires up to about 50 ms after the
+                            // trigger time.
+                            Thread.Sleep(_sleepTime);
+                        } while (!(DateTime.Now > _triggerTime));
 
-                    _triggerAction.Invoke();
+                        firedTime = _triggerTime;
+                        _triggerAction.Invoke();
+                    } while (_triggerTime != firedTime);
                     // Cleared after the action has run, so the next trigger starts a new thread.
                     _checkingThread = null;
                 });
