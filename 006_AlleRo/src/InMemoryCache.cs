@@ -36,6 +36,7 @@ namespace AlleRo
         {
             // The lock is per key, so calls for the same key are serialised.
             lock (_locker.GetLock(key))
+            lock (_cache)
             {
                 if (!_cache.TryGetValue(key, out var entry))
                 {
@@ -63,13 +64,22 @@ namespace AlleRo
         {
             lock (_locker.GetLock(key))
             {
-                if (!_cache.TryGetValue(key, out var entry))
+                CacheEntry entry;
+                bool found;
+                lock (_cache)
+                {
+                    found = _cache.TryGetValue(key, out entry);
+                }
+                if (!found)
                 {
                     // addFunc runs inside the key lock, so concurrent callers with the same key do
                     // not both build the value.
                     var newEntry = addFunc(key);
                     var newCacheItem = new CacheEntry(newEntry, expirationTimeSpan);
-                    _cache.Add(key, newCacheItem);
+                    lock (_cache)
+                    {
+                        _cache.Add(key, newCacheItem);
+                    }
                     return newEntry;
                 }
                 else
