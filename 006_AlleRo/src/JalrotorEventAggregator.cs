@@ -31,14 +31,17 @@ namespace AlleRo
 
             var type = typeof(TEvent);
 
-            if (_subscribers.ContainsKey(type))
+            if (_subscribers.TryGetValue(type, out var subscribers))
             {
-                // Matches only by target object, so the first subscription from that object for
-                // the event type is removed, whichever method it uses.
-                var subscriber = _subscribers[type].FirstOrDefault(a => a.Target == action.Target);
-                if (subscriber != null)
+                lock (subscribers)
                 {
-                    _subscribers[type].Remove(subscriber);
+                    // Matches only by target object, so the first subscription from that object for
+                    // the event type is removed, whichever method it uses.
+                    var subscriber = subscribers.FirstOrDefault(a => a.Target == action.Target);
+                    if (subscriber != null)
+                    {
+                        subscribers.Remove(subscriber);
+                    }
                 }
             }
         }
