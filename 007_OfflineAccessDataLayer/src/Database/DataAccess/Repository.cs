@@ -497,7 +497,8 @@ namespace OfflineAccessDataLayer.Database.DataAccess {
             // A transaction that is still open is disposed before the new one starts, so starting
             // twice without Commit or Rollback drops the first one's work.
             _transaction?.Dispose();
-            _transaction = _currentContext.Database.BeginTransaction();
+            _transaction = _currentContext.Database.BeginTransaction(
+                (System.Data.IsolationLevel)Enum.Parse(typeof(System.Data.IsolationLevel), _transactionIsolationLevel.ToString()));
         }
 
         public void Commit() {
