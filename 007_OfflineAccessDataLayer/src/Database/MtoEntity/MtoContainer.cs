@@ -198,7 +198,8 @@ namespace OfflineAccessDataLayer.Database.MtoEntity
 				ContainerType == e.ContainerType &&
 				ContainerInfoConfig == e.ContainerInfoConfig &&
 				EqualityComparer<MtoContainerInfo>.Default.Equals(Info, e.Info) &&
-				ContainerQuality == e.ContainerQuality;
+				ContainerQuality == e.ContainerQuality &&
+				IsVisibleInList == e.IsVisibleInList;
 		}
 
 		/// <summary>
