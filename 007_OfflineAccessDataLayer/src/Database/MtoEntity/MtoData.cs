@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
@@ -259,7 +260,7 @@ public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged
         if (!TimeStampUtc.DateEquals(otherData.TimeStampUtc)) return false;
         if (!ValidTimeStampUtc.DateEquals(otherData.ValidTimeStampUtc)) return false;
         if (ChangedOrganisationUnitId != otherData.ChangedOrganisationUnitId) return false;
-        if (DataTags != otherData.DataTags) return false;
+        if (!SameTags(DataTags, otherData.DataTags)) return false;
 
         return Compare2(otherData);
     }
@@ -318,6 +319,13 @@ public abstract class MtoData : IMtoEntityWithObjectType, INotifyPropertyChanged
     private MtoExceptionPlausibilityItem _error;
 
     private object _tag;
+
+    private static bool SameTags(List<JalrotorDataTag> tags, List<JalrotorDataTag> otherTags)
+    {
+        if (ReferenceEquals(tags, otherTags)) return true;
+        if (tags == null || otherTags == null) return false;
+        return tags.Select(t => t.TagId).SequenceEqual(otherTags.Select(t => t.TagId));
+    }
 
     protected abstract bool Compare2(MtoData otherData);
 
