@@ -34,6 +34,9 @@ namespace OfflineAccessDataLayer.Filter
 
     [KnownType(typeof(ListFilterObjectDiscoveredAccountSourceTask))]
     [KnownType(typeof(ListFilterObjectCredentialCheckResult))]
+    [KnownType(typeof(ListFilterObjectDiscoveredAccountSourceTypes))]
+    [KnownType(typeof(ListFilterObjectDiscoveredAccountSourceResetImportance))]
+    [KnownType(typeof(ListFilterObjectDiscoveredAccountSourceTransferedToContainer))]
 
     [KnownType(typeof(ListFilterObjectIds))]
 
