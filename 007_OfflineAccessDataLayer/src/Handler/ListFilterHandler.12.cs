@@ -193,9 +193,9 @@ namespace OfflineAccessDataLayer.Handler
         /// </summary>
         public static Expression<Func<T, bool>> FilterDataWithGroupTag<T>(JalrotorGroup filterGroup) where T : MtoData
         {
-            // The predicate starts as true, so an And keeps the neutral start. Any Or added to it
-            // makes the whole predicate true, whatever came before.
-            Expression<Func<T, bool>> predicateTag = t => true;
+            // The predicate starts unset with a default of true, so the first And or Or seeds it and
+            // a group without tag filters still matches all.
+            ExpressionStarter<T> predicateTag = PredicateBuilder.New<T>(true);
 
             Action<ListFilterObjectTag> addTagEqual = i => predicateTag = predicateTag.And(d => d.DataTags.Any(t => t.TagId == i.Tag.Id));
             // All() is also true for a record with no tags, so untagged records pass a NotEqual
