@@ -83,10 +83,10 @@ namespace OfflineAccessDataLayer.Handler
                         case true:
                             tmpExpression = group.AndLinkedGroup ? tmpExpression.And(tmp) : tmpExpression.Or(tmp);
                             break;
-                        // Reached when FilterActive is null. The negation wraps everything
-                        // combined so far, not just this filter.
+                        // Reached when FilterActive is null. The negation wraps just this
+                        // filter, not everything combined so far.
                         default:
-                            tmpExpression = group.AndLinkedGroup ? NegationExpressionHelper.Invert(tmpExpression.And(tmp)) : NegationExpressionHelper.Invert(tmpExpression.Or(tmp));
+                            tmpExpression = group.AndLinkedGroup ? tmpExpression.And(NegationExpressionHelper.Invert(tmp)) : tmpExpression.Or(NegationExpressionHelper.Invert(tmp));
                             break;
                     }
                 }
