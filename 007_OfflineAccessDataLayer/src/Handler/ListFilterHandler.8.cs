@@ -126,6 +126,7 @@ namespace OfflineAccessDataLayer.Handler
                 {
                     List<ListFilterObjectDeactivated> includes = filterGroup.DeactivatedList.Where(c => c.FilterActive == true && c.IsDeactivated == true).ToList();
                     List<ListFilterObjectDeactivated> excludes = filterGroup.DeactivatedList.Where(c => c.FilterActive == null && c.IsDeactivated == true).ToList();
+                    if (!includes.Any() && !excludes.Any()) continue;
 
                     if (filterGroup.AndLinkedGroup)
                     {
@@ -160,6 +161,7 @@ namespace OfflineAccessDataLayer.Handler
                     // conditions.
                     List<ListFilterObjectHasLock> includes = filterGroup.HasLockList.Where(c => c.FilterActive == true && c.HasLock == true).ToList();
                     List<ListFilterObjectHasLock> excludes = filterGroup.HasLockList.Where(c => c.FilterActive == null && c.HasLock == true).ToList();
+                    if (!includes.Any() && !excludes.Any()) continue;
                     // T is only known at run time, so the lock condition is picked by type. Any T
                     // other than MtoContainer is treated as MtoItem, and the cast in the
                     // expression fails for any other MtoData type.
