@@ -256,7 +256,7 @@ namespace OfflineAccessDataLayer.Handler
                     FillPredicateGroupFromList<T, ListFilterGroupDiscoveredAccountSourceTask,
                         ListFilterObjectDiscoveredAccountSourceTask>(
                         filterGroup, filterGroup.TaskFilter.Where(x => x.FilterActive.GetValueOrDefault()).ToList(),
-                        filterGroup.TaskFilter.Where(x => x.TaskId == null).ToList(),
+                        filterGroup.TaskFilter.Where(x => x.FilterActive == null).ToList(),
                         filterObject => { return FilterContainer<T>(filterObject); });
 
 
