@@ -145,9 +145,9 @@ namespace OfflineAccessDataLayer.KeyStore
             if (rights == null || seal == null)
                 return null;
 
-            MtoSealKey sealkey = seal.Keys.FirstOrDefault(k => k.KeyReleases.Any(r => r.LegitimateSealKey != null && Keys.Any(l => l.Id == r.LegitimateId)));
-            // The release must belong to currentUserId even though the seal key was picked by any
-            // held key, so a seal key released only to a role key yields null here.
+            MtoSealKey sealkey = seal.Keys.FirstOrDefault(k => k.KeyReleases.Any(r => r.LegitimateSealKey != null && r.LegitimateId == currentUserId && Keys.Any(l => l.Id == r.LegitimateId)));
+            // The release must belong to currentUserId, so the seal key is picked by a release to
+            // that user that a held key can open.
             MtoSealKeyRelease selectedRelease = sealkey?.KeyReleases.FirstOrDefault(r => r.LegitimateSealKey != null && r.LegitimateId == currentUserId);
             if (selectedRelease == null)
                 return null;
