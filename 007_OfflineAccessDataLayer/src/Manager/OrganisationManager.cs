@@ -154,8 +154,10 @@ namespace OfflineAccessDataLayer.Manager
                 }
                 if (typeof(TOrganisationUnit).IsAssignableFrom(typeof(JalrotorOrganisationUnitGroup)))
                 {
-                    // Groups are read only when no type filter is given, or when it holds Group.
-                    if (filterTypes == null || !filterTypes.Any() || filterTypes.Any(t => t == FilterOrganisationUnitType.FilterOrganisationUnitTypeGroup))
+                    // Groups are read only when no type filter is given, or when it holds All or
+                    // Group.
+                    if (filterTypes == null || !filterTypes.Any() || filterTypes.Any(t => t == FilterOrganisationUnitType.FilterOrganisationUnitTypeAll ||
+                    t == FilterOrganisationUnitType.FilterOrganisationUnitTypeGroup))
                     {
                         var groups = dataManager.GetDataList<JalrotorOrganisationUnitGroup>(listFilter, FilterOptionName.OrganisationUnitFilter,
                         ListFilterHandler.GetAdditionalExpressionForGroup(listFilter, this.UserContext.UserId),
