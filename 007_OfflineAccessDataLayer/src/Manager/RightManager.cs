@@ -250,7 +250,9 @@ namespace OfflineAccessDataLayer.Manager
                     .Where(r => (r.DataStates == DataStates.StateActive));
             // Every requested bit must be present on the role's right for objectId.
             var _roles = DataRepository.GetQueryableForJoin<MtoDataRight, MtoRole>(activeRoles, r => r.Id, dr => dr.LegitimateId)
-                    .Where(dr => dr.DataId == objectId && (dr.Rights & rights) == rights); // it has the proper right
+                    .Where(dr => dr.DataId == objectId && (dr.Rights & rights) == rights // it has the proper right
+                        && ((dr.ValidFromUtc == null) || (dr.ValidFromUtc <= DateTime.UtcNow))
+                        && ((dr.ValidToUtc == null) || (dr.ValidToUtc >= DateTime.UtcNow)));
             if (ignoreSeal) // just take the first one found
                 _ = _roles.FirstOrDefault();
             else
@@ -403,6 +405,9 @@ namespace OfflineAccessDataLayer.Manager
                     continue;
                 }
             }
+            if (checkRights)
+                foreach (var dataRight in list)
+                    CheckDataRight(dataRight);
             return list;
         }
         public byte[] GetDecryptedRightKey(Guid dataId, UserKey userKey)
