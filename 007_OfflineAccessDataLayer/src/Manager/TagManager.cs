@@ -178,6 +178,19 @@ namespace OfflineAccessDataLayer.Manager
             }
             else
             {
+                if (checkUserRightOptionManageTags)
+                {
+                    using (var om = OptionManager)
+                    {
+                        if (!om.GetUserOptionBool("UserRightOptionManageTags", false))
+                        {
+                            throw new MtoExceptionPlausibility(
+                                "AddOrUpdateTag: No manage right",
+                                VelrivikApiExceptionCode.MtoMissingCanAddTagRight);
+                        }
+                    }
+                }
+
                 // Marking the tag Modified routes it to Update below instead of Add.
                 mtoTag.EntityState = MtoEntityState.Modified;
             }
@@ -256,11 +269,12 @@ namespace OfflineAccessDataLayer.Manager
 
             var sysTagFavorite =
                 DataRepository.GetSingleOrDefault<MtoTag>(t => t.Name == "SysTagFavorite");
+            var sysTagFavoriteId = sysTagFavorite?.Id ?? Guid.Empty;
 
             // The favourite tag is left out of the current set, so the sync never adds or removes
             // it.
             var currentDataTags = DataRepository.Get<JalrotorDataTag>(d =>
-                d.DataId == dataId && d.TagId != sysTagFavorite.Id);
+                d.DataId == dataId && d.TagId != sysTagFavoriteId);
 
             // Links are matched by TagId only; the organisation unit is ignored. For example, with
             // current {A,B} and submitted {B,C}, C is added, A is removed and B is kept.
@@ -317,7 +331,7 @@ namespace OfflineAccessDataLayer.Manager
 
             // The links are read again after the changes, so the result reflects what was stored.
             return DataRepository.Get<JalrotorDataTag>(d =>
-                d.DataId == dataId && d.TagId != sysTagFavorite.Id
+                d.DataId == dataId && d.TagId != sysTagFavoriteId
             ).ToList();
         }
 

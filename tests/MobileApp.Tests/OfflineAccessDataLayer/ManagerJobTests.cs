@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using AppUtils.Exceptions;
 using OfflineAccessDataLayer.Database.JalrotorEntity;
 using OfflineAccessDataLayer.Database.MtoEntity;
 using OfflineAccessDataLayer.Filter;
@@ -54,6 +55,9 @@ namespace MobileApp.Tests.OfflineAccessDataLayer
         {
             var mail = AddContainer("Mail", _db.Sales.Id);
             var tag = _db.Tags.AddOrUpdateTag("work", "job things", false, 3);
+            // Changing an existing tag takes the option to manage tags; adding one is not enough.
+            Assert.Throws<MtoExceptionPlausibility>(() => _db.Tags.AddOrUpdateTag("work", "renamed", false, null));
+            _db.Repository.Add(new JalrotorOptionBoolean { Id = Guid.NewGuid(), Name = "UserRightOptionManageTags", ValueBoolean = true, TimeStampUtc = DateTime.UtcNow });
             Assert.Equal(tag.Id, _db.Tags.AddOrUpdateTag("work", "renamed", false, null).Id);
 
             _db.Tags.AddDataTag(tag.Id, mail.Id, null);
