@@ -12,7 +12,7 @@ namespace MobileApp.View
 		{
 			InitializeComponent ();
 
-			// The XAML declares these templates empty; their content is built in code (.3, .4).
+			// The XAML declares these templates empty; their content is built in code (.NewPassword, .TemplateSetup).
 			((IDataTemplate)Resources["ChangePasswordTemplate"]).LoadTemplate = LoadDataTemplate;
 			((IDataTemplate)Resources["SetupNewOfflineDbPasswordTemplate"]).LoadTemplate = LoadDataTemplate;
 			((IDataTemplate)Resources["LoginSelectionItem"]).LoadTemplate = LoadRequirementButtonTemplate;

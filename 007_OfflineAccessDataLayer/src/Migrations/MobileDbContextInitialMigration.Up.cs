@@ -10,7 +10,7 @@ namespace OfflineAccessDataLayer.Migrations
     public partial class MobileDbContextInitialMigration : Migration
     {
         /// <summary>
-        /// Creates the tables of the target model (MobileDbContextInitialMigration.2.cs), each after the tables its
+        /// Creates the tables of the target model (MobileDbContextInitialMigration.Designer.cs), each after the tables its
         /// foreign keys point at; some come from the other parts of this class.
         /// </summary>
         protected override void Up(MigrationBuilder migrationBuilder)
