@@ -55,7 +55,7 @@ namespace MobileApp.Controls
         {
             get
             {
-                return (object)GetValue(ParentValuesProperty);
+                return GetValue(ParentValuesProperty);
             }
             set
             {

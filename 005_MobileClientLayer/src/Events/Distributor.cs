@@ -39,7 +39,7 @@ namespace MobileClientLayer.Events
                 {
                     foreach (var item in changedItems.UpdatedItems)
                     {
-                        if ((object)item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
+                        if (item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
                         {
                             foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[obj.Id])
                                 callback(ChangeAction.Updated, item);
@@ -47,7 +47,7 @@ namespace MobileClientLayer.Events
                     }
                     foreach (var item in changedItems.DeletedItems)
                     {
-                        if ((object)item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
+                        if (item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
                         {
                             foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[obj.Id])
                                 callback(ChangeAction.Deleted, item);

@@ -36,7 +36,7 @@ namespace OfflineAccessDataLayer.Handler
                 // Combining a seed of true with A and B gives true AND A AND B, and a seed of
                 // false gives false OR A OR B, so neither seed changes the result.
                 Expression<Func<T, bool>> predicateSeal =
-                    PredicateBuilder.New<T>((bool) filterGroup.AndLinkedGroup).DefaultExpression;
+                    PredicateBuilder.New<T>(filterGroup.AndLinkedGroup).DefaultExpression;
                 // Only options with FilterActive set to true.
                 var includeFilterList = filterGroup.SealFilters.Where(c => c.FilterActive != null && (bool)c.FilterActive).ToList();
                 // Only options with FilterActive set to null. Options set to false end up in
@@ -103,7 +103,7 @@ namespace OfflineAccessDataLayer.Handler
                         // The seed is true for AND groups and false for OR groups, so the seed
                         // never changes the combined result.
                         Expression<Func<T, bool>> predicateTag =
-                            PredicateBuilder.New<T>((bool) filterGroup.AndLinkedGroup).DefaultExpression;
+                            PredicateBuilder.New<T>(filterGroup.AndLinkedGroup).DefaultExpression;
                         // Options without a Tag are skipped, although they still count as active
                         // in the group filter above. If every active option in an OR group lacks a
                         // Tag, the group stays at its false seed and matches no rows.
@@ -163,7 +163,7 @@ namespace OfflineAccessDataLayer.Handler
                 // The seed is true for AND groups and false for OR groups. An OR group of only
                 // excludes, such as "not X" or "not Y", reduces to "lacks X or lacks Y".
                 Expression<Func<T, bool>> predicateHasTag =
-                    PredicateBuilder.New<T>((bool) filterGroup.AndLinkedGroup).DefaultExpression;
+                    PredicateBuilder.New<T>(filterGroup.AndLinkedGroup).DefaultExpression;
                 // Each item compares "has any tag" with its HasTag value.
                 var includeFilters = filterGroup.HasTagItems.Where(c => c.FilterActive != null && (bool)c.FilterActive).ToList();
                 var excludeFilters = filterGroup.HasTagItems.Where(c => c.FilterActive == null).ToList();
@@ -218,7 +218,7 @@ namespace OfflineAccessDataLayer.Handler
             {
                 // The seed is true for AND groups and false for OR groups.
                 Expression<Func<T, bool>> predicateType =
-                    PredicateBuilder.New<T>((bool)filterGroup.AndLinkedGroup).DefaultExpression;
+                    PredicateBuilder.New<T>(filterGroup.AndLinkedGroup).DefaultExpression;
                 // The filters are projected to the DataObject values, so each term compares
                 // DataType directly with that value.
                 var includeFilters = filterGroup.DataObjectFilters.Where(f => f.FilterActive != null && (bool)f.FilterActive).Select(t => t.DataObject).ToList();
@@ -277,7 +277,7 @@ namespace OfflineAccessDataLayer.Handler
             {
                 // The seed is true for AND groups and false for OR groups.
                 Expression<Func<T, bool>> predicateEvent =
-                    PredicateBuilder.New<T>((bool)filterGroup.AndLinkedGroup).DefaultExpression;
+                    PredicateBuilder.New<T>(filterGroup.AndLinkedGroup).DefaultExpression;
                 var includeFilters = filterGroup.EventFilters.Where(f => f.FilterActive != null && (bool)f.FilterActive).Select(t => t.LogbookEvent).ToList();
                 var excludeFilters = filterGroup.EventFilters.Where(f => f.FilterActive == null).Select(t => t.LogbookEvent).ToList();
                 // Each row has a single LogbookEvent value. So two includes in an AND group match
@@ -333,7 +333,7 @@ namespace OfflineAccessDataLayer.Handler
             {
                 // The seed is true for AND groups and false for OR groups.
                 Expression<Func<T, bool>> predicateType =
-                    PredicateBuilder.New<T>((bool) filterGroup.AndLinkedGroup).DefaultExpression;
+                    PredicateBuilder.New<T>(filterGroup.AndLinkedGroup).DefaultExpression;
                 var includeFilters = filterGroup.DataObjectFilters.Where(f => f.FilterActive != null && (bool) f.FilterActive).Select(t => t.DataObject).ToList();
                 var excludeFilters = filterGroup.DataObjectFilters.Where(f => f.FilterActive == null).Select(t => t.DataObject).ToList();
                 // DataType holds one value per row, so several include types only match in an OR

@@ -24,7 +24,7 @@ namespace MobileClientLayer.Helper.Mapper
         /// </summary>
         public static MtoContainer MapContainer(VelrivikContainer velrivikContainer)
         {
-            var result = new MtoContainer() as MtoContainer;
+            var result = new MtoContainer();
 
             // The shared VelrivikData fields have to be mapped first. MapVelrivikData fills and returns the
             // same instance, which keeps the specific fields assigned after it.
@@ -86,7 +86,7 @@ namespace MobileClientLayer.Helper.Mapper
         /// </summary>
         public static MtoContainerItem MapContainerItem(VelrivikContainerItem velrivikContainerItem, MtoContainer container)
         {
-            var result = new MtoContainerItem() as MtoContainerItem;
+            var result = new MtoContainerItem();
 
             result = MapVelrivikData(velrivikContainerItem, result) as MtoContainerItem;
 
@@ -814,7 +814,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         public static JalrotorOrganisationUnitGroup MapOrganisationUnitGroup(VelrivikOrganisationUnitGroup velrivikOrganisationUnitGroup)
         {
-            var newJalrotorGroup = new JalrotorOrganisationUnitGroup() as JalrotorOrganisationUnitGroup;
+            var newJalrotorGroup = new JalrotorOrganisationUnitGroup();
 
             newJalrotorGroup = MapVelrivikData(velrivikOrganisationUnitGroup, newJalrotorGroup) as JalrotorOrganisationUnitGroup;
             newJalrotorGroup = MapOrganisationUnitBase(velrivikOrganisationUnitGroup, newJalrotorGroup) as JalrotorOrganisationUnitGroup;
@@ -829,7 +829,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         public static MtoOrganisationUnitUser MapOrganisationUnitUser(VelrivikOrganisationUnitUser velrivikOrganisationUnitUser)
         {
-            var newJalrotorUser = new MtoOrganisationUnitUser() as MtoOrganisationUnitUser;
+            var newJalrotorUser = new MtoOrganisationUnitUser();
 
             newJalrotorUser = MapVelrivikData(velrivikOrganisationUnitUser, newJalrotorUser) as MtoOrganisationUnitUser;
             newJalrotorUser = MapOrganisationUnitBase(velrivikOrganisationUnitUser, newJalrotorUser) as MtoOrganisationUnitUser;
@@ -871,7 +871,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         public static MtoActiveDirectoryProfile MapActiveDirectoryProfile(VelrivikActiveDirectoryProfile velrivikActiveDirectoryProfile)
         {
-            var jalrotorActiveDirectoryProfile = new MtoActiveDirectoryProfile() as MtoActiveDirectoryProfile;
+            var jalrotorActiveDirectoryProfile = new MtoActiveDirectoryProfile();
             jalrotorActiveDirectoryProfile = MapVelrivikData(velrivikActiveDirectoryProfile, jalrotorActiveDirectoryProfile) as MtoActiveDirectoryProfile;
 
             jalrotorActiveDirectoryProfile.Name = velrivikActiveDirectoryProfile.Name;
@@ -897,7 +897,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         private static MtoServerKey MapServerKey(VelrivikServerKey velrivikServerKey)
         {
-            var jalrotorServerKey = new MtoServerKey() as MtoServerKey;
+            var jalrotorServerKey = new MtoServerKey();
             jalrotorServerKey = MapVelrivikData(velrivikServerKey, jalrotorServerKey) as MtoServerKey;
 
             jalrotorServerKey.Name = velrivikServerKey.Name;
@@ -926,7 +926,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         public static MtoRole MapRole(VelrivikRole velrivikRole)
         {
-            var jalrotorRole = new MtoRole() as MtoRole;
+            var jalrotorRole = new MtoRole();
             jalrotorRole = MapVelrivikData(velrivikRole, jalrotorRole) as MtoRole;
 
 
@@ -989,7 +989,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         public static MtoTag MapTag(VelrivikTag velrivikTag)
         {
-            var jalrotorTag = new MtoTag() as MtoTag;
+            var jalrotorTag = new MtoTag();
             jalrotorTag = MapVelrivikData(velrivikTag, jalrotorTag) as MtoTag;
 
             jalrotorTag.Name = velrivikTag.Name;
@@ -1004,7 +1004,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         public static MtoDataImage MapDataImage(VelrivikDataImage velrivikDataImage)
         {
-            var jalrotorDataImage = new MtoDataImage() as MtoDataImage;
+            var jalrotorDataImage = new MtoDataImage();
             jalrotorDataImage = MapVelrivikData(velrivikDataImage, jalrotorDataImage) as MtoDataImage;
             jalrotorDataImage.Name = velrivikDataImage.Name;
             jalrotorDataImage.SearchValue = velrivikDataImage.SearchValue;
@@ -1086,7 +1086,7 @@ namespace MobileClientLayer.Helper.Mapper
 
         private static MtoSeal MapSeal(VelrivikSeal seal)
         {
-            var jalrotorSeal = new MtoSeal() as MtoSeal;
+            var jalrotorSeal = new MtoSeal();
             jalrotorSeal = MapVelrivikData(seal, jalrotorSeal) as MtoSeal;
 
             jalrotorSeal.Name = seal.Name;
@@ -1191,7 +1191,7 @@ namespace MobileClientLayer.Helper.Mapper
             {
                 return null;
             }
-            var jalrotorCredentialCheck = new MtoCredentialCheck() as MtoCredentialCheck;
+            var jalrotorCredentialCheck = new MtoCredentialCheck();
 
             jalrotorCredentialCheck.TimeStampUtc = credentialCheck.TimeStampUtc;
             jalrotorCredentialCheck.SyncOperation = MapSyncOperation(credentialCheck.SyncOperation);

@@ -25,7 +25,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
         {
             // Builds the context for the current profile only; the true flag is passed straight
             // through to the context factory.
-            Operations.CreateContextProvier(Operations.UserProfile).CreateGenericDatabaseContext(true);
+            Operations.CreateContextProvider(Operations.UserProfile).CreateGenericDatabaseContext(true);
         }
 
         /// <summary>

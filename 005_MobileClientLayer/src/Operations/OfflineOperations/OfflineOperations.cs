@@ -103,13 +103,11 @@ namespace MobileClientLayer.Operations.OfflineOperations
         }
 
         /// <summary>
-        /// The computed database name is not used; the context is keyed by the profile's
-        /// DatabasePath.
+        /// The context is keyed by the profile's DatabasePath.
         /// </summary>
-        internal IGenericContextProvider CreateContextProvier(UserProfile profile)
+        internal IGenericContextProvider CreateContextProvider(UserProfile profile)
         {
-            String databaseName = ((UserProfile)profile).GetOfflineDatabaseName();
-            return MobileDbContextFactory.Instance.Create(((UserProfile)profile).DatabasePath);
+            return MobileDbContextFactory.Instance.Create(profile.DatabasePath);
         }
 
 
@@ -118,7 +116,7 @@ namespace MobileClientLayer.Operations.OfflineOperations
         /// </summary>
         public Repository NewRepository
         {
-            get { return new Repository(CreateContextProvier(UserProfile), 0); }
+            get { return new Repository(CreateContextProvider(UserProfile), 0); }
         }
 
         /// <summary>
