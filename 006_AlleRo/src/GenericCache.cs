@@ -51,8 +51,7 @@ namespace AlleRo
                 var item = _caches[type];
                 if (item != null)
                 {
-                    var hashSet = item as HashSet<T>;
-                    return hashSet;
+                    return item as HashSet<T>;
                 }
             }
 

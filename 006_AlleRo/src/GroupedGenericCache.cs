@@ -32,8 +32,7 @@ namespace AlleRo
             // instance.
             if (_genericCaches.ContainsKey(group))
             {
-                var genericCache = _genericCaches[group];
-                return genericCache;
+                return _genericCaches[group];
             }
 
             var newGenericCache = new GenericCache();

@@ -330,8 +330,7 @@ namespace MobileApp.Session
                 var positiveButtonText = "Global.Yes".Instant();
                 var negativeButtonText = "Global.No".Instant();
 
-                var result = await PopupHelper.DisplayAlert("", resource, negativeButtonText, positiveButtonText);
-                return result;
+                return await PopupHelper.DisplayAlert("", resource, negativeButtonText, positiveButtonText);
             });
         }
 

@@ -196,8 +196,7 @@ namespace MobileApp.ViewModel
 
         private void CreateProfile()
         {
-            FastConnectPage createPage = new FastConnectPage(true);
-            NavigateTo(createPage);
+            NavigateTo(new FastConnectPage(true));
         }
 
         private async void ExecuteLogin()
@@ -308,8 +307,7 @@ namespace MobileApp.ViewModel
 
                 if (gotoFingerprintPage)
                 {
-                    FastConnectFingerprintPage fp = new FastConnectFingerprintPage(session);
-                    NavigateTo(fp);
+                    NavigateTo(new FastConnectFingerprintPage(session));
                 }
                 else
                 {

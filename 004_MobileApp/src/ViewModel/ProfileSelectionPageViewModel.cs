@@ -58,8 +58,7 @@ namespace MobileApp.ViewModel
         #endregion
         private void CreateProfile()
         {
-            Page.AppStart.FastConnectPage fastConnectPage = new Page.AppStart.FastConnectPage(true);
-            NavigateTo(fastConnectPage, false);
+            NavigateTo(new Page.AppStart.FastConnectPage(true), false);
             
         }
 

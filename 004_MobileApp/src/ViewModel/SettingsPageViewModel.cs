@@ -421,8 +421,7 @@ namespace MobileApp.ViewModel
 
 		private void ShowLogfile()
 		{
-			var viewPage = new Page.Debug.LogfileViewPage(Session);
-			NavigateTo(viewPage);
+			NavigateTo(new Page.Debug.LogfileViewPage(Session));
 		}
 
 		private async void DeleteLogfile()

@@ -100,8 +100,7 @@ namespace MobileClientLayer.TaskScheduling
 
         public Task CreateTask(TaskStartInfo startInfo)
         {
-            var newTask = new ProgressTask(this, startInfo);
-            return newTask.ToTask();
+            return new ProgressTask(this, startInfo).ToTask();
         }
 
         public Task StartTask(TaskStartInfo startInfo)

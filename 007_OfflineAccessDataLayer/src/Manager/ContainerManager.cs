@@ -1141,8 +1141,7 @@ namespace OfflineAccessDataLayer.Manager
             // rights condition.
             Expression<Func<MtoContainerItem, bool>> result = PredicateBuilder.New<MtoContainerItem>(true).DefaultExpression;
 
-            RoleManager roleManager = RoleManager;
-            IEnumerable<Guid> roles = roleManager.GetCurrentUserRoles().Select(r => r.Id);
+            IEnumerable<Guid> roles = RoleManager.GetCurrentUserRoles().Select(r => r.Id);
 
             // Only rights that have bit 1 set, are valid at this moment and belong to everyone
             // (Guid.Empty), the current user or one of the user's roles grant visibility.

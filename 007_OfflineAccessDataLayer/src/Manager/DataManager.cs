@@ -311,8 +311,7 @@ namespace OfflineAccessDataLayer.Manager
                 throw new MtoException("GetRightExpression: No Current OrganisationUnit.");
             }
 
-            var roleManager = RoleManager;
-            roles = roleManager.GetCurrentUserRoles().Select(r => r.Id).ToList();
+            roles = RoleManager.GetCurrentUserRoles().Select(r => r.Id).ToList();
             // This is a separate copy of the role ids for the closure, so changes the caller makes
             // to the returned roles list do not change the built expression.
             var roleIds = roles.ToList(); 

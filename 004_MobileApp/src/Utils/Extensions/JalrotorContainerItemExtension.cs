@@ -50,8 +50,7 @@ namespace MobileApp.Utils.Extensions
                     // shown to the user and come back as null.
                     try
                     {
-                        var decValue = AppSession.GetCurrentSession().DataAccess.Operations.ContainerOperations.DecryptContainerItem(containerItem, reason, true);
-                        return decValue;
+                        return AppSession.GetCurrentSession().DataAccess.Operations.ContainerOperations.DecryptContainerItem(containerItem, reason, true);
                     }
                     catch (System.Exception ex)
                     {

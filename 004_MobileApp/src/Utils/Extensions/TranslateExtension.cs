@@ -52,9 +52,7 @@ namespace MobileApp.Utils.Extensions
         /// </summary>
         public static string Instant(string key)
         {
-            TranslateExtension extension = new TranslateExtension { Text = key };
-            string translation = extension.ProvideValue(null) as string;
-            return translation;
+            return new TranslateExtension { Text = key }.ProvideValue(null) as string;
         }
     }
 }

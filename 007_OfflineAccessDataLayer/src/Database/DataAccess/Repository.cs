@@ -445,8 +445,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess {
         public int UpdateWhere<T>(Expression<Func<T, bool>> where, Expression<Func<T, T>> what) where T : class, IMtoEntity {
             // Runs as one set-based UPDATE in the database, with no change tracking. Entities
             // already loaded are not refreshed.
-            int result = Query<T>().Where(where).Update(what);
-            return result;
+            return Query<T>().Where(where).Update(what);
         }
 
         public void Destroy<T>(params T[] items) where T : class, IMtoEntity {
