@@ -4,15 +4,15 @@ namespace AlleRo
     {
         public static AdClass FromJalrotorDiscoveredAccountSourceType(JalrotorDiscoveredAccountSourceType accountType)
         {
-            if ((int) accountType < 10000 ||
-                (int) accountType > 10257)
+            if ((int) accountType < (int) JalrotorDiscoveredAccountSourceType.account ||
+                (int) accountType > (int) JalrotorDiscoveredAccountSourceType.Volume)
             {
                 throw new System.ArgumentException("JalrotorDiscoveredAccountSourceType: " + accountType + " is not a AdClass");
             }
 
             // Source types 10000 to 10257 map onto AdClass by offset, e.g. 10005 becomes AdClass
             // 5.
-            return (AdClass)((int) accountType - 10000);
+            return (AdClass)((int) accountType - (int) JalrotorDiscoveredAccountSourceType.account);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace AlleRo
         {
             // AD values are shifted by 10,000 to keep them apart from WMI values, e.g. 3 becomes
             // 10003.
-            return (JalrotorDiscoveredAccountSourceType)((int)adClass + 10000);
+            return (JalrotorDiscoveredAccountSourceType)((int)adClass + (int)JalrotorDiscoveredAccountSourceType.account);
         }
     }
 }

@@ -62,7 +62,7 @@ namespace OfflineAccessDataLayer.Handler
             // Organisation-unit type 1 always yields false, so no user matches. Type 2 selects
             // Light users and any other type selects Full users. The casts to int keep the
             // comparison as a plain integer test inside the expression tree.
-            return x => (int)filterObj.OrganisationUnitType != 1 && (int)(x as MtoOrganisationUnitUser).UserType == ((int)filterObj.OrganisationUnitType == 2 ? (int)MtoOrganisationUnitUserType.OrganisationUnitUserTypeLight : (int)MtoOrganisationUnitUserType.OrganisationUnitUserTypeFull);
+            return x => (int)filterObj.OrganisationUnitType != (int)FilterOrganisationUnitType.FilterOrganisationUnitTypeGroup && (int)(x as MtoOrganisationUnitUser).UserType == ((int)filterObj.OrganisationUnitType == (int)FilterOrganisationUnitType.FilterOrganisationUnitTypeLightUser ? (int)MtoOrganisationUnitUserType.OrganisationUnitUserTypeLight : (int)MtoOrganisationUnitUserType.OrganisationUnitUserTypeFull);
         }
     }
 }

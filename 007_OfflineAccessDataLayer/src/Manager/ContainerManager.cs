@@ -1143,9 +1143,9 @@ namespace OfflineAccessDataLayer.Manager
 
             IEnumerable<Guid> roles = RoleManager.GetCurrentUserRoles().Select(r => r.Id);
 
-            // Only rights that have bit 1 set, are valid at this moment and belong to everyone
+            // Only rights that have the read bit set, are valid at this moment and belong to everyone
             // (Guid.Empty), the current user or one of the user's roles grant visibility.
-            result = result.And(c => c.DataRights.Any(r => ((int)r.Rights & 1) == 1 &&
+            result = result.And(c => c.DataRights.Any(r => ((int)r.Rights & (int)Rights.RightRead) == (int)Rights.RightRead &&
                                                            (r.ValidFromUtc == null || r.ValidFromUtc <= DateTime.UtcNow) &&
                                                            (r.ValidToUtc == null || r.ValidToUtc >= DateTime.UtcNow)  &&
                                                            (r.LegitimateId == Guid.Empty || r.LegitimateId == UserContext.UserId || roles.Contains(r.LegitimateId))

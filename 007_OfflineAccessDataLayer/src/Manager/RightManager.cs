@@ -242,7 +242,7 @@ namespace OfflineAccessDataLayer.Manager
             // then check rights for roles the user might have
             var userRoleRights = DataRepository.QueryWhere<MtoDataRight>(dr => (dr.LegitimateId == UserContext.UserId)
                 && (dr.RightKey != null)
-                && (((int)dr.Rights & 1) == 1)
+                && (((int)dr.Rights & (int)Rights.RightRead) == (int)Rights.RightRead)
                 && ((dr.ValidFromUtc == null) || (dr.ValidFromUtc <= DateTime.UtcNow))
                 && ((dr.ValidToUtc == null) || (dr.ValidToUtc >= DateTime.UtcNow)));
             // Only memberships whose role is active count.
