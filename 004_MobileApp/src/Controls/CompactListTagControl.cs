@@ -149,10 +149,10 @@ namespace MobileApp.Controls
 
         static void DataTagsChanged(BindableObject sender, object oldValue, object newValue)
         {
-            var crl = (CompactListTagControl)sender;
+            var control = (CompactListTagControl)sender;
             // CreateTags is started without being awaited, so the stripes appear after the
             // property change returns.
-            crl?.CreateTags();
+            control?.CreateTags();
         }
     }
 }

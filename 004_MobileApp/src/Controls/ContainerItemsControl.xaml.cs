@@ -186,10 +186,10 @@ namespace MobileApp.Controls
                     }
                 }
 
-                string decryptetValue = "";
+                string decryptedValue = "";
                 try
                 {
-                    decryptetValue = AppSession.GetCurrentSession().DataAccess.Operations.ContainerOperations.DecryptContainerItem(containerItem, reason, true);
+                    decryptedValue = AppSession.GetCurrentSession().DataAccess.Operations.ContainerOperations.DecryptContainerItem(containerItem, reason, true);
                 }
                 catch (Exception exception)
                 {
@@ -198,7 +198,7 @@ namespace MobileApp.Controls
                     return;
                 }
 
-                containerItem.PasswordValue = decryptetValue;
+                containerItem.PasswordValue = decryptedValue;
             }
 
             containerItem.ShowPasswordValue = true;

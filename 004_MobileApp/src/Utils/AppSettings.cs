@@ -166,8 +166,8 @@ namespace MobileApp.Utils
         {
             // The key carries the disclosure version, so raising
             // AccessibilityServiceDisclosureVersion makes earlier acceptances read as false.
-            get => Settings.GetValueOrDefault(GetAccessibilityClosureKey(), false, APP_GROUP);
-            set => Settings.AddOrUpdateValue(GetAccessibilityClosureKey(), value, APP_GROUP);
+            get => Settings.GetValueOrDefault(GetAccessibilityDisclosureKey(), false, APP_GROUP);
+            set => Settings.AddOrUpdateValue(GetAccessibilityDisclosureKey(), value, APP_GROUP);
         }
 
         public static void SetTabSettingsForProfile(string profileId, string tabsString)
@@ -185,7 +185,7 @@ namespace MobileApp.Utils
 
         #region Private Methods
 
-        private static string GetAccessibilityClosureKey()
+        private static string GetAccessibilityDisclosureKey()
         {
             // Example: version 1 gives the key "HasAcceptedAccessibilityDisclosureOnce_1".
             return $"{nameof(HasAcceptedAccessibilityDisclosureOnce)}_{AccessibilityServiceDisclosureVersion}";

@@ -158,11 +158,11 @@ namespace MobileApp.ViewModel
             set => SetProperty(ref _forceUpdateTagsUi, value, nameof(ForceUpdateTagsUi));
         }
 
-        private bool _forceShowOtpRefresh = false;
+        private bool _forceStopOtpRefresh = false;
         public bool ForceStopOtpRefresh
         {
-            get => _forceShowOtpRefresh;
-            set => SetProperty(ref _forceShowOtpRefresh, value, nameof(ForceStopOtpRefresh));
+            get => _forceStopOtpRefresh;
+            set => SetProperty(ref _forceStopOtpRefresh, value, nameof(ForceStopOtpRefresh));
         }
 
         public bool HasSyncError => ContainerBinding.HasSyncError;

@@ -514,8 +514,8 @@ namespace MobileApp.ViewModel
         {
 
             PasswordListView passwordListView = SelectedPasswordList.View as PasswordListView;
-            PasswordListPageViewModel plpvm = passwordListView?.BindingContext as PasswordListPageViewModel;
-            plpvm?.CreatePassword();         
+            PasswordListPageViewModel passwordListViewModel = passwordListView?.BindingContext as PasswordListPageViewModel;
+            passwordListViewModel?.CreatePassword();         
         }
 
 

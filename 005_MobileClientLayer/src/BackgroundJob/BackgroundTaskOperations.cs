@@ -85,9 +85,9 @@ namespace MobileClientLayer.BackgroundJob
                 //mig fix proc
                 try
                 {
-                    var fixMigraredKeys = new FixMigratedKeys(_dataAccess);
+                    var fixMigratedKeys = new FixMigratedKeys(_dataAccess);
 
-                    await fixMigraredKeys.RotateKeys();
+                    await fixMigratedKeys.RotateKeys();
                 }
                 catch (VelrivikApiException ex) when (ex.ExceptionCode == VelrivikApiExceptionCode.JalrotorApi_BlockedEntity)
                 {

@@ -126,7 +126,7 @@ namespace MobileClientLayer.Caches
             // Drops the cached SVG flag for this path so it is worked out again for the file now
             // on disk.
             if (IsSvgImageCache.ContainsKey(logoPath))
-                IsSvgImageCache.TryRemove(logoPath, out var result1);
+                IsSvgImageCache.TryRemove(logoPath, out _);
 
             return logoPath;
         }
@@ -162,7 +162,7 @@ namespace MobileClientLayer.Caches
             var iconPath = DataAccess.OfflineOperations.ImageOperations.GetIconPath(dataImageId);
 
             if (IsSvgImageCache.ContainsKey(iconPath))
-                IsSvgImageCache.TryRemove(iconPath, out var result1);
+                IsSvgImageCache.TryRemove(iconPath, out _);
 
             return iconPath;
         }

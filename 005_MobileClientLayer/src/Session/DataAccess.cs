@@ -156,9 +156,9 @@ namespace MobileClientLayer.Session
                 {
                     ContinueIfSyncDisabledFunc = waitForSync ? async () =>
                     {
-                        var c = await DataAccessCallback.ShowYesNoMessage("Login.SynchronisationQuestionForceSync");
-                        syncAbortedByUser = c == false;
-                        return c;
+                        var forceSync = await DataAccessCallback.ShowYesNoMessage("Login.SynchronisationQuestionForceSync");
+                        syncAbortedByUser = forceSync == false;
+                        return forceSync;
                     } : (Func<Task<bool>>)null,
                     ThrowExceptions = waitForSync
                 });

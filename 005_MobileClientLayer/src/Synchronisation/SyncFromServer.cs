@@ -195,13 +195,13 @@ namespace MobileClientLayer.Synchronisation
                                 return containerManager.GetContainerList(repo.Query<MtoContainer>().Where(x => guids.Contains(x.Id)), true);
                             }
                         }, containersAdded, allContainerIds, deletedContainers);
-                        var deviceTypes = new List<MtoEntityObjectType> {MtoEntityObjectType.OrganisationUnit, MtoEntityObjectType.OrganisationUnitUser };
+                        var organisationUnitTypes = new List<MtoEntityObjectType> {MtoEntityObjectType.OrganisationUnit, MtoEntityObjectType.OrganisationUnitUser };
                         var ou_added = protocol.GetAdded<JalrotorOrganisationUnit>().ToList();
                         var ou_deleted= protocol.GetDeleted<JalrotorOrganisationUnit>().ToList();
                         var ou_updated= protocol.GetUpdated<JalrotorOrganisationUnit>().ToList();
                         // Only bindings whose data side is an organisational unit or unit user
                         // count as changes to that unit.
-                        var ou_bindingsChanged = protocol.GetChangedAsList<MtoDataBinding>().Where(x =>deviceTypes.Contains(x.DataType ) ).Select(x => x.DataId).ToList();
+                        var ou_bindingsChanged = protocol.GetChangedAsList<MtoDataBinding>().Where(x =>organisationUnitTypes.Contains(x.DataType ) ).Select(x => x.DataId).ToList();
 
                         var ou_added_ids= ou_added.Select(x => x.Id).ToList();                 
                         var all_ou_Ids = ou_updated.Select(x => x.Id).Concat(ou_bindingsChanged).Distinct().ToList();
@@ -210,7 +210,7 @@ namespace MobileClientLayer.Synchronisation
 
                         // Both users and groups are loaded by id and returned together as
                         // organisational units.
-                        var ou_Info0 = this.LoadChanges(guids =>
+                        var organisationUnitInfo = this.LoadChanges(guids =>
                         {
                             var list = new List<JalrotorOrganisationUnit>();
 
@@ -227,13 +227,13 @@ namespace MobileClientLayer.Synchronisation
                         {
                             tagInfo.IdChanges = idMap.GetAllMappingsOfType<MtoTag>();
                             containerInfo.IdChanges = idMap.GetAllMappingsOfType<MtoContainer>();                             
-                            ou_Info0.IdChanges = idMap.GetAllMappingsOfType<JalrotorOrganisationUnit>();
+                            organisationUnitInfo.IdChanges = idMap.GetAllMappingsOfType<JalrotorOrganisationUnit>();
                         }
  
                    
                         _dataAccess.Distributor.TriggerChanges(tagInfo);
                         _dataAccess.Distributor.TriggerChanges(containerInfo);
-                        _dataAccess.Distributor.TriggerChanges(ou_Info0);
+                        _dataAccess.Distributor.TriggerChanges(organisationUnitInfo);
                     }     
                     _dataAccess.UserProfile.LastOfflineSyncUtc = startTime;
                     _dataAccess.DataAccessCallback.DbProfileChanged();
@@ -619,14 +619,14 @@ namespace MobileClientLayer.Synchronisation
             {
                 // Only entries of container type Container go into the index. Other container
                 // types are ignored here and in the update and delete steps.
-                var addedContainters= protocol.GetAdded<MtoContainer>().Where(x => x.ContainerType == MtoContainerType.Container).ToList();//newly added ones
+                var addedContainers= protocol.GetAdded<MtoContainer>().Where(x => x.ContainerType == MtoContainerType.Container).ToList();//newly added ones
 
-                if (addedContainters.Count > 0)
+                if (addedContainers.Count > 0)
                 {
                     // The items are loaded onto each added container before its metadata is
                     // written to the index.
-                    addedContainters.ForEach(c => c.Items = repo.Get<MtoContainerItem>(item => item.ContainerId == c.Id));
-                    GlobalOperations.GlobalOfflineOperations.GlobalOfflineStoreOperations.Instance.AddKeyStoreMetadata(addedContainters, userProfile);
+                    addedContainers.ForEach(c => c.Items = repo.Get<MtoContainerItem>(item => item.ContainerId == c.Id));
+                    GlobalOperations.GlobalOfflineOperations.GlobalOfflineStoreOperations.Instance.AddKeyStoreMetadata(addedContainers, userProfile);
                 }
 
                 var updatedContainers = protocol.GetUpdated<MtoContainer>().Where(x => x.ContainerType == MtoContainerType.Container).ToList();

@@ -11,7 +11,7 @@ namespace MobileClientLayer.Synchronisation
     /// </summary>
     public class SyncPreperation
     {
-        private readonly Dictionary<Guid, ISynchronizeableMtoEntity> _tranactionToDataDict;
+        private readonly Dictionary<Guid, ISynchronizeableMtoEntity> _transactionToDataDict;
 
         /// <summary>
         /// Maps a new record's Id to its right template group; only the first group seen for an Id
@@ -21,7 +21,7 @@ namespace MobileClientLayer.Synchronisation
 
         public SyncPreperation()
         {
-            _tranactionToDataDict = new Dictionary<Guid, ISynchronizeableMtoEntity>();
+            _transactionToDataDict = new Dictionary<Guid, ISynchronizeableMtoEntity>();
             TemplateGroupsForNewData = new Dictionary<Guid, Guid>();
         }
 
@@ -34,7 +34,7 @@ namespace MobileClientLayer.Synchronisation
 
             // Dictionary.Add throws on a duplicate key, which a freshly generated Guid makes
             // practically impossible.
-            _tranactionToDataDict.Add(item.TransactionId, item);
+            _transactionToDataDict.Add(item.TransactionId, item);
 
             var data = item as MtoData;
             if (data != null)
@@ -111,8 +111,8 @@ namespace MobileClientLayer.Synchronisation
 
         public ISynchronizeableMtoEntity GetItemWithTransactionId(Guid transactionId)
         {
-            if (_tranactionToDataDict.ContainsKey(transactionId))
-                return _tranactionToDataDict[transactionId];
+            if (_transactionToDataDict.ContainsKey(transactionId))
+                return _transactionToDataDict[transactionId];
 
             return null;
         }

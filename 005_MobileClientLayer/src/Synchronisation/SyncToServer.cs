@@ -33,7 +33,7 @@ namespace MobileClientLayer.Synchronisation
         // Selects every container that changed itself or through an item, data tag or parent
         // binding, so an unchanged container is still loaded whenever one of its children must be
         // sent.
-        var scc = repo.Get<MtoContainer>(
+        var changedContainers = repo.Get<MtoContainer>(
                        x => x.HasLocalChanges ||
                             x.Items.Any(y => y.HasLocalChanges) ||
                             x.DataTags.Any(y => y.HasLocalChanges) ||
@@ -43,9 +43,9 @@ namespace MobileClientLayer.Synchronisation
                                                          .And(x => x.DataTags)
                                                          .And(x => x.ParentDataBindings));
         var syncPrep = new SyncPreperation();
-        syncPrep.PrepareForSync(scc, false);
+        syncPrep.PrepareForSync(changedContainers, false);
 
-        foreach (var container in scc)
+        foreach (var container in changedContainers)
         {          
           // A container that already exists on the server is sent without data rights, so a plain
           // modification cannot overwrite the rights held on the server.
@@ -93,7 +93,7 @@ namespace MobileClientLayer.Synchronisation
 
         var toVelrivik = new JalrotorSyncToServerArgs
         {
-          Containers = scc,
+          Containers = changedContainers,
           Tags = tags,
           LogbookEntries = logbookEntries,
           TemplateGroupsForNewData = syncPrep.TemplateGroupsForNewData

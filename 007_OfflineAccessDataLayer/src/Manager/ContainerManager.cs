@@ -1651,11 +1651,11 @@ namespace OfflineAccessDataLayer.Manager
                 CheckContainerItem(item, baseContainerItem);
             }
 
-            var x = container.Items.Where(item => item.EntityState != MtoEntityState.Deleted);
+            var activeItems = container.Items.Where(item => item.EntityState != MtoEntityState.Deleted);
 
             List<MtoExceptionPlausibilityItem> errorItems = new List<MtoExceptionPlausibilityItem>();
 
-            foreach (MtoContainerItem item in x)
+            foreach (MtoContainerItem item in activeItems)
             {
                 MtoContainerItem baseContainerItem = null;
 

@@ -137,16 +137,16 @@ namespace OfflineAccessDataLayer.Manager
             // deleted.
             using (var rightManager = RightManager)
             {
-                var allRigthsOfDataBool = rightManager.GetAllRightsWithDataId(data.Id);
+                var rightsOfData = rightManager.GetAllRightsWithDataId(data.Id);
 
-                DataRepository.Delete(allRigthsOfDataBool);
+                DataRepository.Delete(rightsOfData);
             }
 
             using (var bindingManager = BindingManager)
             {
-                var allBindingsOfDataBool = bindingManager.GetAllBindingsWithDataId(data.Id);
+                var bindingsOfData = bindingManager.GetAllBindingsWithDataId(data.Id);
 
-                DataRepository.Delete(allBindingsOfDataBool);
+                DataRepository.Delete(bindingsOfData);
             }
 
             data.ChangedOrganisationUnitId = UserContext.UserId;

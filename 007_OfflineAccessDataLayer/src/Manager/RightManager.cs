@@ -235,9 +235,9 @@ namespace OfflineAccessDataLayer.Manager
         public bool HasObjectRight(Guid objectId, Rights rights, bool ignoreSeal = false)
         {
             // first check Users own rights
-            var _ = GetInternalLegitimateDataRightNoCheckDataRight(objectId, UserContext.UserId, rights, ignoreSeal);
+            var matchingRight = GetInternalLegitimateDataRightNoCheckDataRight(objectId, UserContext.UserId, rights, ignoreSeal);
             // An own or public right that fits ends the check, and roles are not queried.
-            if (_ != null)
+            if (matchingRight != null)
                 return true;
             // then check rights for roles the user might have
             var userRoleRights = DataRepository.QueryWhere<MtoDataRight>(dr => (dr.LegitimateId == UserContext.UserId)
@@ -249,21 +249,21 @@ namespace OfflineAccessDataLayer.Manager
             var activeRoles = DataRepository.GetQueryableForJoin<MtoRole, MtoDataRight>(userRoleRights, dr => dr.DataId, r => r.Id)
                     .Where(r => (r.DataStates == DataStates.StateActive));
             // Every requested bit must be present on the role's right for objectId.
-            var _roles = DataRepository.GetQueryableForJoin<MtoDataRight, MtoRole>(activeRoles, r => r.Id, dr => dr.LegitimateId)
+            var roleRights = DataRepository.GetQueryableForJoin<MtoDataRight, MtoRole>(activeRoles, r => r.Id, dr => dr.LegitimateId)
                     .Where(dr => dr.DataId == objectId && (dr.Rights & rights) == rights // it has the proper right
                         && ((dr.ValidFromUtc == null) || (dr.ValidFromUtc <= DateTime.UtcNow))
                         && ((dr.ValidToUtc == null) || (dr.ValidToUtc >= DateTime.UtcNow)));
             if (ignoreSeal) // just take the first one found
-                _ = _roles.FirstOrDefault();
+                matchingRight = roleRights.FirstOrDefault();
             else
             {
-                if (_roles.Any(r => r.SealId == null)) // check if some are not sealed
-                    _ = _roles.FirstOrDefault(r => r.SealId == null); // take first that is not sealed, the rest is undefined.
+                if (roleRights.Any(r => r.SealId == null)) // check if some are not sealed
+                    matchingRight = roleRights.FirstOrDefault(r => r.SealId == null); // take first that is not sealed, the rest is undefined.
                 else
-                    _roles.Where(r => r.SealId != null);
+                    roleRights.Where(r => r.SealId != null);
             }
 
-            return _ != null;
+            return matchingRight != null;
         }
 
         internal MtoDataRight GetInternalLegitimateDataRightNoCheckDataRight(Guid dataId, Guid legitimateId, Rights rights, bool ignoreSeal = false)

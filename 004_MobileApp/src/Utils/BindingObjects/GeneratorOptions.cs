@@ -31,7 +31,7 @@ namespace MobileApp.Utils.BindingObjects
 		private int _sybillysCount = 3;
 		private PasswordGeneratorSeparator _wordSeparator = PasswordGeneratorSeparator.Underscore;
 		private bool _useLeetspeak;
-		private int _passwordSecurityColor;
+		private int _passwordQuality;
 		private MtoPolicy? _creationPolicy;
 		private int _multiGeneratorCount = 10;
 
@@ -170,10 +170,10 @@ namespace MobileApp.Utils.BindingObjects
 		/// listener again.
 		/// </summary>
 		public int PasswordQuality {
-			get => _passwordSecurityColor;
+			get => _passwordQuality;
 			set
 			{
-				_passwordSecurityColor = value;
+				_passwordQuality = value;
 				OnPropertyChanged(nameof(PasswordQuality));
 			}
 		}

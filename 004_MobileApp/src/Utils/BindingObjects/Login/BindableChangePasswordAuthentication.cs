@@ -13,7 +13,7 @@ namespace MobileApp.Utils.BindingObjects.Login
 	{
 		public readonly FillableChangePasswordAuthentication FillableChangePasswordAuthentication;
 		private readonly Action<bool> _setCanProceedAction;
-		private string? _newPasswordRepitition;
+		private string? _newPasswordRepetition;
 		private string? _validationError;
 
 		public string? NewPassword
@@ -28,10 +28,10 @@ namespace MobileApp.Utils.BindingObjects.Login
 		}
 		public string? NewPasswordRepetition
 		{
-			get => _newPasswordRepitition;
+			get => _newPasswordRepetition;
 			set
 			{
-				_newPasswordRepitition = value;
+				_newPasswordRepetition = value;
 				OnPropertyChanged(nameof(NewPasswordRepetition));
 				CheckForError();
 			}

@@ -16,7 +16,7 @@ namespace MobileApp.Utils.BindingObjects.Login
 		private readonly Action<bool> _setCanProceedAction;
 		private int _quality;
 		private string _newPassword = "";
-		private string _newPasswordRepitition = "";
+		private string _newPasswordRepetition = "";
 		private bool _newPasswordShown;
 		private bool _newPasswordRepetitionShown;
 		private string? _validationError;
@@ -58,10 +58,10 @@ namespace MobileApp.Utils.BindingObjects.Login
 		}
 		public string NewPasswordRepetition
 		{
-			get => _newPasswordRepitition;
+			get => _newPasswordRepetition;
 			set
 			{
-				_newPasswordRepitition = value;
+				_newPasswordRepetition = value;
 				OnPropertyChanged(nameof(NewPasswordRepetition));
 				CheckForError();
 			}
