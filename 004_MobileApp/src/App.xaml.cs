@@ -39,7 +39,7 @@ namespace MobileApp
         public App()
         {
             // workaround found to fix console writeline
-            // apparently Xam.Forms.Xaml.Core make some static icancaller corrections to the Console.Out as its StandardOut
+            // apparently Xamarin.Forms (Core, Xaml) makes some static corrections to Console.Out as its standard output
             // which we need as early as the App constructor
             // this sadly rectifies that
 

@@ -193,7 +193,7 @@ namespace OfflineAccessDataLayer.Database.DataAccess {
 
         /// <summary>
         /// Join für die Daten, die nicht in der DB stehen
-        ///  - kann manchmal nicht mit LinqToEnts gemacht werden, wenn die DB einen älteren LinqToEnts Datenprovider benutzt (z. B. DB2)
+        ///  - kann manchmal nicht mit LINQ to Entities gemacht werden, wenn die DB einen älteren LINQ to Entities Datenprovider benutzt (z. B. DB2)
         /// </summary>
         /// <typeparam name="S">das zu joinende Element in der DB</typeparam>
         /// <typeparam name="T">Liste von ANdzeige-Klassen in denen die PrimaryKeys für die DB-Klassen gespeichert sind</typeparam>
