@@ -16,7 +16,7 @@ using Xunit;
 
 namespace MobileApp.Tests.App
 {
-    /// <summary>Issue 17: the tabs of PasswordsListsWrapperPage and the password list of each tab.</summary>
+    /// <summary>The tabs of PasswordsListsWrapperPage and the password list of each tab.</summary>
     [Collection("Phone")]
     public class BrowseTests
     {

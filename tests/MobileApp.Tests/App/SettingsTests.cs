@@ -20,7 +20,7 @@ using Xunit;
 
 namespace MobileApp.Tests.App
 {
-    /// <summary>Issue 19: the settings page, the Android device settings, the developer tools and the sync error resolver.</summary>
+    /// <summary>The settings page, the Android device settings, the developer tools and the sync error resolver.</summary>
     [Collection("Phone")]
     public class SettingsTests
     {
