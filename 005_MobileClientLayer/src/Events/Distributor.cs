@@ -39,17 +39,19 @@ namespace MobileClientLayer.Events
                 {
                     foreach (var item in changedItems.UpdatedItems)
                     {
-                        if (item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
+                        var id = ((AlleRo.IObjectWithId)item).Id;
+                        if (typedCallbacks.SingleChangedItemSubscribers.ContainsKey(id))
                         {
-                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[obj.Id])
+                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[id])
                                 callback(ChangeAction.Updated, item);
                         }
                     }
                     foreach (var item in changedItems.DeletedItems)
                     {
-                        if (item is AlleRo.IObjectWithId obj && typedCallbacks.SingleChangedItemSubscribers.ContainsKey(obj.Id))
+                        var id = ((AlleRo.IObjectWithId)item).Id;
+                        if (typedCallbacks.SingleChangedItemSubscribers.ContainsKey(id))
                         {
-                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[obj.Id])
+                            foreach (var callback in typedCallbacks.SingleChangedItemSubscribers[id])
                                 callback(ChangeAction.Deleted, item);
                         }
                     }
