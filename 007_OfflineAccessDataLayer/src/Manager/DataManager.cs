@@ -159,7 +159,7 @@ namespace OfflineAccessDataLayer.Manager
 
             using (var tagManager = TagManager)
             {
-                var dataTags = DataRepository.Get<JalrotorDataTag>(dataTag => dataTag.Id == data.Id);
+                var dataTags = DataRepository.Get<JalrotorDataTag>(dataTag => dataTag.DataId == data.Id);
                 foreach(var dataTag in dataTags)
                 {
                     tagManager.RemoveDataTag(dataTag.TagId, data.Id, dataTag.OrganisationUnitId);
@@ -398,7 +398,7 @@ namespace OfflineAccessDataLayer.Manager
         }
 
         /// <summary>
-        /// Gets the data list with no rights check.
+        /// Gets the data list; with checkRights only the records the current user may read.
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="filter">The filter.</param>
@@ -419,7 +419,7 @@ namespace OfflineAccessDataLayer.Manager
 
 
             var predicate = GetListExpression<T>(filter);
-            var predicateExpression = checkRights ? predicate.Expand() : GetListExpressionWithoutRights<T>(filter);
+            var predicateExpression = checkRights ? predicate.And(GetRightExpression<T>(Rights.RightRead, out _)).Expand() : GetListExpressionWithoutRights<T>(filter);
 
             // The type-specific condition is ANDed on and expanded again for translation.
             if (typeSpecificFilterExpression != null) predicateExpression = PredicateBuilder.And(predicateExpression, typeSpecificFilterExpression).Expand();

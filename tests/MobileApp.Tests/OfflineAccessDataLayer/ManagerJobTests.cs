@@ -67,11 +67,19 @@ namespace MobileApp.Tests.OfflineAccessDataLayer
 
             _db.Tags.RemoveDataTag(tag.Id, mail.Id, null);
             Assert.True(Assert.Single(_db.Repository.Get<JalrotorDataTag>(d => d.DataId == mail.Id)).IsDeleted);
+
+            // Deleting a record removes its tags too.
+            var bank = AddContainer("Bank", _db.Sales.Id);
+            _db.Tags.AddDataTag(tag.Id, bank.Id, null);
+            _db.Containers.DeleteContainer(_db.Containers.GetContainer(bank.Id));
+            Assert.True(Assert.Single(_db.Repository.Get<JalrotorDataTag>(d => d.DataId == bank.Id)).IsDeleted);
         }
 
         [Fact]
         public void OrganisationUnits_ListRootsAndPath()
         {
+            // A unit that alice holds no read right on is not listed.
+            _db.Bind(_db.Add(new JalrotorOrganisationUnitGroup { Id = Guid.NewGuid(), GroupName = "Board" }), _db.Company);
             var units = _db.Organisation.GetOrganisationUnitList<JalrotorOrganisationUnit>(new ListFilter());
             Assert.Equal(new[] { "Company", "Sales", "Smith, Alice (alice)" }, units.Select(u => u.DataName()).OrderBy(n => n));
 
