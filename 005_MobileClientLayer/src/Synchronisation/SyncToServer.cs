@@ -171,7 +171,7 @@ namespace MobileClientLayer.Synchronisation
         {
           // A server-side delete updates the flags only when the local record was itself marked
           // for deletion; otherwise it is left unchanged.
-          if (data.SyncOperation == SyncOperation.Delete || data.SyncOperation == SyncOperation.UserDelete)
+          if (data.SyncOperation == SyncOperation.Delete || data.SyncOperation == SyncOperation.DeleteThenCheckConflict || data.SyncOperation == SyncOperation.UserDelete)
           {
             data.HasLocalChanges = false;
             data.ExistsOnServer = true;

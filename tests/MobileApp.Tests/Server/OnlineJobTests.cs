@@ -107,6 +107,13 @@ namespace MobileApp.Tests.Server
             Assert.Contains(announced, a => a.DeletedItems.Any(c => c.Id == old));
             Assert.Equal("Printer (ben)", server.Main.Containers[printer].Name);
             Assert.Contains(printer, (await anna.Operations.ContainerOperations.GetContainerSyncErrors(new ContainerListFilter())).Keys);
+
+            // A record deleted offline that the server holds is sent once: the server's delete clears its change flag.
+            var sent = server.Main.Containers.Values.Single(c => c.Name == "Added offline").Id;
+            await anna.Operations.ContainerOperations.DeleteContainer(await anna.Operations.ContainerOperations.GetContainer(sent));
+            await new SyncToServer(anna).DoSyncToServer();
+            using (var repo = ((global::MobileClientLayer.Operations.OfflineOperations.OfflineOperations)anna.Operations).NewRepository)
+                Assert.False(Assert.Single(repo.Get<MtoContainer>(c => c.Id == sent)).HasLocalChanges);
         }
 
         [Fact]
