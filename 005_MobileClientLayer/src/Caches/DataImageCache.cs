@@ -193,9 +193,7 @@ namespace MobileClientLayer.Caches
                 if (SearchValueImageCache.ContainsKey(searchValue))
                     return SearchValueImageCache[searchValue];
 
-                searchValue = hostWithoutSubdomain = searchValue.GetDomain(false);
-                if (SearchValueImageCache.ContainsKey(searchValue))
-                    return SearchValueImageCache[searchValue];
+                hostWithoutSubdomain = searchValue.GetDomain(false);
             }
             else
             {
@@ -243,6 +241,8 @@ namespace MobileClientLayer.Caches
                         // Only reached when the full host found nothing, so searchValue ends as
                         // the key that was last queried.
                         searchValue = hostWithoutSubdomain;
+                        if (SearchValueImageCache.ContainsKey(searchValue))
+                            return SearchValueImageCache[searchValue];
                         contentFilter.SearchList[0].Search = searchValue;
                         images = await DataAccess.OfflineOperations.ImageOperations.GetDataImageList(filter);
                     }

@@ -75,6 +75,25 @@ namespace MobileApp.Tests.MobileClientLayer
         }
 
         [Fact]
+        public async Task DataImageCache_AsksForTheFullHost_BeforeTakingTheParentDomainsImage()
+        {
+            using (var session = new ClientSession())
+            {
+                var domain = new MtoDataImage { Id = Guid.NewGuid(), Name = "Example", SearchValue = "example.test", DataStates = DataStates.StateActive, EntityState = MtoEntityState.Added };
+                var mail = new MtoDataImage { Id = Guid.NewGuid(), Name = "Example Mail", SearchValue = "mail.example.test", DataStates = DataStates.StateActive, EntityState = MtoEntityState.Added };
+                using (var repo = session.Offline.NewRepository)
+                    repo.Add(domain, mail);
+                foreach (var image in new[] { domain, mail })
+                    await session.Offline.ImageOperations.AddOrUpdateIcon(image.Id, new byte[] { 1 });
+                var cache = new CachedData(session.DataAccess).DataImageCache;
+                MtoContainer WithUrl(string url) => new MtoContainer { Name = "Login", Items = new List<MtoContainerItem> { new MtoContainerItem { ContainerItemType = MtoContainerItemType.Url, Value = url } } };
+
+                Assert.Equal("Example", (await cache.GetImage(WithUrl("https://shop.example.test/"))).Name);
+                Assert.Equal("Example Mail", (await cache.GetImage(WithUrl("https://mail.example.test/"))).Name);
+            }
+        }
+
+        [Fact]
         public async Task BackgroundQueues_RunJobsInOrder_AndTriggerOneDelayedSync()
         {
             using (var session = new ClientSession(login: false))
