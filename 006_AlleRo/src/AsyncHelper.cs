@@ -49,9 +49,9 @@ namespace AlleRo
         {
             bool delayTimeReached = false;
 
-            // Whichever finishes first ends the wait. A faulted task does not throw here, and the
-            // task keeps running after a timeout.
-            await Task.WhenAny(Task.WhenAll(task), Task.Delay(maxWaitingTime).ContinueWith(t =>
+            // Whichever finishes first ends the wait. A task that faults first throws its fault
+            // here, as on the -1 path, and the task keeps running after a timeout.
+            await await Task.WhenAny(Task.WhenAll(task), Task.Delay(maxWaitingTime).ContinueWith(t =>
             {
                 delayTimeReached = true;
             }));
