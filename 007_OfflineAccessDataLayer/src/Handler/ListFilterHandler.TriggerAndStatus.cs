@@ -69,13 +69,13 @@ namespace OfflineAccessDataLayer.Handler
                     List<ListFilterObjectTriggerReadType> excludes = filterGroup.TriggerRead.Where(f => f.FilterActive == null).Select(t => t.ReadType).ToList();
                     if (filterGroup.AndLinkedGroup)
                     {
-                        includes.ForEach(i => predicateRead = predicateRead.And(a => a.Read == false));
-                        excludes.ForEach(i => predicateRead = predicateRead.And(a => a.Read == true));
+                        includes.ForEach(i => predicateRead = predicateRead.And(a => a.Read == (i == ListFilterObjectTriggerReadType.ListFilterObjectTriggerReadTypeRead)));
+                        excludes.ForEach(i => predicateRead = predicateRead.And(a => a.Read != (i == ListFilterObjectTriggerReadType.ListFilterObjectTriggerReadTypeRead)));
                     }
                     else
                     {
-                        includes.ForEach(i => predicateRead = predicateRead.Or(a => a.Read == false));
-                        excludes.ForEach(i => predicateRead = predicateRead.Or(a => a.Read == true));
+                        includes.ForEach(i => predicateRead = predicateRead.Or(a => a.Read == (i == ListFilterObjectTriggerReadType.ListFilterObjectTriggerReadTypeRead)));
+                        excludes.ForEach(i => predicateRead = predicateRead.Or(a => a.Read != (i == ListFilterObjectTriggerReadType.ListFilterObjectTriggerReadTypeRead)));
                     }
                 }
 
