@@ -124,7 +124,7 @@ namespace MobileApp.Controls
             // result is neither cached nor displayed, so the next call queries again.
             if (rootOrganisationUnits == null) return;
 
-            _organisationUnitsCache.Add(selectedOrganisationUnitId, rootOrganisationUnits);
+            _organisationUnitsCache[selectedOrganisationUnitId] = rootOrganisationUnits;
             DisplayOrganisationUnits(rootOrganisationUnits);
         }
 

@@ -616,7 +616,7 @@ namespace MobileApp.ViewModel
 			var availabilityCheck = await _fingerprintService.GetAvailabilityAsync(false);
 
 			// Check if the scanner is available
-			if (availabilityCheck != FingerprintAvailability.Available)
+			if (availabilityCheck != FingerprintAvailability.Available && availabilityCheck != FingerprintAvailability.NoPermission)
 			{
 				var message = TranslateExtension.Instant("Settings.Fingerprint.NotAvailable");
 				message = string.Format(message, BiometricAuthText);
