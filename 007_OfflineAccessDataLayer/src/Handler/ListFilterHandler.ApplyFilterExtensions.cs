@@ -29,12 +29,12 @@ namespace OfflineAccessDataLayer.Handler
 
             //create record predicate
             var predicateType = PredicateBuilder.True<T>();
-            // The Types and ExcludeTypes folds are joined with And. The IncludeTypes and second
-            // ExcludeTypes folds are joined with Or. Empty lists leave the predicate unchanged.
+            // The Types and ExcludeTypes folds are joined with And; the IncludeTypes are joined with
+            // Or into one condition that is joined with And. Empty lists leave the predicate unchanged.
             predicateType = filter.Types.Aggregate(predicateType, (current, i) => current.And(t => (int?) t.DataType == (int?) i));
             predicateType = filter.ExcludeTypes.Aggregate(predicateType, (current, i) => current.And(t => (int?) t.DataType != (int?) i));
-            predicateType = filter.IncludeTypes.Aggregate(predicateType, (current, i) => current.Or(t => (int?) t.DataType == (int?) i));
-            predicateType = filter.ExcludeTypes.Aggregate(predicateType, (current, i) => current.Or(t => (int?) t.DataType != (int?) i));
+            predicateType = predicateType.And(filter.IncludeTypes.Aggregate(PredicateBuilder.New<T>(true), (current, i) => current.Or(t => (int?) t.DataType == (int?) i)));
+            predicateType = filter.ExcludeTypes.Aggregate(predicateType, (current, i) => current.And(t => (int?) t.DataType != (int?) i));
             myQuery = myQuery.Where(predicateType);
 
             //apply deactivated filter
@@ -147,12 +147,11 @@ namespace OfflineAccessDataLayer.Handler
             //create tag predicate
 
             var predicateHasTag = PredicateBuilder.True<T>();
-	    // A tag link whose Tag is null counts as a match in every tag clause. The loop variable i
-	    // is not used, so each entry in a list adds the same clause.
-	    predicateHasTag = filter.IncludeTags.Aggregate(predicateHasTag, (current, i) => current.And(d => d.DataTags.Any(t => t.Tag == null || t.Tag.Name != "SysTagFavorite")));
-            predicateHasTag = filter.ExcludeTags.Aggregate(predicateHasTag, (current, i) => current.And(d => !d.DataTags.Any(t => t.Tag == null || t.Tag.Name != "SysTagFavorite")));
-            predicateHasTag = filter.IncludeTags.Aggregate(predicateHasTag, (current, i) => current.Or(d => d.DataTags.Any(t => t.Tag == null || t.Tag.Name != "SysTagFavorite")));
-            predicateHasTag = filter.ExcludeTags.Aggregate(predicateHasTag, (current, i) => current.Or(d => !d.DataTags.Any(t => t.Tag == null || t.Tag.Name != "SysTagFavorite")));
+	    // Each included tag name must be on the record and no excluded one may be.
+	    predicateHasTag = filter.IncludeTags.Aggregate(predicateHasTag, (current, i) => current.And(d => d.DataTags.Any(t => t.Tag.Name == i)));
+            predicateHasTag = filter.ExcludeTags.Aggregate(predicateHasTag, (current, i) => current.And(d => !d.DataTags.Any(t => t.Tag.Name == i)));
+            predicateHasTag = filter.IncludeTags.Aggregate(predicateHasTag, (current, i) => current.And(d => d.DataTags.Any(t => t.Tag.Name == i)));
+            predicateHasTag = filter.ExcludeTags.Aggregate(predicateHasTag, (current, i) => current.And(d => !d.DataTags.Any(t => t.Tag.Name == i)));
 	    
    	    myQuery = myQuery.Where(predicateHasTag);
             

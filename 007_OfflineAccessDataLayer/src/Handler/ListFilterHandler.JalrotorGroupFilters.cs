@@ -173,10 +173,9 @@ namespace OfflineAccessDataLayer.Handler
 
                     Nullable<Guid> orgUnitId = rightFilter.OrganisationUnit?.Id;
 
-                    // The role condition is added only when the active right filter names both a
-                    // role and an organisational unit. If either is missing, only the legitimate
-                    // id is matched.
-                    rightExpression = roleId != null && orgUnitId != null ? rightExpression.And(r => r.RoleId == roleId) : rightExpression;
+                    // The role condition is added whenever the active right filter names a role.
+                    // The unit is not compared here.
+                    rightExpression = roleId != null ? rightExpression.And(r => r.RoleId == roleId) : rightExpression;
 
                     // LinqKit's Invoke lets the right condition be embedded inside the DataRights
                     // lambda; the caller must expand the result (for example with AsExpandable)
